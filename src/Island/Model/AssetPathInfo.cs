@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using NCMB;
+using LitJson;
+
+namespace Island.Model {
+	/// <summary>
+	/// Names a package and lists the asset paths it holds, filled from server JSON.
+	/// </summary>
+	public class AssetPathInfo {
+		public string name;
+		public List<string> assets;
+	}
+}

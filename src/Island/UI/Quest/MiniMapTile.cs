@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Island.UI.Quest
+{
+	/// <summary>
+	/// Holds no behaviour.
+	/// </summary>
+	public class MiniMapTile : MonoBehaviour
+	{
+	}
+}
