@@ -1,5 +1,4 @@
 using Island.Master;
-using Island.Service;
 using UniRx;
 using UnityEngine;
 

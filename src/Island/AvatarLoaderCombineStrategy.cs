@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Island.Master;
-using Island.Service;
 using UniRx;
 using UnityEngine;
 

@@ -1,8 +1,6 @@
-using Island.DB;
 using System.Collections.Generic;
 using UnityEngine;
 using Island.Register;
-using AssetBundleTypes;
 using System.Collections;
 using Island.UI;
 using Island;

@@ -6,7 +6,6 @@ using LinqTools;
 using System.Collections;
 using Component = UnityEngine.Component;
 using Object = UnityEngine.Object;
-using Domain.Model;
 using Island.Model;
 using UniRx;
 using Model = Island.Model;

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-using EnumTypes;
-using Island.Loader.Objects;
 using Island.Model;
 using Island.UI;
 using Island.UI.Base;

@@ -4,7 +4,6 @@ using UnityEngine;
 using UniRx;
 using Island.Model.Content;
 using Island.Model.Quest;
-using Island.Stage;
 using Island.UI.Quest;
 using LitJson;
 using DG.Tweening;

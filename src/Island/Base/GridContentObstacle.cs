@@ -3,7 +3,6 @@ using UnityEngine;
 using UniRx;
 using Island.Model.Content;
 using Island.Model.Quest;
-using Island.Stage;
 
 namespace Island.Base
 {

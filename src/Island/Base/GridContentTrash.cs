@@ -5,7 +5,6 @@ using System.Collections;
 using UniRx;
 using Island.Model.Content;
 using Island.Model.Quest;
-using Island.Stage;
 using Island.UI.Quest;
 using LitJson;
 using DG.Tweening;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using NCMB;
 using LitJson;
 
 namespace Island.Model {

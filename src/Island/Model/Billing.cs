@@ -1,4 +1,3 @@
-using NCMB;
 using LitJson;
 
 namespace Island.Model {

@@ -4,7 +4,6 @@ using UnityEngine;
 namespace Island.Model
 {
 	using LitJson;
-	using Toast;
 
     /// <summary>
     /// Premium currency balance split into paid, free and debug parts.

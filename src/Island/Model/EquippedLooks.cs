@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ExitGames.Client.Photon;
 using UniRx;
 using Island.Master;
-using MiniJSON;
 using LitJson;
 
 namespace Island.Model

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ExitGames.Client.Photon;
 using LinqTools;
 using UnityEngine;
-using NCMB;
 
 namespace Island.Model {
 	/// <summary>

@@ -8,7 +8,6 @@ namespace Island.Model
 	using LinqTools;
 	using UnityEngine;
 	using Island.Master;
-	using Development;
 
 	/// <summary>
 	/// Holds the player's account state; currencies are ReactiveProperty so views can subscribe to

@@ -4,8 +4,6 @@ using LinqTools;
 using Island.Master;
 using LitJson;
 using UniRx;
-using Island.VisitShortcut;
-using Development;
 
 namespace Island.Model
 {

@@ -6,7 +6,6 @@ using LinqTools;
 using UnityEngine;
 using UniRx;
 using LitJson;
-using MiniJSON;
 using Island;
 using Island.Model;
 using Island.Model.RoomData;

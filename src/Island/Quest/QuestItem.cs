@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 using UniRx;
 using Island.Model.Quest;
 using ExitGames.Client.Photon.Lite;

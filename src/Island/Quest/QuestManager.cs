@@ -10,7 +10,6 @@ namespace Island.Quest
 	using Island.Model.Quest;
 	using Island.UI;
 	using Island.UI.Quest;
-	using Island.Utils;
 	using UniRx;
 	using UnityEngine;
 

@@ -5,7 +5,6 @@ using UnityEngine;
 using LitJson;
 using LinqTools;
 using Island.Base;
-using Island.Mediator;
 using Island.Model;
 using Island.UI.Base;
 

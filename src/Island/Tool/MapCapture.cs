@@ -3,7 +3,6 @@ using System.IO;
 using UnityEngine;
 using LitJson;
 using Island.Base;
-using Island.Mediator;
 using Island.Model;
 using Island.UI.Base;
 using System;

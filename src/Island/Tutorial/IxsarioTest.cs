@@ -3,12 +3,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
-using TypeReferences;
 using UniRx;
 using Island.Base;
 using Island.Master;
 using Island.Model;
-using Island.Sound;
 
 namespace Island.Tutorial
 {

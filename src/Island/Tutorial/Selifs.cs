@@ -1,5 +1,5 @@
 using UnityEngine;
-using Bird;
+using static Island.Tutorial.Bird;
 
 namespace Island.Tutorial
 {

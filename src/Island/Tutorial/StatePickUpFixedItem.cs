@@ -3,10 +3,8 @@ using UnityEngine;
 using Island.Quest;
 using Island.Quest.State.Player;
 using Island.Quest.State.Enemy;
-using Island.Application;
 using LinqTools;
 using UniRx;
-using UnityEngine.UI;
 
 namespace Island.Tutorial
 {

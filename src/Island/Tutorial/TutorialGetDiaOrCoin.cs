@@ -2,7 +2,6 @@ namespace Island.Tutorial
 {
 	using System;
 	using UnityEngine;
-	using UnityEngine.UI;
 	using DG.Tweening;
 	using UniRx;
 

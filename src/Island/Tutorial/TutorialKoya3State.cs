@@ -1,12 +1,10 @@
 namespace Island.Tutorial
 {
     using CielaSpike;
-    using Island.Canvases;
     using Island.Master;
     using Island.UI;
     using Island.UI.Base;
     using LinqTools;
-    using Obi;
     using System;
     using System.Collections;
     using System.Collections.Generic;

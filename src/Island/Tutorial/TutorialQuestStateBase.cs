@@ -3,8 +3,6 @@ using UnityEngine;
 using Island.Model.Quest;
 using System.Linq;
 using UniRx;
-using Island.Model.Gacha;
-using Island.Model.Quest.Quest_Object;
 using ExitGames.Client.Photon;
 using Island.Quest;
 using Island.UI.Quest;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TypeReferences;
 using UniRx;
 using Island.Base;
 

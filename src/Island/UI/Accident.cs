@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using LinqTools;
 using UniRx;
-using Island.Sound;
 
 namespace Island.UI
 {

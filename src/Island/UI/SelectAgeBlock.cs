@@ -1,5 +1,4 @@
 using UnityEngine;
-using Hime.Model;
 using Island.Model;
 using DG.Tweening;
 using UniRx;

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using LinqTools;
 using UniRx;
 using UnityEngine;
-using UnityEx;
 using Recipe = Island.Master.Recipe;
 
 namespace Island.UI.Base

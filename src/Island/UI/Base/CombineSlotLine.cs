@@ -4,7 +4,6 @@ using DG.Tweening;
 using LinqTools;
 using UniRx;
 using UnityEngine;
-using UnityEx;
 
 namespace Island.UI.Base
 {

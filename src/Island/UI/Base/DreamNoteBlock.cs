@@ -6,7 +6,6 @@ using UniRx;
 using LinqTools;
 using Island.Master;
 using Island.Model;
-using Island.Resolvers;
 using Island.Tutorial;
 
 namespace Island.UI.Base

@@ -4,7 +4,6 @@ using System;
 using Island.Master;
 using Island.Model;
 using FacilityType = Island.Model.Content.FacilityType;
-using Island.Resolvers;
 using LinqTools;
 using UniRx;
 

@@ -9,7 +9,6 @@ using DG.Tweening;
 using Island.Base;
 using Island.Master;
 using Island.Tutorial;
-using Beltelio;
 
 namespace Island.UI.Base
 {

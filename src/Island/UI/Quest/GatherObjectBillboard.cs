@@ -4,8 +4,6 @@ using LinqTools;
 using Island.Quest;
 using Island.Model.Quest;
 using UniRx;
-using Extensions;
-using AssetBundles;
 
 namespace Island.UI.Quest
 {

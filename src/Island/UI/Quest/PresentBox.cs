@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Linq;
 using System.Collections.Generic;
 using UniRx;
-using Extensions;
 using Island.Quest;
 
 namespace Island.UI.Quest
