@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using UniRx;
-using UniRx.Triggers;
 using DG.Tweening;
 using LitJson;
 using LinqTools;

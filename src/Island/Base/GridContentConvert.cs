@@ -1,6 +1,7 @@
 using LinqTools;
 using System.Collections.Generic;
 using UnityEngine;
+using System;
 using UniRx;
 using Island.Model;
 using Island.Master;

@@ -1,5 +1,6 @@
 namespace Island.Model
 {
+	using System;
 	using UniRx;
 	using LitJson;
 

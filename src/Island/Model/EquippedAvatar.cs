@@ -4,6 +4,7 @@ namespace Island.Model
     using LinqTools;
     using LitJson;
     using System.Collections.Generic;
+    using System;
     using UniRx;
     using UnityEngine;
     using Master = Island.Master;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using LitJson;
+using System;
 using UniRx;
 
 namespace Island.Model

@@ -7,7 +7,6 @@ using Island.Quest;
 using LitJson;
 using Photon;
 using UniRx;
-using UniRx.Toolkit;
 using UnityEngine;
 using Island.Quest.State;
 using Random = UnityEngine.Random;

@@ -2,6 +2,7 @@ using Island.Model.Quest;
 using Island.UI;
 using System.Collections.Generic;
 using System.Linq;
+using System;
 using UniRx;
 using UnityEngine;
 

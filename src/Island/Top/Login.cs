@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UniRx;
-using UniRx.Triggers;
 using LitJson;
 
 namespace Island.Top
@@ -150,7 +149,7 @@ namespace Island.Top
         /// Restoring never blocks the flow: without a BillingManager it logs and emits a single
         /// Unit so login continues.
         /// </summary>
-        private UniRx.IObservable<UniRx.Unit> RestoreBilling ()
+        private IObservable<UniRx.Unit> RestoreBilling ()
         {
             if (BillingManager.Instance != null) {
                 return BillingManager.Instance.Restore ();

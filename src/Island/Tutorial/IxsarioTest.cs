@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
+using System;
 using UniRx;
 using Island.Base;
 using Island.Master;

@@ -3,6 +3,7 @@ namespace Island.Tutorial
 	using Island.Base;
 	using System.Linq;
 	using UnityEngine;
+	using System;
 	using UniRx;
 	using DG.Tweening;
 

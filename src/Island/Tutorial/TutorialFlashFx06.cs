@@ -72,7 +72,7 @@ namespace Island.Tutorial
 			return this;
 		}
 
-		public UniRx.IObservable<UniRx.Unit> ShowAt(Transform parent)
+		public System.IObservable<UniRx.Unit> ShowAt(Transform parent)
 		{
 			UniRx.Subject<UniRx.Unit> result = new UniRx.Subject<UniRx.Unit>();
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using LinqTools;
+using System;
 using UniRx;
 
 namespace Island.UI

@@ -27,7 +27,7 @@ namespace Island.UI
 		protected UIEventListener eventListener;
 
 		protected UniRx.Subject<UniRx.Unit> onTap = new UniRx.Subject<UniRx.Unit> ();
-		public UniRx.IObservable<UniRx.Unit> OnTap { get { return UniRx.Observable.AsObservable ( onTap ); } }
+		public System.IObservable<UniRx.Unit> OnTap { get { return UniRx.Observable.AsObservable ( onTap ); } }
 
 		protected override void Awake ()
 		{

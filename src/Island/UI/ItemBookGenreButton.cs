@@ -1,5 +1,4 @@
 using UnityEngine;
-using UniRx.Triggers;
 using UniRx;
 using DG.Tweening;
 

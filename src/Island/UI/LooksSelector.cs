@@ -46,7 +46,7 @@ namespace Island.UI
         protected readonly Color UnSelectedLabelColor = new Color(0.4f, 0.2f, 0f);
 
         private Subject<LooksType> onSelectType = new Subject<LooksType>();
-        public UniRx.IObservable<LooksType> OnSelectType {
+        public IObservable<LooksType> OnSelectType {
             get { return onSelectType.AsObservable(); }
         }
 

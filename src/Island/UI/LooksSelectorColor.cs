@@ -26,7 +26,7 @@ namespace Island.UI
 		protected CompositeDisposable disposables = new CompositeDisposable();
 
 		protected Subject<LooksColor> onSelect = new Subject<LooksColor>();
-		public UniRx.IObservable<LooksColor> OnSelect {
+		public IObservable<LooksColor> OnSelect {
 			get { return onSelect.AsObservable(); }
 		}
 

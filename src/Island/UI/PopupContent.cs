@@ -47,46 +47,46 @@ namespace Island.UI
 		UnityEngine.GameObject IPopupContent.gameObject { get { return base.gameObject; } }
 		UnityEngine.Transform IPopupContent.transform { get { return base.transform; } }
 		
-		protected virtual UniRx.IObservable<UniRx.Unit> PrepareFromBeforeShow()
+		protected virtual IObservable<UniRx.Unit> PrepareFromBeforeShow()
 		{
 			// Waits two frames before the popup's show step, giving widgets time to lay out.
 			// Overrides that skip this delay lose that wait.
 			return UniRx.Observable.Return(UniRx.Unit.Default).DelayFrame(2);
 		}
 
-		protected virtual UniRx.IObservable<UniRx.Unit> PrepareFromAfterShow()
+		protected virtual IObservable<UniRx.Unit> PrepareFromAfterShow()
 		{
 			return UniRx.Observable.Return(UniRx.Unit.Default);
 		}
 
-		protected virtual UniRx.IObservable<UniRx.Unit> PrepareToAfterHide()
+		protected virtual IObservable<UniRx.Unit> PrepareToAfterHide()
 		{
 			return UniRx.Observable.Return(UniRx.Unit.Default);
 		}
 
-		protected virtual UniRx.IObservable<UniRx.Unit> PrepareToBeforeHide()
+		protected virtual IObservable<UniRx.Unit> PrepareToBeforeHide()
 		{
 			return UniRx.Observable.Return(UniRx.Unit.Default);
 		}
 
-		public virtual UniRx.IObservable<UniRx.Unit> FromBeforeShow()
+		public virtual IObservable<UniRx.Unit> FromBeforeShow()
 		{
 			// Each step runs the content's Prepare hook first and the popup's matching step only
 			// after it emits. An override that never emits stops the popup from showing or hiding.
 			return PrepareFromBeforeShow().SelectMany((_) => popup.FromBeforeShow());
 		}
 
-		public UniRx.IObservable<UniRx.Unit> FromAfterShow()
+		public IObservable<UniRx.Unit> FromAfterShow()
 		{
 			return PrepareFromAfterShow().SelectMany((_) => popup.FromAfterShow());
 		}
 
-		public UniRx.IObservable<UniRx.Unit> ToAfterHide()
+		public IObservable<UniRx.Unit> ToAfterHide()
 		{
 			return PrepareToAfterHide().SelectMany((_) => popup.ToAfterHide());
 		}
 
-		public UniRx.IObservable<UniRx.Unit> ToBeforeHide()
+		public IObservable<UniRx.Unit> ToBeforeHide()
 		{
 			return PrepareToBeforeHide().SelectMany((_) => popup.ToBeforeHide());
 		}

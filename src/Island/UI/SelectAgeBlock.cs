@@ -1,6 +1,7 @@
 using UnityEngine;
 using Island.Model;
 using DG.Tweening;
+using System;
 using UniRx;
 using LitJson;
 using System.Linq;

@@ -31,7 +31,7 @@ namespace Island.UI
 			ShowLandscape();
 		}
 
-		public void RegisterHideAllTrigger (UniRx.IObservable<bool> observable)
+		public void RegisterHideAllTrigger (System.IObservable<bool> observable)
 		{
 			UniRx.DisposableExtensions.AddTo(UniRx.ObservableExtensions.Subscribe(observable, immediate => HideAll(immediate)), disposables);
 		}

@@ -3,6 +3,7 @@ using Island.Model;
 using Island.Tutorial;
 using LinqTools;
 using LitJson;
+using System;
 using UniRx;
 using UnityEngine;
 

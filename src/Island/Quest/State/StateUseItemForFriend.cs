@@ -1,4 +1,5 @@
 using UnityEngine;
+using System;
 using UniRx;
 using ExitGames.Client.Photon;
 using Island.Model;

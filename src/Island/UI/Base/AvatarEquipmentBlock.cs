@@ -3,7 +3,7 @@ using UniRx;
 using System.Linq;
 using System;
 using System.Collections.Generic;
-using Tuple = UniRx.Tuple;
+using Tuple = System.Tuple;
 using System.Collections;
 
 namespace Island.UI.Base {

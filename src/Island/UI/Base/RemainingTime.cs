@@ -53,8 +53,8 @@ namespace Island.UI.Base
 		/// A ReplaySubject, so a subscriber that arrives after Show or Hide still receives the
 		/// earlier shown/hidden values.
 		/// </summary>
-		protected UniRx.ReplaySubject<UniRx.Tuple<bool>> whenShown = new UniRx.ReplaySubject<UniRx.Tuple<bool>> ();
-		public UniRx.IObservable<UniRx.Tuple<bool>> WhenShown { get { return UniRx.Observable.AsObservable ( whenShown ); } }
+		protected UniRx.ReplaySubject<System.Tuple<bool>> whenShown = new UniRx.ReplaySubject<System.Tuple<bool>> ();
+		public System.IObservable<System.Tuple<bool>> WhenShown { get { return UniRx.Observable.AsObservable ( whenShown ); } }
 
 		public System.Action<UIButton> onPopupShown;
 
@@ -130,7 +130,7 @@ namespace Island.UI.Base
 			// frame.
 			Update();
 
-			whenShown.OnNext ( UniRx.Tuple.Create ( true ) );
+			whenShown.OnNext ( System.Tuple.Create ( true ) );
 		}
 		public void Hide ()
 		{
@@ -141,7 +141,7 @@ namespace Island.UI.Base
 			alpha2.value = 0;
 			myGameObject.SetActive ( false );
 
-			whenShown.OnNext ( UniRx.Tuple.Create ( false ) );
+			whenShown.OnNext ( System.Tuple.Create ( false ) );
 		}
 
 		protected virtual void OnCrystalClick ()

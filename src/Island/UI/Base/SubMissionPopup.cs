@@ -35,7 +35,7 @@ namespace Island.UI.Base
 			return this;
 		}
 
-		protected override UniRx.IObservable<UniRx.Unit> PrepareFromBeforeShow ()
+		protected override System.IObservable<UniRx.Unit> PrepareFromBeforeShow ()
 		{
 			// Render runs before the base preparation, so the items are filled in before the popup
 			// shows. SetMission must be called first or mission is null.

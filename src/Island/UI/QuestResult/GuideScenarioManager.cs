@@ -3,6 +3,7 @@ using LitJson;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System;
 using UniRx;
 using UnityEngine;
 

@@ -1,0 +1,80 @@
+// Stand-in for UnityEngine's Input, Touch, TouchPhase and KeyCode: state that the host sets between frames.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+    public enum KeyCode
+    {
+        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
+        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
+        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
+        UpArrow = 273, DownArrow, RightArrow, LeftArrow, Menu = 319, Mouse0 = 323, Mouse1, Mouse2
+    }
+
+    public struct Touch
+    {
+        public Touch(int fingerId, Vector2 position, TouchPhase phase) : this()
+        {
+            this.fingerId = fingerId; this.position = position; this.phase = phase; tapCount = 1;
+        }
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 deltaPosition { get; set; }
+        public float deltaTime { get; set; }
+        public int tapCount { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+
+    public static class Input
+    {
+        static Vector3 mouse;
+        static bool held, prevHeld, down, up;
+        static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), prevKeys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
+        static Touch[] current = new Touch[0];
+
+        // ---- host setters ----
+        public static void SetMouse(Vector3 position, bool buttonDown) { mouse = position; held = buttonDown; }
+        public static void SetTouches(params Touch[] touches) => current = touches ?? new Touch[0];
+        public static void SetKey(KeyCode key, bool down) { if (down) keys.Add(key); else keys.Remove(key); }
+
+        public static Vector3 mousePosition => mouse;
+        public static bool GetMouseButton(int button) => button == 0 && held;
+        public static bool GetMouseButtonDown(int button) => button == 0 && down;
+        public static bool GetMouseButtonUp(int button) => button == 0 && up;
+        public static int touchCount => current.Length;
+        public static Touch GetTouch(int index) => current[index];
+        public static Touch[] touches => (Touch[])current.Clone();
+        public static bool multiTouchEnabled { get; set; } = true;
+        public static Vector3 acceleration { get; set; }
+        public static bool GetKey(KeyCode key) => keys.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => keysUp.Contains(key);
+        public static bool GetButton(string buttonName) => false;
+        public static float GetAxis(string axisName) => 0f;
+
+        internal static void BeginFrame()
+        {
+            down = held && !prevHeld; up = !held && prevHeld; prevHeld = held;
+            keysDown.Clear(); keysDown.UnionWith(keys.Except(prevKeys));
+            keysUp.Clear(); keysUp.UnionWith(prevKeys.Except(keys));
+            prevKeys.Clear(); prevKeys.UnionWith(keys);
+        }
+
+        internal static void EndFrame()
+        {
+            down = up = false; keysDown.Clear(); keysUp.Clear();
+            current = current.Where(t => t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled)
+                .Select(t => { t.phase = TouchPhase.Stationary; t.deltaPosition = Vector2.zero; return t; }).ToArray();
+        }
+
+        internal static void Reset()
+        {
+            mouse = Vector3.zero; held = prevHeld = down = up = false;
+            keys.Clear(); prevKeys.Clear(); keysDown.Clear(); keysUp.Clear(); current = new Touch[0];
+            acceleration = Vector3.zero;
+        }
+    }
+}

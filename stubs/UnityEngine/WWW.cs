@@ -1,0 +1,125 @@
+// Stand-in for UnityEngine's WWW/WWWForm (real HTTP through System.Net.Http, proxy from http_proxy) and AssetBundle.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+    public enum ThreadPriority { Low, BelowNormal, Normal, High }
+
+    public class WWW : IDisposable
+    {
+        static readonly Dictionary<string, HttpClient> clients = new Dictionary<string, HttpClient>();
+        static readonly List<WWW> inFlight = new List<WWW>();
+        class Result { public byte[] bytes = new byte[0]; public string error; public Dictionary<string, string> headers = new Dictionary<string, string>(); }
+
+        readonly Task<Result> task;
+        Result result;
+
+        public WWW(string url) : this(url, (byte[])null, null) { }
+        public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
+        public WWW(string url, byte[] postData) : this(url, postData, null) { }
+        public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+        {
+            this.url = url;
+            task = Send(url, postData, headers);
+            inFlight.Add(this);
+        }
+
+        public string url { get; }
+        public bool isDone => result != null;
+        public float progress => isDone ? 1f : 0f;
+        public float uploadProgress => isDone ? 1f : 0f;
+        public string error => result?.error;
+        public byte[] bytes => result?.bytes ?? new byte[0];
+        public string text => Encoding.UTF8.GetString(bytes).TrimStart('\uFEFF');
+        public Dictionary<string, string> responseHeaders => result?.headers ?? new Dictionary<string, string>();
+        public Texture2D texture => new Texture2D(2, 2);
+        public AssetBundle assetBundle => isDone && error == null ? new AssetBundle { name = url } : null;
+        public ThreadPriority threadPriority { get; set; } = ThreadPriority.Normal;
+        public void Dispose() { }
+
+        public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url);
+        public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) => new WWW(url);
+        public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
+        public static string UnEscapeURL(string s) => WebUtility.UrlDecode(s);
+
+        // Requests finish at the start of the frame after they were made, so runs repeat exactly.
+        internal static void CompletePending()
+        {
+            foreach (var w in inFlight.ToArray())
+            {
+                try { w.result = w.task.Wait(TimeSpan.FromSeconds(90)) ? w.task.Result : new Result { error = "Request timeout" }; }
+                catch (Exception e) { w.result = new Result { error = e.GetBaseException().Message }; }
+            }
+            inFlight.Clear();
+        }
+        internal static void Reset() => inFlight.Clear();
+
+        static HttpClient Client()
+        {
+            var proxy = Environment.GetEnvironmentVariable("http_proxy") ?? Environment.GetEnvironmentVariable("HTTP_PROXY") ?? "";
+            lock (clients)
+            {
+                if (clients.TryGetValue(proxy, out var c)) return c;
+                var h = new HttpClientHandler { UseProxy = proxy != "" };
+                if (proxy != "") h.Proxy = new WebProxy(proxy.Contains("://") ? proxy : "http://" + proxy);
+                return clients[proxy] = new HttpClient(h) { Timeout = TimeSpan.FromSeconds(60) };
+            }
+        }
+
+        static async Task<Result> Send(string url, byte[] post, Dictionary<string, string> headers)
+        {
+            var r = new Result();
+            try
+            {
+                var client = Client();
+                var req = new HttpRequestMessage(post == null ? HttpMethod.Get : HttpMethod.Post, url);
+                if (post != null)
+                {
+                    req.Content = new ByteArrayContent(post);
+                    req.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
+                }
+                if (headers != null)
+                    foreach (var kv in headers)
+                    {
+                        if (req.Content != null && kv.Key.StartsWith("Content-", StringComparison.OrdinalIgnoreCase))
+                        { req.Content.Headers.Remove(kv.Key); req.Content.Headers.TryAddWithoutValidation(kv.Key, kv.Value); }
+                        else req.Headers.TryAddWithoutValidation(kv.Key, kv.Value);
+                    }
+                using (var resp = await client.SendAsync(req).ConfigureAwait(false))
+                {
+                    r.bytes = await resp.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                    r.headers["STATUS"] = "HTTP/" + resp.Version + " " + (int)resp.StatusCode + " " + resp.ReasonPhrase;
+                    foreach (var h in resp.Headers.Concat(resp.Content.Headers)) r.headers[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
+                    if (!resp.IsSuccessStatusCode) r.error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
+                }
+            }
+            catch (Exception e) { r.error = e.GetBaseException().Message; r.bytes = new byte[0]; }
+            return r;
+        }
+    }
+
+    public class WWWForm
+    {
+        readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+        public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
+        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
+        public Dictionary<string, string> headers => new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
+        public byte[] data => Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => WebUtility.UrlEncode(f.Key) + "=" + WebUtility.UrlEncode(f.Value))));
+    }
+
+    public class AssetBundle : Object
+    {
+        public Object mainAsset => null;
+        public Object Load(string name) => null;
+        public Object Load(string name, Type type) => null;
+        public Object[] LoadAll() => new Object[0];
+        public bool Contains(string name) => false;
+        public void Unload(bool unloadAllLoadedObjects) { }
+    }
+}
