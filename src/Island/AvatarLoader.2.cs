@@ -6,6 +6,7 @@ using System.Collections.Generic;
 
 using UniRx;
 using LinqTools;
+using Island.UI;
 
 namespace Island
 {

@@ -55,6 +55,7 @@ namespace Island
 		private Dictionary<Item, GameObject> itemCache = new Dictionary<Item, GameObject>();
 
 		protected Transform hand;
+		protected Transform trans { get { return myTransform; } }
 
 		private Transform meshParent;
 		private Item holdItem;
@@ -246,7 +247,7 @@ namespace Island
 				requests = requests.SelectMany(_ =>
 				{
 					var animator = anime.Play(anim,true);
-					return anime.Observe(AnimationTimings.End, animator);
+					return anime.Observe(AnimationTimings.End, animator).Select(_ => Unit.Default);
 				});
 			}
 

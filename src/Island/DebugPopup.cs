@@ -189,7 +189,7 @@ namespace Island
 			}
 		}
 
-		public override void Show (Popup.IStackable current, params Action[]callback)
+		public override void Show (IStackable current, params Action[]callback)
 		{
 			base.Show (current, callback);
 			// Puts the popup at local position (1,1,1) and unit scale whatever the base Show left
@@ -201,7 +201,7 @@ namespace Island
 			cameraAndSky.SetActive (false);
 		}
 
-		public override void Hide (Popup.IStackable oneBefore, params Action[]callback)
+		public override void Hide (IStackable oneBefore, params Action[]callback)
 		{
 			base.Hide (oneBefore, callback);
 			cameraAndSky.SetActive (true);

@@ -51,7 +51,8 @@ public class HttpClient : MonoBehaviour, System.IDisposable
 		// never see later replies.
 		Stream = new Subject<HttpClient>();
 		var stream = Stream as Subject<HttpClient>;
-		dispose = ObservableWWW.Post(url, form.data, headers)
+		www = new WWW(url, form.data, headers);
+		dispose = Observable.EveryUpdate().Where(_ => www.isDone).Take(1).Select(_ => string.IsNullOrEmpty(www.error) ? www.text : throw new WWWErrorException(www))
 				.Subscribe(
 				text =>
 				{

@@ -99,6 +99,10 @@ namespace Island {
             }
         }
 
+		public static TR Conv<T, TR>(this T value, Func<T, TR> converter) {
+			return converter(value);
+		}
+
 		// 桁数全てを足して返す
 		public static int Sum(this int value) {
 			// For example 1234 gives 10. A negative value throws, because '-' is not a digit.

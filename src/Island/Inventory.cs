@@ -323,7 +323,7 @@ namespace Island
 			return dic;
 		}
 
-		public int CanCombineRecipeCount(Recipe recipe)
+		public int CanCombineRecipeCount(Island.Master.Recipe recipe)
 		{
 			// Number of crafts is limited by the scarcest material: 7 of 3 needed gives 2.
 			return recipe.in_item_pairs.Select(material =>

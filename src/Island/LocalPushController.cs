@@ -100,7 +100,7 @@ namespace Island
 						string notificationID = string.Format("{0}_{1}", 
 							Timer.NowUnixTime(), max.GetHashCode());
 						if (OptionManager.Instance.PushNotification.Value != 
-							OptionManager.PushNotificationStatus.OFF) {
+							OptionManager.Instance.PushNotification.Min) {
 							GameManager.Instance.LocalPush.SetLocalPushNotificationOnce(
 								notificationID, max.Title + "\v" + max.Message, 
 								"トゥモラン", ((int)max.Timing).ToString(), 
@@ -115,7 +115,7 @@ namespace Island
 				// Falls back to a fixed 24-hour invitation when no reservation filled that slot.
 				if (!after24hoursPushExists &&
 					OptionManager.Instance.PushNotification.Value != 
-					OptionManager.PushNotificationStatus.OFF) {
+					OptionManager.Instance.PushNotification.Min) {
 					GameManager.Instance.LocalPush.SetLocalPushNotificationOnce(
 						"after24hours", 
 						"ねぇ、また無人島に遊びにおいでよ！\vキミと一緒にもっと色んな事をしたいんだ！", 

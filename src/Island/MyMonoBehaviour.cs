@@ -6,6 +6,8 @@ namespace Island
 	{
 		protected GameObject myGameObject;
 		protected Transform myTransform;
+		protected Transform cuy { get { return myTransform; } }
+		protected Transform cachedTransform { get { return myTransform; } }
 
 		/// <summary>
 		/// Derived classes must call base.Awake so the cached references are set.

@@ -78,14 +78,16 @@ namespace Island
     {
         /// <summary>
         /// One Unit and completion when the tween completes (also for subscribers that come
-        /// after it). Takes over the tween's OnComplete callback.
+        /// after it). The tween's own OnComplete callback runs first.
         /// </summary>
         public static IObservable<Unit> AsObservable(this Tween tween)
         {
             bool done = false;
             List<IObserver<Unit>> observers = new List<IObserver<Unit>>();
+            TweenCallback previous = tween.onComplete;
             tween.OnComplete(() =>
             {
+                if (previous != null) previous();
                 done = true;
                 IObserver<Unit>[] current = observers.ToArray();
                 observers.Clear();

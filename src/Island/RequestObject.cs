@@ -64,7 +64,7 @@ namespace Island
 			sb.Append(", ");
 			
 			//t生成 path = urlを分割してpathだけ取り出す
-			var path = url.Replace("http://island.sydabex.jp/", string.Empty).Split('/');
+			var path = url.Replace("http://game-server.example/", string.Empty).Split('/');
 			
 			var mUserId = Singleton<User>.Instance.user_info.user_id;
 			// The URL needs at least two path segments after the host, or path[1] throws.

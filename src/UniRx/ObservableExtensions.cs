@@ -15,6 +15,16 @@ namespace UniRx
             return source.Subscribe(_ => { }, onCompleted);
         }
 
+        /// <summary>Ignores the values and emits one Unit when the source completes, then completes.</summary>
+        public static IObservable<Unit> OnCompletedToOnNext<T>(this IObservable<T> source)
+        {
+            return Observable.Create<Unit>(observer => source.Subscribe(_ => { }, observer.OnError, () =>
+            {
+                observer.OnNext(Unit.Default);
+                observer.OnCompleted();
+            }));
+        }
+
         extension(Observable)
         {
             /// <summary>

@@ -101,7 +101,7 @@ namespace GameServer
 					Log(string.Format("> {0} {1} {2}", req.Method, target, string.Join("&", req.Form.Select(f => f.Key + "=" + f.Value))));
 					string contentType, reply;
 					int code = Answer(req, out contentType, out reply);
-					Log(string.Format("< {0} {1}", code, reply.Length > 200 ? reply.Substring(0, 200) + "…" : reply));
+					Log(string.Format("< {0} {1}", code, (reply.Length > 200 ? reply.Substring(0, 200) + "…" : reply).Replace("\r", "").Replace("\n", " ")));
 					var bytes = Encoding.UTF8.GetBytes(reply);
 					var h = Encoding.ASCII.GetBytes(string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\nContent-Length: {3}\r\nConnection: close\r\n\r\n",
 						code, code == 200 ? "OK" : "Not Found", contentType, bytes.Length));

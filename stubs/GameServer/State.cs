@@ -36,7 +36,7 @@ namespace GameServer
 
 	public class CampObj
 	{
-		public int id, store_obj_id, obj_id, obj_lv = 1, direction, color_id, status = 1, combine_stock_max, animal_cnt, manured_value;
+		public int id, store_obj_id, obj_id, obj_lv = 1, direction, color_id, status = 1, combine_stock_max, animal_cnt, manured_value, input_recipe_cnt;
 		public int x_1, y_1, x_2, y_2;
 		public string complete_date, create_date, update_date;
 	}

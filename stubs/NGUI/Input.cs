@@ -38,7 +38,7 @@ public class UICamera : MonoBehaviour
         return t;
     }
 
-    protected virtual void OnEnable() { if (!list.Contains(this)) list.Add(this); }
+    protected virtual void OnEnable() { list.RemoveAll(c => c == null); if (!list.Contains(this)) list.Add(this); }
     protected virtual void OnDisable() { list.Remove(this); }
 
     static void Notify(GameObject go, string funcName, object arg)

@@ -86,7 +86,7 @@ public class UIRoot : MonoBehaviour
     public int minimumHeight = 320;
     public int maximumHeight = 1536;
 
-    protected virtual void OnEnable() { if (!list.Contains(this)) list.Add(this); }
+    protected virtual void OnEnable() { list.RemoveAll(r => r == null); if (!list.Contains(this)) list.Add(this); }
     protected virtual void OnDisable() { list.Remove(this); }
 }
 

@@ -42,14 +42,13 @@ namespace UniRx
         public static IDisposable Create(Action disposeAction) { return RxD.Disposable.Create(disposeAction); }
     }
 
-    public sealed class CompositeDisposable : ICollection<IDisposable>, ICancelable
+    public sealed class CompositeDisposable : ICollection<IDisposable>, IDisposable
     {
         readonly RxD.CompositeDisposable inner;
         public CompositeDisposable() { inner = new RxD.CompositeDisposable(); }
         public CompositeDisposable(params IDisposable[] disposables) { inner = new RxD.CompositeDisposable(disposables); }
         public int Count { get { return inner.Count; } }
         public bool IsReadOnly { get { return false; } }
-        public bool IsDisposed { get { return inner.IsDisposed; } }
         public void Add(IDisposable item) { inner.Add(item); }
         public bool Remove(IDisposable item) { return inner.Remove(item); }
         public void Clear() { inner.Clear(); }
@@ -103,10 +102,6 @@ namespace UniRx
     {
         static readonly Action<Exception> Throw = e => System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e).Throw();
 
-        public static IDisposable Subscribe<T>(this IObservable<T> source)
-        {
-            return source.Subscribe(System.Reactive.Observer.Create<T>(_ => { }, Throw, () => { }));
-        }
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext)
         {
             return source.Subscribe(System.Reactive.Observer.Create(onNext, Throw, () => { }));

@@ -22,7 +22,6 @@ namespace UniRx
     public abstract class SubjectWrapper<T> : ISubject<T>, IDisposable
     {
         internal abstract RxS.SubjectBase<T> Inner { get; }
-        public bool HasObservers { get { return Inner.HasObservers; } }
         public void OnNext(T value) { Inner.OnNext(value); }
         public void OnError(Exception error) { Inner.OnError(error); }
         public void OnCompleted() { Inner.OnCompleted(); }
@@ -41,7 +40,6 @@ namespace UniRx
         readonly RxS.BehaviorSubject<T> inner;
         public BehaviorSubject(T defaultValue) { inner = new RxS.BehaviorSubject<T>(defaultValue); }
         internal override RxS.SubjectBase<T> Inner { get { return inner; } }
-        public T Value { get { return inner.Value; } }
     }
 
     public sealed class ReplaySubject<T> : SubjectWrapper<T>

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using LinqTools;
 using Island.Model;
-using Island.Model.Content;
+using static Island.Model.Content;
 using Island.UI;
 using Island.UI.Base;
 using UniRx;

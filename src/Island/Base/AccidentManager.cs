@@ -91,9 +91,9 @@ namespace Island.Base
 			// SingleOrDefault expects at most one incident per response.
 			model = accident.SingleOrDefault ();
 
-			// The Beginning status needs no action here.
 			switch (model.status) {
 			case Island.Model.Accident.StatusType.Beginning:
+				Beginning ();
 				break;
 			case Island.Model.Accident.StatusType.Running:
 				Running ();

@@ -248,7 +248,7 @@ namespace Island.Base {
 			AnimateVector3<AnimatePosition>.Instance.Stop(queue);
 			// Every animated position goes through MoveTo, so the glide obeys the same radius
 			// limit.
-			queue = AnimateVector3<AnimatePosition>.Instance.Animate(myTransform, destination, false, duration, Easing.EaseOutQuad, onAnimate: MoveTo);
+			queue = AnimateVector3<AnimatePosition>.Instance.Animate(myTransform, destination, false, duration, Easing.EaseOutQuad, callback: null, onAnimate: MoveTo);
 		}
 
 		private Vector3 GetDeltaWorldPositionByScreenPosition(Gesture gesture) {

@@ -2,6 +2,7 @@ using System;
 using LinqTools;
 using LitJson;
 using UnityEngine;
+using UniRx;
 
 using Island.Model;
 using Island.UI;

@@ -82,7 +82,7 @@ namespace Island.Base {
                         IEnumerable<Cell> shufleCells =
                                 contents
                                         .Where(c => c.Model.Type == Content.FacilityType.Home)
-                                        .Select(c => c.GetDelegateCells(3))
+                                        .Select<GridContent, IEnumerable<Cell>>(c => c.GetDelegateCells(3))
                                         .Aggregate(
                                                 (a, b) => {
                                                     return a.Concat(b);
@@ -96,7 +96,7 @@ namespace Island.Base {
                     return WalkAlongPath(to.GetPosition())
                         .Finally(() => {
                             // Finally switches to Stay whether the walk completes or errors.
-                            model.Step.Value = Model.DeliveryNpcBase.Steps.Stay;
+                            model.Step.Value = Island.Model.DeliveryNpcBase.Steps.Stay;
                         });
                 })
                 .SetTag( "Come")
@@ -114,7 +114,7 @@ namespace Island.Base {
 
             Observable.Timer(DateTime.Parse(model.return_date) - Timer.NowDateTime())
                     .Subscribe(t => {
-                        model.Step.Value = Model.DeliveryNpcBase.Steps.Return;
+                        model.Step.Value = Island.Model.DeliveryNpcBase.Steps.Return;
                     });
         }
 
@@ -126,7 +126,7 @@ namespace Island.Base {
         public override void Select() {
             base.Select();
 
-            if (model.Step.Value == Model.DeliveryNpcBase.Steps.Stay) {
+            if (model.Step.Value == Island.Model.DeliveryNpcBase.Steps.Stay) {
                 // The popup is created once, reused on later selections and destroyed with the
                 // NPC.
                 if (popup == null) {

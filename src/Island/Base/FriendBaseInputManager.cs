@@ -120,7 +120,7 @@ namespace Island.Base
             if (selectedFacility != null)
             {
                 SelectContent(selectedFacility);
-                BaseCamera.Instance.MoveToAnimate(selectedFacility.Transform.position);
+                BaseCamera.Instance.MoveToAnimate(selectedFacility.Transform.position, 1f);
             }
             else
             {
@@ -138,7 +138,7 @@ namespace Island.Base
             dragMode = DragMode.MoveTrash;
             // The Yes and No handlers are attached to this fresh menu, which confirms or cancels
             // the drop.
-            gridContentBuildingMenu = trashContent.PrepareForBuilding();
+            gridContentBuildingMenu = trashContent.PrepareForBuilding(false);
             gridContentBuildingMenu.OnYes += DumpTrashEnd;
             gridContentBuildingMenu.OnNo += DumpTrashCancel;
             this.trashContent.DumpStart(tempTrashItem);

@@ -77,11 +77,7 @@ namespace Island.Base
 				List<Cell> column = new List<Cell> (Z);
 				cells.Add (column);
 				for (int z = 0; z < Z; z++) {
-					var go = new GameObject ();
-					go.transform.SetParent (myTransform);
-					Cell cell = go.AddComponent<Cell> ();
-					cell.X = i;
-					cell.Z = z;
+					Cell cell = new Cell (this, i, z);
 					column.Add (cell);
 				}
 				
@@ -102,8 +98,8 @@ namespace Island.Base
 			}
 			
 			int count = 0;
-			int contentsCount = mapModel.Contents.Count ();
-			foreach (Model.Content model in mapModel.Contents) {
+			int contentsCount = mapModel.Count ();
+			foreach (Model.Content model in mapModel.ToList ()) {
 				if (stopwatch.Elapsed.TotalMilliseconds > frameBudget) {
 					yield return null;
 					stopwatch.Reset ();
@@ -112,14 +108,14 @@ namespace Island.Base
 
 				var gridContent = CreateGridContent (model);
 				
-				bool success = gridContent.SetPositionFromModel ();
+				bool success = gridContent.AddToGrid ();
 				
 				if (!success) {
 					// A failed placement is attempted once more before the overlap is shown to the
 					// player and sent as a bug report, so the load goes on instead of stopping.
-					gridContent.SetPositionFromModel();
-					Util.Message ("[x: " + model.location_x + ", y: " + model.location_y + ", obj_id: " + model.obj_id + "]" + "　に設置しているオブジェクトが重なっています。消化しましたので、一度アプリを閉じてサーバーおよびアプリに同期させた後、オブジェクトを配置しなおしてください。");
-					var reason = new Reason.CanNotAddContent("mapModel = " + ConvertUtil.ToJson(mapModel) + "recipeModel = " + ConvertUtil.ToJson(recipeModel) + "Content.id = " + model.id + "　Content.location_x = " + model.location_x + "　Content.location_y = " + model.location_y + "　Content.obj_id = " + model.obj_id + "　Content.Type = " + model.Type);
+					gridContent.AddToGrid();
+					Util.Message ("[x: " + model.x_1 + ", y: " + model.y_1 + ", obj_id: " + model.obj_id + "]" + "　に設置しているオブジェクトが重なっています。消化しましたので、一度アプリを閉じてサーバーおよびアプリに同期させた後、オブジェクトを配置しなおしてください。");
+					var reason = new Reason.CanNotAddContent("mapModel = " + ConvertUtil.ToJson(mapModel) + "recipeModel = " + ConvertUtil.ToJson(recipeModel) + "Content.id = " + model.id + "　Content.location_x = " + model.x_1 + "　Content.location_y = " + model.y_1 + "　Content.obj_id = " + model.obj_id + "　Content.Type = " + model.Type);
 					BugReportSender.Instance.SendBugReports(reason);
 				}
 				
@@ -131,7 +127,7 @@ namespace Island.Base
 				}
 			}
 
-			foreach (Recipe recipe in recipeModel.Recipes) {
+			foreach (Recipe recipe in recipeModel) {
 				
 				// Single throws unless exactly one content has the recipe's user_obj_id, so a
 				// recipe whose object is missing or duplicated stops the load here.
@@ -143,7 +139,7 @@ namespace Island.Base
 					gridContent.DrawOrder -= 1;
 					if (gridContent is GridContentGroupCombine) {
 						var groupCombine = gridContent as GridContentGroupCombine;
-						groupCombine.SetCombineRecipe (recipe);
+						groupCombine.ResumeCombine (recipe);
 					} else {
 						// エラーログ
 						Paragraph.Open ("ERROR", "contents is not GridContentGroupCombine", ConvertUtil.ToJson (contents) + "recipe.user_obj_id = " + recipe.user_obj_id);
@@ -157,7 +153,7 @@ namespace Island.Base
 					AbstractGridContentConvert gridContentConvert = gridContent as AbstractGridContentConvert;
 					// The as cast yields null for a content that is not a convert type, and the
 					// next call then throws.
-					gridContentConvert.SetConvertRecipe (recipe);
+					gridContentConvert.ResumeCombine (recipe);
 					break;
 				}
 			}

@@ -57,6 +57,11 @@ namespace Island.Base {
             set { this.Model.tall = value; }
         }
 
+        /// <summary>
+        /// Draw order among the camp's facilities; lower draws first.
+        /// </summary>
+        public int DrawOrder { get; set; }
+
         public int X {
             get { return this.Model.ClientX; }
             set {
@@ -169,7 +174,7 @@ namespace Island.Base {
             }
 
             var path = string.Format("Prefabs/Base/Facilities/prefab_{0}_{1}", Model.obj_id, Model.obj_lv);
-            var prefabLoadObservable = global::Pool.LoadFromBundleAsync<GameObject>(path);
+            var prefabLoadObservable = Island.Pool.LoadFromBundleAsync<GameObject>(path);
             prefabLoadObservable.Subscribe(prefab => {
                 var model = GameObject.Instantiate(prefab) as GameObject;
                 model.transform.parent = modelContainer;
@@ -511,7 +516,7 @@ namespace Island.Base {
                 prefabPath = "Prefabs/Base/Facilities/prefab_construction_3x3";
                 prefabScale = new Vector3(model.width / 6f, 1f, model.height / 6f);
             }
-            global::Pool.LoadFromBundleAsync<GameObject>(prefabPath).Subscribe(prefab => {
+            Island.Pool.LoadFromBundleAsync<GameObject>(prefabPath).Subscribe(prefab => {
                 this.scaffold = GameObject.Instantiate(prefab) as GameObject;
                 this.scaffold.transform.parent = myTransform.Find(ConstructionName);
                 this.scaffold.transform.localPosition = Vector3.zero;

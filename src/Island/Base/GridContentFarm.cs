@@ -104,7 +104,7 @@ namespace Island.Base
 
             var manureSubset = GlobalObject.Instance.UserWarehouse.GetReadOnlySubset(item => item.manured_flag == 1, false);
             var subset =
-                GlobalObject.Instance.UserWarehouse.GetReadOnlySubset((master) => inItems.Contains(master.item_id), enableZeroStock: true);
+                GlobalObject.Instance.UserWarehouse.GetReadOnlySubset((master) => inItems.Contains(master.item_id), includeAmountZero: true);
 
             // Sorts the inventory into the same order as inItems.
             subset.Sort((a, b) => {
@@ -187,7 +187,7 @@ namespace Island.Base
                 new FanMenuAdapter("苗", (IInventory)subset, (entity) => Observable.Return<float>(0)),
                 new FanMenuAdapter("肥料", (IInventory)manureSubset, (entity) => Observable.Return<float>(0))
             );
-            fanMenu.Show(fanMenuAdapter, openTag: true);
+            fanMenu.Show(fanMenuAdapter);
             Tutorial.Setsumei tutorial1 = Tutorial.Setsumei.seisan;
             Island.Tutorial.Kinou.Explain(tutorial1, true);
         }
@@ -302,7 +302,7 @@ namespace Island.Base
                 )
             {
                 SoundManager.Instance.PlaySE("Sounds/Base/SE/82",
-                                             loop: false, useAudioManager: true);
+                                             loop: false);
                 {
                     if (doHarvestParticle == null)
                     {

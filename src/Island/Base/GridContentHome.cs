@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UniRx;
-using Island.Model.Content;
+using static Island.Model.Content;
 using Island.Model.Quest;
 using Island.UI.Quest;
 using LitJson;

@@ -1,7 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using UniRx;
-using Island.Model.Content;
+using static Island.Model.Content;
 using Island.Model.Quest;
 
 namespace Island.Base

@@ -363,7 +363,7 @@ namespace Island.Base {
                     Island.UI.Fragments.Pop();
                     DragGridContentEnd(content);
                 })
-                .PushTo(fading: true);
+                .PushTo(queuing: true);
             } else {
                 MessageNotice.Instance.Show(Reason.ToDisplayString(reason));
             }
@@ -384,7 +384,7 @@ namespace Island.Base {
                         MessageNotice.Instance.Show("アップグレードできません");
                     }
                 });
-                Island.UI.Fragments.Push(popup, fading: true);
+                Island.UI.Fragments.Push(popup, queuing: true);
                 onUpgradePopupAppear.Call(popup);
             } else if (reason == Reason.CanNotUpgrade.ShortUserLv) {
                 // The user-level message is a format string filled with the next level's required

@@ -26,9 +26,12 @@ namespace Island.Master
 		{
 			var kioskDisplays = JsonMapper.ToObject<KioskDisplay[]>(data.ToJson());
 			list.Clear();
+			cache.Clear();
 
-			foreach(var kioskDisplay in kioskDisplays)
+			foreach(var kioskDisplay in kioskDisplays) {
 				Add(kioskDisplay);
+				Set(kioskDisplay);
+			}
 		}
 
 		public static KioskDisplay Get(int item_id)

@@ -66,6 +66,9 @@ INSERT INTO m_facility VALUES
  (4010005,1,401,'岩','じゃまな岩',0,0,0,1,'[]','[{"item_id":1030577,"amount":1}]',5,0,0,0,0,0,'[]',1,1,1.0,0,0,0,0,0),
  (6010001,1,601,'花だん','きれいな花',1,20,0,1,'[]','[]',0,1,0,0,0,0,'[]',1,1,0.3,1,0,1,1,100),
  (8010001,1,801,'ゴミ','だれかのゴミ',0,0,0,1,'[]','[]',0,0,0,0,0,0,'[]',1,1,0.5,1,0,0,0,0);
+-- quest_storage_max: the rucksack size the home (1010001) allows
+ALTER TABLE m_facility ADD COLUMN quest_storage_max INTEGER DEFAULT 0;
+UPDATE m_facility SET quest_storage_max = 40 WHERE obj_id = 1010001;
 
 CREATE TABLE m_recipe (combine_id INTEGER PRIMARY KEY, obj_id INTEGER, need_user_lv INTEGER, need_time INTEGER, exp INTEGER, in_item_pairs TEXT, out_item_pairs TEXT);
 INSERT INTO m_recipe VALUES
@@ -92,11 +95,11 @@ CREATE TABLE m_mission (mission_id INTEGER PRIMARY KEY, category_id INTEGER, nam
   target_cd INTEGER, target_id INTEGER, clear_value INTEGER, stage_id INTEGER, max_player INTEGER, achievement_id TEXT, reward_diamond INTEGER,
   open_flag INTEGER, lock_flag INTEGER, next_open_missions TEXT, next_open_mission_categories TEXT, next_unlock_missions TEXT,
   next_unlock_mission_categories TEXT);
--- target_cd: 1 gather target_id in stage_id (quest), 2 build obj target_id, 3 make item target_id
+-- mission_type: 1 quest, 2 camp. target_cd: 1 gather target_id in stage_id (quest), 2 build obj target_id, 3 make item target_id
 INSERT INTO m_mission VALUES
- (1,1,'かまどを作ろう','かまどを1つ建てる','かまどは料理に使う',1,2,3040001,1,0,1,'',3,1,0,'[2]','[]','[]','[]'),
- (2,1,'丸太を作ろう','かまどで丸太を2本作る','木の枝から作れる',1,3,1010068,2,0,1,'',3,0,0,'[]','[]','[]','[2]'),
- (11,2,'ヤシの実を集めよう','森で特大ヤシの実を1つ集める','みんなで行こう',2,1,1032151,1,1,4,'',5,1,0,'[]','[]','[]','[]');
+ (1,1,'かまどを作ろう','かまどを1つ建てる','かまどは料理に使う',2,2,3040001,1,0,1,'',3,1,0,'[2]','[]','[]','[]'),
+ (2,1,'丸太を作ろう','かまどで丸太を2本作る','木の枝から作れる',2,3,1010068,2,0,1,'',3,0,0,'[]','[]','[]','[2]'),
+ (11,2,'ヤシの実を集めよう','森で特大ヤシの実を1つ集める','みんなで行こう',1,1,1032151,1,1,4,'',5,1,0,'[]','[]','[]','[]');
 
 CREATE TABLE m_mission_sub (sub_mission_id INTEGER PRIMARY KEY, mission_id INTEGER, name TEXT, target_cd INTEGER, target_id INTEGER, clear_value INTEGER);
 INSERT INTO m_mission_sub VALUES (1101,11,'木の枝を3つ集める',1,1030299,3),(1102,11,'1人でクリアする',4,0,1);

@@ -26,9 +26,9 @@ namespace Island.Model
 			switch (resource.resource_type)
 			{
 				case ResourceType.Item:
-					return Master.Item.Get(resource.resource_id).kiosk_price;
+					return Island.Master.Item.Get(resource.resource_id).kiosk_price;
 				case ResourceType.Facility:
-					return Master.Facility.Get(resource.resource_id, 1).kiosk_price;
+					return Island.Master.Facility.Get(resource.resource_id, 1).kiosk_price;
 				default:
 					throw new Exception("不正なアイテムです");
 			}

@@ -132,7 +132,7 @@ namespace Island.Model
 		System.Collections.IEnumerator IEnumerable.GetEnumerator () { return list.GetEnumerator (); }
 
 		// ICollection<T>
-		public T this[int index] { get { return list[index]; } }
+		public T this[int index] { get { return list[index]; } set { list[index] = value; } }
 
 		/// <summary>
 		/// IsReadOnly

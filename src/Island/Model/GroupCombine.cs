@@ -25,7 +25,7 @@ namespace Island.Model
         public int amount;
         public int tabType;
 
-        public List<GroupCombine.GroupCombineItemList> item_list; //串団信息List
+        public List<Island.GroupCombineItemList> item_list; //串団信息List
         public List<ItemPair> combine_item_list; //アイテム串団完了報酬
         public List<ItemPair> ret_item_list; //全員回収報酬
         public bool flgWait = false;
@@ -41,9 +41,13 @@ namespace Island.Model
         public enum ListState
         {
             newCombine = 0,//おろし立て。未登録
+            none = 0,
+            new_create = 0,
             ready = 1,//開始待ち
             running = 2,//作成中（開始中）
+            complete = 2,
             cancel = 3,
+            canceled = 3,
         };
 
         public int status;
@@ -194,18 +198,6 @@ namespace Island.Model
                 // Replaces every cached entry with that id, not just the first.
                 if(cache[i].co_combine_id == gc.co_combine_id) cache[i] = gc;
             }
-        }
-        public class GroupCombineItemList
-        {
-			public int co_combine_id;
-            public int user_combine_id;
-            public int user_id;
-            public string user_name;
-            public int supply_state_flag;
-            public int amount;
-            public int rejected_flag;
-            public int status;
-            public int token_num_flg;
         }
 
     }

@@ -85,14 +85,14 @@ namespace Island.Model
 			this.status = 1;//-> inprogress
 			// A temporary id taken from the current unix time, which OnCombineStartEnd replaces
 			// with the server's user_combine_id.
-			this.id = Utility.Timer.NowUnixTime();
+			this.id = Island.Timer.NowUnixTime();
 			this.item_list = Master.out_item_pairs.Select(item => new ItemPair(item.item_id, item.amount * useRecipeCount * outputFactor)).ToList();
 
 			var request = API.CombineStart(user_obj_id, combine_id, useRecipeCount);
 			request.Subscribe(r => OnCombineStartEnd(r));
 			// A local estimate made from the request's unix time. The server response later
 			// overwrites complete_date.
-			this.complete_date = Utility.Timer.UnixTimeToDateTime(request.UnixTime + Master.CalculateNeedTime(tension, useRecipeCount)).ToString();
+			this.complete_date = Island.Timer.UnixTimeToDateTime(request.UnixTime + Master.CalculateNeedTime(tension, useRecipeCount)).ToString();
 			// Stays true until the server reply arrives. It is never cleared if the request fails.
 			this.IsWaiting.Value = true;
 		}
@@ -103,6 +103,20 @@ namespace Island.Model
 		public Recipe(int combine_id, int user_obj_id, int useRecipeCount, int tension, int outputFacotr, DateTime startCombineAt) : this(combine_id, user_obj_id, useRecipeCount, tension, outputFacotr)
 		{
 			this.complete_date = startCombineAt.AddSeconds(Master.CalculateNeedTime(tension, useRecipeCount)).ToString();
+		}
+
+		public enum Type { Produce, Converte }
+
+		/// <summary>
+		/// A recipe of a joint (group) combine facility produces; every other recipe converts.
+		/// </summary>
+		public Type recipe_type
+		{
+			get
+			{
+				var facility = Island.Master.Facility.Get(Master.obj_id);
+				return facility != null && facility.obj_type == (int)Content.FacilityType.GroupCombine ? Type.Produce : Type.Converte;
+			}
 		}
 
 		public Island.Master.Recipe Master

@@ -3,7 +3,7 @@ using Island.Model;
 using UnityEngine;
 using Island.UI;
 using Island.Tutorial;
-using Island.Model.Quest.StageClear;
+using static Island.Model.Quest.StageClear;
 using LinqTools;
 using Island.Master;
 using System;

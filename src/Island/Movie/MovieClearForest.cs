@@ -11,7 +11,6 @@ namespace Island.Movie
 	/// </summary>
 	public class MovieClearForest : MovieClear
 	{
-		protected CompositeDisposable disposables = new CompositeDisposable();
 		protected Animation rockAnimation;
 		protected GameObject rockSmoke;
 		protected nk_Island_EventCamAnime cameraAnimation;

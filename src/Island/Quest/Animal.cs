@@ -421,7 +421,7 @@ namespace Island.Quest
             // Attack type 5 does not wait for the attack stream. It waits for an impact and then
             // tackles. Every other type returns to attack idle when the stream emits.
             if (animalType.AttackType != 5f) {
-                attackStream.Subscribe(AttackNext).AddTo(disposableAnimal);
+                attackStream.Subscribe(_ => AttackNext()).AddTo(disposableAnimal);
             }
             currentMoveSequence = MoveSequenceAttackPlayer;
         }

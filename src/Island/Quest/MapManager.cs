@@ -3,12 +3,13 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using LinqTools;
+using System.Linq;
 using UnityEngine;
 using UniRx;
 using LitJson;
 using Island;
 using Island.Model;
-using Island.Model.RoomData;
+using static Island.Model.RoomData;
 using Island.Model.Quest;
 using Island.Quest;
 using Island.UI;
@@ -119,7 +120,7 @@ namespace Island.Quest
                   id => Pool.AssetBundles.Single(ab => id.IndexOf(ab.path) == 0),
                   id => id
                   )
-                  .Select (lookup => Pool.CancelableCreateTempCacheFromBundle (lookup.Key, lookup.ToArray ()))
+                  .Select (lookup => Pool.CancelableCreateTempCacheFromBundle (lookup.Key, lookup.ToArray ())).ToArray ()
                 )
                 .Subscribe(observer)
                 .AddTo(disposables);
@@ -575,7 +576,7 @@ namespace Island.Quest
       NetworkManager.RaiseEvent(
         14,
         eventContent,
-        reliable: true,
+        sendReliable: true,
         options: new RaiseEventOptions {
           Receivers = ExitGames.Client.Photon.Lite.ReceiverGroup.All,
           CachingOption = ExitGames.Client.Photon.Lite.EventCaching.AddToRoomCacheGlobal
@@ -618,7 +619,7 @@ namespace Island.Quest
         ErrorPopup.Create()
           .SetTitle("エラー")
           .SetText("同じ座標にアイテムが２つ以上あるため処理が継続できません")
-          .PushTo(back: true);
+          .PushTo(queuing: true);
       }
     }
     

@@ -55,7 +55,7 @@ namespace Island.Quest
             currentTile = tile;
             Model = item;
             // The model's y value is placed on the local Z axis, because the map lies flat.
-            myTransform.localPosition = new Vector3(Model.x, 0, Model.y);
+            myTransform.localPosition = new Vector3((float)Model.x, 0, (float)Model.y);
         }
 
         public void Remove()

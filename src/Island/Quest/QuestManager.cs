@@ -305,7 +305,7 @@ namespace Island.Quest
 						// Every client receives event 5 with this user's id. The room reopens once
 						// all remaining members have sent it.
 						SendInitializeCompleteEvent();
-						BroadcastMessage("OnQuestInit", SendMessageOptions.DontRequireReceiver);
+						Player.LocalPlayer.SendMessage("OnQuestInit", SendMessageOptions.DontRequireReceiver);
 						questDisconnected.StartObserveDisconnect();
 					},
 					e =>
@@ -350,14 +350,14 @@ namespace Island.Quest
 			{
 				User.Instance.Tension.IsTensionMax.Where(b => b).Skip(1).Subscribe(_ =>
 				{
-					CampBaitenDeliveryNPC.CheckRareNPC();
+					CampBaitenDeliveryNPC.CheckRareNPC(false);
 				}).AddTo(disposables);
 			}
 			else
 			{
 				User.Instance.Tension.IsTensionMax.Where(b => b).Subscribe(_ =>
 				{
-					CampBaitenDeliveryNPC.CheckRareNPC();
+					CampBaitenDeliveryNPC.CheckRareNPC(false);
 				}).AddTo(disposables);
 			}
 		}

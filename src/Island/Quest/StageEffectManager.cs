@@ -1,6 +1,7 @@
 namespace Island.Quest
 {
     using Island.Master;
+    using Mission = Island.Master.Mission;
     using Island.Model;
     using Island.UI.Quest;
     using Island.Tutorial;

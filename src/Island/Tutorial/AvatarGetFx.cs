@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using System;
 using UniRx;
 using DG.Tweening;
 
@@ -39,7 +38,7 @@ public class AvatarGetFx : MonoBehaviour {
 	/// Fills one avatar slot per item id, so there must be at least as many img_avatar children as
 	/// ids or the index throws. The returned stream fires once the pop-up has closed.
 	/// </summary>
-	public IObservable<Unit> Show(List<int> itemids){
+	public System.IObservable<Unit> Show(List<int> itemids){
 		SoundManager.Instance.PlaySE("Sounds/Base/Jingle/Gacha");
 		for(int i = 0; i < itemids.Count; i ++){
 			var icon = Island.UI.ResourceIcon.Create(avatars[i]);
@@ -75,7 +74,7 @@ public class AvatarGetFx : MonoBehaviour {
 	/// handler is attached only after the last.
 	/// </summary>
 	void ShowAvatars(){
-		IObservable<Unit> observable = Observable.Return(Unit.Default);
+		System.IObservable<Unit> observable = Observable.Return(Unit.Default);
 		foreach(var a in avatars){
 			observable = subShowAvatars(observable, a);
 		}
@@ -88,7 +87,7 @@ public class AvatarGetFx : MonoBehaviour {
 	/// Each step grows the avatar from zero to 1.5x, spawns a fading copy, then moves it back to
 	/// its saved position; the next observable fires when that sequence completes.
 	/// </summary>
-	IObservable<Unit> subShowAvatars(IObservable<Unit> observable, Transform avatar){
+	System.IObservable<Unit> subShowAvatars(System.IObservable<Unit> observable, Transform avatar){
 		Debug.Log(avatar);
 		var cachepos = avatar.localPosition;
 		// The position is cached first because reset moves the avatar to the local origin, where

@@ -6,7 +6,7 @@ using Island.Tutorial;
 using Island.UI;
 using Island.Quest;
 using Island.Base;
-using Tip = CTips.Tips;
+using Tip = Island.Tutorial.CTips.Tips;
 
 namespace Island.Tutorial
 {
@@ -183,22 +183,22 @@ namespace Island.Tutorial
 			// おじさん語
 			switch(naviset[0].Anime)
 			{
-			case Island.Navi2D.Bird.Anime.Confused:
+			case Island.Tutorial.Bird.Anime.Confused:
 				SoundManager.Instance.PlaySE("Sounds/Common/SE/Bird_confused");
 				break;
-			case Island.Navi2D.Bird.Anime.Exhausted:
+			case Island.Tutorial.Bird.Anime.Exhausted:
 				SoundManager.Instance.PlaySE("Sounds/Common/SE/Bird_exhausted");
 				break;
-			case Island.Navi2D.Bird.Anime.Happy:
+			case Island.Tutorial.Bird.Anime.Happy:
 				SoundManager.Instance.PlaySE("Sounds/Common/SE/Bird_happy");
 				break;
-			case Island.Navi2D.Bird.Anime.Pointing:
+			case Island.Tutorial.Bird.Anime.Pointing:
 				SoundManager.Instance.PlaySE("Sounds/Common/SE/Bird_pointing");
 				break;
-			case Island.Navi2D.Bird.Anime.Shocked:
+			case Island.Tutorial.Bird.Anime.Shocked:
 				SoundManager.Instance.PlaySE("Sounds/Common/SE/Bird_shocked");
 				break;
-			case Island.Navi2D.Bird.Anime.SuperHappy:
+			case Island.Tutorial.Bird.Anime.SuperHappy:
 				SoundManager.Instance.PlaySE("Sounds/Common/SE/Bird_superhappy");
 				break;
 			}

@@ -20,7 +20,7 @@ namespace Island.Tutorial
         /// <summary>
         /// Homing stops within 0.7 units of the item.
         /// </summary>
-        public StatePickUpFixedItem(Island.Quest.NetworkCharacter character, QuestFixedItem item) : base(character, item.Transform, 0.7f)
+        public StatePickUpFixedItem(Island.Quest.NetworkCharacter character, QuestFixedItem item) : base(character, item.Transform, 0.7f, null)
         {
             this.item = item;
         }

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Island.UI.Base;
 using Island.UI;
-using Island.Model.Content;
+using static Island.Model.Content;
 using UniRx;
 using Island.Master;
 
@@ -17,6 +17,8 @@ namespace Island.Tutorial
         public new Island.UI.PinterestMenu PinterestMenu { get { return pinterestMenu; } }
         public new UIButton infoButton { get { return info; } }
         public new UIButton dreamNoteButton { get { return dreamNote; } }
+        public new AvatarEquipmentBlock avatarEquipmentBlock { get { return base.avatarEquipmentBlock; } }
+        public new InformationBlock informationBlock { get { return base.informationBlock; } }
 
         /// <summary>
         /// Looked up on every access, so it returns null until a TutorialGridContentHome exists in

@@ -7,6 +7,7 @@ namespace Island.Tutorial
 
 	public class TutorialEffectCamera : MyMonoBehaviour {
 
+		protected Transform kcamera { get { return myTransform; } }
 		protected CompositeDisposable disposables = new CompositeDisposable ();
 		protected Vector3 origin = Vector3.zero;
 		protected Quaternion identity = Quaternion.identity;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Island.Master;
-using Island.Model.Content;
+using static Island.Model.Content;
 using UniRx;
 using Island.UI.Base;
 using LinqTools;
@@ -104,7 +104,7 @@ namespace Island.Tutorial
         /// チュートリアルでもFindでいけるようにgetter
         /// </summary>
         /// <returns></returns>
-        public ResourceIcon GetKoyaIcon()
+        public Island.UI.ResourceIcon GetKoyaIcon()
         {
             // The first rendered icon; empty until category 1 has been rendered.
             return icons[0];

@@ -6,7 +6,7 @@ using Island.UI.Quest;
 using Island.Base;
 using Island.Master;
 using Island.Model;
-using Island.Model.Content;
+using static Island.Model.Content;
 using Island.Model.Quest;
 using LinqTools;
 using UniRx;

@@ -331,19 +331,18 @@ namespace Island.Tutorial
         private IObservable<List<int>> SelectRandomAvatars()
         {
             var disposables = new CompositeDisposable();
-            // A plain Subject does not replay, so a subscriber that arrives after the coroutine
-            // has completed receives nothing and AvaterGet would never continue.
-            var subject = new Subject<List<int>>();
+            var subject = new ReplaySubject<List<int>>();
             Observable.FromAsyncCoroutine<List<int>>((observer)
                 => this.coroutineSelectRandomAvatars(observer)).Subscribe(
                     aiids => {
+                        subject.OnNext(aiids);
                         subject.OnCompleted();
                     }
                     );
             return subject.AsObservable();
         }
 
-        private IEnumerator old_coroutineSelectRandomAvatars(IObserver<List<int>> observer)
+        private IEnumerator coroutineSelectRandomAvatars(IObserver<List<int>> observer)
         {
             yield return Ninja.JumpBack;
             List<int> avataritemids = new List<int>();

@@ -88,7 +88,7 @@ public class TutorialLongTapNotify : MyMonoBehaviour {
 		// The stream runs half a second past the duration as a margin; the fill reaches 1 on the
 		// first frame where elapsed is at least the duration.
 		this.disposable = 
-		Util.ElapsedStream()
+		Island.Util.ElapsedStream()
 		.TakeWhile(elapsed => elapsed <= duration + 0.5f)
 		.Subscribe (elapsed => {
 			

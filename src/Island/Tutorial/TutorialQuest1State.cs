@@ -141,10 +141,10 @@ namespace Island.Tutorial {
             Debug.Log("Scene2");
 
             boar.gameObject.SetActive(true);
-            var fxsmoke = Util.Instantiate("Prefabs/Effects/Fx_Smoke");
+            var fxsmoke = Island.Util.Instantiate("Prefabs/Effects/Fx_Smoke");
             fxsmoke.transform.parent = boar.Transform;
             fxsmoke.transform.localPosition = new Vector3(0, 0, -1.1f);
-            var cut = CameraCut.Create(Util.FindChild(boar.MeshParent, "Mouth"), Vector3.up * 0.8f, Quaternion.Euler(317.27f, 0, 0), 0);
+            var cut = CameraCut.Create(Island.Util.FindChild(boar.MeshParent, "Mouth"), Vector3.up * 0.8f, Quaternion.Euler(317.27f, 0, 0), 0);
             cut.isTemp = true;
             cutManager.ChangeCut(cut);
             // Each RunTo goes only part of the remaining distance, because the target is
@@ -185,7 +185,7 @@ namespace Island.Tutorial {
         }
 
         void Scene4() {
-            var cut = CameraCut.Create(Util.FindChild(boar.MeshParent, "Mouth"), new Vector3(-0.03257992f, 1.108879f, 0.7684927f), Quaternion.Euler(46.1f, 180, 0f), 38);
+            var cut = CameraCut.Create(Island.Util.FindChild(boar.MeshParent, "Mouth"), new Vector3(-0.03257992f, 1.108879f, 0.7684927f), Quaternion.Euler(46.1f, 180, 0f), 38);
             cut.isTemp = true;
             cutManager.ChangeCut(cut);
             SoundManager.Instance.PlaySE("Sounds/Quest/SE/58");
@@ -196,7 +196,7 @@ namespace Island.Tutorial {
         }
 
         void Scene5() {
-            var cut = CameraCut.Create(Util.FindChild(boar.MeshParent, "Mouth"), new Vector3(-1.692601f, 1.216645f, 0.5136776f), Quaternion.Euler(25.46041f, 111.8855f, 315.9274f), 0);
+            var cut = CameraCut.Create(Island.Util.FindChild(boar.MeshParent, "Mouth"), new Vector3(-1.692601f, 1.216645f, 0.5136776f), Quaternion.Euler(25.46041f, 111.8855f, 315.9274f), 0);
             cut.isTemp = true;
             cutManager.ChangeCut(cut);
             boar.RunTo(Vector3.Lerp(boar.Transform.position, Player.LocalPlayer.Position, 0.8f), 6.5f)
@@ -366,7 +366,7 @@ namespace Island.Tutorial {
             // ゴール地点転送を作る
             transGoalgate = GameObject.Find("Fx_Gateway_arrow_White").transform;
             var go = GameObject.Find("Fx_Gateway_arrow_White");
-            var o = Util.Instantiate("FX/Fx_Gateway_goal");
+            var o = Island.Util.Instantiate("FX/Fx_Gateway_goal");
             transGoalgate = o.transform;
             transGoalgate.parent = go.transform.parent;
             transGoalgate.ResetLocally();

@@ -237,7 +237,7 @@ public class TutorialQuestCameraWork : MonoBehaviour
 		// The player argument is not used; the camera is always fixed on the local player's
 		// jt_head bone.
 		GameObject head = Quest.Player.LocalPlayer.gameObject.FindDeep ("MeshParent",true);
-		Transform headParent = Util.FindChild(head.transform,"jt_head");
+		Transform headParent = Island.Util.FindChild(head.transform,"jt_head");
 		mainquestcameraparent.parent = headParent;
 		mainquestcameraparent.transform.localPosition = new Vector3(0f,0f,0.2f);
 		

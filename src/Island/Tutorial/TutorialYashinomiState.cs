@@ -128,7 +128,7 @@ namespace Island.Tutorial
                 // halted dialogue resumes when the highlight is done.
                 if (tuple.Item1 == 2)
                 {
-                    var t = Util.NGUIFindDeep("Header", force_find: true).transform.Find("Stamina");
+                    var t = Util.NGUIFindDeep("Header", includeInactive: true).transform.Find("Stamina");
                     flash06 = TutorialFlashFx06.Create().Words("スタミナだよ").ShowAt(t, () =>
                     {
                         varNaviCharaL.ReleaseHaltState();
@@ -394,7 +394,7 @@ namespace Island.Tutorial
         {
             this.fadetexture.FadeInFx(questCameraWork.currentmaincamposrot).Subscribe(_ =>
             {
-                questCameraWork.ResetImmediately(stillInput: true);
+                questCameraWork.ResetImmediately(isplayertoo: true);
                 ItemPickupEnable(isenable: true);
             }, () => {
                 Extention.Call(ondone);
@@ -716,7 +716,7 @@ namespace Island.Tutorial
                     this.fadetexture.FadeInFx(questCameraWork.currentposrot).Subscribe(__ =>
                     {
                         this.DelegateAllInput();
-                        questCameraWork.ResetImmediately(stillInput: true);
+                        questCameraWork.ResetImmediately(isplayertoo: true);
                         // OnNext and OnCompleted are called only after the second fade, so
                         // subscribers regain control with input restored.
                         subject.OnNext(Unit.Default);

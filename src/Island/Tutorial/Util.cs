@@ -95,25 +95,11 @@ public static class Util
     }
 
     /// <summary>
-    /// Copies through binary serialization, so T and everything it references must be serializable
-    /// or Serialize throws.
+    /// Copies through JSON (BinaryFormatter is gone from .NET), so only T's public data is copied.
     /// </summary>
     public static T DeepCopy<T>(T target)
     {
-        T copy;
-        BinaryFormatter formatter = new BinaryFormatter();
-        MemoryStream stream = new MemoryStream();
-        try
-        {
-            formatter.Serialize(stream, target);
-            stream.Position = 0;
-            copy = (T)formatter.Deserialize(stream);
-        }
-        finally
-        {
-            stream.Close();
-        }
-        return copy;
+        return LitJson.JsonMapper.ToObject<T>(LitJson.JsonMapper.ToJson(target));
     }
 
     public static void WaitForAWhile(float duration, Action func) {

@@ -21,6 +21,9 @@ namespace Island.UI
 
 		protected Tween playingTween;
 		protected CompositeDisposable disposables = new CompositeDisposable();
+		protected CompositeDisposable eep { get { return disposables; } }
+		protected CompositeDisposable blockDisposables { get { return disposables; } }
+		protected Transform frame { get { return myTransform; } }
 
 		/// <summary>
 		/// One stack is shared by all blocks; it records visible screens in push order and drives

@@ -32,6 +32,7 @@ namespace Island.UI
         protected int settingDepth;
 
         protected BoxCollider boxCollider;
+        protected Transform frame { get { return myTransform; } }
         readonly static Vector3 ScaleShow = Vector3.one;
         readonly static Vector3 ScaleHide = new Vector3(0.7f, 0.7f, 0.7f);
 

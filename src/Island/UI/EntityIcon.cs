@@ -27,6 +27,7 @@ namespace Island.UI
         protected FanMenuEntity model;
 		protected UIButton button;
 		protected Transform container;
+		protected Transform activeCache { get { return myTransform; } }
 		protected UIEventListener eventListener;
 		protected ResourceIcon resourceIcon;
         protected UIWidget widget;
@@ -58,7 +59,7 @@ namespace Island.UI
             widget = GetComponent<UIWidget>();
             container = transform.Find("Container");
 			button = container.GetComponent<UIButton>();
-			resourceIcon = ResourceIcon.Create(transform.Find("Container/ResourceIconContainer"), bar: false, useAnimation: false, countTo: false, mask: false);
+			resourceIcon = ResourceIcon.Create(transform.Find("Container/ResourceIconContainer"), false, false, false, false);
 			resourceIcon.DisableCollider();
 			eventListener = container.GetComponent<UIEventListener>();
 

@@ -9,7 +9,7 @@ namespace Island.UI
 
 		public static IconPopup Create()
 		{
-			return CreateInstance ("Prefabs/NewUI/Common/IconPopup");
+			return CreateInstance<IconPopup>("Prefabs/NewUI/Common/IconPopup");
 		}
 			
 		/// <summary>

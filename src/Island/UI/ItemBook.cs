@@ -57,6 +57,13 @@ namespace Island.UI
 
 			BG = GameObject.Find("UI Root/Camera/ItemBookBg").gameObject;
 			BG.SetActive (false);
+			page = myTransform.Find("Frame/Page").GetComponent<ItemBookPage>();
+			ScrollGo = myTransform.Find("Frame/ScrollView").gameObject;
+			Scroll = ScrollGo.GetComponent<UIScrollView>();
+			GridTransform = ScrollGo.transform.Find("Grid");
+			Grid = GridTransform.GetComponent<UIGrid>();
+			Check = myTransform.Find("Frame/Check").gameObject;
+			listPrefab = Pool.Load<GameObject>("Prefabs/NewUI/ItemBook/ItemBookGenre");
 		}
 		protected CompositeDisposable disposables = new CompositeDisposable();
 

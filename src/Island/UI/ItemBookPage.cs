@@ -32,12 +32,31 @@ namespace Island.UI
 		protected GameObject achieveListPrefab;
 		protected List<ItemBookAchieve> achieves;
 
-		protected ItemDetailTip Detail;
+		protected Island.UI.Base.InventoryBlock.ItemDetailTip Detail;
 
 		public string checkedItems = string.Empty;
 
 		protected CompositeDisposable disposables = new CompositeDisposable();
 		private void Awake(){
+			myTransform = transform;
+			myGameObject = gameObject;
+			CurrentTab = new ReactiveProperty<int>(0);
+			TabInfo = myTransform.Find("TabInfo").gameObject;
+			TabAchieve = myTransform.Find("TabAchieve").gameObject;
+			HideTabInfo = myTransform.Find("HideTabInfo").GetComponent<UIButton>();
+			HideTabAchieve = myTransform.Find("HideTabAchieve").GetComponent<UIButton>();
+			HideTabInfo.AsClickObservable().Subscribe(b => switchTab(b)).AddTo(disposables);
+			HideTabAchieve.AsClickObservable().Subscribe(b => switchTab(b)).AddTo(disposables);
+			CategoryName = myTransform.Find("TabInfo/CategoryName").GetComponent<UILabel>();
+			subName = myTransform.Find("TabInfo/SubName").GetComponent<UILabel>();
+			subNum = myTransform.Find("TabInfo/SubNum").GetComponent<UILabel>();
+			infoGrid = myTransform.Find("TabInfo/Grid").GetComponent<UIGrid>();
+			Detail = new Island.UI.Base.InventoryBlock.ItemDetailTip(myTransform.Find("TabInfo/Detail"));
+			achieveGrid = myTransform.Find("TabAchieve/Grid").GetComponent<UIGrid>();
+			achieveListPrefab = Pool.Load<GameObject>("Prefabs/NewUI/ItemBook/ItemBookAchieve");
+			icons = new List<ResourceIcon>();
+			achieves = new List<ItemBookAchieve>();
+			TabAchieve.SetActive(false);
  		}
 
 		/// <summary>

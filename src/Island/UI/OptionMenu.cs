@@ -1,5 +1,4 @@
 using UnityEngine;
-using System;
 using UniRx;
 
 namespace Island.UI
@@ -106,7 +105,7 @@ namespace Island.UI
 		/// Items are only hidden while on_request is nonzero; a missing key or a non-int value
 		/// makes the cast throw.
 		/// </summary>
-		protected override IObservable<Unit> PrepareFromBeforeShow ()
+		protected override System.IObservable<Unit> PrepareFromBeforeShow ()
 		{
 			return base.PrepareFromBeforeShow ()
 					  .SelectMany(_ => API.CheckIosOnRequest())

@@ -8,7 +8,7 @@ namespace Island.UI
 
 		public static TextPopup Create()
 		{
-			return CreateInstance ("Prefabs/NewUI/Common/TextPopup");
+			return CreateInstance<TextPopup>("Prefabs/NewUI/Common/TextPopup");
 		}
 			
 		protected override void Awake ()

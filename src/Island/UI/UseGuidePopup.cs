@@ -22,7 +22,7 @@ namespace Island.UI
 
 		public static UseGuidePopup Create()
 		{
-			return CreateInstance ("Prefabs/NewUI/Common/UseGuidePopup");
+			return CreateInstance<UseGuidePopup>("Prefabs/NewUI/Common/UseGuidePopup");
 		}
 
 		protected override void Awake ()

@@ -57,7 +57,7 @@ namespace Island.Model.Quest
 			hash.Add(ITEM_AMOUNT, item.amount);
 			hash.Add(STAMINA_SUB, stamina_sub);
 			hash.Add(ATTACK_INDEX, attack_index);
-			hash.Add(HIT_TYPE, hit_type);
+			hash.Add(HIT_TYPE, (int)hit_type);
 			return hash;
 		}
 	}

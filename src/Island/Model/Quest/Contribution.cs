@@ -59,7 +59,7 @@ namespace Island.Model.Quest
 
 			// イベント`貢献度加算`を受信
 			NetworkManager.OnEventCall
-			.Where(e => e.eventCode == (byte)RaiseEvent.Contribute)
+			.Where(e => e.eventCode == CustomEventCode.SetContributionCount)
 			.Where(e => (int)e.GetHash()["user_id"] == user_id)
 			.Subscribe(e =>
 			{

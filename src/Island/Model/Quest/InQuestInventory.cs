@@ -39,12 +39,12 @@ namespace Island.Model.Quest
 
 		IEnumerator<InventoryItem> IEnumerable<InventoryItem>.GetEnumerator()
 		{
-			return slave.GetEnumerator();
+			return ((IEnumerable<InventoryItem>)slave).GetEnumerator();
 		}
 
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
 		{
-			return slave.GetEnumerator();
+			return ((System.Collections.IEnumerable)slave).GetEnumerator();
 		}
 
 		public IObservable<InventoryItem.AmountChangeInfo> OnAmountChange

@@ -1,3 +1,4 @@
+using Debug = UnityEngine.Debug;
 using System;
 using UniRx;
 using ExitGames.Client.Photon;

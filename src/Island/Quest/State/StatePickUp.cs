@@ -1,3 +1,4 @@
+using Debug = UnityEngine.Debug;
 using UniRx;
 using System;
 using Island.Model;

@@ -38,7 +38,7 @@ namespace Island.UI.Base
 			
 			panel.alpha = 0f;
 			// Coming forward the background appears at once. Coming back it animates.
-			flip.ShowBg(isImmediate: true);
+			flip.ShowBg(immediate: true);
 			
 			return base.PrepareFromBeforeShow();
 		}
@@ -49,7 +49,7 @@ namespace Island.UI.Base
 				Util.ChangeLayer(myGameObject, 22);
 			
 			panel.alpha = 0f;
-			flip.ShowBg(isImmediate: false);
+			flip.ShowBg(immediate: false);
 			
 			return base.PrepareFromAfterShow();
 		}
@@ -68,13 +68,13 @@ namespace Island.UI.Base
 		protected override IObservable<Unit> PrepareToBeforeHide()
 		{
 			return base.PrepareToBeforeHide()
-				.Do(_ => flip.HideBg(isImmediate: false));
+				.Do(_ => flip.HideBg(immediate: false));
 		}
 		
 		protected override IObservable<Unit> PrepareToAfterHide()
 		{
 			return base.PrepareToAfterHide()
-				.Do(_ => flip.HideBg(isImmediate: false));
+				.Do(_ => flip.HideBg(immediate: false));
 		}
 		
 		protected override IObservable<Unit> HideAnimation(bool toBefore)

@@ -20,7 +20,7 @@ namespace Island.UI.Base
         protected GameObject remainingTimeObject;
         protected UILabel remainingTime;
 
-        protected AbstractGridContentConvert content;
+        protected Island.Base.AbstractGridContentConvert content;
 
         protected Island.Model.Recipe recipe;
 
@@ -64,7 +64,7 @@ namespace Island.UI.Base
         #endregion
 
         #region public methods
-        public void Init(AbstractGridContentConvert content, Transform onActiveParent)
+        public void Init(Island.Base.AbstractGridContentConvert content, Transform onActiveParent)
         {
             this.content = content;
             // Init wipes any previous icon and button state, because CombineSlot calls it on every
@@ -169,7 +169,7 @@ namespace Island.UI.Base
                     if (ShorterTimes.DoShorterTimes(content))
                     {
                         // The screen is popped only when the diamond finish reports success.
-                        Fragments.Pop(forceInto: false);
+                        Fragments.Pop(weak: false);
                     }
                 }).PushTo(true);
             }

@@ -5,6 +5,7 @@ using LinqTools;
 using Island.Model;
 using Island.Master;
 using Island.Base;
+using Recipe = Island.Model.Recipe;
 
 namespace Island.UI.Base
 {

@@ -135,7 +135,7 @@ namespace Island.UI.Base
             facilityIcon.HideName();
             // The icon is drawn in its "cannot afford" state when the warehouse lacks any required
             // item.
-            facilityIcon.Render(selected, !GlobalObject.Instance.UserWarehouse.CanConsumeItem(selected.item_pairs));
+            facilityIcon.Render(selected, !GlobalObject.Instance.UserWarehouse.CanConsumeItem(selected.item_pairs), true);
         
             // 必要アイテム
             for (int i = 0; i < items.Count; i++)

@@ -51,7 +51,7 @@ namespace Island.UI.Base
         {
             this.model = model;
             
-            resourceIcon.Render(model.Master);
+            resourceIcon.Render(model.Master, false, true);
 
             lv.text = String.Format("Lv {0}", model.obj_lv);
             costValue.text = model.Master.cost.ToString();

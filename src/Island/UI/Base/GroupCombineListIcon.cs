@@ -1,7 +1,6 @@
 using LitJson;
 using UnityEngine;
 using System.Collections.Generic;
-using Dialog = Island.Base.GridContent.Dialog;
 
 namespace Island.UI.Base
 {

@@ -27,6 +27,7 @@ namespace Island.UI.Base
             date = myTransform.Find("Date").GetComponent<UILabel>();
             informationTitle = myTransform.Find("Title").GetComponent<UILabel>();
 	        text = myTransform.Find("ScrollView/Anchor/Message").GetComponent<UILabel>();
+	        scrollView = myTransform.Find("ScrollView").GetComponent<UIScrollView>();
 	        
 	        SetPositive("閉じる", () => Fragments.Pop());
 	    }

@@ -180,7 +180,7 @@ namespace Island.UI.Base
 				scrollView.SetHorizontalMargin(5);
 				scrollView.SetContentSize(97, 97);
 				scrollView.CreateResourceIcon = parent => {
-					var icon = ResourceIcon.Create(parent, withName: false, withLevel: false, withShadow: false, withMask: false);
+					var icon = ResourceIcon.Create(parent, hideName: true);
 					icon.OnClick.Subscribe(m =>
 					{
 						// Only one icon stays selected, so the previous one is deselected first.
@@ -257,7 +257,7 @@ namespace Island.UI.Base
 				rarity = Enumerable.Range(0, 5).Select(i => myTransform.Find("Rarity/Rarity" + i).gameObject).ToArray();
 				effect = myTransform.Find("Effect/Label").GetComponent<UILabel>();
 				description = myTransform.Find("Description/Text").GetComponent<UILabel>();
-				icon = ResourceIcon.Create(myTransform.Find("ResourceIconContainer"), withName: false, withLevel: false, withShadow: false, withMask: false);
+				icon = ResourceIcon.Create(myTransform.Find("ResourceIconContainer"), hideName: true);
 				icon.HideName();
 				myGameObject.SetActive(false);
 			}

@@ -151,7 +151,7 @@ namespace Island.UI.Base
 					Loading.Instance.Show();
 
 					// Joining with a message and no room name creates a new room.
-					NetworkManager.JoinRoom(GlobalObject.Instance.SelectQuestMissionId, roomMessage: input)
+					NetworkManager.JoinRoom(GlobalObject.Instance.SelectQuestMissionId, null, message: input)
 						.Finally(Loading.Instance.Hide)
 						.Subscribe(room =>
 						{

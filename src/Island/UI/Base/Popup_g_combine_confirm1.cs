@@ -15,7 +15,7 @@ namespace Island.UI.Base
 		public GridContentGroupCombine Content { get { return content; } }
 
 		protected UIButton SendButton;
-		protected Recipe[] masters;
+		protected Island.Master.Recipe[] masters;
 
 		protected override void Awake()
 		{

@@ -17,7 +17,7 @@ namespace Island.UI.Base
 
 		protected UIButton ToGeneralButton;
 		protected UIButton ToFriendButton;
-		protected Recipe[] masters;
+		protected Island.Master.Recipe[] masters;
 
 
 		protected override void Awake()

@@ -176,7 +176,7 @@ namespace Island.UI.Base
         {
             // 新規立ち上げ / 実行中 / 投入中は組み合わせパネル立ち上げる
             if (glist.status == (int)Island.Model.GroupCombine.ListState.new_create ||
-                glist.status == (int)Island.Model.GroupCombine.ListState.running || // 0, 1   
+                glist.status == (int)Island.Model.GroupCombine.ListState.ready || // 0, 1   
                 (glist.status == (int)Island.Model.GroupCombine.ListState.complete && !glist.flgComplete))
             {
                 // Walks keys 0 to Count-1, so this assumes the cache keys are contiguous from 0. A

@@ -42,7 +42,7 @@ namespace Island.UI.Base
 				// Only y follows the custom curve. x and z keep the quad easing.
 				localPosition.y = this.CustomEasing(elapsed, from.y, to.y - from.y, LayDuration);
 				trans.localPosition = localPosition;
-			}, delegate
+			}, delegate()
 			{
 				trans.localPosition = to;
 				// Squashes the tower to half height and back. Observers fire when the squash

@@ -84,14 +84,11 @@ namespace Island.UI.Base
 
 		protected void OnClickChange()
 		{
-			IFragmentExtensions.PushTo(InputConfirmPopup.Create().SetTitle("ユーザー名変更").SetText(new string[]
-			{
-				"ユーザー名　" + this.model.user_info.name,
+			IFragmentExtensions.PushTo(InputConfirmPopup.Create().SetTitle("ユーザー名変更").SetText("ユーザー名　" + this.model.user_info.name,
 				string.Format("名前の変更にはダイヤ{0}個消費します。\nよろしいですか？", new object[]
 				{
 					NeedDiamond
-				})
-			}).SetPlaceholder("変更したい名前を入力してください").SetMaxLines(1).SetValidation(delegate(string input)
+				})).SetPlaceholder("変更したい名前を入力してください").SetMaxLines(1).SetValidation(delegate(string input)
 			{
 				// Rejects empty input and input equal to the fixed prompt text.
 				if (string.IsNullOrEmpty(input) || input == "名前を入れてね")
@@ -168,10 +165,7 @@ namespace Island.UI.Base
 
 		protected void OnClickCommentChange()
 		{
-			IFragmentExtensions.PushTo(InputConfirmPopup.Create().SetTitle("メッセージ変更").SetText("メッセージ文を変更します。", new string[]
-			{
-				string.Empty
-			}).SetPlaceholder(this.model.user_info.comment).SetMaxLines(1).SetValidation(delegate(string input)
+			IFragmentExtensions.PushTo(InputConfirmPopup.Create().SetTitle("メッセージ変更").SetText("メッセージ文を変更します。", string.Empty).SetPlaceholder(this.model.user_info.comment).SetMaxLines(1).SetValidation(delegate(string input)
 			{
 				if (string.IsNullOrEmpty(input))
 				{

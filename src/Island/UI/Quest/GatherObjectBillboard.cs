@@ -49,7 +49,7 @@ namespace Island.UI.Quest
 			// Results raised by other clients arrive here, so every client's model gets the same
 			// updates as the sender's.
 			disposable = NetworkManager.StatusErrorIgnored
-				.Where(r => r.eventCode == (int)RaiseJsonEvent.RaiseEventType.ShowAttackResult)
+				.Where(r => r.eventCode == CustomEventCode.ShowAttackResult)
 				.Select(r => new AttackResult(r.GetHash()))
 				.Subscribe(ReceiveShowAttackResult);
 		}
@@ -110,7 +110,7 @@ namespace Island.UI.Quest
 		/// </summary>
 		public void ShowAttackResult(AttackResult result){
 			ReceiveShowAttackResult(result);
-			NetworkManager.RaiseEvent((int)RaiseJsonEvent.RaiseEventType.ShowAttackResult, result.ToHash(), true, new RaiseEventOptions());
+			NetworkManager.RaiseEvent(CustomEventCode.ShowAttackResult, result.ToHash(), true, new RaiseEventOptions());
 		}
 
 		protected void ReceiveShowAttackResult(AttackResult result){

@@ -7,7 +7,7 @@ namespace Island.UI.Quest
 	/// <summary>
 	/// Shows a revive button while a teammate's stamina gift is pending.
 	/// </summary>
-	public class ItemUsedNotification : Extensions.MyMonoBehaviour
+	public class ItemUsedNotification : MyMonoBehaviour
 	{
 		protected int stamina;
 

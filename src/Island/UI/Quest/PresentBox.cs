@@ -9,7 +9,7 @@ namespace Island.UI.Quest
 	/// <summary>
 	/// Lists gifts from teammates and claims one when picked, if the backpack has room.
 	/// </summary>
-	public class PresentBox : Extensions.MyMonoBehaviour
+	public class PresentBox : MyMonoBehaviour
 	{
 		protected GameObject prefab;
 

@@ -8,7 +8,7 @@ namespace Island.UI.Quest
 	/// <summary>
 	/// One gift row; selection is passed up through OnSelect.
 	/// </summary>
-	public class PresentBoxItem : Extensions.MyMonoBehaviour
+	public class PresentBoxItem : MyMonoBehaviour
 	{
 		protected Model.Quest.Present model;
 

@@ -112,7 +112,7 @@ namespace Island.UI.QuestResult
 			}
 			Debug.Log("SecnarioReader:set:" + m_clsBird);
 			m_sendText = scn.chara_text;
-			m_clsBird.Play(scn.chara_img_id);
+			m_clsBird.Play((Island.Tutorial.Bird.Anime)scn.chara_img_id);
 			Debug.Log("SecnarioReader:view item:" + m_viewItem + ":" + scn.resource_id);
 			// An item is shown only when both type and id are non-zero; otherwise the count is
 			// reset to 0.

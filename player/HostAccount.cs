@@ -1,0 +1,113 @@
+// The host's account part: the shop, option and item-book blocks of the camp menus, their prefabs, and the scenes
+// Register and Esthetic.
+using System;
+using UnityEngine;
+using Island.UI;
+
+namespace Island.Player {
+	public static partial class Host {
+		static void Items(GameObject g, params string[] labels) { foreach (var p in labels) Child(g, p, typeof(UILabel)); }
+
+		static GameObject Block<T>(Transform camera, string name, Action<GameObject> build) where T : Component {
+			var g = Child(camera.gameObject, name, typeof(UIWidget));
+			build(g);
+			g.AddComponent<T>();
+			return g;
+		}
+
+		/// <summary>The title plate (Container/Title/Label, Container/BackButton/Label) of type T under the UI camera.</summary>
+		public static T TitlePlate<T>(Transform camera) where T : Island.UI.TitlePlate {
+			return Block<T>(camera, "TitlePlate", g => {
+				Items(g, "Container/Title/Label", "Container/BackButton/Label");
+				Child(g, "Container/BackButton", typeof(Island.UIButton));
+			}).GetComponent<T>();
+		}
+
+		/// <summary>
+		/// The account menus of the camp's UI camera: title plate, coin and diamond shops, age check, options with their
+		/// settings and web page, and the item book.
+		/// </summary>
+		public static Transform AccountMenus() {
+			var camera = UIScene().transform.Find("Camera");
+			TitlePlate<Island.UI.TitlePlate>(camera);
+			Block<CoinListBlock>(camera, "CoinListBlock", g => { Child(g, "Frame/Container/ScrollView", typeof(UIScrollView)); Child(g, "Frame/Container/ScrollView/Grid", typeof(UIGrid)); });
+			Block<DiamondListBlock>(camera, "DiamondListBlock", g => { Child(g, "Frame/Container/ScrollView", typeof(UIScrollView)); Child(g, "Frame/Container/ScrollView/Grid", typeof(UIGrid)); });
+			Block<SelectAgeBlock>(camera, "SelectAgeBlock", g => { for (int i = 1; i <= 3; i++) Child(g, "Frame/Container/Ages/Age" + i + "/Button", typeof(Island.UIButton)); });
+			Block<WebViewBlock>(camera, "WebViewBlock", g => { });
+			Block<AdvancedSettingsBlock>(camera, "AdvancedSettingsBlock", g => {
+				foreach (var n in new[] { "BGM", "SE", "Push", "Graphic" }) { Child(g, "Frame/Container/" + n + "/On"); Child(g, "Frame/Container/" + n + "/Off"); Child(g, "Frame/Container/" + n, typeof(ToggleButton)); }
+			});
+			Block<OptionMenu>(camera, "OptionMenu", g => {
+				Child(g, "Frame/Container/ScrollView", typeof(UIScrollView));
+				Child(g, "Frame/Container/ScrollView/Grid", typeof(UIGrid));
+				foreach (var n in new[] { "AdvancedSettings", "Support", "Help", "Policy", "PresentCode", "Invite", "GameCenter", "DiamondNum", "Lobi" })
+					Child(g, "Frame/Container/ScrollView/Grid/" + n, typeof(Island.UIButton));
+				Child(g, "Frame/Container/ScrollView/Grid/GameCenter/Label", typeof(UILabel));
+			});
+			Child(camera.gameObject, "ItemBookBg");
+			Block<ItemBook>(camera, "ItemBook", g => {
+				Child(g, "Frame/ScrollView", typeof(UIScrollView)); Child(g, "Frame/ScrollView/Grid", typeof(UIGrid)); Child(g, "Frame/Check");
+				var page = Child(g, "Frame/Page");
+				Items(page, "TabInfo/CategoryName", "TabInfo/SubName", "TabInfo/SubNum", "TabInfo/Detail/Name", "TabInfo/Detail/Effect/Label", "TabInfo/Detail/Description/Text");
+				for (int i = 0; i < 5; i++) Child(page, "TabInfo/Detail/Rarity/Rarity" + i);
+				Child(page, "TabInfo/Detail/ResourceIconContainer");
+				Child(page, "TabInfo/Grid", typeof(UIGrid)); Child(page, "TabAchieve/Grid", typeof(UIGrid));
+				Child(page, "HideTabInfo", typeof(Island.UIButton)); Child(page, "HideTabAchieve", typeof(Island.UIButton));
+				page.AddComponent<ItemBookPage>();
+			});
+			return camera;
+		}
+
+		static partial void RegisterAccount() {
+			Prefab("Prefabs/UI/TextureBg", () => {
+				var g = new GameObject("TextureBg", typeof(UIPanel), typeof(TweenAlpha));
+				Child(g, "Texture", typeof(UITexture));
+				g.AddComponent<TextureBg>();
+				return g;
+			});
+			Prefab("Prefabs/NewUI/Common/DiamondPopup", () => {
+				var g = new GameObject("DiamondPopup", typeof(UIWidget));
+				Items(g, "Dia/LabelNum", "LabelText");
+				g.AddComponent<DiamondPopup>();
+				return g;
+			});
+			Prefab("Prefabs/NewUI/Billing/CoinListBlockItem", () => {
+				var g = new GameObject("CoinListBlockItem", typeof(UIWidget));
+				Items(g, "PriceLabel/Price", "Title", "Discount/Label");
+				Child(g, "Button", typeof(Island.UIButton)); Child(g, "Image/Sprite", typeof(UISprite));
+				g.AddComponent<CoinListBlockItem>();
+				return g;
+			});
+			Prefab("Prefabs/NewUI/Billing/DiamondListBlockItem", () => {
+				var g = new GameObject("DiamondListBlockItem", typeof(UIWidget));
+				Items(g, "Price", "Title", "Discount/Label");
+				Child(g, "Button", typeof(Island.UIButton)); Child(g, "Image/Sprite", typeof(UISprite));
+				g.AddComponent<DiamondListBlockItem>();
+				return g;
+			});
+			Prefab("Prefabs/NewUI/Billing/DiamondListBlockItemNotice", () => {
+				var g = new GameObject("DiamondListBlockItemNotice", typeof(UIWidget));
+				Items(g, "Label");
+				g.AddComponent<DiamondListBlockItemNotice>();
+				return g;
+			});
+			Prefab("Prefabs/NewUI/ItemBook/ItemBookGenre", () => {
+				var g = new GameObject("ItemBookGenre", typeof(UIWidget), typeof(BoxCollider));
+				Items(g, "Header/Label_title", "Header/Label_amount");
+				Child(g, "Header/CompIcon", typeof(UISprite));
+				for (int i = 0; i < 5; i++) { Child(g, "btn_sub_" + i + "/Label", typeof(UILabel)); Child(g, "btn_sub_" + i, typeof(BoxCollider), typeof(Island.UIButton), typeof(ItemBookGenreButton)); }
+				g.AddComponent<ItemBookGenre>();
+				return g;
+			});
+			Prefab("Prefabs/NewUI/ItemBook/ItemBookAchieve", () => {
+				var g = new GameObject("ItemBookAchieve", typeof(UIWidget));
+				Items(g, "Frame/Label_title", "Frame/Label_reward", "Frame/Label_btn", "Frame/Progress/Value");
+				Child(g, "Frame/Button", typeof(Island.UIButton), typeof(UISprite));
+				Child(g, "Frame/Progress/Sprite", typeof(UISprite));
+				Child(g, "Frame/ProgressComplete"); Child(g, "Frame/PerfectMark");
+				g.AddComponent<ItemBookAchieve>();
+				return g;
+			});
+		}
+	}
+}

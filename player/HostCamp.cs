@@ -1,0 +1,119 @@
+using System;
+using UnityEngine;
+using Island.Base;
+using Island.UI;
+using Island.UI.Base;
+
+namespace Island.Player {
+	/// <summary>
+	/// The camp's scenes (Base, FriendBase) and prefabs: the objects, child paths and components the camp code looks up.
+	/// </summary>
+	public static partial class Host {
+		/// <summary>Makes (or finds) the object at path under parent, making each missing step.</summary>
+		public static GameObject Node(Transform parent, string path) {
+			Transform t = parent;
+			foreach (var part in path.Split('/')) {
+				var child = t != null ? t.Find(part) : (GameObject.Find(part) != null ? GameObject.Find(part).transform : null);
+				if (child == null) {
+					var go = new GameObject(part);
+					if (t != null) go.transform.parent = t;
+					child = go.transform;
+				}
+				t = child;
+			}
+			return t.gameObject;
+		}
+
+		public static T Add<T>(Transform parent, string path) where T : Component {
+			return Node(parent, path).AddComponent<T>();
+		}
+
+		static void Labels(Transform root, params string[] paths) { foreach (var p in paths) Add<UILabel>(root, p); }
+		static void Buttons(Transform root, params string[] paths) { foreach (var p in paths) Add<Island.UIButton>(root, p); }
+
+		static GameObject Prefab(string path, Action<Transform> build) {
+			var go = EngineLoop.Prefab(() => {
+				var root = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
+				build(root.transform);
+				return root;
+			});
+			EngineLoop.RegisterResource(path, () => go);
+			return go;
+		}
+
+		static partial void RegisterCamp() {
+			Prefab("Prefabs/Base/GridContent", t => {
+				t.gameObject.AddComponent<BoxCollider>();
+				Node(t, "Model"); Node(t, "Scaffold");
+			});
+			Prefab("Prefabs/Base/Character", t => { });
+			Prefab("Prefabs/Base/Facilities/prefab_construction_2x2", t => { });
+			Prefab("Prefabs/Base/Facilities/prefab_construction_3x3", t => { });
+			foreach (var id in new[] { 1010001, 3040001, 3050001, 3060001, 3070001, 3090001, 4010001, 4010005, 6010001, 8010001 })
+				for (int lv = 1; lv <= 2; lv++) Prefab("Prefabs/Base/Facilities/prefab_" + id + "_" + lv, t => { });
+			Prefab("Prefabs/NewUI/Base/GridContentMovingMenu", t => {
+				Buttons(t, "Rotation/Button", "Store/Button", "Upgrade/Button");
+				t.gameObject.AddComponent<GridContentMovingMenu>();
+			});
+			Prefab("Prefabs/NewUI/Base/GridContentBuildingMenu", t => {
+				Buttons(t, "Yes/Button", "No/Button");
+				t.gameObject.AddComponent<GridContentBuildingMenu>();
+			});
+			Prefab("Prefabs/UI/Base/ManureBillboard", t => t.gameObject.AddComponent<ManureBillboard>());
+			Prefab("Prefabs/UI/Base/HomeBillboard", t => t.gameObject.AddComponent<HomeBillboard>());
+			EngineLoop.RegisterScene("Base", () => BuildCamp(false));
+			EngineLoop.RegisterScene("FriendBase", () => BuildCamp(true));
+		}
+
+		/// <summary>The camp scene: the UI root with the HUD and blocks, the header, the grid, camera, weather, input and entry point.</summary>
+		static void BuildCamp(bool friend) {
+			if (OrientationObserver.Instance == null) Add<OrientationObserver>(null, "OrientationObserver");
+			var ui = Node(null, "UI Root").transform;
+			ui.gameObject.AddComponent<UIRoot>();
+			var camera = Node(ui, "Camera");
+			camera.AddComponent<Camera>();
+			camera.AddComponent<UICamera>();
+			var hud = Node(camera.transform, friend ? "FriendBaseUI" : "BaseUI").transform;
+			Buttons(hud, "Build/Button", "Info/Button", "DreamNote/Button", "Warehouse/Button", "Home/Button");
+			Node(hud, "Info/Unread"); Node(hud, "DreamNote/Balloon"); Node(hud, "FeverTimeText"); Node(hud, "FeverTimeScreen");
+			Labels(hud, "LoginBonus/Label", "UserLevelUp/Level");
+			Buttons(hud, "LoginBonus/Close/Button", "UserLevelUp/Close/Button");
+			Add<LoginBonus>(hud, "LoginBonus");
+			Add<UserLevelUp>(hud, "UserLevelUp");
+			var blocks = camera.transform;
+			Labels(blocks, "FriendDetailBlock/Name", "FriendDetailBlock/Level", "FriendDetailBlock/Comment");
+			Add<FriendDetailBlock>(blocks, "FriendDetailBlock");
+			Node(blocks, "FriendListBlock/NoFriend");
+			Add<FriendListBlock>(blocks, "FriendListBlock");
+			var detail = Node(blocks, "FacilityBuildDetailBlock").transform;
+			Labels(detail, "Frame/Container/Title/Label", "Frame/Container/Paper/Description", "Frame/Container/Coin/Value",
+				"Frame/Container/Cost/Value", "Frame/Container/Time/Value", "Frame/Info/CostValue", "Frame/Info/PlaceCountValue");
+			Node(detail, "Frame/Container/Paper/ResourceIconContainer"); Node(detail, "Frame/Container/NoItems");
+			Add<UIGrid>(detail, "Frame/Container/Items");
+			Add<UIScrollView>(detail, "Frame/List/ScrollView");
+			Add<UIGrid>(detail, "Frame/List/ScrollView/Grid");
+			Buttons(detail, "Frame/List/ScrollView/Grid/FacilityBuildDetailNewPlate/Container/Button");
+			detail.gameObject.AddComponent<FacilityBuildDetailBlock>();
+			var header = Node(null, "Header").transform;
+			Buttons(header, "Coin/Button", "Diamond/Button");
+			Node(header, "Level"); Node(header, "Exp"); Node(header, "Params");
+			header.gameObject.AddComponent<Header>();
+			if (friend) ui.gameObject.AddComponent<FriendBaseUIManager>(); else ui.gameObject.AddComponent<BaseUIManager>();
+
+			var grid = Node(null, "Grid");
+			Node(grid.transform, "GridContents");
+			grid.AddComponent<Grid>();
+			Add<WeatherManager>(null, "WeatherManager");
+			var baseCamera = Node(null, "BaseCamera");
+			Add<Camera>(baseCamera.transform, "GameObject/Camera");
+			baseCamera.AddComponent<BaseCamera>();
+			if (friend) {
+				Add<FriendBaseInputManager>(null, "InputManager");
+				Add<Island.Base.Friend.FriendBaseEntryPoint>(null, "BaseEntryPoint");
+			} else {
+				Add<InputManager>(null, "InputManager");
+				Add<BaseEntryPoint>(null, "BaseEntryPoint");
+			}
+		}
+	}
+}

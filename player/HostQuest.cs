@@ -1,0 +1,259 @@
+// The host's quest part: the Quest scene's objects, the quest prefabs (art blank) and, as the asset bundles would,
+// the stage's map chips, nav meshes, motion clips and object prefabs in Pool's cache; the room server's stage data from
+// the master data.
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Island.Master;
+using Island.Quest;
+using Island.UI.Quest;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
+
+namespace Island.Player {
+	public static partial class Host {
+		static partial void RegisterQuest() {
+			RoomServer.StageData = MasterStage;
+			EngineLoop.RegisterScene("Quest", QuestScene);
+			foreach (var fx in new[] { "FX/tension_hi", "FX/tention_low_3d", "FX/tention_up_3d", "FX/tention_dw_3d", "FX/stamina_up",
+				"FX/Fx_Gateway_start", "FX/Fx_Gateway_goal", "FX/Fx_Gateway_arrow_White", "FX/Fx_Gateway_arrow", "FX/Fx_Gateway_exclamation",
+				"FX/Fx_GateChange", "FX/Fx_GateChange2" }) {
+				var name = fx;
+				Prefab(name, () => {
+					var g = new GameObject(name.Substring(3));
+					if (name.Contains("Gate")) g.AddComponent<nk_MeshAnime>().enabled = false;
+					return g;
+				});
+			}
+			Prefab("Prefabs/Quest/Player", () => {
+				var g = new GameObject("Player", typeof(PhotonView), typeof(CharacterController), typeof(UnityEngine.Animation));
+				Child(g, "MeshParent/SkillParent");
+				Child(g, "motionFx");
+				Child(g, "MeshParent/Avatar/loc_R_hand");
+				Child(g, "MeshParent/Avatar/loc_L_hand");
+				g.AddComponent<CharacterAnimation>();
+				g.AddComponent<Island.Quest.Player>();
+				return g;
+			});
+			Prefab("Prefabs/UI/Quest/PlayerBillboard", () => {
+				var g = new GameObject("PlayerBillboard", typeof(PhotonView), typeof(UIBillboard));
+				Child(g, "Container/Name", typeof(UILabel));
+				foreach (var s in new[] { "Container/Tension", "Container/Talk" }) Child(g, s, typeof(UISprite));
+				Child(g, "Container/RemainingTime", typeof(UILabel));
+				foreach (var s in new[] { "Container/disp_great", "Container/disp_good", "Container/disp_excellent" }) Child(g, s);
+				g.AddComponent<PlayerBillboard>();
+				return g;
+			});
+			Prefab("Prefabs/Quest/QuestItem", () => {
+				var g = new GameObject("QuestItem", typeof(SphereCollider));
+				Child(g, "fx");
+				g.AddComponent<QuestItem>();
+				return g;
+			});
+			Prefab("Prefabs/Quest/DropItem", () => {
+				var g = new GameObject("DropItem", typeof(SphereCollider));
+				g.AddComponent<DropItem>();
+				return g;
+			});
+			Prefab("Prefabs/UI/Quest/TimelineLog", () => {
+				var g = new GameObject("TimelineLog");
+				Child(g, "Container/Message/Label", typeof(UILabel));
+				g.AddComponent<TimelineLog>();
+				return g;
+			});
+			Prefab("Prefabs/NewUI/Common/ResourceIcon", () => {
+				var g = new GameObject("ResourceIcon", typeof(UIWidget), typeof(Island.UIButton), typeof(BoxCollider), typeof(UIStretch));
+				foreach (var s in new[] { "Container/Icon/Sprite", "Container/Icon/Texture" }) Child(g, s, s.EndsWith("Sprite") ? typeof(UISprite) : typeof(UITexture));
+				Child(g, "Container/Icon", typeof(UIWidget), typeof(Island.UI.Icon));
+				foreach (var s in new[] { "Container/Name", "Container/Amount" }) Child(g, s, typeof(UILabel));
+				Child(g, "Container/Selected");
+				Child(g, "Container/SubComponents/Item/Background/Color", typeof(UISprite));
+				Child(g, "Container/SubComponents/Item/SubAmount", typeof(UILabel));
+				Child(g, "Container/SubComponents/Item/New");
+				g.AddComponent<Island.UI.ResourceIcon>();
+				return g;
+			});
+			Prefab("Prefabs/NewUI/Common/ErrorPopup", () => {
+				var g = new GameObject("ErrorPopup", typeof(UIWidget));
+				Child(g, "Label", typeof(UILabel));
+				g.AddComponent<Island.UI.ErrorPopup>();
+				return g;
+			});
+		}
+
+		/// <summary>
+		/// The stage a room plays, built from the master data: the stage's tiles, one of each of its gather objects
+		/// (not the animals) on the start tile, a field item there, the drops of each object.
+		/// </summary>
+		public static Hashtable MasterStage(int mission_id) {
+			var mission = Island.Master.Mission.Get(mission_id);
+			if (mission == null) return null;
+			var stage = DB.Query("select * from m_stage where stage_id=$1", mission.stage_id).Single();
+			var objects = DB.Query("select * from m_gather_object where stage_id=$1", mission.stage_id);
+			var tiles = DB.Query("select * from m_stage_tile where tile_set_id=$1", stage["tile_set_id"]).Select(t => {
+				bool start = (int)t["start_flag"] == 1;
+				return (object)new Hashtable {
+					{ "x", t["x"] }, { "y", t["y"] }, { "tile_code", t["tile_code"] }, { "start_flag", t["start_flag"] }, { "goal_flag", t["goal_flag"] },
+					{ "rotation", (int)t["rotation"] / 90 },
+					{ "drop_item_list", start ? new object[] { new Hashtable { { "item_id", stage["clear_item_id"] }, { "amount", 1 }, { "area_index", 0 }, { "x", 2.0 }, { "y", 2.0 } } } : new object[0] },
+					{ "gather_object_list", !start ? new object[0] : objects.Where(o => (int)o["gather_type"] != (int)GatherType.Hunting).Select((o, i) => (object)new Hashtable {
+						{ "obj_id", (long)(int)o["gather_object_id"] }, { "place", i + 1 }, { "x", t["x"] }, { "y", t["y"] }, { "rank", 1 }, { "max_hp", o["hp"] }, { "hp", o["hp"] },
+						{ "combo", 0 }, { "animal_id", o["animal_id"] }, { "attack", 0 }, { "guard_gateway", 0 }, { "gather_type", o["gather_type"] } }).ToArray() },
+				};
+			}).ToArray();
+			int clearType = (int)stage["clear_type"] != 0 ? (int)stage["clear_type"] : (int)stage["clear_item_id"] != 0 ? (int)QuestMissionType.GatherItem : (int)QuestMissionType.GoalGate;
+			return new Hashtable {
+				{ "mission_id", mission_id }, { "clear_type", clearType }, { "tile_set_id", stage["tile_set_id"] }, { "mission_time", 12 }, { "mission_time_fixed", 0 },
+				{ "stage_first_flag", 0 }, { "tile_list", tiles },
+				{ "clear_item", new Hashtable { { "item_id", stage["clear_item_id"] }, { "amount", stage["clear_item_amount"] } } },
+				{ "m_gather_object", objects.Where(o => (int)o["gather_type"] != (int)GatherType.Hunting).Select(o => (object)new Hashtable { { "gather_type", o["gather_type"] }, { "animal_id", o["animal_id"] }, { "prefab_name", o["prefab_name"] } }).ToArray() },
+				{ "m_gather_item", DB.Query("select o.gather_type, i.item_id, i.amount from m_gather_item i join m_gather_object o using (gather_object_id) where o.stage_id=$1", mission.stage_id)
+					.Select(r => (object)new Hashtable { { "gather_type", r["gather_type"] }, { "rank", 1 }, { "item_id", r["item_id"] }, { "amount", r["amount"] } }).ToArray() },
+			};
+		}
+
+		/// <summary>What the Quest scene holds; the stage's assets are cached first, as the matching room preloads them.</summary>
+		static void QuestScene() {
+			CacheQuestAssets(GlobalObject.Instance.NextQuestData);
+			var cameraRoot = new GameObject("TrackingCamera");
+			var camera = Child(cameraRoot, "GameObject/Camera", typeof(Camera));
+			camera.tag = "MainCamera";
+			cameraRoot.AddComponent<TrackingCamera>();
+			new GameObject("CameraCutManager", typeof(CameraCutManager));
+			var punicon = new GameObject("Punicon", typeof(Camera));
+			punicon.GetComponent<Camera>().orthographic = true;
+			Child(punicon, "GameObject/circle", typeof(MeshFilter));
+			punicon.AddComponent<Punicon>();
+			new GameObject("ObjectPool");
+			new GameObject("RecastNavMeshQuery", typeof(RecastNavMeshQuery));
+			new GameObject("EnemyPositionHolder", typeof(EnemyPositionHolder));
+			new GameObject("MapManager", typeof(MapManager));
+			new GameObject("InputManager", typeof(Island.Quest.InputManager));
+			new GameObject("WeatherManager", typeof(WeatherManager));
+			new GameObject("LeaderManager", typeof(LeaderManager));
+
+			if (OrientationObserver.Instance == null && UnityEngine.Object.FindObjectOfType<OrientationObserver>() == null)
+				new GameObject("OrientationObserver", typeof(OrientationObserver));
+			var root = new GameObject("UI Root", typeof(UIRoot));
+			var ui = Child(root, "Camera", typeof(Camera), typeof(UICamera));
+			foreach (var s in new[] { "FeverTimeText", "FeverTimeScreen", "CrisisScreen", "MissionComplete", "MissionCompleteMulti", "MissionFailure", "MissionFailureMulti", "Congratulations" })
+				Child(ui, s);
+			foreach (var s in new[] { "Header/Coin/Button", "Header/Diamond/Button" }) Child(ui, s, typeof(Island.UIButton));
+			Child(ui, "Header", typeof(Island.UI.Header));
+			Child(ui, "Retire", typeof(Island.UIButton));
+			var start = Child(ui, "QuestStart");
+			Child(start, "Label", typeof(UILabel));
+			Child(start, "Exit");
+			Child(start, "Icon");
+			start.AddComponent<QuestStart>();
+			var picker = Child(ui, "ItemPicker", typeof(UIWidget));
+			Child(picker, "bg_white", typeof(UISprite));
+			var grid = Get<Island.UI.UIGridPaging>(picker, "Items/Grid");
+			grid.maxPerLine = 4;
+			grid.maxPerColumn = 1;
+			Child(picker, "Button", typeof(Island.UIButton));
+			Child(picker, "Tween", typeof(TweenAlpha));
+			picker.AddComponent<ItemPicker>();
+			var lockOn = Child(ui, "LockOnCircle");
+			Child(lockOn, "Cancel", typeof(Island.UIButton));
+			lockOn.AddComponent<LockOnCircle>().Prefab = EngineLoop.Prefab(() => new GameObject("Circle"));
+			Child(ui, "FanMenu", typeof(UIWidget), typeof(TweenAlpha), typeof(FanMenu));
+			var disconnected = Child(ui, "QuestDisconnected");
+			foreach (var s in new[] { "Reconnect", "GoCamp" }) Child(disconnected, s, typeof(Island.UIButton));
+			Child(disconnected, "Bg", typeof(TweenScale));
+			disconnected.AddComponent<QuestDisconnected>();
+			Child(ui, "ContributionRateList/Label", typeof(UILabel));
+			Child(ui, "ContributionRateList", typeof(ContributionRateList));
+			Child(ui, "Timeline", typeof(Timeline));
+			var billboard = Child(ui, "GatherObjectBillboard");
+			Child(billboard, "Container/Combo/ComboText", typeof(UILabel));
+			Child(billboard, "Container/Combo/ComboCount", typeof(UILabel));
+			Child(billboard, "Container/Hp/Sprite", typeof(UISprite));
+			Child(billboard, "Container/Rank/Label", typeof(UILabel));
+			for (int i = 0; i < 5; i++) Child(billboard, "Container/Rank/" + i);
+			billboard.AddComponent<GatherObjectBillboard>();
+			root.AddComponent<QuestUIManager>();
+
+			new GameObject("PresentManager", typeof(PresentManager));
+			new GameObject("StageEffectManager", typeof(StageEffectManager));
+			new GameObject("QuestManager", typeof(QuestManager));
+		}
+
+		/// <summary>
+		/// Puts into Pool's cache what the stage's bundles hold: a map chip per tile code (a gateway on each side, two
+		/// units from the centre, with the placeholders), its nav mesh, the players' motion clips and tools, the gather
+		/// objects' prefabs.
+		/// </summary>
+		public static void CacheQuestAssets(Island.Model.Quest.StageStart stage) {
+			foreach (var name in new[] { "PrefabsQuestObjects", "AnimationsQuest", "Prefabs/Quest/" })
+				if (!Pool.AssetBundles.Any(b => b.name == name))
+					Pool.AssetBundles.Add(new Island.Model.AssetBundle { name = name, path = name == "Prefabs/Quest/" ? name : "bundle:" + name, app_version = "1.1.0" });
+			var sounds = new[] { "Quest/BGM/bgm_forest_daytime", "Quest/BGM/bgm_forest_night", "Common/BGM/bgm_feavertime", "Quest/Jingle/Continue",
+				"Quest/Jingle/QuestClear", "Quest/Jingle/QuestFail" };
+			foreach (var sound in sounds.Concat(Enumerable.Range(1, 100).SelectMany(i => new[] { "Common/SE/" + i, "Quest/SE/" + i })))
+				Bundle("Sounds/" + sound, new AudioClip { name = sound, length = 1f });
+			foreach (var item in DB.Query("select item_id from m_item"))
+				Bundle(Util.GetItemTexturePath((int)item["item_id"]), new Texture2D(1, 1));
+			if (stage == null) return;
+			foreach (var tile in stage.tile_list) {
+				var code = tile.tile_code;
+				Bundle(tile.MapPath, EngineLoop.Prefab(() => QuestMapChip(code)));
+				Bundle(tile.NavMeshPath, new TextAsset("{}"));
+			}
+			var clips = typeof(CharacterAnimation).GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.IsLiteral).Select(f => (string)f.GetValue(null))
+				.Concat(new[] { "100111_Joy", "100121_Joy_Girl", "100211_Angry", "100221_Angry_Girl", "100411_Surprise", "100421_Surprise_Girl",
+					"101213_Clap", "101223_Clap_Girl", "101214_Clap", "101224_Clap_Girl", "101215_Clap", "101225_Clap_Girl", "200112_Stand", "200122_Stand_Girl",
+					"200212_Walk", "200222_Walk_Girl", "200312_Run", "200322_Run_Girl", "201311_Alarmed", "201321_Alarmed_Girl", "201711_stumblefront",
+					"201721_stumblefront_Girl", "201811_stumbleback", "201821_stumbleback_Girl", "202211_WinningMotion", "202221_WinningMotion_Girl", "300121_EventLookUP" });
+			foreach (var clip in clips) Bundle("Animations/Common/Player/" + clip, new AnimationClip { name = clip, length = 1f });
+			foreach (var tool in new[] { "600101_Axe", "600201_Pickaxe", "600401_Spear", "600501_FishingRod" })
+				Bundle("Prefabs/Common/" + tool, EngineLoop.Prefab(() => new GameObject(tool)));
+			Bundle("Prefabs/Common/600301_BowAndArrow", EngineLoop.Prefab(() => {
+				var g = new GameObject("600301_BowAndArrow");
+				Child(g, "bow");
+				Child(g, "arrow");
+				return g;
+			}));
+			foreach (var master in stage.m_gather_object.Where(m => m.PrefabPath != null && m.gather_type != GatherType.Hunting)) {
+				var kind = master.gather_type == GatherType.Tree ? typeof(Island.Quest.Tree) : master.gather_type == GatherType.Mine ? typeof(Mine) : typeof(Fish);
+				var parts = master.gather_type == GatherType.Tree ? new[] { "broadleaf_B2_c1", "Tree_CutDown" } : master.gather_type == GatherType.Mine ? new[] { "Mine", "Mine_Broken" } : new[] { "FishSilhouette", "FishSilhouette_FX" };
+				Bundle(master.PrefabPath, EngineLoop.Prefab(() => {
+					var g = new GameObject(master.prefab_name, typeof(BoxCollider));
+					Child(g, "Model/" + parts[0]);
+					Child(g, "Model/" + parts[1]).SetActive(false);
+					g.AddComponent(kind);
+					return g;
+				}));
+			}
+		}
+
+		static readonly System.Collections.Generic.Dictionary<string, UnityEngine.Object> tempCache = (System.Collections.Generic.Dictionary<string, UnityEngine.Object>)
+			typeof(Pool).GetField("tempCache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+		/// <summary>An asset as a downloaded bundle leaves it: in Pool's caches (the bundle stand-in holds no assets).</summary>
+		static void Bundle(string path, UnityEngine.Object asset) {
+			Pool.commonCache[path] = asset;
+			tempCache[path] = asset;
+		}
+
+		static GameObject QuestMapChip(string code) {
+			var map = new GameObject(code);
+			var sides = new[] { new Vector3(0, 0, -8), new Vector3(8, 0, 0), new Vector3(0, 0, 8), new Vector3(-8, 0, 0) };
+			for (int i = 0; i < 4; i++) {
+				var gate = Child(map, "Gateway" + (i + 1), typeof(BoxCollider), typeof(nk_Island_GatewayChange));
+				gate.transform.localPosition = sides[i];
+				gate.GetComponent<BoxCollider>().isTrigger = true;
+				gate.AddComponent<Gateway>().GatewayId = i + 1;
+			}
+			for (int i = 1; i <= 3; i++) {
+				Child(map, "Tree" + i, typeof(TreePlaceholder)).GetComponent<TreePlaceholder>().PlaceId = i;
+				Child(map, "Rock" + i, typeof(RockPlaceholder)).GetComponent<RockPlaceholder>().PlaceId = i;
+				Child(map, "Fish" + i, typeof(FishPlaceholder)).GetComponent<FishPlaceholder>().PlaceId = i;
+				Child(map, "Tree" + i).transform.localPosition = new Vector3(-4, 0, 2 * i - 4);
+				Child(map, "Rock" + i).transform.localPosition = new Vector3(4, 0, 2 * i - 4);
+				Child(map, "Fish" + i).transform.localPosition = new Vector3(2 * i - 4, 0, 5);
+			}
+			return map;
+		}
+	}
+}

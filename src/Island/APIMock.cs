@@ -1,0 +1,33 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using LitJson;
+
+namespace Island
+{
+	/// <summary>
+	/// Local answers for server paths, used by API while the tutorial runs or in debug: a path
+	/// given an answer with Set is answered here without a request; any other goes to the server.
+	/// </summary>
+	public static class APIMock
+	{
+		static readonly Dictionary<string, string> answers = new Dictionary<string, string>();
+
+		/// <summary>
+		/// path is the URL path without the host, e.g. "Tutorial/index"; json the answer.
+		/// </summary>
+		public static void Set(string path, string json)
+		{
+			answers[path] = json;
+		}
+
+		public static RequestObject Request(string url, Hashtable parameter)
+		{
+			string json;
+			if (!answers.TryGetValue(new Uri(url).AbsolutePath.TrimStart('/'), out json)) return null;
+			var request = new RequestObject();
+			request.SetResponse(JsonMapper.ToObject(json));
+			return request;
+		}
+	}
+}

@@ -1,0 +1,20 @@
+namespace Island.Master
+{
+	/// <summary>Avatar slot (m_avatar.avatar_type; the digit after the sex digit of an avatar_id). Names match prefab object names.</summary>
+	public enum AvatarType
+	{
+		Hat = 1,
+		Face,
+		FullFace,
+		Accessory,
+		Tops,
+		Bottoms,
+		OnePiece,
+		Shoes,
+		Hair,
+		HalfTops,
+		Shoe,
+		Bag,
+		ClosE,
+	}
+}

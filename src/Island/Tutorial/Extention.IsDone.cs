@@ -1,0 +1,14 @@
+namespace Island.Tutorial
+{
+	// Kept apart from the rest of Extention, which builds without Kinou.
+	public static partial class Extention
+	{
+		/// <summary>
+		/// Whether the guide has already explained this feature.
+		/// </summary>
+		public static bool IsDone(this Setsumei setsumei)
+		{
+			return Kinou.IsDone(setsumei);
+		}
+	}
+}

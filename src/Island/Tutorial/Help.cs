@@ -1,0 +1,10 @@
+namespace Island.Tutorial
+{
+	/// <summary>
+	/// Requests a tutorial step sends back to TutorialController.
+	/// </summary>
+	public enum Help
+	{
+		TutorialIsOver,
+	}
+}

@@ -1,0 +1,49 @@
+using System;
+using Island.Quest;
+
+namespace Island.Tutorial
+{
+	/// <summary>
+	/// The player of the tutorial quests: stamina loss per 2 s of walking is set by the step,
+	/// tapping oneself can be turned off, and fixed items are picked up through a state.
+	/// </summary>
+	public class TutorialPlayer : Player
+	{
+		public bool bugfix_dontshowtarget;
+		public int staminalossper2sec;
+		public Action onTarget;
+
+		public override void AddMovingTime(float span)
+		{
+			staminaDeltaPer2Seconds = -staminalossper2sec;
+			base.AddMovingTime(span);
+		}
+
+		public override bool Target()
+		{
+			if (bugfix_dontshowtarget) return false;
+			Extention.Call(onTarget);
+			return base.Target();
+		}
+
+		public void PickUpFixedItem(QuestFixedItem item)
+		{
+			scheduledState = new StatePickUpFixedItem(this, item);
+		}
+
+		/// <summary>
+		/// Drops a pickup that is scheduled or under way; the player goes back to the basic state.
+		/// </summary>
+		public void InterruptPickUp()
+		{
+			if (_scheduledState is StatePickUpFixedItem) {
+				_scheduledState.Dispose();
+				_scheduledState = null;
+			}
+			if (state is StatePickUpFixedItem) {
+				state.Dispose();
+				state = BaseState;
+			}
+		}
+	}
+}

@@ -1,0 +1,182 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using UniRx;
+using LitJson;
+using Island.Base;
+using Island.Model;
+
+namespace Island.UI.Base
+{
+	/// <summary>
+	/// A visiting NPC's delivery request: hand over the asked items for coins, experience (and a rare item), or refuse.
+	/// </summary>
+	public class DeliveryNpcPopup : PopupContent<DeliveryNpcPopup>
+	{
+		public CampDeliveryNPC Npc { get; private set; }
+
+		public static DeliveryNpcPopup Create()
+		{
+			return CreateInstance<DeliveryNpcPopup>("Prefabs/NewUI/Base/DeliveryNpcPopup");
+		}
+
+		public DeliveryNpcPopup SetNPC(CampDeliveryNPC npc)
+		{
+			Npc = npc;
+			var model = npc.Model;
+			var label = myTransform.Find("Label");
+			if (label != null) {
+				label.GetComponent<UILabel>().text = string.Join("\n", model.request_item.Select(p => string.Format("{0} x{1}", p.item_id, p.amount)).ToArray());
+			}
+			SetTitle("おとどけ");
+			SetPositive("わたす", Accept);
+			SetNegative("ことわる", Reject);
+			return this;
+		}
+
+		void Accept()
+		{
+			var model = Npc.Model;
+			var warehouse = GlobalObject.Instance.UserWarehouse;
+			if (!warehouse.CanConsumeItem(model.request_item)) {
+				MessageNotice.Instance.Show("アイテムが足りません");
+				return;
+			}
+			model.Accept().Subscribe(_ => {
+				warehouse.ConsumeItem(model.request_item);
+				User.Instance.AddCoin(model.coin);
+				User.Instance.AddExp(model.exp);
+				if (model.rare_item_id != 0) warehouse.Add(new ItemPair(model.rare_item_id, model.rare_item_amount));
+			});
+			Fragments.Pop();
+		}
+
+		void Reject()
+		{
+			Npc.Model.Reject().Subscribe(_ => { });
+			Fragments.Pop();
+		}
+	}
+
+	/// <summary>
+	/// The kiosk NPC's shop: one buy button per thing it sells, paid in coins.
+	/// </summary>
+	public class BaitenDeliveryNpcPopup : PopupContent<BaitenDeliveryNpcPopup>
+	{
+		public BaitenDeliveryNpc Model { get; private set; }
+		public CampBaitenDeliveryNPC Npc { get; private set; }
+
+		public static BaitenDeliveryNpcPopup Create()
+		{
+			return CreateInstance<BaitenDeliveryNpcPopup>("Prefabs/NewUI/Base/BaitenDeliveryNpcPopup");
+		}
+
+		public BaitenDeliveryNpcPopup Init(BaitenDeliveryNpc model, CampBaitenDeliveryNPC npc)
+		{
+			Model = model;
+			Npc = npc;
+			SetTitle("ばいてん");
+			return this;
+		}
+
+		/// <summary>
+		/// Buys one of the resource; when all is sold the popup closes.
+		/// </summary>
+		public IObservable<RequestObject> Buy(int resource_id)
+		{
+			return Model.Buy(resource_id, Npc.transform.position).Do(_ => {
+				if (Model.IsSoldOut) Fragments.Pop();
+			});
+		}
+	}
+
+	/// <summary>
+	/// The login bonus of the day; its stream ends when the player closes it.
+	/// </summary>
+	public class LoginBonus : MyMonoBehaviour
+	{
+		Subject<Unit> closed;
+
+		protected override void Awake()
+		{
+			base.Awake();
+			var close = myTransform.Find("Close/Button");
+			if (close != null) EventDelegate.Add(close.GetComponent<UIButton>().onClick, Close);
+			myGameObject.SetActive(false);
+		}
+
+		public IObservable<Unit> InitAndShow(JsonData login_bonus)
+		{
+			closed = new Subject<Unit>();
+			var label = myTransform.Find("Label");
+			if (label != null) label.GetComponent<UILabel>().text = login_bonus.ToJson();
+			myGameObject.SetActive(true);
+			return closed;
+		}
+
+		public void Close()
+		{
+			myGameObject.SetActive(false);
+			if (closed == null) return;
+			var c = closed;
+			closed = null;
+			c.OnNext(Unit.Default);
+			c.OnCompleted();
+		}
+	}
+
+	/// <summary>
+	/// The mark over a farm that can take manure.
+	/// </summary>
+	public class ManureBillboard : MyMonoBehaviour
+	{
+		public void Show() { myGameObject.SetActive(true); }
+		public void Hide() { myGameObject.SetActive(false); }
+	}
+
+	/// <summary>
+	/// The light over the home while the player stands on trash there.
+	/// </summary>
+	public class HomeBillboard : MyMonoBehaviour
+	{
+		public void Init()
+		{
+			myGameObject.SetActive(true);
+		}
+	}
+
+	/// <summary>
+	/// The dream note's page of mission categories.
+	/// </summary>
+	public class MissionCategoryBlock : AbstractDreamNoteBlock
+	{
+	}
+
+	/// <summary>
+	/// The dream note's page of one category's missions, with one mission selected (or just cleared).
+	/// </summary>
+	public class MissionBlock : AbstractDreamNoteBlock
+	{
+		public MissionCategory Category { get; private set; }
+		public Mission SelectedMission { get; private set; }
+		public Mission ClearMission { get; private set; }
+
+		public void SetCategory(MissionCategory category)
+		{
+			Category = category;
+			SelectedMission = null;
+			ClearMission = null;
+		}
+
+		public void SetInitSelectedMission(Mission mission)
+		{
+			SelectedMission = mission;
+		}
+
+		public void SetClearMission(Mission mission)
+		{
+			ClearMission = mission;
+			SelectedMission = mission;
+		}
+	}
+}

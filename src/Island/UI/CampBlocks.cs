@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UniRx;
+using LitJson;
+
+namespace Island.UI
+{
+	/// <summary>
+	/// The player's friends (Friend/getFriendList); choosing one visits that friend's camp.
+	/// </summary>
+	public class FriendListBlock : AbstractBlock
+	{
+		public List<JsonData> Friends { get; private set; }
+
+		protected GameObject noFriend;
+
+		protected override void Awake()
+		{
+			base.Awake();
+			Friends = new List<JsonData>();
+			var t = myTransform.Find("NoFriend");
+			noFriend = t != null ? t.gameObject : null;
+		}
+
+		protected override IObservable<Unit> PrepareFromBeforeShow()
+		{
+			if (noFriend != null) noFriend.SetActive(false);
+			return API.GetFriendList(1, false).Do(r => {
+				Friends.Clear();
+				foreach (JsonData f in r.GetJson()["friend_list"]) Friends.Add(f);
+			}).Select(_ => Unit.Default).Catch((Exception e) => Observable.Return(Unit.Default));
+		}
+
+		/// <summary>
+		/// Shown when the player follows nobody and nobody follows the player.
+		/// </summary>
+		public void tomodatiinai()
+		{
+			if (noFriend != null) noFriend.SetActive(true);
+		}
+
+		public void Visit(int user_id)
+		{
+			GlobalObject.Instance.UserIdForFriendBase = user_id;
+			SceneManager.Instance.ChangeToFriendBaseScene();
+		}
+	}
+
+	/// <summary>
+	/// One player's profile (Friend/getUserStatus): name, level, comment.
+	/// </summary>
+	public class FriendDetailBlock : AbstractBlock
+	{
+		public JsonData UserData { get; private set; }
+
+		public void Init(int user_id)
+		{
+			UserData = null;
+			API.GetUserStatus(user_id).Subscribe(r => {
+				UserData = r.GetJson()["user_data"];
+				SetLabel("Name", (string)UserData["name"]);
+				SetLabel("Level", UserData["lv"].ToString());
+				SetLabel("Comment", (string)UserData["comment"]);
+				this.PushTo();
+			});
+		}
+
+		void SetLabel(string path, string text)
+		{
+			var t = myTransform.Find(path);
+			if (t != null) t.GetComponent<UILabel>().text = text;
+		}
+	}
+
+	/// <summary>
+	/// The news (information) block of the camp HUD.
+	/// </summary>
+	public class InformationBlock : AbstractBlock
+	{
+	}
+
+	/// <summary>
+	/// The badge that tells how many items came into the warehouse.
+	/// </summary>
+	public class InventoryNotification : MyMonoBehaviour
+	{
+		public int Count { get; private set; }
+
+		public void Notify(int amount)
+		{
+			Count += amount;
+			myGameObject.SetActive(Count > 0);
+		}
+
+		public void CancelNotification()
+		{
+			Count = 0;
+			myGameObject.SetActive(false);
+		}
+	}
+
+	/// <summary>
+	/// The top bar: level, coins and diamonds with their buy buttons.
+	/// </summary>
+	public class Header : MyMonoBehaviour
+	{
+		public UIButton buyCoin { get; private set; }
+		public UIButton buyDiamond { get; private set; }
+
+		protected override void Awake()
+		{
+			base.Awake();
+			buyCoin = Find("Coin/Button").GetComponent<UIButton>();
+			buyDiamond = Find("Diamond/Button").GetComponent<UIButton>();
+		}
+
+		Transform Find(string path) { return myTransform.Find(path); }
+
+		void Show(string path, bool show) { var t = Find(path); if (t != null) t.gameObject.SetActive(show); }
+
+		public void HideDiamondButton() { Show("Diamond/Button", false); }
+		public void HideCoinButton() { Show("Coin/Button", false); }
+		public void HideDiamond() { Show("Diamond", false); }
+		public void HideCoin() { Show("Coin", false); }
+
+		/// <summary>
+		/// Hides (or shows again) the level, tension and stamina gauges.
+		/// </summary>
+		public void HideParams(bool hide)
+		{
+			Show("Level", !hide);
+			Show("Exp", !hide);
+			Show("Params", !hide);
+		}
+	}
+
+	/// <summary>
+	/// A scroll view laying out one icon per content in rows of a set number of columns.
+	/// </summary>
+	public class TFScrollView : MyMonoBehaviour
+	{
+		public Func<Transform, ResourceIcon> CreateResourceIcon;
+
+		int column = 1, verticalMargin, horizontalMargin, width, height;
+		readonly List<ResourceIcon> icons = new List<ResourceIcon>();
+
+		public IList<ResourceIcon> Icons { get { return icons; } }
+
+		public void SetColumn(int column) { this.column = Mathf.Max(1, column); }
+		public void SetVerticalMargin(int margin) { verticalMargin = margin; }
+		public void SetHorizontalMargin(int margin) { horizontalMargin = margin; }
+		public void SetContentSize(int width, int height) { this.width = width; this.height = height; }
+
+		/// <summary>
+		/// Shows the given items: icons are reused, made as needed, and the spare ones hidden.
+		/// </summary>
+		public void ResetContents(IEnumerable<ItemPair> contents)
+		{
+			int i = 0;
+			foreach (var pair in contents) {
+				if (i == icons.Count) icons.Add(CreateResourceIcon(myTransform));
+				var icon = icons[i];
+				icon.gameObject.SetActive(true);
+				icon.transform.localPosition = new Vector3((i % column) * (width + horizontalMargin), -(i / column) * (height + verticalMargin), 0f);
+				icon.Render(pair);
+				i++;
+			}
+			for (; i < icons.Count; i++) icons[i].gameObject.SetActive(false);
+		}
+	}
+
+	/// <summary>
+	/// The level-up popup: shows the new level when the experience crosses one; OnClosed runs when it closes.
+	/// </summary>
+	public class UserLevelUp : MyMonoBehaviour
+	{
+		public Action OnClosed;
+
+		public Model.User.ExpInfo Info { get; private set; }
+
+		protected override void Awake()
+		{
+			base.Awake();
+			var close = myTransform.Find("Close/Button");
+			if (close != null) EventDelegate.Add(close.GetComponent<UIButton>().onClick, Close);
+			myGameObject.SetActive(false);
+		}
+
+		public void InitAndShow(Model.User.ExpInfo info, Vector3? position)
+		{
+			if (info.lv_after <= info.lv_before) return;
+			Info = info;
+			var label = myTransform.Find("Level");
+			if (label != null) label.GetComponent<UILabel>().text = info.lv_after.ToString();
+			myGameObject.SetActive(true);
+		}
+
+		public void Close()
+		{
+			myGameObject.SetActive(false);
+			if (OnClosed != null) OnClosed();
+		}
+	}
+}
