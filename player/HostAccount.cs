@@ -58,7 +58,48 @@ namespace Island.Player {
 			return camera;
 		}
 
+		static readonly string[] avatarIds = {
+			"301000000", "302000000", "304000000", "308000000", "105000000", "106000000", "205000000", "206000000",
+			"105000001", "106000001", "207000001", "308000001", "301000001", "305000001", "306000001", "304000001", "308000002",
+			"103000001", "103000002", "201000003", "202000001", "201000004", "303000001", "303000002", "109000001", "209000018",
+			"309000002", "309000035",
+		};
+		static readonly string[] faceIds = { "1030001", "1030002", "2010003", "2020001", "2010004", "3030001", "3030002" };
+
+		/// <summary>
+		/// The avatar art the device holds (the Avatars bundle), served from Pool's cache: one blank part (a triangle) per
+		/// avatar id of the master data and one blank texture (and mask) per face part.
+		/// </summary>
+		static void AvatarArt() {
+			foreach (var id in avatarIds) {
+				var i = id;
+				Pool.commonCache["Avatars/Avatar/" + i] = EngineLoop.Prefab(() => {
+					var g = new GameObject(i, typeof(MeshFilter), typeof(MeshRenderer));
+					g.GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right } };
+					return g;
+				});
+			}
+			foreach (var id in faceIds) {
+				Pool.commonCache["Avatars/Face/" + id] = new Texture2D(2, 2) { name = id };
+				Pool.commonCache["Avatars/Face/mask/" + id + "_mask"] = new Texture2D(2, 2) { name = id + "_mask" };
+			}
+		}
+
 		static partial void RegisterAccount() {
+			AvatarArt();
+			// The character-making model: fifteen jt_ joints, the face under the head and the facial controller.
+			Prefab("Models/Chr/playerMake", () => {
+				var g = new GameObject("playerMake");
+				var head = "joint/jt_pelvis/jt_spine/jt_head";
+				Child(g, head + "/loc_face/face", typeof(MeshRenderer));
+				Child(g, head + "/ctr_facial");
+				foreach (var side in new[] { "L", "R" })
+					foreach (var j in new[] { "/jt_{0}_arm/jt_{0}_elbow/jt_{0}_hand", "/jt_{0}_leg/jt_{0}_knee/jt_{0}_foot" })
+						Child(g, "joint/jt_pelvis" + string.Format(j, side));
+				g.AddComponent<nk_Island_AvatarMake>();
+				g.AddComponent<Island.Quest.CharacterAnimation>();
+				return g;
+			});
 			Prefab("Prefabs/UI/TextureBg", () => {
 				var g = new GameObject("TextureBg", typeof(UIPanel), typeof(TweenAlpha));
 				Child(g, "Texture", typeof(UITexture));
@@ -89,6 +130,27 @@ namespace Island.Player {
 				var g = new GameObject("DiamondListBlockItemNotice", typeof(UIWidget));
 				Items(g, "Label");
 				g.AddComponent<DiamondListBlockItemNotice>();
+				return g;
+			});
+			Prefab("Prefabs/NewUI/Common/IconPopup", () => {
+				var g = new GameObject("IconPopup", typeof(UIWidget));
+				Items(g, "Frame/Label");
+				Child(g, "Frame/Icon");
+				g.AddComponent<IconPopup>();
+				return g;
+			});
+			Prefab("Prefabs/NewUI/Base/InformationItem", () => {
+				var g = new GameObject("InformationItem", typeof(UIWidget), typeof(Island.UIButton));
+				Items(g, "Type/Label", "Title", "Date");
+				Child(g, "Unread");
+				g.AddComponent<Island.UI.Base.InformationItem>();
+				return g;
+			});
+			Prefab("Prefabs/NewUI/Base/InformationPopup", () => {
+				var g = new GameObject("InformationPopup", typeof(UIWidget));
+				Items(g, "Date", "Title", "ScrollView/Anchor/Message");
+				Child(g, "ScrollView", typeof(UIScrollView));
+				g.AddComponent<Island.UI.Base.InformationPopup>();
 				return g;
 			});
 			Prefab("Prefabs/NewUI/ItemBook/ItemBookGenre", () => {

@@ -9,11 +9,11 @@ namespace Island.Player {
 	/// The camp's scenes (Base, FriendBase) and prefabs: the objects, child paths and components the camp code looks up.
 	/// </summary>
 	public static partial class Host {
-		/// <summary>Makes (or finds) the object at path under parent, making each missing step.</summary>
+		/// <summary>Makes (or finds) the object at path under parent (a new root when parent is null), making each missing step.</summary>
 		public static GameObject Node(Transform parent, string path) {
 			Transform t = parent;
 			foreach (var part in path.Split('/')) {
-				var child = t != null ? t.Find(part) : (GameObject.Find(part) != null ? GameObject.Find(part).transform : null);
+				var child = t != null ? t.Find(part) : null;
 				if (child == null) {
 					var go = new GameObject(part);
 					if (t != null) go.transform.parent = t;
@@ -46,11 +46,20 @@ namespace Island.Player {
 				t.gameObject.AddComponent<BoxCollider>();
 				Node(t, "Model"); Node(t, "Scaffold");
 			});
-			Prefab("Prefabs/Base/Character", t => { });
-			Prefab("Prefabs/Base/Facilities/prefab_construction_2x2", t => { });
-			Prefab("Prefabs/Base/Facilities/prefab_construction_3x3", t => { });
+			// Asset-bundle art the device holds: blank models, served from Pool's cache.
+			Pool.commonCache["Prefabs/Base/Character"] = Prefab("Prefabs/Base/Character", t => {
+				Node(t, "MeshParent");
+				t.gameObject.AddComponent<CapsuleCollider>();
+				t.gameObject.AddComponent<AvatarLoader>();
+			});
+			Prefab("Models/Chr/player", t => { t.gameObject.AddComponent<nk_Island_AvatarCombine>(); t.gameObject.AddComponent<Island.Quest.CharacterAnimation>(); });
+			foreach (var path in new[] { "Prefabs/Base/Facilities/prefab_construction_2x2", "Prefabs/Base/Facilities/prefab_construction_3x3" })
+				Pool.commonCache[path] = Prefab(path, t => { });
 			foreach (var id in new[] { 1010001, 3040001, 3050001, 3060001, 3070001, 3090001, 4010001, 4010005, 6010001, 8010001 })
-				for (int lv = 1; lv <= 2; lv++) Prefab("Prefabs/Base/Facilities/prefab_" + id + "_" + lv, t => { });
+				for (int lv = 1; lv <= 2; lv++) {
+					var path = "Prefabs/Base/Facilities/prefab_" + id + "_" + lv;
+					Pool.commonCache[path] = Prefab(path, t => { });
+				}
 			Prefab("Prefabs/NewUI/Base/GridContentMovingMenu", t => {
 				Buttons(t, "Rotation/Button", "Store/Button", "Upgrade/Button");
 				t.gameObject.AddComponent<GridContentMovingMenu>();
@@ -59,6 +68,20 @@ namespace Island.Player {
 				Buttons(t, "Yes/Button", "No/Button");
 				t.gameObject.AddComponent<GridContentBuildingMenu>();
 			});
+			foreach (var path in new[] { "FX/801901_building_sparks", "FX/802001_build_complete", "FX/802101_build_upgraded", "FX/802901_object_remove",
+				"FX/803001_GomiCleaning02", "FX/803801_gomi_item", "FX/Fx_Harvest", "FX/Fx_Harvest02", "Prefabs/UI/GomiMotion",
+				"Prefabs/Effects/ActiveEffect_musicalnotes", "Prefabs/Effects/Cloud_Enter", "prefabs/NewUI/Base/harvest01" })
+				Prefab(path, t => { });
+			Prefab("Prefabs/UI/FarmPopup", t => {
+				Node(t, "Items"); Node(t, "DraggingPanel");
+				t.gameObject.AddComponent<TweenAlpha>(); t.gameObject.AddComponent<TweenScale>(); t.gameObject.AddComponent<FarmPopup>();
+			});
+			foreach (var path in new[] { "Prefabs/Base/CoinQuad", "Prefabs/Base/ItemQuad" }) Prefab(path, t => t.gameObject.AddComponent<MeshRenderer>());
+			Prefab("Prefabs/UI/Base/NPCBillboard", t => { Node(t, "Container/ItemParent"); t.gameObject.AddComponent<NPCBillboard>(); });
+			Prefab("Prefabs/NewUI/Base/DeliveryNpcPopup", t => {
+				t.gameObject.AddComponent<UIWidget>(); Add<UILabel>(t, "Label"); t.gameObject.AddComponent<DeliveryNpcPopup>();
+			});
+			Prefab("Prefabs/NewUI/Base/BaitenDeliveryNpcPopup", t => { t.gameObject.AddComponent<UIWidget>(); t.gameObject.AddComponent<BaitenDeliveryNpcPopup>(); });
 			Prefab("Prefabs/UI/Base/ManureBillboard", t => t.gameObject.AddComponent<ManureBillboard>());
 			Prefab("Prefabs/UI/Base/HomeBillboard", t => t.gameObject.AddComponent<HomeBillboard>());
 			EngineLoop.RegisterScene("Base", () => BuildCamp(false));
@@ -83,6 +106,9 @@ namespace Island.Player {
 			var blocks = camera.transform;
 			Labels(blocks, "FriendDetailBlock/Name", "FriendDetailBlock/Level", "FriendDetailBlock/Comment");
 			Add<FriendDetailBlock>(blocks, "FriendDetailBlock");
+			foreach (var name in new[] { "InventoryBlock", "StatusDetailBlock", "AvatarEquipmentBlock", "CombineSlot" }) Node(blocks, name);
+			var fan = Node(blocks, "FanMenu");
+			fan.AddComponent<UIWidget>(); fan.AddComponent<TweenAlpha>(); fan.AddComponent<Island.UI.Quest.FanMenu>();
 			Node(blocks, "FriendListBlock/NoFriend");
 			Add<FriendListBlock>(blocks, "FriendListBlock");
 			var detail = Node(blocks, "FacilityBuildDetailBlock").transform;
@@ -106,6 +132,7 @@ namespace Island.Player {
 			Add<WeatherManager>(null, "WeatherManager");
 			var baseCamera = Node(null, "BaseCamera");
 			Add<Camera>(baseCamera.transform, "GameObject/Camera");
+			Add<nk_PostFX_FakeHDR>(baseCamera.transform, "GameObject/Camera");
 			baseCamera.AddComponent<BaseCamera>();
 			if (friend) {
 				Add<FriendBaseInputManager>(null, "InputManager");

@@ -73,6 +73,23 @@ namespace Island.Player {
 				g.AddComponent<Island.UI.ResourceIcon>();
 				return g;
 			});
+			Prefab("Prefabs/UI/Quest/FanLine", () => {
+				var g = new GameObject("FanLine", typeof(BoxCollider), typeof(TweenAlpha), typeof(UIWidget), typeof(UIPanel));
+				g.AddComponent<FanLine>();
+				return g;
+			});
+			Prefab("Prefabs/NewUI/Common/FanIcon", () => {
+				var g = new GameObject("FanIcon", typeof(UISprite));
+				foreach (var s in new[] { "Container/CategoryType", "Container/Amount" }) Child(g, s, typeof(UILabel));
+				Child(g, "Container/CoolTime", typeof(UISprite));
+				Child(g, "Container/Icon/Sprite", typeof(UISprite));
+				Child(g, "Container/Icon/Texture", typeof(UITexture));
+				Child(g, "Container/Icon", typeof(UIWidget), typeof(Island.UI.Icon));
+				Child(g, "Container", typeof(UIEventListener));
+				Child(g, "Arrow");
+				g.AddComponent<FanIcon>();
+				return g;
+			});
 			Prefab("Prefabs/NewUI/Common/ErrorPopup", () => {
 				var g = new GameObject("ErrorPopup", typeof(UIWidget));
 				Child(g, "Label", typeof(UILabel));
@@ -141,6 +158,8 @@ namespace Island.Player {
 			foreach (var s in new[] { "Header/Coin/Button", "Header/Diamond/Button" }) Child(ui, s, typeof(Island.UIButton));
 			Child(ui, "Header", typeof(Island.UI.Header));
 			Child(ui, "Retire", typeof(Island.UIButton));
+			Child(ui, "MessageNotice/Label", typeof(UILabel));
+			Child(ui, "MessageNotice", typeof(Island.UI.MessageNotice));
 			var start = Child(ui, "QuestStart");
 			Child(start, "Label", typeof(UILabel));
 			Child(start, "Exit");

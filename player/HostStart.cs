@@ -4,6 +4,7 @@ using UnityEngine;
 namespace Island.Player {
 	public static partial class Host {
 		static partial void RegisterStart() {
+			SydaBex.RemotePushNotificationPlugin.SetDeviceToken("host-device-token");
 			EngineLoop.RegisterScene("Starting", () => {
 				var ui = UIScene();
 				Child(ui, "Camera/WebViewBlock").AddComponent<Island.UI.WebViewBlock>();

@@ -99,6 +99,12 @@ namespace Island.Player {
 				Child(tracking, "GameObject/Camera", typeof(Camera));
 				tracking.AddComponent<Island.Quest.TrackingCamera>();
 			});
+			// The camp's name label over a selected facility (the layout tool selects what it places).
+			Prefab("Prefabs/NewUI/Base/GridContentStatus", () => {
+				var g = new GameObject("GridContentStatus", typeof(UILabel), typeof(TweenAlpha), typeof(TweenScale));
+				g.AddComponent<Island.UI.Base.GridContentStatus>();
+				return g;
+			});
 			foreach (var name in tipNames) {
 				var n = "Tutorial_" + name;
 				Prefab("Prefabs/Tutorial/Tips/" + n, () => {

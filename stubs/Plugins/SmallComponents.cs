@@ -1,10 +1,19 @@
 // Stand-ins for MegaPageFlip (MegaFiers page turn), Reporter (log viewer) and JitterMotion (camera shake):
-// components that keep what is set; nothing is drawn or moved.
+// components that keep what is set; nothing is drawn or moved. The log viewer keeps the lines it would show.
+using System.Collections.Generic;
 using UnityEngine;
 
 public class MegaPageFlip : MonoBehaviour { public float turn; }
 
-public class Reporter : MonoBehaviour { public void OnGUIDraw() { } }
+public class Reporter : MonoBehaviour
+{
+    public readonly List<string> logs = new List<string>();
+    public int shownLines;
+    void Awake() { EngineLoop.Logged += OnLog; }
+    void OnDestroy() { EngineLoop.Logged -= OnLog; }
+    void OnLog(string message, LogType type) { logs.Add(message); }
+    public void OnGUIDraw() { shownLines = logs.Count; }
+}
 
 public class JitterMotion : MonoBehaviour
 {

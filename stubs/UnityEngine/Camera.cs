@@ -49,8 +49,9 @@ namespace UnityEngine
 
         public void Render() { }
         public void RenderWithShader(Shader shader, string replacementTag) { }
-        public void SetReplacementShader(Shader shader, string replacementTag) { }
-        public void ResetReplacementShader() { }
+        public Shader replacementShader { get; private set; }
+        public void SetReplacementShader(Shader shader, string replacementTag) { replacementShader = shader; }
+        public void ResetReplacementShader() { replacementShader = null; }
         public void CopyFrom(Camera other)
         {
             if (other == null) return;

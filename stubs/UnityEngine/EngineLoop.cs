@@ -89,6 +89,7 @@ namespace UnityEngine
                 RunCoroutines(false);
                 Each("LateUpdate");
                 Raise(AfterLateUpdate);
+                Each("OnGUI");
                 RunCoroutines(true);
                 RunDestroys();
                 if (pendingLoad.HasValue) { var (n, add, op) = pendingLoad.Value; pendingLoad = null; DoLoad(n, add); op.isDone = true; }

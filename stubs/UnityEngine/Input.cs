@@ -34,11 +34,13 @@ namespace UnityEngine
         static bool held, prevHeld, down, up;
         static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>(), prevKeys = new HashSet<KeyCode>(), keysDown = new HashSet<KeyCode>(), keysUp = new HashSet<KeyCode>();
         static Touch[] current = new Touch[0];
+        static readonly HashSet<string> buttons = new HashSet<string>();
 
         // ---- host setters ----
         public static void SetMouse(Vector3 position, bool buttonDown) { mouse = position; held = buttonDown; }
         public static void SetTouches(params Touch[] touches) => current = touches ?? new Touch[0];
         public static void SetKey(KeyCode key, bool down) { if (down) keys.Add(key); else keys.Remove(key); }
+        public static void SetButton(string buttonName, bool down) { if (down) buttons.Add(buttonName); else buttons.Remove(buttonName); }
 
         public static Vector3 mousePosition => mouse;
         public static bool GetMouseButton(int button) => button == 0 && held;
@@ -52,7 +54,7 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => keys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
         public static bool GetKeyUp(KeyCode key) => keysUp.Contains(key);
-        public static bool GetButton(string buttonName) => false;
+        public static bool GetButton(string buttonName) => buttons.Contains(buttonName);
         public static float GetAxis(string axisName) => 0f;
 
         internal static void BeginFrame()
@@ -73,7 +75,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             mouse = Vector3.zero; held = prevHeld = down = up = false;
-            keys.Clear(); prevKeys.Clear(); keysDown.Clear(); keysUp.Clear(); current = new Touch[0];
+            keys.Clear(); buttons.Clear(); prevKeys.Clear(); keysDown.Clear(); keysUp.Clear(); current = new Touch[0];
             acceleration = Vector3.zero;
         }
     }

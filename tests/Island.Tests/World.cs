@@ -8,10 +8,15 @@ namespace Island.Tests {
 	/// </summary>
 	public static class World {
 		static GameServer.Server server;
+		static readonly string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "island-tests-" + Environment.ProcessId);
+
+		static World() {
+			AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { System.IO.Directory.Delete(data, true); } catch (Exception) { } };
+		}
 
 		public static void Reset() {
-			// Saved PlayerPrefs and master data go apart from the start's (player/).
-			Environment.SetEnvironmentVariable("ISLAND_DATA_PATH", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "island-tests"));
+			// Saved PlayerPrefs and master data go apart from the start's (player/) and other test runs'.
+			Environment.SetEnvironmentVariable("ISLAND_DATA_PATH", data);
 			Island.API.ClearRequestQueue();
 			EngineLoop.Reset();
 			RoomServer.Reset();

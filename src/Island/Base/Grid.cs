@@ -161,6 +161,7 @@ namespace Island.Base
 			// The observer is completed only after every cell, content and recipe has been
 			// applied, so a subscriber can rely on a fully built grid.
 			if (observer != null) {
+				observer.OnNext (Unit.Default);
 				observer.OnCompleted ();
 			}
 		}

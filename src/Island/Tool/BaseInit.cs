@@ -124,6 +124,7 @@ namespace Island.Tool
 				if (!(Util.JsonDataContainsKey(jsonData, "install_flag") && (int)jsonData["install_flag"] == 1))
 				{
 					MapModel<Content> mapUser = new MapModel<Content>();
+					mapUser.SetUser(User.Instance.user_info);
 					GlobalObject.Instance.UserMapModel = mapUser;
 					Recipes<Recipe> recipes = new Recipes<Recipe>();
 					GlobalObject.Instance.UserRecipeModel = recipes;
@@ -173,8 +174,6 @@ namespace Island.Tool
 			Debug.Log("click:" + id);
 
 			Content content = new Content(id);
-			//新建造生成中的建筑
-			content.Master.obj_type = 304;
 
 			GridContent gridContent = grid.CreateGridContent(content);
 
@@ -212,6 +211,7 @@ namespace Island.Tool
 
 			// Shift_JIS output. Each line is x, y, obj_id and a constant 1, tab-separated, and the
 			// file is overwritten on every export.
+			Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 			Encoding encoding = Encoding.GetEncoding("Shift_JIS");
 
 			StreamWriter writer = new StreamWriter(PATH_OUTPUT,false,encoding);

@@ -83,8 +83,8 @@ public class CTips : Singleton<CTips> {
 			transbg_tips_right.alpha = 1f;
 		};
 		texballoon = ref_tip.transform.Find("bg_balloon").GetComponent<UISprite>();
-		texballoon.PlayAlphaBackward(adjust);
 		transbg_tips_right = ref_tip.transform.Find("bg_tips_right").GetComponent<UISprite>();
+		texballoon.PlayAlphaBackward(adjust);
 		transbg_tips_right.PlayAlphaBackward(adjust);
 		oPrev = ref_tip;
 		Island.Util.WaitForAWhile(5f, ()=>{

@@ -185,7 +185,14 @@ namespace Island.UI
 			base.Awake();
 			var close = myTransform.Find("Close/Button");
 			if (close != null) EventDelegate.Add(close.GetComponent<UIButton>().onClick, Close);
-			myGameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// Hidden once the scene has found it (after every Awake), unless already showing.
+		/// </summary>
+		protected void Start()
+		{
+			if (Info == null) myGameObject.SetActive(false);
 		}
 
 		public void InitAndShow(Model.User.ExpInfo info, Vector3? position)

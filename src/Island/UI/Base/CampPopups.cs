@@ -102,7 +102,14 @@ namespace Island.UI.Base
 			base.Awake();
 			var close = myTransform.Find("Close/Button");
 			if (close != null) EventDelegate.Add(close.GetComponent<UIButton>().onClick, Close);
-			myGameObject.SetActive(false);
+		}
+
+		/// <summary>
+		/// Hidden once the scene has found it (after every Awake), unless already showing.
+		/// </summary>
+		protected void Start()
+		{
+			if (closed == null) myGameObject.SetActive(false);
 		}
 
 		public IObservable<Unit> InitAndShow(JsonData login_bonus)
