@@ -10,7 +10,7 @@ namespace Island.Player {
 			RegisterAccount();
 			RegisterCamp();
 			RegisterQuest();
-			//RegisterTutorial();
+			RegisterTutorial();
 		}
 
 		static partial void RegisterCommon();

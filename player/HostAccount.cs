@@ -67,26 +67,93 @@ namespace Island.Player {
 		static readonly string[] faceIds = { "1030001", "1030002", "2010003", "2020001", "2010004", "3030001", "3030002" };
 
 		/// <summary>
-		/// The avatar art the device holds (the Avatars bundle), served from Pool's cache: one blank part (a triangle) per
+		/// The avatar art the device holds (the Avatars bundle, already in Pool's cache): one blank part (a triangle) per
 		/// avatar id of the master data and one blank texture (and mask) per face part.
 		/// </summary>
 		static void AvatarArt() {
+			var paths = new System.Collections.Generic.List<string>();
 			foreach (var id in avatarIds) {
 				var i = id;
-				Pool.commonCache["Avatars/Avatar/" + i] = EngineLoop.Prefab(() => {
+				paths.Add("Avatars/Avatar/" + i);
+				Prefab(paths[paths.Count - 1], () => {
 					var g = new GameObject(i, typeof(MeshFilter), typeof(MeshRenderer));
 					g.GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right } };
 					return g;
 				});
 			}
-			foreach (var id in faceIds) {
-				Pool.commonCache["Avatars/Face/" + id] = new Texture2D(2, 2) { name = id };
-				Pool.commonCache["Avatars/Face/mask/" + id + "_mask"] = new Texture2D(2, 2) { name = id + "_mask" };
+			foreach (var id in faceIds)
+				foreach (var path in new[] { "Avatars/Face/" + id, "Avatars/Face/mask/" + id + "_mask" }) {
+					var name = id;
+					paths.Add(path);
+					EngineLoop.RegisterResource(path, () => new Texture2D(2, 2) { name = name });
+				}
+			Pool.CreateTempCacheFromResources(paths.ToArray());
+		}
+
+		/// <summary>
+		/// The scenes Register and Esthetic: the main camera, the figures Man and Woman, the wizard's manager and its UI
+		/// (title plate, Next, Turn, name entry, sex notice and confirm, emotions, looks selector; for Esthetic the diamond
+		/// counters and the diamond shop blocks).
+		/// </summary>
+		static void LooksScene(bool esthetic) {
+			var main = new GameObject("Main Camera", typeof(Camera));
+			main.tag = "MainCamera";
+			main.transform.position = new Vector3(0, 0.5f, 0.91f);
+			foreach (var name in new[] { "Man", "Woman" }) {
+				var g = new GameObject(name, typeof(CapsuleCollider), typeof(AvatarLoader));
+				g.transform.position = new Vector3(name == "Man" ? -3 : 3, 0, 3);
+				Child(g, "MeshParent");
+				g.AddComponent<Character>();
 			}
+			var camera = UIScene().transform.Find("Camera");
+			TitlePlate<Island.UI.Register.RegisterTitlePlate>(camera);
+			var ui = camera.gameObject;
+			Child(ui, "Next", typeof(Island.UIButton)); Child(ui, "Turn", typeof(Island.UIButton));
+			Items(ui, "NameInput/Error", "SexConfirm/Label");
+			Child(ui, "NameInput/Input", typeof(UIInput));
+			Child(ui, "NameInput/OK", typeof(Island.UIButton));
+			Child(ui, "SexNotice").SetActive(false);
+			Child(ui, "SexConfirm/Yes", typeof(Island.UIButton)); Child(ui, "SexConfirm/No", typeof(Island.UIButton));
+			Child(ui, "SexConfirm").SetActive(false);
+			foreach (var e in new[] { "Joy", "Angry", "Handwave", "Clap", "Sad" }) Child(ui, "Emotions/" + e, typeof(Island.UIButton));
+			var selector = Child(ui, "LooksSelector", typeof(UIWidget));
+			foreach (var t in new[] { "Hair", "Eye", "Eyebrow", "Mouth", "SkinColor" }) { Child(selector, "Types/" + t, typeof(UISprite)); Items(selector, "Types/" + t + "/Label"); }
+			Child(selector, "List", typeof(UISprite)); Child(selector, "List/Container/ScrollView", typeof(UIScrollView)); Child(selector, "List/Container/ScrollView/Grid", typeof(UIGrid));
+			Child(selector, "ColorSelector", typeof(UISprite)); Child(selector, "ColorSelector/ScrollView", typeof(UIScrollView)); Child(selector, "ColorSelector/ScrollView/Grid", typeof(UIGrid));
+			if (esthetic) {
+				Items(selector, "TotalDiamond/Sprite/Label", "Diamond/Label");
+				Child(selector, "Diamond/Button", typeof(Island.UIButton));
+				Block<DiamondListBlock>(camera, "DiamondListBlock", g => { Child(g, "Frame/Container/ScrollView", typeof(UIScrollView)); Child(g, "Frame/Container/ScrollView/Grid", typeof(UIGrid)); });
+				Block<SelectAgeBlock>(camera, "SelectAgeBlock", g => { for (int i = 1; i <= 3; i++) Child(g, "Frame/Container/Ages/Age" + i + "/Button", typeof(Island.UIButton)); });
+			}
+			selector.AddComponent<LooksSelector>().IsOnlyInitialParts = !esthetic;   // the looks shop lists every part
+			if (esthetic) new GameObject("EstheticManager", typeof(Island.Esthetic.EstheticManager));
+			else new GameObject("RegisterManager", typeof(Island.Register.RegisterManager));
 		}
 
 		static partial void RegisterAccount() {
 			AvatarArt();
+			EngineLoop.RegisterScene("Register", () => LooksScene(false));
+			EngineLoop.RegisterScene("Esthetic", () => LooksScene(true));
+			Prefab("Prefabs/Common/AvatarCamera", () => {
+				var g = new GameObject("AvatarCamera", typeof(Camera));
+				g.AddComponent<AvatarCamera>();
+				return g;
+			});
+			Prefab("Prefabs/NewUI/Common/LooksSelectorIcon", () => {
+				var g = new GameObject("LooksSelectorIcon", typeof(UISprite), typeof(TweenAlpha));
+				Child(g, "Icon/Sprite", typeof(UISprite)); Child(g, "Icon/Texture", typeof(UITexture));
+				Child(g, "Icon", typeof(UIWidget), typeof(Icon));
+				Child(g, "Check"); Items(g, "Diamond/Label");
+				g.AddComponent<LooksSelectorIcon>();
+				return g;
+			});
+			Prefab("Prefabs/NewUI/Common/LooksSelectorColor", () => {
+				var g = new GameObject("LooksSelectorColor", typeof(UISprite), typeof(TweenAlpha));
+				Child(g, "Check"); Child(g, "Color", typeof(UISprite)); Items(g, "Diamond/Label");
+				g.AddComponent<LooksSelectorColor>();
+				return g;
+			});
 			// The character-making model: fifteen jt_ joints, the face under the head and the facial controller.
 			Prefab("Models/Chr/playerMake", () => {
 				var g = new GameObject("playerMake");

@@ -43,6 +43,7 @@ namespace Island.Player {
 
 		static partial void RegisterCamp() {
 			Prefab("Prefabs/Base/GridContent", t => {
+				t.gameObject.tag = "Object";
 				t.gameObject.AddComponent<BoxCollider>();
 				Node(t, "Model"); Node(t, "Scaffold");
 			});
@@ -70,7 +71,7 @@ namespace Island.Player {
 			});
 			foreach (var path in new[] { "FX/801901_building_sparks", "FX/802001_build_complete", "FX/802101_build_upgraded", "FX/802901_object_remove",
 				"FX/803001_GomiCleaning02", "FX/803801_gomi_item", "FX/Fx_Harvest", "FX/Fx_Harvest02", "Prefabs/UI/GomiMotion",
-				"Prefabs/Effects/ActiveEffect_musicalnotes", "Prefabs/Effects/Cloud_Enter", "prefabs/NewUI/Base/harvest01" })
+				"Prefabs/Effects/ActiveEffect_musicalnotes", "Prefabs/Effects/Cloud_Enter", "prefabs/NewUI/Base/harvest01", "Prefabs/NewUI/Base/GomiCleaning01" })
 				Prefab(path, t => { });
 			Prefab("Prefabs/UI/FarmPopup", t => {
 				Node(t, "Items"); Node(t, "DraggingPanel");
@@ -82,6 +83,27 @@ namespace Island.Player {
 				t.gameObject.AddComponent<UIWidget>(); Add<UILabel>(t, "Label"); t.gameObject.AddComponent<DeliveryNpcPopup>();
 			});
 			Prefab("Prefabs/NewUI/Base/BaitenDeliveryNpcPopup", t => { t.gameObject.AddComponent<UIWidget>(); t.gameObject.AddComponent<BaitenDeliveryNpcPopup>(); });
+			Prefab("Prefabs/NewUI/Base/GridContentStatus", t => {
+				t.gameObject.AddComponent<UILabel>(); t.gameObject.AddComponent<TweenAlpha>(); t.gameObject.AddComponent<TweenScale>();
+				t.gameObject.AddComponent<GridContentStatus>();
+			});
+			Prefab("Prefabs/UI/RemainingTime", t => {
+				Add<UISprite>(t, "Gauge/Sprite/guage_time");
+				Labels(t, "Gauge/Key1", "Gauge/Key2", "Gauge/Value1", "Gauge/Value2");
+				Buttons(t, "CrystalButton");
+				Add<TweenAlpha>(t, "Gauge"); Add<TweenScale>(t, "Gauge"); Add<TweenAlpha>(t, "CrystalButton");
+				t.gameObject.AddComponent<RemainingTime>();
+			});
+			Prefab("Prefabs/NewUI/Base/BuildConfirmPopup", t => {
+				t.gameObject.AddComponent<UIPanel>();
+				Labels(t, "Frame/Title/Label", "Frame/Label", "Frame/NeedCoin/Label", "Frame/Product/Label", "Frame/Positive/Label", "Frame/Product/Cost/Value", "Frame/Product/Time/Value");
+				Buttons(t, "Frame/Positive", "Frame/Close");
+				Add<UISprite>(t, "Frame/Product/Icon/Sprite"); Add<UITexture>(t, "Frame/Product/Icon/Texture");
+				Add<UIWidget>(t, "Frame/Product/Icon"); Add<Icon>(t, "Frame/Product/Icon");
+				for (int i = 0; i < 4; i++) Node(t, "Frame/NeedItems/ResourceIcon" + i);
+				Node(t, "Frame/Plus");
+				t.gameObject.AddComponent<BuildConfirmPopup>();
+			});
 			Prefab("Prefabs/UI/Base/ManureBillboard", t => t.gameObject.AddComponent<ManureBillboard>());
 			Prefab("Prefabs/UI/Base/HomeBillboard", t => t.gameObject.AddComponent<HomeBillboard>());
 			EngineLoop.RegisterScene("Base", () => BuildCamp(false));
@@ -104,6 +126,7 @@ namespace Island.Player {
 			Add<LoginBonus>(hud, "LoginBonus");
 			Add<UserLevelUp>(hud, "UserLevelUp");
 			var blocks = camera.transform;
+			TitlePlate<Island.UI.TitlePlate>(blocks);
 			Labels(blocks, "FriendDetailBlock/Name", "FriendDetailBlock/Level", "FriendDetailBlock/Comment");
 			Add<FriendDetailBlock>(blocks, "FriendDetailBlock");
 			foreach (var name in new[] { "InventoryBlock", "StatusDetailBlock", "AvatarEquipmentBlock", "CombineSlot" }) Node(blocks, name);
@@ -131,7 +154,7 @@ namespace Island.Player {
 			grid.AddComponent<Grid>();
 			Add<WeatherManager>(null, "WeatherManager");
 			var baseCamera = Node(null, "BaseCamera");
-			Add<Camera>(baseCamera.transform, "GameObject/Camera");
+			Add<Camera>(baseCamera.transform, "GameObject/Camera").transform.localRotation = Quaternion.Euler(90, 0, 0);    // looks down on the camp
 			Add<nk_PostFX_FakeHDR>(baseCamera.transform, "GameObject/Camera");
 			baseCamera.AddComponent<BaseCamera>();
 			if (friend) {

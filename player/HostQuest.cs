@@ -14,6 +14,7 @@ namespace Island.Player {
 	public static partial class Host {
 		static partial void RegisterQuest() {
 			RoomServer.StageData = MasterStage;
+			RoomServer.ItemStamina = id => { var item = Island.Master.Item.Get(id); return item == null ? 0 : item.stamina; };
 			EngineLoop.RegisterScene("Quest", QuestScene);
 			foreach (var fx in new[] { "FX/tension_hi", "FX/tention_low_3d", "FX/tention_up_3d", "FX/tention_dw_3d", "FX/stamina_up",
 				"FX/Fx_Gateway_start", "FX/Fx_Gateway_goal", "FX/Fx_Gateway_arrow_White", "FX/Fx_Gateway_arrow", "FX/Fx_Gateway_exclamation",
@@ -26,7 +27,7 @@ namespace Island.Player {
 				});
 			}
 			Prefab("Prefabs/Quest/Player", () => {
-				var g = new GameObject("Player", typeof(PhotonView), typeof(CharacterController), typeof(UnityEngine.Animation));
+				var g = new GameObject("Player", typeof(PhotonView), typeof(CharacterController), typeof(BoxCollider), typeof(UnityEngine.Animation));
 				Child(g, "MeshParent/SkillParent");
 				Child(g, "motionFx");
 				Child(g, "MeshParent/Avatar/loc_R_hand");
@@ -90,6 +91,14 @@ namespace Island.Player {
 				g.AddComponent<FanIcon>();
 				return g;
 			});
+			Prefab("Prefabs/UI/Quest/PresentBoxItem", () => {
+				var g = new GameObject("PresentBoxItem", typeof(UIWidget));
+				Child(g, "Icon", typeof(UIWidget));
+				Child(g, "PlayerName", typeof(UILabel));
+				Child(g, "Button", typeof(Island.UIButton));
+				g.AddComponent<PresentBoxItem>();
+				return g;
+			});
 			Prefab("Prefabs/NewUI/Common/ErrorPopup", () => {
 				var g = new GameObject("ErrorPopup", typeof(UIWidget));
 				Child(g, "Label", typeof(UILabel));
@@ -100,7 +109,7 @@ namespace Island.Player {
 
 		/// <summary>
 		/// The stage a room plays, built from the master data: the stage's tiles, one of each of its gather objects
-		/// (not the animals) on the start tile, a field item there, the drops of each object.
+		/// (not the animals) on the start tile, a field item (a branch) there, the drops of each object.
 		/// </summary>
 		public static Hashtable MasterStage(int mission_id) {
 			var mission = Island.Master.Mission.Get(mission_id);
@@ -112,7 +121,7 @@ namespace Island.Player {
 				return (object)new Hashtable {
 					{ "x", t["x"] }, { "y", t["y"] }, { "tile_code", t["tile_code"] }, { "start_flag", t["start_flag"] }, { "goal_flag", t["goal_flag"] },
 					{ "rotation", (int)t["rotation"] / 90 },
-					{ "drop_item_list", start ? new object[] { new Hashtable { { "item_id", stage["clear_item_id"] }, { "amount", 1 }, { "area_index", 0 }, { "x", 2.0 }, { "y", 2.0 } } } : new object[0] },
+					{ "drop_item_list", start ? new object[] { new Hashtable { { "item_id", 1030299 }, { "amount", 1 }, { "area_index", 0 }, { "x", 2.0 }, { "y", 2.0 } } } : new object[0] },
 					{ "gather_object_list", !start ? new object[0] : objects.Where(o => (int)o["gather_type"] != (int)GatherType.Hunting).Select((o, i) => (object)new Hashtable {
 						{ "obj_id", (long)(int)o["gather_object_id"] }, { "place", i + 1 }, { "x", t["x"] }, { "y", t["y"] }, { "rank", 1 }, { "max_hp", o["hp"] }, { "hp", o["hp"] },
 						{ "combo", 0 }, { "animal_id", o["animal_id"] }, { "attack", 0 }, { "guard_gateway", 0 }, { "gather_type", o["gather_type"] } }).ToArray() },
@@ -148,6 +157,8 @@ namespace Island.Player {
 			new GameObject("InputManager", typeof(Island.Quest.InputManager));
 			new GameObject("WeatherManager", typeof(WeatherManager));
 			new GameObject("LeaderManager", typeof(LeaderManager));
+			new GameObject("EffectManager", typeof(EffectManager));
+			new GameObject("PresentManager", typeof(PresentManager));
 
 			if (OrientationObserver.Instance == null && UnityEngine.Object.FindObjectOfType<OrientationObserver>() == null)
 				new GameObject("OrientationObserver", typeof(OrientationObserver));
@@ -158,6 +169,15 @@ namespace Island.Player {
 			foreach (var s in new[] { "Header/Coin/Button", "Header/Diamond/Button" }) Child(ui, s, typeof(Island.UIButton));
 			Child(ui, "Header", typeof(Island.UI.Header));
 			Child(ui, "Retire", typeof(Island.UIButton));
+			ui.GetComponent<Camera>().orthographic = true;
+			ui.GetComponent<Camera>().orthographicSize = 1;
+			var chat = Child(ui, "Chat");
+			Child(chat, "ScrollView/Label", typeof(UILabel));
+			Child(chat, "ScrollView", typeof(UIScrollView));
+			Child(chat, "Input/Container", typeof(UILabel), typeof(UIInput));
+			chat.AddComponent<Chat>();
+			Get<UIWidget>(ui, "CameraSliderBar").width = 400;
+			Child(ui, "CameraSliderBar/Slider", typeof(BoxCollider), typeof(CameraSlider));
 			Child(ui, "MessageNotice/Label", typeof(UILabel));
 			Child(ui, "MessageNotice", typeof(Island.UI.MessageNotice));
 			var start = Child(ui, "QuestStart");
@@ -184,6 +204,11 @@ namespace Island.Player {
 			Child(ui, "ContributionRateList/Label", typeof(UILabel));
 			Child(ui, "ContributionRateList", typeof(ContributionRateList));
 			Child(ui, "Timeline", typeof(Timeline));
+			var presents = Child(ui, "PresentBox");
+			Child(presents, "ScrollView/Grid", typeof(UIGrid));
+			Child(presents, "ScrollView", typeof(UIScrollView));
+			Child(presents, "Label");
+			presents.AddComponent<PresentBox>();
 			var billboard = Child(ui, "GatherObjectBillboard");
 			Child(billboard, "Container/Combo/ComboText", typeof(UILabel));
 			Child(billboard, "Container/Combo/ComboCount", typeof(UILabel));
@@ -191,9 +216,9 @@ namespace Island.Player {
 			Child(billboard, "Container/Rank/Label", typeof(UILabel));
 			for (int i = 0; i < 5; i++) Child(billboard, "Container/Rank/" + i);
 			billboard.AddComponent<GatherObjectBillboard>();
+			root.transform.localScale = Vector3.one * (2f / 640);               // NGUI's pixel scale for a 640 high screen
 			root.AddComponent<QuestUIManager>();
 
-			new GameObject("PresentManager", typeof(PresentManager));
 			new GameObject("StageEffectManager", typeof(StageEffectManager));
 			new GameObject("QuestManager", typeof(QuestManager));
 		}
@@ -224,7 +249,8 @@ namespace Island.Player {
 					"101213_Clap", "101223_Clap_Girl", "101214_Clap", "101224_Clap_Girl", "101215_Clap", "101225_Clap_Girl", "200112_Stand", "200122_Stand_Girl",
 					"200212_Walk", "200222_Walk_Girl", "200312_Run", "200322_Run_Girl", "201311_Alarmed", "201321_Alarmed_Girl", "201711_stumblefront",
 					"201721_stumblefront_Girl", "201811_stumbleback", "201821_stumbleback_Girl", "202211_WinningMotion", "202221_WinningMotion_Girl", "300121_EventLookUP" });
-			foreach (var clip in clips) Bundle("Animations/Common/Player/" + clip, new AnimationClip { name = clip, length = 1f });
+			foreach (var clip in clips)
+				Bundle("Animations/Common/Player/" + clip, new AnimationClip { name = clip, length = 1f, wrapMode = clip.Contains("Stand") || clip.Contains("Walk") || clip.Contains("Run") ? WrapMode.Loop : WrapMode.ClampForever });
 			foreach (var tool in new[] { "600101_Axe", "600201_Pickaxe", "600401_Spear", "600501_FishingRod" })
 				Bundle("Prefabs/Common/" + tool, EngineLoop.Prefab(() => new GameObject(tool)));
 			Bundle("Prefabs/Common/600301_BowAndArrow", EngineLoop.Prefab(() => {

@@ -12,12 +12,6 @@ namespace Island.Player {
 		};
 
 		static partial void RegisterTutorial() {
-			// The tutorial's sounds, as their bundles hold them.
-			foreach (var sound in new[] { "Base/BGM/bgm_dreamnote", "Base/BGM/bgm_tutorial", "Base/Jingle/Gacha", "Common/BGM/bgm_title",
-				"Common/SE/3", "Common/SE/23", "Common/SE/24", "Common/SE/26", "Common/SE/38", "Common/SE/49", "Quest/SE/58",
-				"Common/SE/Bird_confused", "Common/SE/Bird_exhausted", "Common/SE/Bird_happy", "Common/SE/Bird_pointing",
-				"Common/SE/Bird_shocked", "Common/SE/Bird_superhappy" })
-				Pool.commonCache["Sounds/" + sound] = new AudioClip { name = sound, length = 1f };
 			Prefab("Prefabs/Tutorial/NaviCharaL", () => {
 				var g = new GameObject("NaviCharaL", typeof(UIWidget), typeof(BoxCollider));
 				Child(g, "Bg", typeof(UISprite), typeof(BoxCollider));
@@ -98,12 +92,6 @@ namespace Island.Player {
 				var tracking = new GameObject("TrackingCamera");
 				Child(tracking, "GameObject/Camera", typeof(Camera));
 				tracking.AddComponent<Island.Quest.TrackingCamera>();
-			});
-			// The camp's name label over a selected facility (the layout tool selects what it places).
-			Prefab("Prefabs/NewUI/Base/GridContentStatus", () => {
-				var g = new GameObject("GridContentStatus", typeof(UILabel), typeof(TweenAlpha), typeof(TweenScale));
-				g.AddComponent<Island.UI.Base.GridContentStatus>();
-				return g;
 			});
 			foreach (var name in tipNames) {
 				var n = "Tutorial_" + name;

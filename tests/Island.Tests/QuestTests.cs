@@ -126,13 +126,14 @@ public class QuestTests
         Assert.True(Vector3.Distance(me.Position, quest.MapManager.GetQuestMap(me.CurrentTile).Gateways[4].Transform.position) < 3f);
     }
 
-    // Another player of the room, as the matching room lets one in.
-    static RemotePlayer Friend(int user_id = 8)
+    // Another player of the room, as the matching room lets one in; with spawn, its client puts its player in.
+    static RemotePlayer Friend(int user_id = 8, bool spawn = false)
     {
         var friend = PhotonNetwork.AddRemotePlayer("friend");
         var info = new UserInfo { user_id = user_id, disp_id = "8", name = "ともだち", comment = "", looks = User.Instance.user_info.looks, avatar = User.Instance.user_info.avatar };
         friend.SetCustomProperties(new Hashtable { { "user_id", user_id }, { "user_info", info.ToHash() } });
         EngineLoop.Run(2);
+        if (spawn) friend.Instantiate("Prefabs/Quest/Player", QuestPlayer.LocalPlayer.Position + Vector3.right, Quaternion.identity);
         return friend;
     }
 
@@ -205,5 +206,286 @@ public class QuestTests
         Assert.Equal(new[] { 1030299, 1032151 }, Find<DropItem>().Model.ItemPairs.Select(p => p.item_id).OrderBy(i => i).ToArray());
         Assert.True(Until(() => tree.transform.Find("Model/Tree_CutDown").gameObject.activeSelf, 200));
         Assert.False(tree.Target());                                                 // a felled tree can't be targeted
+    }
+
+    [Fact]
+    public void Q15_Tapping_a_field_item_walks_there_and_picks_it_up()
+    {
+        Fresh();
+        EnterQuest();
+        int stamina = User.Instance.Stamina.Value;
+        var item = Find<QuestItem>();
+        var spot = item.transform.position;
+        QuestPlayer.LocalPlayer.MoveToImmediate(spot + new Vector3(0, 0, 4));     // a few steps away, the item in sight
+        EngineLoop.Run(30);
+        Tap(item);
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1030299) == 1, 300));
+        Assert.True(Vector3.Distance(QuestPlayer.LocalPlayer.Position, spot) < 1f);    // it walked to the item
+        Assert.Equal(stamina - 1, User.Instance.Stamina.Value);
+        EngineLoop.Run(10);
+        Assert.Single(QuestPlayer.LocalPlayer.CurrentTile.drop_item_list);             // the server puts one back
+    }
+
+    static void Click(FanIcon icon) => UICamera.SimulateClick(icon.transform.Find("Container").gameObject);
+    static FanIcon Entry(string adapterName, string under = null) =>
+        Icons().Single(i => i.Model.Children != null && i.Model.Children.AdapterName == adapterName && i.Model.Parent.AdapterName == under);
+
+    // What the others last received of the player's view (position, rotation, ping, mesh rotation, tile, motion, ...).
+    static object[] SeenBy(RemotePlayer other, Component player)
+    {
+        object[] data;
+        return other.SerializedViews.TryGetValue(player.GetComponent<PhotonView>().viewID, out data) ? data : new object[8];
+    }
+
+    [Fact]
+    public void Q9_A_wave_chosen_from_the_own_menu_is_played_and_seen_by_the_others()
+    {
+        Fresh();
+        EnterQuest();
+        var friend = Friend();
+        var me = QuestPlayer.LocalPlayer;
+        Tap(me);
+        EngineLoop.Run(30);
+        Click(Entry("エモーション"));
+        EngineLoop.Run(30);
+        Click(Icons().Single(i => i.Model.Emotion == Emotion.WaveHand));
+        Assert.True(Until(() => me.Animation.PlayingName == CharacterAnimation.WaveHand, 30));
+        Assert.True(Until(() => (string)SeenBy(friend, me)[6] == CharacterAnimation.WaveHand, 60));
+        Assert.True(Until(() => me.Animation.PlayingName == CharacterAnimation.Stand, 200));   // back to standing
+    }
+
+    // A popup that has shown and whose buttons are wired (the show tween has finished).
+    static T Shown<T>() where T : MonoBehaviour, IFragment
+    {
+        T p = null;
+        Assert.True(Until(() => (p = Find<T>()) != null && p.IsShow, 120));
+        EngineLoop.Run(20);
+        return p;
+    }
+
+    [Fact]
+    public void Q11_Eating_a_sweet_potato_from_the_rucksack_restores_stamina()
+    {
+        Fresh(new ItemPair(1050195, 2));
+        EnterQuest();
+        var me = QuestPlayer.LocalPlayer;
+        int stamina = User.Instance.Stamina.Value;
+        Tap(me);
+        EngineLoop.Run(30);
+        Click(Entry("つかう"));
+        EngineLoop.Run(30);
+        Click(Entry("リュック", "つかう"));
+        EngineLoop.Run(30);
+        Click(Icon(1050195));
+        Assert.True(Until(() => User.Instance.Stamina.Value == stamina + 20, 120));
+        Assert.Equal(1, GlobalObject.Instance.UserRucksack.GetItemAmount(1050195));
+        Assert.Equal("おいしかったのでいっぱい回復！", Notice);
+    }
+
+    [Fact]
+    public void Q13_Discarding_an_item_asks_first_then_throws_one_away()
+    {
+        Fresh(new ItemPair(1030299, 2));
+        EnterQuest();
+        Tap(QuestPlayer.LocalPlayer);
+        EngineLoop.Run(30);
+        Click(Entry("リュック"));
+        EngineLoop.Run(30);
+        Click(Icon(1030299));
+        var ask = Shown<TextPopup>();
+        Assert.Equal("木の枝を捨てますか？", ask.transform.Find("Label").GetComponent<UILabel>().text);
+        UICamera.SimulateClick(ask.popup.positiveButton.gameObject);
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1030299) == 1, 120));
+    }
+
+    [Fact]
+    public void Q18_A_chat_message_goes_to_the_room_and_into_everyone_s_log()
+    {
+        Fresh();
+        EnterQuest();
+        var friend = Friend();
+        var chat = Find<Chat>();
+        var input = chat.GetComponentInChildren<UIInput>();
+        input.value = "こんにちは";
+        input.Submit();
+        EngineLoop.Run(3);
+        var sent = friend.Received.Single(e => e.code == 25).Hash;
+        Assert.Equal("こんにちは", (string)((Hashtable)sent["hash"])["message"]);
+        friend.RaiseEvent(25, new Hashtable { { "fromUserName", "ともだち" }, { "fromUserId", 8 }, { "type", 1 }, { "hash", new Hashtable { { "message", "やあ" } } } });
+        EngineLoop.Run(3);
+        var log = chat.transform.Find("ScrollView/Label").GetComponent<UILabel>().text;
+        Assert.Contains(User.Instance.user_info.name + ":こんにちは", log);
+        Assert.Contains("ともだち:やあ", log);
+        Assert.True(log.IndexOf("やあ") < log.IndexOf("こんにちは"));                   // the newest on top
+    }
+
+    [Fact]
+    public void Q19_Dragging_the_camera_slider_turns_the_camera_and_a_tap_turns_it_back()
+    {
+        Fresh();
+        EnterQuest();
+        var rig = TrackingCamera.Instance.Transform;
+        var slider = GameObject.Find("UI Root/Camera/CameraSliderBar/Slider");
+        float before = rig.eulerAngles.y;
+        Input.SetMouse(new Vector3(320, 100, 0), true);
+        UICamera.SimulatePress(slider, true);
+        UICamera.SimulateDrag(slider, new Vector2(300, 0));
+        EngineLoop.Run(6);
+        UICamera.SimulatePress(slider, false);
+        float turned = Mathf.DeltaAngle(before, rig.eulerAngles.y);
+        Assert.True(Mathf.Abs(turned) > 20f);
+        EngineLoop.Run(30);
+        Assert.Equal(turned, Mathf.DeltaAngle(before, rig.eulerAngles.y), 1);      // it stays where it was turned
+        UICamera.SimulateClick(slider);
+        Assert.True(Until(() => Mathf.Abs(Mathf.DeltaAngle(before, rig.eulerAngles.y)) < 1f, 120));
+    }
+
+    [Fact]
+    public void Q20_Low_stamina_shows_the_crisis_a_full_tension_gauge_the_fever_and_joins_are_logged()
+    {
+        Fresh();
+        EnterQuest();
+        var ui = GameObject.Find("UI Root/Camera").transform;
+        Assert.False(ui.Find("CrisisScreen").gameObject.activeSelf);
+        User.Instance.AddStamina(-(User.Instance.Stamina.Value - 90));                   // under a fifth of 500
+        EngineLoop.Run(2);
+        Assert.True(ui.Find("CrisisScreen").gameObject.activeSelf);
+        var full = DateTime.Now.AddMinutes(5).ToString("yyyy-MM-dd HH:mm:ss");
+        User.Instance.ImportTensionData(new TensionData(new Hashtable { { "tension", 1000 }, { "tension_max_end_date", full }, { "tension_cool_end_date", full } }));
+        EngineLoop.Run(2);
+        Assert.True(ui.Find("FeverTimeText").gameObject.activeSelf);
+        Assert.True(QuestManager.Instance.SameTileWithTensionMax.Value);
+        Assert.True(ui.Find("FeverTimeScreen").gameObject.activeSelf);
+        Friend(spawn: true);
+        EngineLoop.Run(5);
+        Assert.Contains(Find<Timeline>().Logs, l => l.transform.Find("Container/Message/Label").GetComponent<UILabel>().text.Contains("ともだちが参加しました"));
+    }
+
+    [Fact]
+    public void Q21_An_effect_fired_on_a_tile_shows_for_everyone_on_that_tile_only()
+    {
+        Fresh();
+        EnterQuest();
+        var friend = Friend();
+        var tile = QuestPlayer.LocalPlayer.CurrentTile;
+        EffectManager.Instance.Fire("FX/stamina_up", new Vector3(1, 0, 1), Quaternion.identity, tile);
+        EngineLoop.Run(3);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == "stamina_up(Clone)" && t.position == new Vector3(1, 0, 1));
+        var sent = friend.Received.Single(e => e.code == CustomEventCode.EffectManagerInstantiate).Hash;
+        Assert.Equal(tile.X, (int)sent["tileX"]);
+        foreach (var x in new[] { tile.X, tile.X + 1 })                 // the friend's effects: on this tile, then on the next one
+            friend.RaiseEvent(CustomEventCode.EffectManagerInstantiate, new Hashtable { { "prefabPath", "FX/tension_hi" }, { "position", Vector3.zero },
+                { "rotation", Quaternion.identity }, { "tileX", x }, { "tileY", tile.Y } });
+        EngineLoop.Run(3);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == "tension_hi(Clone)" && t.position == Vector3.zero);
+    }
+
+    static string Text(Component popup) => popup.transform.Find("Label").GetComponent<UILabel>().text;
+
+    [Fact]
+    public void Q6_Out_of_stamina_the_player_goes_down_then_continues_for_diamonds()
+    {
+        Fresh();
+        EnterQuest();
+        var me = QuestPlayer.LocalPlayer;
+        User.Instance.AddDiamond(40);                                                        // 70
+        User.Instance.AddStamina(-User.Instance.Stamina.Value);
+        Assert.True(Until(() => me.Animation.PlayingName == "101034_Orz", 60));             // sinks to the ground
+        Assert.Equal("9", me.PlayerBillboard.transform.Find("Container/RemainingTime").GetComponent<UILabel>().text);
+        Assert.True(Until(() => me.IsDead.Value, 400));                                     // ten seconds later: down
+        var ask = Shown<TextPopup>();
+        Assert.Contains("ダイヤ50個でスタミナが全回復します", Text(ask));
+        UICamera.SimulateClick(ask.popup.positiveButton.gameObject);
+        Assert.True(Until(() => User.Instance.Stamina.Value == 500, 120));
+        Assert.Equal(20, User.Instance.Diamond.Value);
+        Assert.True(Until(() => !me.IsDead.Value && me.Animation.PlayingName == CharacterAnimation.Stand, 200));   // up again
+    }
+
+    // The friend's client answers a request its player gets from ours (NetworkObject's request/response events).
+    static void Answer(RemotePlayer friend, string method, object response)
+    {
+        friend.OnEvent += (code, content, sender) =>
+        {
+            var h = content as Hashtable;
+            if (code != CustomEventCode.NetworkObjectRequest || (string)h["method"] != method) return;
+            friend.RaiseEvent(CustomEventCode.NetworkObjectResponse, new Hashtable { { "owner_id", h["owner_id"] }, { "view_id", h["view_id"] },
+                { "request_id", h["request_id"] }, { "response", response } }, new RaiseEventOptions { TargetActors = new[] { sender } });
+        };
+    }
+
+    [Fact]
+    public void Q10_A_handshake_the_friend_accepts_is_played_by_both_and_raises_tension()
+    {
+        Fresh();
+        EnterQuest();
+        var friend = Friend(spawn: true);
+        Answer(friend, "ReceiveJointEmotionRequest", true);
+        var me = QuestPlayer.LocalPlayer;
+        var other = QuestPlayer.Players.Values.Single(p => p != me);
+        int tension = User.Instance.Tension.Value;
+        Tap(other);
+        EngineLoop.Run(30);
+        Click(Entry("エモーション"));
+        EngineLoop.Run(30);
+        Click(Icons().Single(i => i.Model.Emotion == Emotion.JointHandshake));
+        Assert.True(Until(() => me.Animation.PlayingName == CharacterAnimation.JointHandshake, 120));
+        Assert.Equal(CharacterAnimation.JointHandshake, other.Animation.PlayingName);       // the friend's player shakes too
+        Assert.True(Until(() => User.Instance.Tension.Value > tension, 120));
+    }
+
+    [Fact]
+    public void Q12_Feeding_a_friend_from_the_rucksack_gives_the_friend_stamina()
+    {
+        Fresh(new ItemPair(1050195, 2));
+        EnterQuest();
+        var friend = Friend(spawn: true);
+        var me = QuestPlayer.LocalPlayer;
+        var other = QuestPlayer.Players.Values.Single(p => p != me);
+        var tile = me.CurrentTile;                                                // the friend's client tells it is tired
+        friend.SendSerializeView(other.GetComponent<PhotonView>(), other.Position, Quaternion.identity, 0, Quaternion.identity, tile.X, tile.Y, "Stand", false, 500, 300);
+        EngineLoop.Run(2);
+        Assert.Equal(300, other.Stamina.Value);
+        Tap(other);
+        EngineLoop.Run(30);
+        Click(Entry("つかう"));
+        EngineLoop.Run(30);
+        Click(Entry("リュック", "つかう"));
+        EngineLoop.Run(30);
+        Click(Icon(1050195));
+        Assert.True(Until(() => friend.Received.Any(e => e.code == CustomEventCode.UseItemForFriend), 300));
+        var used = friend.Received.First(e => e.code == CustomEventCode.UseItemForFriend).Hash;
+        Assert.Equal(8, Convert.ToInt32(used["to_user_id"]));
+        Assert.Equal(20, (int)used["stamina_add"]);
+        Assert.Equal(1, GlobalObject.Instance.UserRucksack.GetItemAmount(1050195));
+    }
+
+    [Fact]
+    public void Q14_A_present_goes_to_the_friend_and_one_from_the_friend_is_taken_from_the_box()
+    {
+        Fresh();
+        EnterQuest();
+        var me = QuestPlayer.LocalPlayer;
+        var item = Find<QuestItem>();                                          // something found in this quest to give
+        me.MoveToImmediate(item.transform.position + new Vector3(0, 0, 4));
+        EngineLoop.Run(30);
+        Tap(item);
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1030299) == 1, 300));
+        var friend = Friend(spawn: true);
+        Tap(QuestPlayer.Players.Values.Single(p => p != me));
+        EngineLoop.Run(30);
+        Click(Entry("プレゼント"));
+        EngineLoop.Run(30);
+        Click(Icon(1030299));
+        Assert.True(Until(() => Notice == "アイテムをプレゼントしました", 120));
+        Assert.Equal(0, GlobalObject.Instance.UserRucksack.GetItemAmount(1030299));
+        Assert.Equal(8, Convert.ToInt32(friend.Received.First(e => e.code == CustomEventCode.SendPresent).Hash["to_user_id"]));
+
+        friend.RaiseEvent(CustomEventCode.SendPresent, new Hashtable { { "to_user_id", User.Instance.user_info.user_id }, { "item_id", 1050195 }, { "amount", 1 } },
+            new RaiseEventOptions { Receivers = ExitGames.Client.Photon.Lite.ReceiverGroup.All });
+        PresentBoxItem gift = null;
+        Assert.True(Until(() => (gift = Find<PresentBoxItem>()) != null && gift.gameObject.activeSelf, 60));
+        UICamera.SimulateClick(gift.transform.Find("Button").gameObject);
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1050195) == 1, 120));
+        Assert.True(Until(() => QuestManager.Instance.PresentManager.Presents.Count == 0, 30));
     }
 }

@@ -6,8 +6,8 @@ namespace Island.Quest
 {
 	/// <summary>
 	/// Plays a character's named clips and reports their timings: Begin when a clip starts, Impact at
-	/// its hit point (half way) and End when it finishes. Each Play gets an id so callers can wait for
-	/// the clip they started.
+	/// its hit point (half way) and End when it has run its length (clips clamp on their last frame).
+	/// Each Play gets an id so callers can wait for the clip they started.
 	/// </summary>
 	public abstract class Animation : MonoBehaviour
 	{
@@ -79,7 +79,7 @@ namespace Island.Quest
 				Impact();
 				Notify(AnimationTimings.Impact);
 			}
-			if (!state.enabled)
+			if (!state.enabled || state.time >= state.length)
 			{
 				ended = true;
 				End();

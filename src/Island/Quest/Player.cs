@@ -253,6 +253,9 @@ namespace Island.Quest
           FanMenu.Instance.Hide();
         })
         .AddTo(disposables);
+
+        // Stamina at 0 knocks the player down until it comes back.
+        Stamina.Where(stamina => stamina == 0).Subscribe(_ => scheduledState = new Island.Quest.State.Player.StateNoStamina(this)).AddTo(disposables);
       }
 
       GameObject cureFxPrefab = Pool.Load<GameObject>("FX/stamina_up");

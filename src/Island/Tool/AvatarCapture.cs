@@ -140,12 +140,12 @@ namespace Island.Tool{
 					character.transform.position = new Vector3(0.02f,0.0f,0.0f);
 				}
 
-				avatar = new EquippedAvatar(looks);
-
 				// Items that are not worn on the head get a plain outfit, so the body under them
 				// is not bare.
 				if(!(master.avatar_type == AvatarType.Hair || master.avatar_type == AvatarType.Hat || master.avatar_type == AvatarType.Face || master.avatar_type == AvatarType.FullFace))
-					avatar.Equip(4030035);//簡易的な服
+					looks.Equip(4030035);//簡易的な服
+
+				avatar = new EquippedAvatar(looks);
 
 				if(master.avatar_type == AvatarType.Hair) {
 					var lpath = "select * from m_looks where avatar_id = " + master.avatar_id;

@@ -179,6 +179,8 @@ namespace Island.UI
         {
             queue.Clear();
             stack.Clear();
+            // A transition of the emptied stack (its screens go with the scene) never finishes.
+            isRunning.Value = false;
         }
 
         public static IFragment GetBeforeFragment(IFragment fragment)

@@ -76,6 +76,13 @@ namespace Island.UI.Base
 			Model = model;
 			Npc = npc;
 			SetTitle("ばいてん");
+			var items = myTransform.Find("Items") ?? myTransform;
+			for (int i = 0; i < model.sell_item.Count; i++) {
+				var resource_id = model.sell_item[i].resource_id;
+				var go = new GameObject("Item" + i);
+				go.transform.parent = items;
+				EventDelegate.Add(go.AddComponent<UIButton>().onClick, () => Buy(resource_id).Subscribe(_ => { }, e => MessageNotice.Instance.Show(e.Message)));
+			}
 			return this;
 		}
 

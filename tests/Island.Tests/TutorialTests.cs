@@ -1,0 +1,450 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using Island;
+using Island.Tutorial;
+using Island.Tests;
+using LitJson;
+using UniRx;
+using UnityEngine;
+using Xunit;
+
+public class TutorialTests : IDisposable
+{
+    // The tutorial's sounds, as their bundles hold them; cached for these tests only.
+    static readonly string[] sounds = { "Base/BGM/bgm_dreamnote", "Base/BGM/bgm_tutorial", "Base/Jingle/Gacha", "Common/BGM/bgm_title",
+        "Common/SE/3", "Common/SE/23", "Common/SE/24", "Common/SE/26", "Common/SE/38", "Common/SE/49", "Quest/SE/58",
+        "Common/SE/Bird_confused", "Common/SE/Bird_exhausted", "Common/SE/Bird_happy", "Common/SE/Bird_pointing",
+        "Common/SE/Bird_shocked", "Common/SE/Bird_superhappy" };
+
+    public TutorialTests()
+    {
+        foreach (var s in sounds) Pool.commonCache["Sounds/" + s] = new AudioClip { name = s, length = 1f };
+    }
+
+    public void Dispose()
+    {
+        foreach (var s in sounds) Pool.commonCache.Remove("Sounds/" + s);
+        // The controller's tween defaults and the step number outlive a test; later tests expect the usual ones.
+        DG.Tweening.DOTween.defaultAutoKill = true;
+        GameManager.TutorialStateNo = TutorialState.None;
+    }
+
+    static bool Until(Func<bool> cond, int frames = 900) => EngineLoop.RunUntil(cond, frames);
+
+    static string NaviText => NaviCharaL.Instance.Text;
+
+    // The guide has typed its line out and waits for a tap.
+    static bool Spoke(string part) => NaviCharaL.Instance.CurrentState == NaviCharaBase.State.WaitClick && NaviText.Contains(part);
+
+    static void TapNavi() => UICamera.SimulateClick(NaviCharaL.Instance.gameObject);
+
+    static GameObject Scene()
+    {
+        World.Reset();
+        return Island.Player.Host.UIScene();
+    }
+
+    // Taps through the guide's lines until it hides.
+    static int TapThrough()
+    {
+        int lines = 0;
+        while (Until(() => NaviCharaL.Instance.CurrentState == NaviCharaBase.State.WaitClick, 300))
+        {
+            lines++;
+            TapNavi();
+            if (NaviCharaL.Instance.CurrentState == NaviCharaBase.State.Hidden) break;
+        }
+        return lines;
+    }
+
+    class Runner : MonoBehaviour { }
+
+    // The master data downloaded, as the start does before any step.
+    static GameServer.Server WithMaster()
+    {
+        World.Reset();
+        var server = World.Server();
+        bool done = false;
+        new GameObject("runner").AddComponent<Runner>().StartCoroutine(Download(() => done = true));
+        Assert.True(Until(() => done));
+        return server;
+    }
+
+    static IEnumerator Download(Action done)
+    {
+        yield return Island.Master.DB.Download("http://game-server.example/Master/master.sql");
+        done();
+    }
+
+    [Fact]
+    public void T1_Controller_walks_the_steps_across_scenes()
+    {
+        var server = WithMaster();
+        GameManager.TutorialStateNo = TutorialState.BaseCampKoya2;
+        var controller = new GameObject("TutorialController").AddComponent<TutorialController>();
+        controller.SendMessage("msgChangeToTutorialScene");
+        // Koya2 has no scene of its own: the data is refreshed, steps 6 and 7 reported, then Koya3 opens in the camp.
+        Assert.True(Until(() => controller.GetComponent<TutorialKoya3State>() != null, 600));
+        Assert.Equal(TutorialState.BaseCampKoya3, GameManager.TutorialStateNo);
+        Assert.Equal("Base", Application.loadedLevelName);
+        Assert.Contains(server.Received, r => r.Path == "Top/getUserData");
+
+        // The last step reports it is over: the tutorial ends and the camp opens without a step.
+        var step = controller.GetComponent<TutorialKoya3State>();
+        step.HelpCallBack(Help.TutorialIsOver, step);
+        Assert.Equal(TutorialState.None, GameManager.TutorialStateNo);
+        Assert.True(controller.GetComponent<TutorialKoya3State>() == null);
+        EngineLoop.Run(5);
+        Assert.Equal("Base", Application.loadedLevelName);
+        Assert.Null(controller.GetComponent<TutorialStateBase>());
+        GameManager.TutorialStateNo = TutorialState.None;
+    }
+
+    [Fact]
+    public void T2_Question_step_flies_over_the_island_then_the_guide_greets_and_ends()
+    {
+        World.Reset();
+        World.Server();
+        GameManager.TutorialStateNo = TutorialState.Question;
+        var controller = new GameObject("TutorialController").AddComponent<TutorialController>();
+        controller.SendMessage("msgChangeToTutorialScene");
+        Assert.True(Until(() => controller.GetComponent<TutorialQuestionState>() != null));
+        Assert.Equal("TutorialQuestion", Application.loadedLevelName);
+
+        Assert.True(Until(() => Spoke("ようこそ"), 1200));
+        Assert.Equal("トゥモローアイランド", BrushFx.Instance.GetComponentsInChildren<UILabel>(true)[0].text);
+        var view = TutorialQuestCameraWork.Instance.mainquestcameraparent.position;
+        Assert.True((view - new Vector3(0, 1, 25)).magnitude < 0.01f, view.ToString());
+
+        Assert.Equal(Selifs.Question.selif.Length, TapThrough());
+        Assert.True(Until(() => GameManager.TutorialStateNo == TutorialState.Register, 300));
+        Assert.True(controller.GetComponent<TutorialQuestionState>() == null);
+        GameManager.TutorialStateNo = TutorialState.None;
+    }
+
+    [Fact]
+    public void T7_Register_step_guide_greets_the_name_then_ends_on_register_done()
+    {
+        Scene();
+        FirstRun();
+        var go = new GameObject("TutorialController");
+        var step = go.AddComponent<TutorialRegisterState>();
+        object over = null;
+        step.HelpCallBack = (help, param) => over = param;
+        EngineLoop.Step();
+
+        bool named = false;
+        go.SendMessage("msgUserInputDone", new Hashtable { { "username", "タロウ" }, { "callback", (Action)(() => named = true) } });
+        Assert.True(Until(() => Spoke("タロウ！")));
+        Assert.False(named);
+        TapNavi();
+        Assert.True(named);
+        Assert.Equal(NaviCharaBase.State.Hidden, NaviCharaL.Instance.CurrentState);
+
+        go.SendMessage("msgSexstobeSelected", null);
+        Assert.True(Until(() => Spoke("男の子？")));
+        TapNavi();
+
+        go.SendMessage("msgRegisterDone");
+        Assert.True(Until(() => over != null));
+        Assert.Same(step, over);
+        FirstRun();
+    }
+
+    // The register step's reactions show once per run of the app: as at a fresh start.
+    static void FirstRun()
+    {
+        foreach (var f in new[] { "isFirsttime", "isFirsttime2", "isFirsttime3" })
+            typeof(TutorialRegisterState).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, true);
+    }
+
+    [Fact]
+    public void T8_Feature_explanation_shows_its_tips_once()
+    {
+        Scene();
+        CTips.Instance.ClearCache();
+        Kinou.ResetPlayerPrefs();
+        new GameObject("Kinou").AddComponent<Kinou>();
+        var lines = new System.Collections.Generic.List<int>();
+        bool done = false;
+        Kinou.Explain(Setsumei.kari).Subscribe(t => lines.Add(t.Item1), () => done = true);
+        Assert.True(Kinou.IsDone(Setsumei.kari));
+        Assert.NotEqual(0, PlayerPrefs.GetInt(Kinou.DONEDONEKEY) & (1 << (int)Setsumei.kari));
+
+        // Each tip stays 5 s before the guide takes a tap.
+        Assert.True(Until(() => lines.Count == 1));
+        var tip = GameObject.Find("Tutorial_animalGet(Clone)");
+        Assert.True(tip != null && tip.activeSelf);
+        TapNavi();
+        Assert.True(Until(() => lines.Count == 2));
+        Assert.False(tip.activeSelf);
+        var kari = GameObject.Find("Tutorial_kari(Clone)");
+        Assert.True(kari.activeSelf);
+        TapNavi();
+        Assert.True(Until(() => Spoke("動物に襲われると")));
+        Assert.False(kari.activeSelf);
+        Assert.Equal(2, TapThrough());
+        Assert.True(done);
+        Assert.Equal(new[] { 0, 1, 2, 3 }, lines);
+
+        bool again = false;
+        Kinou.Explain(Setsumei.kari).Subscribe(_ => again = true, () => { });
+        EngineLoop.Run(200);
+        Assert.False(again);
+    }
+
+    [Fact]
+    public void T9_Stage_clear_movie_plays_with_the_party_then_a_tap_returns_to_camp()
+    {
+        WithMaster();
+        const string set = "Prefabs/Quest/Movies/MovieSetClearJungle", tile = "Prefabs/Quest/Maps/lake/lake_1010_1";
+        Pool.commonCache[set] = EngineLoop.Prefab(() => {
+            var g = new GameObject("MovieSetClearJungle", typeof(Animator), typeof(Island.Movie.MovieSound));
+            for (int i = 1; i <= 5; i++) Island.Player.Host.Child(g, "Player0" + i, typeof(Island.Movie.MovieCharacter));
+            return g;
+        });
+        Pool.commonCache[tile] = EngineLoop.Prefab(() => new GameObject("lake_1010_1"));
+        try
+        {
+            GlobalObject.Instance.SelectQuestMissionId = 131;
+            GlobalObject.Instance.ClearedQuestData = new Island.Model.Quest.StageClear {
+                user_list = new[] { 1, 2, 1 }.Select(sex => {
+                    var looks = Island.Model.EquippedLooks.Default(sex);
+                    return new Island.Model.Quest.StageClear.UserData { user_info = new Island.Model.Friend { looks = looks, avatar = Island.Model.EquippedAvatar.Default(looks) } };
+                }).ToArray() };
+            GlobalObject.Instance.ClearedQuestData.user_list[2].user_info = GlobalObject.Instance.ClearedQuestData.user_list[0].user_info;
+            var ui = Island.Player.Host.UIScene();
+            Island.Player.Host.Child(ui, "Camera/ClearMovieText/Frame/Label", typeof(UILabel));
+            var tap = Island.Player.Host.Child(ui, "Camera/ClearMovieText/Frame/tapcol", typeof(Island.UIButton), typeof(BoxCollider));
+            Island.Player.Host.Child(ui, "Camera/ClearMovieText").AddComponent<Island.UI.ClearMovieText>();
+
+            new GameObject("Movie").AddComponent<Island.Movie.MovieSelector>();
+            Animator animator = null;
+            Assert.True(Until(() => (animator = UnityEngine.Object.FindObjectOfType<Animator>()) != null && animator.speed == 1, 600));
+            Assert.NotNull(GameObject.Find("lake_1010_1(Clone)"));
+            // The same player twice stands once: two of the five places are taken.
+            var places = Enumerable.Range(1, 5).Select(i => GameObject.Find("MovieSetClearJungle(Clone)/Player0" + i).GetComponentsInChildren<Character>().Length).ToArray();
+            Assert.Equal(new[] { 1, 1, 0, 0, 0 }, places);
+
+            // A tap before the closing text shows does nothing.
+            UICamera.SimulateClick(tap);
+            EngineLoop.Run(5);
+            Assert.NotEqual("Base", Application.loadedLevelName);
+            Assert.True(Until(() => GameObject.Find("UI Root/Camera/ClearMovieText/Frame/Label") != null, 300));
+            Assert.Equal(0f, animator.speed);
+            UICamera.SimulateClick(tap);
+            Assert.True(Until(() => Application.loadedLevelName == "Base", 60));
+        }
+        finally
+        {
+            Pool.commonCache.Remove(set);
+            Pool.commonCache.Remove(tile);
+        }
+    }
+
+    [Fact]
+    public void T11_Facility_layout_tool_places_a_facility_and_writes_the_layout()
+    {
+        var server = WithMaster();
+        // The camp's name label over a selected facility (the tool selects what it places).
+        Island.Player.Host.Prefab("Prefabs/NewUI/Base/GridContentStatus", () => {
+            var g = new GameObject("GridContentStatus", typeof(UILabel), typeof(TweenAlpha), typeof(TweenScale));
+            g.AddComponent<Island.UI.Base.GridContentStatus>();
+            return g;
+        });
+        Island.Player.Host.UIScene();
+        var grid = new GameObject("Grid");
+        Island.Player.Host.Child(grid, "GridContents");
+        var model = grid.AddComponent<Island.Base.Grid>();
+        var eye = new GameObject("BaseCamera");
+        Island.Player.Host.Child(eye, "GameObject/Camera", typeof(Camera), typeof(nk_PostFX_FakeHDR));
+        eye.AddComponent<Island.Base.BaseCamera>();
+        Island.Player.Host.Child(new GameObject("ObjList"), "ScrollPanel/Grid");
+        var output = new GameObject("OutputButton", typeof(Island.UIButton), typeof(BoxCollider));
+        for (int id = 4010001; id <= 4010009; id++) new GameObject("Facility" + id, typeof(Island.UIButton), typeof(BoxCollider));
+        var root = Path.Combine(Path.GetTempPath(), "island-baseinit-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(root);
+        var cwd = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(root);
+        try
+        {
+            new GameObject("BaseInit").AddComponent<Island.Tool.BaseInit>();
+            Assert.True(Until(() => server.Received.Any(r => r.Path == "Top/index")));
+            EngineLoop.Run(10);
+
+            UICamera.SimulateClick(GameObject.Find("Facility4010001"));
+            var building = UnityEngine.Object.FindObjectOfType<Island.UI.Base.GridContentBuildingMenu>();
+            Assert.NotNull(building);
+            UICamera.SimulateClick(building.transform.Find("Yes/Button").gameObject);
+            EngineLoop.Run(5);
+            var placed = Assert.Single(model.Contents.Values);
+            Assert.Equal(4010001, placed.Model.obj_id);
+
+            UICamera.SimulateClick(output);
+            var lines = File.ReadAllLines(Path.Combine(root, "Capture/output.txt"));
+            Assert.Equal(new[] { placed.Model.x_1 + "\t" + placed.Model.y_1 + "\t4010001\t1" }, lines);
+        }
+        finally { Directory.SetCurrentDirectory(cwd); }
+    }
+
+    [Fact]
+    public void T12_Map_capture_shows_each_tile_in_turn_and_shoots_it()
+    {
+        World.Reset();
+        var root = Path.Combine(Path.GetTempPath(), "island-mapcapture-" + Guid.NewGuid().ToString("N"));
+        var maps = Path.Combine(root, "Assets/BundleResources/Prefabs/Quest/Maps/sands");
+        Directory.CreateDirectory(maps);
+        foreach (var f in new[] { "sands_1100_1.prefab", "sands_1100_2.prefab", "sands_1100_1.prefab.meta" }) File.WriteAllText(Path.Combine(maps, f), "");
+        foreach (var t in new[] { "sands_1100_1", "sands_1100_2" })
+            Pool.commonCache["Prefabs/Quest/Maps/sands/" + t] = EngineLoop.Prefab(() => new GameObject(t));
+        var shots = new System.Collections.Generic.List<string>();
+        Action<string, LogType> log = (m, _) => { if (m.StartsWith("CaptureScreenshot: ")) shots.Add(m.Substring(19)); };
+        var cwd = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(root);
+        EngineLoop.Logged += log;
+        try
+        {
+            new GameObject("MapCapture").AddComponent<Island.Tool.MapCapture>();
+            Assert.True(Until(() => shots.Count == 1, 40));
+            var tiles = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name.StartsWith("sands_1100_")).ToList();
+            Assert.Single(tiles);
+            Assert.Equal(90f, tiles[0].eulerAngles.y, 2);
+            Assert.True(Until(() => shots.Count == 2, 40));
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("sands_1100_"));
+            Assert.Equal(new[] { "Capture/sands_1100_1.png", "Capture/sands_1100_2.png" }, shots.OrderBy(x => x));
+            EngineLoop.Run(60);
+            Assert.Equal(2, shots.Count);
+            Assert.True(Directory.Exists(Path.Combine(root, "Capture")));
+        }
+        finally
+        {
+            EngineLoop.Logged -= log;
+            Directory.SetCurrentDirectory(cwd);
+            Pool.commonCache.Remove("Prefabs/Quest/Maps/sands/sands_1100_1");
+            Pool.commonCache.Remove("Prefabs/Quest/Maps/sands/sands_1100_2");
+        }
+    }
+
+    [Fact]
+    public void T13_Debug_popup_saves_a_status_and_applies_the_servers_value()
+    {
+        World.Reset();
+        var server = World.Server();
+        Island.Player.Host.UIScene();
+        new GameObject("DebugObserver").AddComponent<DebugObserver>();
+        var sky = new GameObject("CameraAndSky");
+        var popup = new GameObject("DebugPopup", typeof(TweenAlpha), typeof(TweenScale));
+        popup.SetActive(false);
+        Type button = typeof(Island.UIButton);
+        foreach (var b in new[] { "MenuContents/StatusButton", "MenuContents/ItemButton", "MenuContents/SnsButton", "StatusContents/BackButton",
+            "ItemContents/SaveButton", "ItemContents/BackButton", "SnsContents/MailButton", "SnsContents/LineButton", "SnsContents/TwitterButton",
+            "SnsContents/FacebookButton", "SnsContents/BackButton" })
+            Island.Player.Host.Child(popup, "Frame/" + b, button, typeof(BoxCollider));
+        foreach (var p in new[] { "Coin", "Diamond", "Lv", "Exp", "Stamina" })
+        {
+            Island.Player.Host.Child(popup, "Frame/StatusContents/ListPanel/Grid/" + p + "Panel/SaveButton", button, typeof(BoxCollider));
+            Island.Player.Host.Child(popup, "Frame/StatusContents/ListPanel/Grid/" + p + "Panel/Value", typeof(UIInput));
+        }
+        Island.Player.Host.Child(popup, "Frame/ItemContents/ListPanel", typeof(UIScrollView));
+        Island.Player.Host.Child(popup, "Frame/ItemContents/ListPanel/Grid", typeof(UIGrid));
+        Island.Player.Host.Child(popup, "Frame/ItemContents/AmountInput", typeof(UIInput));
+        popup.AddComponent<DebugPopup>();
+        popup.SetActive(true);
+        EngineLoop.Step();
+        Assert.True(GameObject.Find("DebugObserver") == null);
+        popup.GetComponent<DebugPopup>().Show(null);
+        Assert.False(sky.activeSelf);
+
+        Island.Model.User.Instance.Stamina.Value = 100;
+        UICamera.SimulateClick(popup.transform.Find("Frame/MenuContents/StatusButton").gameObject);
+        var stamina = popup.transform.Find("Frame/StatusContents/ListPanel/Grid/StaminaPanel/Value").GetComponent<UIInput>();
+        Assert.True(popup.transform.Find("Frame/StatusContents").gameObject.activeSelf);
+        Assert.Equal("100", stamina.value);
+
+        stamina.value = "9999";
+        UICamera.SimulateClick(popup.transform.Find("Frame/StatusContents/ListPanel/Grid/StaminaPanel/SaveButton").gameObject);
+        Assert.True(Until(() => Island.Model.User.Instance.Stamina.Value == 500, 300));
+        Assert.Equal("500", stamina.value);
+        Assert.Contains(server.Received, r => r.Path == "DebugUnity/updateUserStatus" && r.Form["target"] == "stamina" && r.Form["value"] == "9999");
+    }
+
+    [Fact]
+    public void T14_Developer_test_scenes_ready_their_helpers()
+    {
+        Scene();
+        var dev = new GameObject("Dev");
+        dev.AddComponent<IxsarioTest>();
+        dev.AddComponent<kinoutest>();
+        dev.AddComponent<TestZennelin>();
+        dev.AddComponent<TestZennelin2>();
+        EngineLoop.Step();
+        var made = GameObject.Find("UI Root/Camera/TutorialObjs").GetComponentsInChildren<Transform>(true).Select(t => t.name).ToList();
+        Assert.Contains("NaviCharaL", made);
+        Assert.Contains("AvatarGetFx", made);
+        Assert.Contains("TutorialGetDiaOrCoin", made);
+
+        var errors = new System.Collections.Generic.List<string>();
+        var said = 0;
+        Action<string, LogType> log = (m, t) => { if (t == LogType.Error) errors.Add(m); if (m == "aaaa") said++; };
+        EngineLoop.Logged += log;
+        try
+        {
+            var hoge = new TestZennelin.Hoge();
+            hoge.Execute();
+            Assert.Equal(new[] { "No events handlers" }, errors);
+            hoge.OnTest += () => Debug.Log("aaaa");
+            hoge.OnTest += () => Debug.Log("aaaa");
+            hoge.Execute();
+            Assert.Equal(2, said);
+            hoge.Remove();
+            hoge.Execute();
+            Assert.Equal(2, errors.Count);
+        }
+        finally { EngineLoop.Logged -= log; }
+    }
+
+    [Fact]
+    public void Rules_a_halting_line_waits_for_release_and_seen_explanations_outlive_a_restart()
+    {
+        Scene();
+        var navi = NaviCharaL.Instance;
+        int clicks = 0;
+        navi.WhenClickedAfterSpeakDone.Subscribe(_ => clicks++);
+        bool spoken = false;
+        navi.ShowAndSpeak(new Navi(Bird.Anime.SameAsBefore).Selif, Bird.Anime.SameAsBefore).Subscribe(() => spoken = true);
+        Assert.True(spoken);
+        Assert.Equal(NaviCharaBase.State.Halt, navi.CurrentState);
+        TapNavi();
+        Assert.Equal(0, clicks);
+        navi.ReleaseHaltState();
+        Assert.Equal(1, clicks);
+        navi.ReleaseHaltState();
+        Assert.Equal(1, clicks);
+
+        // Without a controller nobody hears a step's message.
+        Assert.False(TutorialController.BroadcastMessage("msgRegisterDone"));
+
+        Kinou.ResetPlayerPrefs();
+        new GameObject("Kinou").AddComponent<Kinou>();
+        Kinou.DoneDone(Setsumei.gomi);
+        EngineLoop.Reset(true);
+        Kinou.donedone = 0;
+        Assert.False(Setsumei.gomi.IsDone());
+        new GameObject("Kinou").AddComponent<Kinou>();
+        Assert.True(Setsumei.gomi.IsDone());
+        Assert.False(Setsumei.kari.IsDone());
+    }
+
+    [Fact]
+    public void T15_Kiosk_display_rows_imported_are_found_by_item()
+    {
+        Island.Master.KioskDisplay.import(JsonMapper.ToObject(
+            "[{\"id\":1,\"item_id\":1001,\"amount\":3,\"price\":120},{\"id\":2,\"item_id\":1002,\"amount\":1,\"price\":80}]"));
+        Assert.Equal(2, Island.Master.KioskDisplay.Items.Count);
+        var row = Island.Master.KioskDisplay.Get(1002);
+        Assert.Equal(2, row.id);
+        Assert.Equal(80, row.price);
+    }
+}
