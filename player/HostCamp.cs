@@ -104,6 +104,20 @@ namespace Island.Player {
 				Node(t, "Frame/Plus");
 				t.gameObject.AddComponent<BuildConfirmPopup>();
 			});
+			Prefab("Prefabs/NewUI/Base/BaseMissionResultPopup", t => {
+				t.gameObject.AddComponent<UIPanel>();
+				Labels(t, "Frame/Title/Label", "Frame/MissionName", "Frame/Diamond", "Frame/Button/Label");
+				Buttons(t, "Frame/Close", "Frame/Button");
+				t.gameObject.AddComponent<BaseMissionResultPopup>();
+			});
+			Prefab("Prefabs/NewUI/Base/RuckExpandPopup", t => {
+				t.gameObject.AddComponent<UIWidget>(); Labels(t, "Before", "After"); t.gameObject.AddComponent<RuckExpandPopup>();
+			});
+			Prefab("Prefabs/NewUI/Common/ItemOrDiamondPopup", t => {
+				t.gameObject.AddComponent<UIWidget>(); Add<UILabel>(t, "Label");
+				for (int i = 0; i < 5; i++) { Node(t, "IconsOdd/ItemIcon" + i); if (i < 4) Node(t, "IconsEven/ItemIcon" + i); }
+				t.gameObject.AddComponent<ItemOrDiamondPopup>();
+			});
 			Prefab("Prefabs/UI/Base/ManureBillboard", t => t.gameObject.AddComponent<ManureBillboard>());
 			Prefab("Prefabs/UI/Base/HomeBillboard", t => t.gameObject.AddComponent<HomeBillboard>());
 			EngineLoop.RegisterScene("Base", () => BuildCamp(false));
@@ -116,7 +130,9 @@ namespace Island.Player {
 			var ui = Node(null, "UI Root").transform;
 			ui.gameObject.AddComponent<UIRoot>();
 			var camera = Node(ui, "Camera");
-			camera.AddComponent<Camera>();
+			var uiCamera = camera.AddComponent<Camera>();
+			uiCamera.orthographic = true;                      // one UI unit to a screen pixel, centred
+			uiCamera.orthographicSize = Screen.height / 2f;
 			camera.AddComponent<UICamera>();
 			var hud = Node(camera.transform, friend ? "FriendBaseUI" : "BaseUI").transform;
 			Buttons(hud, "Build/Button", "Info/Button", "DreamNote/Button", "Warehouse/Button", "Home/Button");
@@ -129,11 +145,29 @@ namespace Island.Player {
 			TitlePlate<Island.UI.TitlePlate>(blocks);
 			Labels(blocks, "FriendDetailBlock/Name", "FriendDetailBlock/Level", "FriendDetailBlock/Comment");
 			Add<FriendDetailBlock>(blocks, "FriendDetailBlock");
-			foreach (var name in new[] { "InventoryBlock", "StatusDetailBlock", "AvatarEquipmentBlock", "CombineSlot" }) Node(blocks, name);
+			foreach (var name in new[] { "StatusDetailBlock", "AvatarEquipmentBlock", "CombineSlot" }) Node(blocks, name);
 			var fan = Node(blocks, "FanMenu");
 			fan.AddComponent<UIWidget>(); fan.AddComponent<TweenAlpha>(); fan.AddComponent<Island.UI.Quest.FanMenu>();
 			Node(blocks, "FriendListBlock/NoFriend");
 			Add<FriendListBlock>(blocks, "FriendListBlock");
+			var note = Node(null, "DreamNotePaginationCamera").transform;
+			note.gameObject.AddComponent<Camera>();
+			Node(note, "DreamNoteBg");
+			foreach (var side in new[] { "Right", "Left" }) { Add<MeshRenderer>(note, "DreamNotePaginationTexture/" + side); Add<MegaPageFlip>(note, "DreamNotePaginationTexture/" + side); }
+			note.gameObject.AddComponent<DreamNotePaginationCamera>();
+			foreach (var name in new[] { "MissionCategoryBlock", "MissionBlock" }) {
+				var page = Node(blocks, name);
+				page.AddComponent<UIPanel>(); page.AddComponent<TweenAlpha>();
+				if (name == "MissionBlock") page.AddComponent<MissionBlock>(); else page.AddComponent<MissionCategoryBlock>();
+			}
+			var inventory = Node(blocks, "InventoryBlock").transform;
+			Buttons(inventory, "Frame/Rucksack/Button");
+			Labels(inventory, "Frame/Rucksack/CurrentValue", "Frame/Rucksack/ExtendMaxValue", "Frame/Rucksack/Button/Diamond/Label",
+				"Frame/Detail/Name", "Frame/Detail/Effect/Label", "Frame/Detail/Description/Text");
+			for (int i = 0; i < 5; i++) Node(inventory, "Frame/Detail/Rarity/Rarity" + i);
+			Node(inventory, "Frame/Detail/ResourceIconContainer");
+			Add<TFScrollView>(inventory, "Frame/Warehouse/Panel/ScrollView");
+			inventory.gameObject.AddComponent<InventoryBlock>();
 			var detail = Node(blocks, "FacilityBuildDetailBlock").transform;
 			Labels(detail, "Frame/Container/Title/Label", "Frame/Container/Paper/Description", "Frame/Container/Coin/Value",
 				"Frame/Container/Cost/Value", "Frame/Container/Time/Value", "Frame/Info/CostValue", "Frame/Info/PlaceCountValue");
@@ -149,6 +183,21 @@ namespace Island.Player {
 			header.gameObject.AddComponent<Header>();
 			if (friend) ui.gameObject.AddComponent<FriendBaseUIManager>(); else ui.gameObject.AddComponent<BaseUIManager>();
 
+			if (friend) {
+				var dump = Node(hud, "DumpTrash").transform;
+				dump.localPosition = new Vector3(-250, 0, 0);      // the trash panel at the left edge
+				for (int i = 1; i <= 5; i++) {
+					Labels(dump, "Grid/Trash" + i + "/Container/Amount", "Grid/Trash" + i + "/Container/CategoryType");
+					Add<UIEventListener>(dump, "Grid/Trash" + i + "/Container");
+					Add<Island.UI.Quest.TrashIcon>(dump, "Grid/Trash" + i);
+				}
+				dump.gameObject.AddComponent<DumpTrash>();
+			}
+			var ground = Node(null, "Ground");
+			ground.tag = "Ground";
+			var floor = ground.AddComponent<BoxCollider>();
+			floor.size = new Vector3(64, 0.02f, 64);
+			floor.center = new Vector3(0, -0.01f, 0);
 			var grid = Node(null, "Grid");
 			Node(grid.transform, "GridContents");
 			grid.AddComponent<Grid>();

@@ -16,6 +16,7 @@ namespace Island.Player {
 			RoomServer.StageData = MasterStage;
 			RoomServer.ItemStamina = id => { var item = Island.Master.Item.Get(id); return item == null ? 0 : item.stamina; };
 			EngineLoop.RegisterScene("Quest", QuestScene);
+			EngineLoop.RegisterScene("QuestResult", () => UIScene());
 			foreach (var fx in new[] { "FX/tension_hi", "FX/tention_low_3d", "FX/tention_up_3d", "FX/tention_dw_3d", "FX/stamina_up",
 				"FX/Fx_Gateway_start", "FX/Fx_Gateway_goal", "FX/Fx_Gateway_arrow_White", "FX/Fx_Gateway_arrow", "FX/Fx_Gateway_exclamation",
 				"FX/Fx_GateChange", "FX/Fx_GateChange2" }) {
@@ -158,14 +159,18 @@ namespace Island.Player {
 			new GameObject("WeatherManager", typeof(WeatherManager));
 			new GameObject("LeaderManager", typeof(LeaderManager));
 			new GameObject("EffectManager", typeof(EffectManager));
+			new GameObject("WinningCut1", typeof(CameraCut));
+			new GameObject("WinningCut2", typeof(CameraCut));
 			new GameObject("PresentManager", typeof(PresentManager));
 
 			if (OrientationObserver.Instance == null && UnityEngine.Object.FindObjectOfType<OrientationObserver>() == null)
 				new GameObject("OrientationObserver", typeof(OrientationObserver));
 			var root = new GameObject("UI Root", typeof(UIRoot));
 			var ui = Child(root, "Camera", typeof(Camera), typeof(UICamera));
-			foreach (var s in new[] { "FeverTimeText", "FeverTimeScreen", "CrisisScreen", "MissionComplete", "MissionCompleteMulti", "MissionFailure", "MissionFailureMulti", "Congratulations" })
+			foreach (var s in new[] { "FeverTimeText", "FeverTimeScreen", "CrisisScreen", "MissionComplete", "MissionFailure", "MissionFailureMulti", "Congratulations" })
 				Child(ui, s);
+			Child(ui, "MissionCompleteMulti/RemainingTime", typeof(UILabel));
+			Child(ui, "MissionCompleteMulti", typeof(MissionCompleteMulti));
 			foreach (var s in new[] { "Header/Coin/Button", "Header/Diamond/Button" }) Child(ui, s, typeof(Island.UIButton));
 			Child(ui, "Header", typeof(Island.UI.Header));
 			Child(ui, "Retire", typeof(Island.UIButton));

@@ -21,6 +21,11 @@ namespace Island
 			answers[path] = json;
 		}
 
+		public static void Clear()
+		{
+			answers.Clear();
+		}
+
 		public static RequestObject Request(string url, Hashtable parameter)
 		{
 			string json;

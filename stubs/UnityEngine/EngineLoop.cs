@@ -89,6 +89,7 @@ namespace UnityEngine
                 RunCoroutines(false);
                 Each("LateUpdate");
                 Raise(AfterLateUpdate);
+                foreach (var mb in Live()) if (mb.m_started && mb.m_live && !mb.m_destroyed && mb.GetComponent<Camera>() is Camera c && c.enabled) { Call(mb, "OnPreRender"); Call(mb, "OnPostRender"); }
                 Each("OnGUI");
                 RunCoroutines(true);
                 RunDestroys();

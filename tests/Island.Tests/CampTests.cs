@@ -19,6 +19,8 @@ public class CampTests
     /// <summary>A returning player (the server's default state) with the master data and the user loaded, in the camp.</summary>
     static (GameServer.Server server, BaseEntryPoint entry) EnterCamp(GameServer.State state = null)
     {
+        // What an earlier test left ends as a scene does, so that it stops listening (OnDestroy).
+        foreach (var go in UnityEngine.Object.FindObjectsOfType<GameObject>()) UnityEngine.Object.DestroyImmediate(go);
         World.Reset();
         var server = World.Server(state);
         GameManager.TutorialStateNo = TutorialState.None;
@@ -26,9 +28,6 @@ public class CampTests
         Pool.ClearTempCacheAll();
         // A returning player has heard every guide explanation.
         foreach (Island.Tutorial.Setsumei s in Enum.GetValues(typeof(Island.Tutorial.Setsumei))) Island.Tutorial.Kinou.DoneDone(s);
-        // The device id the phone would give (the Android bridge of the engine stand-in answers nothing).
-        typeof(OSInfo).GetField("uuid", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .SetValue(Singleton<OSInfo>.Instance, "camp-test-device");
         var runner = new GameObject("runner").AddComponent<Runner>();
         bool done = false;
         runner.StartCoroutine(Download(() => done = true));
@@ -262,8 +261,8 @@ public class CampTests
         var menu = LongTap(stove);
         UICamera.SimulateClick(menu.transform.Find("Rotation/Button").gameObject);
         Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(stove.Transform.position));            // put it down
-        Assert.True(Until(() => server.Received.Any(r => r.Path == "Camp/moveObject"), 60));
-        Assert.Equal(1, server.State.Camp.Single(c => c.id == stove.Model.id).direction);
+        Assert.True(Until(() => server.State.Camp.Single(c => c.id == stove.Model.id).direction == 1, 60));
+        Assert.Contains(server.Received, r => r.Path == "Camp/moveObject");
 
         menu = LongTap(stove);
         UICamera.SimulateClick(menu.transform.Find("Store/Button").gameObject);
@@ -357,6 +356,128 @@ public class CampTests
         Assert.Equal(600, User.Instance.Tension.Value);
         Assert.Equal(1, GlobalObject.Instance.UserWarehouse.GetItemAmount(5012145));
         Assert.Equal(1, server.State.Amount(5012145));
+    }
+
+    [Fact]
+    public void B21_Clearing_the_camp_mission_shows_the_clear_popup_then_the_dream_note()
+    {
+        var (server, _) = EnterCamp();
+        EngineLoop.Run(90);
+        Assert.Equal(1, User.Instance.camp_mission.mission_id.Value);             // build a stove
+        var detail = GameObject.Find("UI Root/Camera").transform.Find("FacilityBuildDetailBlock").GetComponent<Island.UI.Base.FacilityBuildDetailBlock>();
+        detail.Init(Island.Master.Facility.Get(3040001));
+        var icon = detail.transform.Find("Frame/Container/Paper/ResourceIconContainer").GetChild(0);
+        foreach (var part in new[] { "Background", "NameBg", "Label", "Question" })
+            Island.Player.Host.Node(icon, "Container/SubComponents/Facility/" + part);
+        detail.PushTo();
+        var build = detail.transform.Find("Frame/List/ScrollView/Grid/FacilityBuildDetailNewPlate/Container/Button").gameObject;
+        Assert.True(Until(() => build.activeInHierarchy, 120));
+        EngineLoop.Run(20);
+        UICamera.SimulateClick(build);
+        Island.UI.Base.GridContentBuildingMenu menu = null;
+        Assert.True(Until(() => (menu = Find<Island.UI.Base.GridContentBuildingMenu>()) != null, 60));
+        UICamera.SimulateClick(menu.transform.Find("Yes/Button").gameObject);
+        GridContent stove = null;
+        Assert.True(Until(() => (stove = Find<Grid>().Contents.Values.FirstOrDefault(c => c.Model.obj_id == 3040001 && c.Model.id != 0 && c.Model.State == Content.FacilityState.Building)) != null, 60));
+        Assert.True(ShorterTimes.DoShorterTimes(stove));                    // finished at once: the mission is met
+
+        var popup = Shown<Island.UI.Base.BaseMissionResultPopup>();
+        Assert.Equal(Island.Master.Mission.Get(1).name, popup.transform.Find("Frame/MissionName").GetComponent<UILabel>().text);
+        Assert.Equal(2, server.State.Gifts.Count);                           // the clear reward waits in the present box
+        UICamera.SimulateClick(popup.transform.Find("Frame/Button").gameObject);
+        var note = GameObject.Find("UI Root/Camera").transform.Find("MissionBlock").GetComponent<Island.UI.Base.MissionBlock>();
+        Assert.True(Until(() => note.IsShow, 60));
+        Assert.Equal(1, note.ClearMission.mission_id);
+    }
+
+    [Fact]
+    public void B18_Warehouse_lists_the_items_and_the_rucksack_grows_for_diamonds()
+    {
+        var (server, _) = EnterCamp();
+        EngineLoop.Run(90);
+        UICamera.SimulateClick(GameObject.Find("UI Root/Camera/BaseUI/Warehouse/Button"));
+        var block = GameObject.Find("UI Root/Camera").transform.Find("InventoryBlock");
+        Assert.True(Until(() => block.gameObject.activeInHierarchy, 120));
+        EngineLoop.Run(20);
+        var icons = block.GetComponentInChildren<TFScrollView>().Icons.Where(i => i.gameObject.activeSelf).ToArray();
+        Assert.Equal(server.State.Warehouse.Count, icons.Length);
+        Assert.Equal(1010068, ((ItemPair)icons[0].Resource).item_id);       // sorted by item id
+        Assert.Equal("20", block.Find("Frame/Rucksack/CurrentValue").GetComponent<UILabel>().text);
+
+        UICamera.SimulateClick(block.Find("Frame/Rucksack/Button").gameObject);
+        var popup = Shown<Island.UI.Base.RuckExpandPopup>();
+        Assert.Equal("25", popup.transform.Find("After").GetComponent<UILabel>().text);
+        UICamera.SimulateClick(popup.popup.positiveButton.gameObject);
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.MaxAmount == 25, 60));
+        Assert.Equal(25, server.State.Me.item_cnt_max_quest);
+        Assert.True(Until(() => User.Instance.Diamond.Value == 20, 30));
+        Assert.Equal("25", block.Find("Frame/Rucksack/CurrentValue").GetComponent<UILabel>().text);
+    }
+
+    [Fact]
+    public void B10_Call_an_animal_into_a_pen()
+    {
+        var master = new GameServer.Server().Master;
+        var state = new GameServer.State(master);
+        var pen = state.Place(state.Camp, master, 3060001, 40, 40);          // a sheep pen: one wool (1070001) calls a sheep
+        var (server, _) = EnterCamp(state);
+        EngineLoop.Run(90);
+        var fence = Find<Grid>().Contents.Values.Single(c => c.Model.obj_id == 3060001);
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(fence.Transform.position));
+        var popup = Shown<ItemOrDiamondPopup>();
+        UICamera.SimulateClick(popup.popup.positiveButton.gameObject);
+        Assert.True(Until(() => pen.animal_cnt == 1, 60));
+        Assert.Equal(1, fence.Model.animal_cnt);
+        Assert.Equal(1, GlobalObject.Instance.UserWarehouse.GetItemAmount(1070001));
+    }
+
+    [Fact]
+    public void B12_Clear_an_obstacle_by_dragging_its_tool_onto_it()
+    {
+        var (server, _) = EnterCamp();
+        EngineLoop.Run(90);
+        var tree = Find<Grid>().Contents.Values.Single(c => c.Model.obj_id == 4010001);      // cleared with a hatchet (1060588)
+        var at = BaseCamera.Instance.Camera.WorldToScreenPoint(tree.Transform.position);
+        Tap(at);
+        EngineLoop.Run(40);                                                                  // the camera glides to the tree
+        at = BaseCamera.Instance.Camera.WorldToScreenPoint(tree.Transform.position);
+        Input.SetMouse(at + new Vector3(3, 0, 0), true); EngineLoop.Step();                  // the tool dragged in
+        Input.SetMouse(at, true); EngineLoop.Step();                                         // onto the tree
+        Input.SetMouse(at, false); EngineLoop.Step();
+        Assert.True(Until(() => !server.State.Camp.Any(c => c.obj_id == 4010001), 60));
+        Assert.Equal(1, GlobalObject.Instance.UserWarehouse.GetItemAmount(1060588));
+        Assert.DoesNotContain(Find<Grid>().Contents.Values, c => c.Model.obj_id == 4010001);
+    }
+
+    [Fact]
+    public void B14_Dump_trash_in_a_friends_camp()
+    {
+        var (server, _) = EnterCamp();
+        GameObject.Find("UI Root/Camera").transform.Find("FriendListBlock").GetComponent<FriendListBlock>().Visit(2);
+        Assert.True(Until(() => Application.loadedLevelName == "FriendBase" && Find<Island.Base.Friend.FriendBaseEntryPoint>() != null));
+        float progress = 0;
+        Find<Island.Base.Friend.FriendBaseEntryPoint>().LoadProgress.Subscribe(p => progress = p.Item1);
+        Assert.True(Until(() => progress >= 1f));
+        EngineLoop.Run(30);
+
+        var icon = GameObject.Find("UI Root/Camera/FriendBaseUI/DumpTrash/Grid/Trash1/Container");    // 1060103, two held
+        var free = Find<Grid>().Cells[10][10].GetPosition();
+        Input.SetMouse(new Vector3(40, 600, 0), true);
+        UICamera.SimulatePress(icon, true);
+        EngineLoop.Run(6);                                                                  // a long press picks it up
+        Input.SetMouse(new Vector3(600, 600, 0), true);
+        UICamera.SimulateDrag(icon, new Vector2(560, 0)); EngineLoop.Step();                  // out of the panel: a trash to place
+        Input.SetMouse(BaseCamera.Instance.Camera.WorldToScreenPoint(free), true);
+        UICamera.SimulateDrag(icon, new Vector2(-10, -10)); EngineLoop.Step();               // over a free cell
+        UICamera.SimulatePress(icon, false);
+        Input.SetMouse(BaseCamera.Instance.Camera.WorldToScreenPoint(free), false);
+        Island.UI.Base.GridContentBuildingMenu menu = null;
+        Assert.True(Until(() => (menu = Find<Island.UI.Base.GridContentBuildingMenu>()) != null, 30));
+        UICamera.SimulateClick(menu.transform.Find("Yes/Button").gameObject);
+        var friend = server.State.Friends.Single(f => f.user_id == 2);
+        Assert.True(Until(() => friend.Trash.Count(t => t.from_user_id == 1) == 2, 60));
+        Assert.Equal(2, friend.Camp.Count(c => c.obj_id == 8010001));                          // a trash object there now
+        Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1060103) == 1, 30));
     }
 }
 }

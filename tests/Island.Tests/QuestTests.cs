@@ -13,23 +13,26 @@ using Island.Tests;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 using QuestPlayer = Island.Quest.Player;
 
-public class QuestTests
+public class QuestTests : IDisposable
 {
+    // Each test's quest ends as leaving the scene ends it (OnDestroy: the quest's registries and subscriptions go),
+    // since the next test's fresh world drops objects without that.
+    public void Dispose()
+    {
+        if (QuestManager.Instance == null) return;
+        EngineLoop.RegisterScene("Empty", () => { });
+        Application.LoadLevel("Empty");
+        EngineLoop.Run(2);
+    }
+
     static bool Until(Func<bool> cond, int frames = 900) => EngineLoop.RunUntil(cond, frames);
     static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
     // A user signed in with the master data, as the camp has them before a quest.
     static GameServer.Server Fresh(params ItemPair[] rucksack)
     {
-        // The last test's quest ends as leaving the scene ends it (OnDestroy: the quest's registries and subscriptions go),
-        // since a fresh world drops objects without that.
-        if (QuestManager.Instance != null)
-        {
-            EngineLoop.RegisterScene("Empty", () => { });
-            Application.LoadLevel("Empty");
-            EngineLoop.Run(2);
-        }
         World.Reset();
+        UITouchGuard.EnableTouch();                                      // as a new start of the app has it
         var s = World.Server();
         GameManager.TutorialStateNo = TutorialState.None;
         Fragments.ClearStack();
@@ -45,10 +48,6 @@ public class QuestTests
         DreamNote.ImportAllMissionData(post("Mission/index"));
         System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(NetworkManager).TypeHandle);
         if (Find<NetworkManager>() == null) new GameObject("NetworkManager").AddComponent<NetworkManager>();
-        // NetworkManager follows the connection state frame by frame from its static constructor, which a fresh world
-        // (EngineLoop.Reset) drops: it is made again, as a new start of the app would.
-        typeof(NetworkManager).GetField("detailedState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
-            .SetValue(null, Observable.EveryUpdate().Select(_ => PhotonNetwork.connectionStateDetailed).ToReactiveProperty(PhotonNetwork.connectionStateDetailed));
         return s;
     }
 
@@ -487,5 +486,169 @@ public class QuestTests
         UICamera.SimulateClick(gift.transform.Find("Button").gameObject);
         Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1050195) == 1, 120));
         Assert.True(Until(() => QuestManager.Instance.PresentManager.Presents.Count == 0, 30));
+    }
+
+    [Fact]
+    public void Q7_After_the_connection_drops_reconnect_joins_the_same_room_again()
+    {
+        var server = Fresh();
+        EnterQuest();
+        var room = PhotonNetwork.room.name;
+        var panel = GameObject.Find("UI Root/Camera").transform.Find("QuestDisconnected").gameObject;
+        Assert.False(panel.activeSelf);
+        RoomServer.DropConnection();
+        Assert.True(Until(() => panel.activeSelf, 60));
+        Assert.Null(PhotonNetwork.room);
+        UICamera.SimulateClick(panel.transform.Find("Reconnect").gameObject);
+        Assert.True(Until(() => !panel.activeSelf, 600));
+        Assert.Equal(room, PhotonNetwork.room.name);
+        Assert.True(Until(() => QuestPlayer.LocalPlayer != null, 60));                  // the player is back in the room
+        Assert.Contains(server.Received, r => r.Path == "Quest/isClear");
+    }
+
+    static string Scene => Application.loadedLevelName;
+
+    [Fact]
+    public void Q3_The_start_gate_asks_then_takes_the_found_items_home()
+    {
+        Fresh();
+        var quest = EnterQuest();
+        var me = QuestPlayer.LocalPlayer;
+        var item = Find<QuestItem>();                                          // a branch found on the way
+        me.MoveToImmediate(item.transform.position + new Vector3(0, 0, 4));
+        EngineLoop.Run(30);
+        Tap(item);
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1030299) == 1, 300));
+
+        var goalTile = quest.MapManager.Tiles.Single(t => t.goal_flag == 1);   // the gates off the map: goal there, start here
+        Assert.Equal(QuestMapTile.GatewayState.Goal, goalTile.GatewayStates.Values.Single(g => g.Value == QuestMapTile.GatewayState.Goal).Value);
+        var start = quest.MapManager.GetQuestMap(me.CurrentTile).Gateways[1];
+        Assert.Equal(QuestMapTile.GatewayState.Start, me.CurrentTile.GatewayStates[1].Value);
+        start.SendMessage("OnTriggerEnter", me.GetComponent<Collider>());       // out through the start gate
+        var ask = Shown<TextPopup>();
+        Assert.Equal("アイテムをキャンプへ持ち帰りますか？", Text(ask));
+        UICamera.SimulateClick(ask.popup.positiveButton.gameObject);
+        Assert.True(Until(() => Scene == "QuestResult", 300));
+        Assert.Contains(GlobalObject.Instance.ClearedQuestData.get_item_list, p => p.item_id == 1030299 && p.amount == 1);
+        Assert.Null(GlobalObject.Instance.ClearedQuestData.user_list);         // going home is no clear
+    }
+
+    [Fact]
+    public void Q4_When_the_room_has_the_dream_s_items_the_quest_clears_into_the_result()
+    {
+        Fresh();
+        var quest = EnterQuest();
+        var friend = Friend(spawn: true);
+        friend.RaiseEvent(CustomEventCode.SetContributionCount, new Hashtable { { "user_id", 8 }, { "count", 1 } });   // the friend hands in the coconut
+        Assert.True(Until(() => quest.Cleared, 60));
+        Assert.True(GameObject.Find("UI Root/Camera/MissionCompleteMulti").activeSelf);
+        Assert.False(GameObject.Find("UI Root/Camera").transform.Find("Retire").gameObject.activeSelf);
+        Assert.True(Until(() => Scene == "QuestResult", 900));
+        var result = GlobalObject.Instance.ClearedQuestData;
+        Assert.Equal(1, result.mission_clear_data.mission_clear_after);
+        Assert.Equal(new[] { "ともだち", User.Instance.user_info.name }.OrderBy(n => n), result.user_list.Select(u => u.user_info.name).OrderBy(n => n));
+        Assert.Equal(1, result.user_list.Single(u => u.user_id == 8).clear_item_cnt);
+        Assert.Equal(11, GlobalObject.Instance.ClearedQuestMissionId);
+    }
+
+    static QuestMapTile Tile(int x, int y, string code, int start = 0, int goal = 0, params object[] objects) => new QuestMapTile(new Hashtable
+    {
+        { "x", x }, { "y", y }, { "tile_code", code }, { "start_flag", start }, { "goal_flag", goal }, { "rotation", 0 },
+        { "drop_item_list", new object[0] }, { "gather_object_list", objects },
+    });
+
+    static Hashtable Guard(int gateway, int hp) => new Hashtable
+    {
+        { "obj_id", 9L }, { "place", 1 }, { "x", 1 }, { "y", 1 }, { "rank", 1 }, { "max_hp", 10 }, { "hp", hp }, { "combo", 0 },
+        { "animal_id", 100301 }, { "guard_gateway", gateway }, { "gather_type", (int)GatherType.Hunting },
+    };
+
+    [Fact]
+    public void Tile_rules_gateways_from_the_code_or_the_neighbours_gates_off_the_map_and_guards()
+    {
+        World.Reset();
+        var start = Tile(1, 1, "forest_01", start: 1, objects: Guard(3, 10));
+        var east = Tile(2, 1, "cave_0101_0");
+        var north = Tile(1, 2, "forest_02", goal: 1);
+        var tiles = new System.Collections.Generic.List<QuestMapTile> { start, east, north };
+        foreach (var t in tiles) t.Initialize(tiles);
+        foreach (var t in tiles) t.LinkOtherTiles(tiles);
+
+        Assert.Equal(new[] { 1, 1, 1, 0 }, start.MapType);          // neighbours east and north, the start gate on a free side
+        Assert.Equal(new[] { 0, 1, 0, 1 }, east.MapType);           // as its code says
+        Assert.Equal("Prefabs/Quest/Maps/cave/cave_0101_0", east.MapPath);
+        Assert.Equal(QuestMapTile.GatewayState.Start, start.GatewayStates[1].Value);
+        Assert.Equal(QuestMapTile.GatewayState.Locked, east.GatewayStates[2].Value);   // leads nowhere
+        Assert.Equal(QuestMapTile.GatewayState.Goal, north.GatewayStates.Values.Single(g => g.Value != QuestMapTile.GatewayState.Unactivated).Value);
+
+        Assert.Equal(QuestMapTile.GatewayState.Locked, start.GatewayStates[3].Value);  // guarded by a living animal
+        start.ActivateGate(3, false);
+        Assert.Equal(QuestMapTile.GatewayState.Locked, start.GatewayStates[3].Value);
+        start.gather_object_list[0].hp.Value = 0;
+        Assert.Equal(QuestMapTile.GatewayState.Unactivated, start.GatewayStates[3].Value);
+
+        start.ActivateGate(2, false);                                 // opening a gate opens the facing one next door
+        Assert.Equal(QuestMapTile.GatewayState.Activated, east.GatewayStates[4].Value);
+        start.ActivateGate(1, false);
+        Assert.Equal(QuestMapTile.GatewayState.Start, start.GatewayStates[1].Value); // the start gate stays what it is
+    }
+
+    [Fact]
+    public void Tile_rules_a_field_item_picked_up_goes_and_the_server_s_repop_comes_back_elsewhere()
+    {
+        World.Reset();
+        var tile = Tile(1, 1, "forest_01");
+        tile.drop_item_list.Add(new QuestItemModel { item_id = 1030299, amount = 1, area_index = 0, x = 2, y = 2 });
+        tile.drop_item_list.Add(new QuestItemModel { item_id = 1050195, amount = 1, area_index = 1, x = 3, y = 3 });
+        tile.PickUpItem(new QuestItemModel { item_id = 1030299, amount = 1, area_index = 0 });
+        Assert.Equal(new[] { 1 }, tile.drop_item_list.Select(i => i.area_index));
+        tile.RepopItem(new QuestRepopItemModel(new Hashtable { { "x", 1 }, { "y", 1 }, { "item_id", 1030577 }, { "amount", 2 }, { "area_index", 0 }, { "item_x", 1.5 }, { "item_y", 0.5 } }));
+        Assert.Equal(1030577, tile.drop_item_list.Single(i => i.area_index == 0).item_id);
+        Assert.Equal(1.5, tile.drop_item_list.Single(i => i.area_index == 0).x);
+    }
+
+    // Walks out through a gateway of the current tile (the physics stand-in has no triggers: the host reports the entry).
+    static void Through(QuestManager quest, int gateway)
+    {
+        var me = QuestPlayer.LocalPlayer;
+        var from = me.CurrentTile;
+        quest.MapManager.GetQuestMap(from).Gateways[gateway].SendMessage("OnTriggerEnter", me.GetComponent<Collider>());
+        EngineLoop.Run(2);
+    }
+
+    [Fact]
+    public void Goal_gate_rules_the_goal_asks_first_and_a_gather_mission_does_not_clear_at_the_gate()
+    {
+        Fresh();
+        var quest = EnterQuest();
+        var me = QuestPlayer.LocalPlayer;
+        Through(quest, 2);
+        Assert.True(Until(() => me.CurrentTile.x == 2 && me.CurrentTile.y == 1, 300));
+        EngineLoop.Run(30);
+        Through(quest, 3);
+        Assert.True(Until(() => me.CurrentTile.goal_flag == 1, 300));
+        EngineLoop.Run(30);
+        Through(quest, me.CurrentTile.GatewayStates.Single(g => g.Value.Value == QuestMapTile.GatewayState.Goal).Key);
+        var ask = Shown<TextPopup>();
+        Assert.Contains("ゲートをくぐると夢を達成できます", Text(ask));
+        UICamera.SimulateClick(ask.popup.positiveButton.gameObject);
+        EngineLoop.Run(60);
+        Assert.False(quest.Cleared);                                  // the coconut is still missing
+        Assert.Equal("Quest", Scene);
+    }
+
+    [Fact]
+    public void Retire_rules_the_retire_button_asks_then_leaves_the_room_for_the_camp_without_the_items()
+    {
+        Fresh();
+        EnterQuest();
+        UICamera.SimulateClick(GameObject.Find("UI Root/Camera/Retire"));
+        var ask = Shown<TextPopup>();
+        Assert.Equal("獲得したアイテムは持ち帰れません\nリタイアしますか？", Text(ask));        // no waiting for help when asked on purpose
+        UICamera.SimulateClick(ask.popup.positiveButton.gameObject);
+        Assert.True(Until(() => GameObject.Find("UI Root/Camera/MissionFailure") != null && GameObject.Find("UI Root/Camera/MissionFailure").activeSelf, 30));
+        Assert.True(Until(() => Scene == "Base", 300));
+        Assert.Null(PhotonNetwork.room);
+        Assert.Null(ReConnectionInfo.Get());
     }
 }

@@ -20,7 +20,24 @@ namespace Island.Tests {
 			Island.API.ClearRequestQueue();
 			EngineLoop.Reset();
 			RoomServer.Reset();
+			Island.APIMock.Clear();
+			FreshNetworkManager();
 			Island.Player.Host.RegisterAll();
+		}
+
+		// NetworkManager's static state outlives the engine's reset: the connection state it follows frame by frame stops,
+		// and objects the reset dropped without OnDestroy still listen to the room's events. Both are made new, as a new
+		// start of the app would have them.
+		static void FreshNetworkManager() {
+			var statics = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+			typeof(NetworkManager).GetField("detailedState", statics).SetValue(null, ToReactivePropertyExtention.ToReactiveProperty(
+				UniRx.Observable.Select(UniRx.Observable.EveryUpdate(), _ => PhotonNetwork.connectionStateDetailed), PhotonNetwork.connectionStateDetailed));
+			var events = new UniRx.Subject<ReceiveRaiseEventParam>();
+			typeof(NetworkManager).GetField("onEventCall", statics).SetValue(null, events);
+			typeof(NetworkManager).GetProperty("OnEventCall").SetValue(null, UniRx.Observable.AsObservable(events));
+			if (PhotonNetwork.OnEventCall != null)
+				PhotonNetwork.OnEventCall = (EventCallback)Delegate.Combine(Array.FindAll(PhotonNetwork.OnEventCall.GetInvocationList(),
+					d => !(d.Target is UnityEngine.Object) || (UnityEngine.Object)d.Target != null));
 		}
 
 		/// <summary>Starts the server once, gives it a fresh state and points http_proxy at it.</summary>

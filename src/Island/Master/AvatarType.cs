@@ -12,9 +12,5 @@ namespace Island.Master
 		OnePiece,
 		Shoes,
 		Hair,
-		HalfTops,
-		Shoe,
-		Bag,
-		ClosE,
 	}
 }

@@ -93,22 +93,32 @@ namespace Island.Quest
         }
 
         /// <summary>
-        /// Trees, rocks and fishing spots at their placeholders; enemies place themselves.
+        /// Trees, rocks and fishing spots at their placeholders; the living animals, which place themselves,
+        /// each with the view id its object id gives on every client, so that their moves reach the others.
         /// </summary>
         void PutGatherObjects(QuestMapTile tile)
         {
             var stage = GlobalObject.Instance.NextQuestData;
-            foreach (var model in tile.gather_object_list.Where(m => m.gather_type != GatherType.Hunting))
+            foreach (var model in tile.gather_object_list)
             {
-                var master = stage == null ? null : stage.m_gather_object.FirstOrDefault(m => m.gather_type == model.gather_type && m.PrefabPath != null);
-                if (master == null) continue;
+                var hunting = model.gather_type == GatherType.Hunting;
+                var master = stage == null ? null : stage.m_gather_object.FirstOrDefault(m => m.gather_type == model.gather_type && m.PrefabPath != null && (!hunting || m.animal_id == model.animal_id));
+                if (master == null || hunting && model.hp.Value == 0) continue;
                 var go = Util.InstantiateFromBundle(master.PrefabPath);
+                gatherObjects.Add(go);
+                if (hunting)
+                {
+                    go.GetComponent<PhotonView>().viewID = EnemyViewIdBase + (int)model.obj_id;
+                    go.GetComponent<GatherObjectComposition>().Init(model);
+                    continue;
+                }
                 var point = GetPlacehoder(model);
                 go.transform.position = point != null ? point.Transform.position : transform.position;
                 go.GetComponent<BasicGatherObject>().Init(tile, model);
-                gatherObjects.Add(go);
             }
         }
+
+        const int EnemyViewIdBase = 900000;
 
         /// <summary>
         /// The placeholder of the model's kind whose Place is the model's place, or null.
@@ -128,9 +138,12 @@ namespace Island.Quest
             return GetComponentsInChildren<NavTargetPoint>(true).Length;
         }
 
-        public NavTargetPoint GetNavTargetPoint(int index)
+        /// <summary>
+        /// The nav target point with this id (ids run from 1 to GetNavTargetPointNum()).
+        /// </summary>
+        public NavTargetPoint GetNavTargetPoint(int id)
         {
-            return GetComponentsInChildren<NavTargetPoint>(true)[index];
+            return GetComponentsInChildren<NavTargetPoint>(true).FirstOrDefault(p => p.NavPointId == id);
         }
 
         /// <summary>
