@@ -39,6 +39,7 @@ namespace UnityEngine
         /// <summary>reloadSavedPrefs: like a restart, PlayerPrefs are read again from the saved file instead of starting empty.</summary>
         public static void Reset(bool reloadSavedPrefs)
         {
+            foreach (var mb in Live()) if (mb.m_awoken) Call(mb, "OnDestroy");   // the old world is torn down as at quit
             foreach (var g in objects.ToArray()) { foreach (var c in g.m_components) c.m_destroyed = true; g.m_destroyed = true; }
             objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); pending.Clear();
             sceneNames.Clear(); scenes.Clear(); resources.Clear(); loaded.Clear(); pendingLoad = null;

@@ -44,8 +44,6 @@ public class BaseMissionResult : MonoBehaviour {
     }
 
     void UpdateBaseMissionResult (RequestObject request) {
-        // A result heard after this object is gone (its scene ended) is not shown.
-        if (this == null) return;
         JsonData json = request.GetJson ();
         // Returns when the key is absent or null.
         if (!Util.JsonDataContainsKey (json, "mission_camp_clear") || json["mission_camp_clear"] == null) return;
