@@ -30,6 +30,12 @@ namespace Island.Player {
 		public static Transform AccountMenus() {
 			var camera = UIScene().transform.Find("Camera");
 			TitlePlate<Island.UI.TitlePlate>(camera);
+			AccountBlocks(camera);
+			return camera;
+		}
+
+		/// <summary>The account menus' blocks (all but the title plate) under a UI camera.</summary>
+		public static void AccountBlocks(Transform camera) {
 			Block<CoinListBlock>(camera, "CoinListBlock", g => { Child(g, "Frame/Container/ScrollView", typeof(UIScrollView)); Child(g, "Frame/Container/ScrollView/Grid", typeof(UIGrid)); });
 			Block<DiamondListBlock>(camera, "DiamondListBlock", g => { Child(g, "Frame/Container/ScrollView", typeof(UIScrollView)); Child(g, "Frame/Container/ScrollView/Grid", typeof(UIGrid)); });
 			Block<SelectAgeBlock>(camera, "SelectAgeBlock", g => { for (int i = 1; i <= 3; i++) Child(g, "Frame/Container/Ages/Age" + i + "/Button", typeof(Island.UIButton)); });
@@ -55,7 +61,6 @@ namespace Island.Player {
 				Child(page, "HideTabInfo", typeof(Island.UIButton)); Child(page, "HideTabAchieve", typeof(Island.UIButton));
 				page.AddComponent<ItemBookPage>();
 			});
-			return camera;
 		}
 
 		static readonly string[] avatarIds = {
@@ -154,19 +159,23 @@ namespace Island.Player {
 				g.AddComponent<LooksSelectorColor>();
 				return g;
 			});
-			// The character-making model: fifteen jt_ joints, the face under the head and the facial controller.
+			// The character-making model: fifteen jt_ joints, the body's parts, the face under the head and the facial controller.
 			Prefab("Models/Chr/playerMake", () => {
 				var g = new GameObject("playerMake");
 				var head = "joint/jt_pelvis/jt_spine/jt_head";
 				Child(g, head + "/loc_face/face", typeof(MeshRenderer));
 				Child(g, head + "/ctr_facial");
 				foreach (var side in new[] { "L", "R" })
-					foreach (var j in new[] { "/jt_{0}_arm/jt_{0}_elbow/jt_{0}_hand", "/jt_{0}_leg/jt_{0}_knee/jt_{0}_foot" })
+					foreach (var j in new[] { "/jt_spine/jt_{0}_shoulder/jt_{0}_elbow/jt_{0}_hand", "/jt_{0}_hip/jt_{0}_knee/jt_{0}_foot" })
 						Child(g, "joint/jt_pelvis" + string.Format(j, side));
+				foreach (var part in new[] { "body", "arms", "hands", "legs", "feet" }) Child(g, part, typeof(MeshRenderer));   // the bare body's parts
 				g.AddComponent<nk_Island_AvatarMake>();
 				g.AddComponent<Island.Quest.CharacterAnimation>();
 				return g;
 			});
+			// The thumbnail studios: an off-screen camera looking at its AvatarContainer.
+			Prefab("Prefabs/Common/AvatarStudio", () => { var g = new GameObject("AvatarStudio", typeof(Camera)); Child(g, "AvatarContainer"); g.AddComponent<AvatarStudio>(); return g; });
+			Prefab("Prefabs/Common/PartsStudio", () => { var g = new GameObject("PartsStudio", typeof(Camera)); Child(g, "AvatarContainer"); g.AddComponent<PartsStudio>(); return g; });
 			Prefab("Prefabs/UI/TextureBg", () => {
 				var g = new GameObject("TextureBg", typeof(UIPanel), typeof(TweenAlpha));
 				Child(g, "Texture", typeof(UITexture));

@@ -44,6 +44,7 @@ namespace Island.Player {
 		static partial void RegisterCamp() {
 			Prefab("Prefabs/Base/GridContent", t => {
 				t.gameObject.tag = "Object";
+				t.gameObject.layer = 18;                           // the layer a seedling or manure drop looks for
 				t.gameObject.AddComponent<BoxCollider>();
 				Node(t, "Model"); Node(t, "Scaffold");
 			});
@@ -120,6 +121,7 @@ namespace Island.Player {
 			});
 			Prefab("Prefabs/UI/Base/ManureBillboard", t => t.gameObject.AddComponent<ManureBillboard>());
 			Prefab("Prefabs/UI/Base/HomeBillboard", t => t.gameObject.AddComponent<HomeBillboard>());
+			RegisterCamp2();
 			EngineLoop.RegisterScene("Base", () => BuildCamp(false));
 			EngineLoop.RegisterScene("FriendBase", () => BuildCamp(true));
 		}
@@ -127,6 +129,7 @@ namespace Island.Player {
 		/// <summary>The camp scene: the UI root with the HUD and blocks, the header, the grid, camera, weather, input and entry point.</summary>
 		static void BuildCamp(bool friend) {
 			if (OrientationObserver.Instance == null) Add<OrientationObserver>(null, "OrientationObserver");
+			AvatarArt();                                       // the device's avatar parts, for the profile and dressing pictures
 			var ui = Node(null, "UI Root").transform;
 			ui.gameObject.AddComponent<UIRoot>();
 			var camera = Node(ui, "Camera");
@@ -145,7 +148,9 @@ namespace Island.Player {
 			TitlePlate<Island.UI.TitlePlate>(blocks);
 			Labels(blocks, "FriendDetailBlock/Name", "FriendDetailBlock/Level", "FriendDetailBlock/Comment");
 			Add<FriendDetailBlock>(blocks, "FriendDetailBlock");
-			foreach (var name in new[] { "StatusDetailBlock", "AvatarEquipmentBlock", "CombineSlot" }) Node(blocks, name);
+			foreach (var name in new[] { "AvatarEquipmentBlock", "CombineSlot" }) Node(blocks, name);
+			StatusBlock(blocks);
+			if (UnityEngine.Object.FindObjectOfType<AccidentManager>() == null) Add<AccidentManager>(null, "AccidentManager");
 			var fan = Node(blocks, "FanMenu");
 			fan.AddComponent<UIWidget>(); fan.AddComponent<TweenAlpha>(); fan.AddComponent<Island.UI.Quest.FanMenu>();
 			Node(blocks, "FriendListBlock/NoFriend");
@@ -177,7 +182,7 @@ namespace Island.Player {
 			Add<UIGrid>(detail, "Frame/List/ScrollView/Grid");
 			Buttons(detail, "Frame/List/ScrollView/Grid/FacilityBuildDetailNewPlate/Container/Button");
 			detail.gameObject.AddComponent<FacilityBuildDetailBlock>();
-			var header = Node(null, "Header").transform;
+			var header = Node(camera.transform, "Header").transform;
 			Buttons(header, "Coin/Button", "Diamond/Button");
 			Node(header, "Level"); Node(header, "Exp"); Node(header, "Params");
 			header.gameObject.AddComponent<Header>();
@@ -213,6 +218,36 @@ namespace Island.Player {
 				Add<InputManager>(null, "InputManager");
 				Add<BaseEntryPoint>(null, "BaseEntryPoint");
 			}
+		}
+
+		static void RegisterCamp2() {
+			foreach (var path in new[] { "Prefabs/Base/Facilities/prefab_8010001_3", "Prefabs/Base/Facilities/prefab_8010001_4",
+				"Prefabs/Base/Farms/farm_1050001_1", "Prefabs/Base/Farms/farm_1050001_2", "Prefabs/Base/Farms/farm_1050001_3", "Prefabs/Base/Farms/farm_1050001_4" })
+				Pool.commonCache[path] = Prefab(path, t => { });
+			Prefab("Prefabs/Effects/PlantCrop", t => { Add<MeshRenderer>(t, "ItemContainer/Quad"); t.gameObject.AddComponent<PlantCrop>(); });
+			Prefab("Prefabs/UI/Accident", t => {
+				t.gameObject.AddComponent<BoxCollider>();
+				foreach (var path in new[] { "accident_2/obi_top/warning/Label", "accident_2/obi_btm/warning/Label", "accident_2/Label_text", "accident_3/Label", "accident_4/Label" })
+					Add<UILabel>(t, path);
+				for (int i = 1; i <= 4; i++) Node(t, "accident_" + i).SetActive(false);
+				t.gameObject.AddComponent<Island.UI.Accident>();
+			});
+			Prefab("Prefabs/NewUI/Common/InputConfirmPopup", t => {
+				t.gameObject.AddComponent<UIWidget>();
+				Labels(t, "Message", "TopMessage", "BottomMessage");
+				Add<UILabel>(t, "Input/Label"); Add<UIInput>(t, "Input/Label").label = t.Find("Input/Label").GetComponent<UILabel>();
+				t.gameObject.AddComponent<InputConfirmPopup>();
+			});
+		}
+
+		/// <summary>The own profile: avatar picture, id, name, comment, cost, follows, level, and the two change buttons.</summary>
+		static void StatusBlock(Transform blocks) {
+			var b = Node(blocks, "StatusDetailBlock").transform;
+			b.gameObject.AddComponent<UIPanel>(); b.gameObject.AddComponent<TweenAlpha>();
+			Add<UITexture>(b, "Frame/Texture"); Add<AvatarCameraTexture>(b, "Frame/Texture");
+			foreach (var name in new[] { "ID", "Name", "Comment", "Cost", "Follow", "Follower", "Lv" }) Add<UILabel>(b, "Frame/Container/" + name + "/Value");
+			Buttons(b, "Frame/Texture/UserChange", "Frame/Container/Comment/Button");
+			b.gameObject.AddComponent<StatusDetailBlock>();
 		}
 	}
 }

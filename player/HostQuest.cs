@@ -16,7 +16,7 @@ namespace Island.Player {
 			RoomServer.StageData = MasterStage;
 			RoomServer.ItemStamina = id => { var item = Island.Master.Item.Get(id); return item == null ? 0 : item.stamina; };
 			EngineLoop.RegisterScene("Quest", QuestScene);
-			EngineLoop.RegisterScene("QuestResult", () => UIScene());
+			EngineLoop.RegisterScene("QuestResult", QuestResultScene);
 			foreach (var fx in new[] { "FX/tension_hi", "FX/tention_low_3d", "FX/tention_up_3d", "FX/tention_dw_3d", "FX/stamina_up",
 				"FX/Fx_Gateway_start", "FX/Fx_Gateway_goal", "FX/Fx_Gateway_arrow_White", "FX/Fx_Gateway_arrow", "FX/Fx_Gateway_exclamation",
 				"FX/Fx_GateChange", "FX/Fx_GateChange2" }) {
@@ -137,6 +137,23 @@ namespace Island.Player {
 				{ "m_gather_item", DB.Query("select o.gather_type, i.item_id, i.amount from m_gather_item i join m_gather_object o using (gather_object_id) where o.stage_id=$1", mission.stage_id)
 					.Select(r => (object)new Hashtable { { "gather_type", r["gather_type"] }, { "rank", 1 }, { "item_id", r["item_id"] }, { "amount", r["amount"] } }).ToArray() },
 			};
+		}
+
+		/// <summary>The result scene: its manager and the ranking block, a board for each of five players.</summary>
+		static void QuestResultScene() {
+			var ui = UIScene().transform.Find("Camera").gameObject;
+			TitlePlate<Island.UI.TitlePlate>(ui.transform);
+			var block = Child(ui, "RankingResultBlock");
+			Child(block, "Frame/Button", typeof(Island.UIButton));
+			for (int i = 0; i < 5; i++) {
+				var board = Child(block, "Frame/Player" + i);
+				foreach (var s in new[] { "Container0", "Container1" }) Child(board, s, typeof(UIWidget));
+				Child(board, "Texture", typeof(UITexture));
+				foreach (var s in new[] { "Plate/PlayerName", "Plate/Lv", "Plate/Sprite/Stamina/Label", "Plate/Sprite/Item/Label" }) Child(board, s, typeof(UILabel));
+				Child(board, "Plate/Friend");
+				Child(board, "Plate/Tension/Sprite", typeof(UISprite));
+			}
+			new GameObject("QuestResultManager").AddComponent<Island.UI.QuestResult.QuestResultManager>().ranking = block.AddComponent<Island.UI.QuestResult.RankingResultBlock>();
 		}
 
 		/// <summary>What the Quest scene holds; the stage's assets are cached first, as the matching room preloads them.</summary>
@@ -264,6 +281,22 @@ namespace Island.Player {
 				Child(g, "arrow");
 				return g;
 			}));
+			foreach (var master in stage.m_gather_object.Where(m => m.PrefabPath != null && m.gather_type == GatherType.Hunting)) {
+				var animal = master.animal_id;
+				Bundle(master.PrefabPath, EngineLoop.Prefab(() => {
+					var g = new GameObject("Enemy", typeof(PhotonView), typeof(CharacterController), typeof(GatherObjectComposition), typeof(CustomDetourActor), typeof(Animal));
+					Child(g, "MeshParent/SkillParent");
+					g.AddComponent<Island.Quest.Enemy>();
+					return g;
+				}));
+				Bundle("Prefabs/Quest/Objects/Animals/mod_" + animal, EngineLoop.Prefab(() => {
+					var g = new GameObject("mod_" + animal, typeof(SphereCollider), typeof(UnityEngine.Animation));
+					Child(g, "Look_Rot_01");
+					return g;
+				}));
+				foreach (var path in EnemyAnimation.GetAnimationPath(animal))
+					Bundle(path, new AnimationClip { name = path, length = 1f, wrapMode = path.EndsWith("01") || path.EndsWith("02") || path.EndsWith("08") ? WrapMode.Loop : WrapMode.ClampForever });
+			}
 			foreach (var master in stage.m_gather_object.Where(m => m.PrefabPath != null && m.gather_type != GatherType.Hunting)) {
 				var kind = master.gather_type == GatherType.Tree ? typeof(Island.Quest.Tree) : master.gather_type == GatherType.Mine ? typeof(Mine) : typeof(Fish);
 				var parts = master.gather_type == GatherType.Tree ? new[] { "broadleaf_B2_c1", "Tree_CutDown" } : master.gather_type == GatherType.Mine ? new[] { "Mine", "Mine_Broken" } : new[] { "FishSilhouette", "FishSilhouette_FX" };
@@ -302,6 +335,9 @@ namespace Island.Player {
 				Child(map, "Tree" + i).transform.localPosition = new Vector3(-4, 0, 2 * i - 4);
 				Child(map, "Rock" + i).transform.localPosition = new Vector3(4, 0, 2 * i - 4);
 				Child(map, "Fish" + i).transform.localPosition = new Vector3(2 * i - 4, 0, 5);
+				var point = Child(map, "NavPoint" + i, typeof(NavTargetPoint));
+				point.GetComponent<NavTargetPoint>().NavPointId = i;
+				point.transform.localPosition = new Vector3(4 - 2 * i, 0, 4);
 			}
 			return map;
 		}

@@ -2,6 +2,7 @@
 using System;
 using UnityEngine;
 using Island.Tutorial;
+using Island.UI;
 
 namespace Island.Player {
 	public static partial class Host {
@@ -10,6 +11,48 @@ namespace Island.Player {
 			"BackPackToDepot", "DepotToBackPack", "emotion", "farm_get", "farm_make", "gousei", "itemGet", "kari",
 			"Operation", "sendFood", "TreeCut", "TreeCut_Kyoten", "trush", "trushClean",
 		};
+
+		/// <summary>
+		/// What the camp scene holds beside the HUD that the tutorial's camp steps use: the build block with its three
+		/// categories, the menu fan (PinterestMenu), the warehouse badge and the grey-scale effect on the camp camera.
+		/// </summary>
+		static void CampTutorialParts() {
+			var camera = GameObject.Find("UI Root/Camera");
+			var build = Child(camera, "FacilityBuildBlock", typeof(UIWidget));
+			for (int i = 0; i < 3; i++) {
+				Child(build, "Frame/Categories/Category" + i, typeof(Island.UIButton), typeof(UISprite), typeof(BoxCollider));
+				Child(build, "Frame/Categories/Category" + i + "/Name", typeof(UILabel)).GetComponent<UILabel>().text = new[] { "はたけ", "いえ", "かざり" }[i];
+			}
+			Child(build, "Frame/List/Title/Label", typeof(UILabel));
+			Child(build, "Frame/List/ScrollView", typeof(UIScrollView));
+			Child(build, "Frame/List/ScrollView/Grid", typeof(UIGrid));
+			build.AddComponent<Island.UI.Base.FacilityBuildBlock>();
+			Child(camera, "FacilityBuildDetailBlock/Frame/Container/Bg/Sprite/Label", typeof(UILabel));
+			AccountBlocks(camera.transform);
+			var avatars = Child(camera, "AvatarEquipmentBlock", typeof(UIWidget));
+			Child(avatars, "Frame/Selector/Types");
+			Child(avatars, "Frame/View/Avatar", typeof(UITexture), typeof(AvatarCameraTexture));
+			Child(avatars, "Frame/Selector/List/Container/ScrollView", typeof(UIScrollView));
+			Child(avatars, "Frame/Selector/List/Container/ScrollView/Grid", typeof(UIGrid));
+			Child(avatars, "Frame/Selector/List/Container/NoAvatarMessage");
+			Child(avatars, "Frame/View/Emotions");
+			Child(avatars, "Frame/View/Equipments");
+			Child(avatars, "Frame/View/Esthetic", typeof(Island.UIButton), typeof(BoxCollider));
+			avatars.AddComponent<Island.UI.Base.AvatarEquipmentBlock>();
+			var pin = Child(camera, "BaseUI/PinterestMenu", typeof(UIWidget));
+			Child(pin, "Trigger", typeof(Island.UIButton), typeof(BoxCollider));
+			foreach (var b in new[] { "WorldMap", "Friend", "Home", "Option" }) Child(pin, "Buttons/" + b + "/Button", typeof(Island.UIButton), typeof(BoxCollider));
+			Child(pin, "Buttons", typeof(TweenScale));
+			pin.AddComponent<Island.UI.PinterestMenu>();
+			Child(camera, "BaseUI/Warehouse/InventoryNotification", typeof(UISprite), typeof(Island.UI.InventoryNotification));
+			Child(GameObject.Find("BaseCamera"), "GameObject/Camera", typeof(GrayscaleEffect));
+			// The buttons' colliders, which the steps turn off and on.
+			foreach (var b in new[] { "Build", "Info", "DreamNote", "Warehouse", "Home" }) Child(camera, "BaseUI/" + b + "/Button", typeof(BoxCollider));
+			foreach (var b in new[] { "Coin", "Diamond" }) { Child(camera, "Header/" + b + "/Button", typeof(BoxCollider)); Child(camera, "Header/" + b + "/Icon"); }
+			// The build list's icons show a facility through the icon prefab's Facility parts.
+			var icon = Pool.Load<GameObject>("Prefabs/NewUI/Common/ResourceIcon");
+			foreach (var part in new[] { "Background", "NameBg", "Label", "Question" }) Child(icon, "Container/SubComponents/Facility/" + part);
+		}
 
 		static partial void RegisterTutorial() {
 			Prefab("Prefabs/Tutorial/NaviCharaL", () => {
@@ -55,13 +98,19 @@ namespace Island.Player {
 				Child(g, "bg_pageChange_1", typeof(UISprite), typeof(TweenScale));
 				return g;
 			});
+			Prefab("Prefabs/Tutorial/TutorialLongTapNotify", () => {
+				var g = new GameObject("TutorialLongTapNotify", typeof(UIWidget));
+				Child(g, "Sprite", typeof(UISprite)); Child(g, "Label", typeof(UILabel)); Child(g, "LabelBg", typeof(UISprite));
+				g.AddComponent<TutorialLongTapNotify>();
+				return g;
+			});
 			Prefab("Prefabs/Tutorial/Dreamnote/ItemDrag", () => new GameObject("ItemDrag"));
 			Prefab("Fx/FX_IntensiveLine", () => new GameObject("FX_IntensiveLine"));
 			Prefab("Prefabs/Tutorial/TutorialGetDiaOrCoin", () => {
 				var g = new GameObject("TutorialGetDiaOrCoin", typeof(UIWidget));
 				Child(g, "Sprite", typeof(UISprite));
 				Child(g, "Label", typeof(UILabel));
-				g.AddComponent<TutorialGetDiaOrCoin>();
+				g.AddComponent<TutorialGetDiaOrCoin>().curve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 0.01f), new Keyframe(1, 0));   // a slight sideways arc
 				return g;
 			});
 			Prefab("Prefabs/Tutorial/Animation/AvatarGetFx", () => {
@@ -93,6 +142,7 @@ namespace Island.Player {
 				Child(tracking, "GameObject/Camera", typeof(Camera));
 				tracking.AddComponent<Island.Quest.TrackingCamera>();
 			});
+			EngineLoop.RegisterScene("Base", () => { BuildCamp(false); CampTutorialParts(); });
 			foreach (var name in tipNames) {
 				var n = "Tutorial_" + name;
 				Prefab("Prefabs/Tutorial/Tips/" + n, () => {

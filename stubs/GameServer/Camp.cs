@@ -62,6 +62,7 @@ namespace GameServer
 		JsonObject CampIndex(Request r)
 		{
 			if (r.Form.ContainsKey("stamina")) Me.stamina = Math.Max(0, Math.Min(500, r.Int("stamina")));
+			TrashLevels(Me);
 			var o = Merge(UserData(), MissionData(), Counts());
 			o["camp_item_list"] = Arr(State.Warehouse);
 			o["obj_list"] = Arr(State.Camp);
@@ -208,7 +209,7 @@ namespace GameServer
 			return new JsonObject { ["manured_value"] = o.manured_value };
 		}
 
-		/// <summary>Takes amount x the inputs; output is amount x the outputs, doubled when the facility was manured.</summary>
+		/// <summary>Takes amount x the inputs; output is amount x the outputs, times twice the manure's value when manured.</summary>
 		JsonObject CombineStart(Request r)
 		{
 			var o = Obj(r);
@@ -216,7 +217,7 @@ namespace GameServer
 			var m = Master.Recipe(r.Int("combine_id"));
 			if (m == null || (int)m["obj_id"] != o.obj_id || o.status != 1 || State.Recipes.Count(x => x.user_obj_id == o.id) >= Math.Max(1, o.combine_stock_max)) throw new Refused(3);
 			if (!State.Consume(MasterData.Pairs(m["in_item_pairs"]).Select(p => new Pair(p.item_id, p.amount * amount)).ToList())) throw new Refused(3);
-			int factor = o.manured_value > 0 ? 2 : 1;
+			int factor = Math.Max(1, o.manured_value * 2);              // as GridContentFarm's drop reckons it
 			o.manured_value = 0;
 			var recipe = new Recipe { id = State.NewId(), combine_id = (int)m["combine_id"], user_obj_id = o.id, combine_amount = amount,
 				complete_date = State.DateIn((int)m["need_time"] * amount),
@@ -234,6 +235,7 @@ namespace GameServer
 			foreach (var p in recipe.item_list) { State.Add(p.item_id, p.amount); Progress(3, p.item_id, p.amount); }
 			var m = Master.Recipe(recipe.combine_id);
 			if (m != null) Me.exp += (int)m["exp"];
+			if (State.Accident != null && State.Accident.status == 1) accidentCleared = true;
 			return new JsonObject { ["item_list"] = Arr(recipe.item_list), ["exp"] = Me.exp };
 		}
 
@@ -355,10 +357,62 @@ namespace GameServer
 		{
 			var f = PersonOf(r.Int("target_user_id"));
 			var t = f.Trash.FirstOrDefault(x => x.user_obj_id == r.Int("user_obj_id"));
-			if (t == null || t.from_user_id != Me.user_id || State.Unix(t.item_collectable_date) > State.Now) throw new Refused(3);
+			TrashLevels(f);
+			if (t == null || t.from_user_id != Me.user_id || f.Camp.First(o => o.id == t.user_obj_id).obj_lv < 4
+				|| State.Unix(t.item_collectable_date) > State.Now) throw new Refused(3);
 			t.item_collectable_date = State.DateIn(86400);
 			Me.coin += 50;
 			return new JsonObject { ["next_date"] = t.item_collectable_date, ["get_result"] = new JsonObject { ["coin"] = 50, ["item_pairs"] = new JsonArray() } };
+		}
+
+		bool accidentCleared;
+
+		/// <summary>
+		/// The accident list of each answer: the accident once when it begins, on a camp answer (time_limit: seconds left), once cleared (status 3,
+		/// its reward granted) when the player finishes a combine in time, or once as running with time_limit 0 when time is up.
+		/// </summary>
+		JsonArray AccidentNews(string path)
+		{
+			var a = State.Accident;
+			var list = new JsonArray();
+			if (a == null && State.AccidentDate != null && State.Unix(State.AccidentDate) <= State.Now && path.StartsWith("Camp"))
+			{
+				State.Accident = a = new Accident { time_limit = 300, end_date = State.DateIn(300) };
+				State.AccidentDate = null;
+				list.Add(N(a));
+			}
+			else if (a != null && a.status == 1 && accidentCleared)
+			{
+				a.status = 3;
+				Me.exp += a.result.exp; Me.coin += a.result.coin;
+				foreach (var p in a.result.item_list) State.Add(p.item_id, p.amount);
+				State.Accident = null;
+				list.Add(N(a));
+			}
+			else if (a != null && a.status == 1 && State.Unix(a.end_date) <= State.Now)
+			{
+				a.status = 2; a.time_limit = 0;
+				list.Add(N(a));
+			}
+			accidentCleared = false;
+			return list;
+		}
+
+		JsonObject AccidentTimeUp(Request r)
+		{
+			if (State.Accident == null || State.Accident.status != 2) throw new Refused(3);
+			State.Accident = null;
+			return null;
+		}
+
+		/// <summary>Trash grows a level a day after its create date, up to 4, as GridContentTrash does.</summary>
+		void TrashLevels(Person p)
+		{
+			foreach (var t in p.Trash)
+			{
+				var o = p.Camp.FirstOrDefault(c => c.id == t.user_obj_id);
+				if (o != null && t.create_date != null) o.obj_lv = (int)Math.Clamp(1 + (State.Now - State.Unix(t.create_date)) / 86400, 1, 4);
+			}
 		}
 
 		JsonObject KioskBuy(Request r)

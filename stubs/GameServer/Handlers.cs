@@ -40,7 +40,7 @@ namespace GameServer
 				["KioskDealer/buy"] = KioskBuy, ["KioskDealer/checkRareNpc"] = KioskCheckRareNpc,
 				["DeliveryDealer/deliver"] = Deliver, ["DeliveryDealer/cancel"] = r => { State.Deliveries.Remove(Delivery(r)); return null; },
 				["DeliveryDealer/checkRareNpc"] = r => new JsonObject { ["delivery"] = N(Delivery(r)) },
-				["Accident/timeup"] = r => null,
+				["Accident/timeup"] = AccidentTimeUp,
 				["PresentBox/index"] = PresentIndex, ["PresentBox/receive"] = PresentReceive,
 				["Billing/index"] = BillingIndex, ["Billing/confirmAndroid"] = BillingConfirm, ["Billing/purchaseAndroid"] = BillingPurchase,
 				["ShopCoin/index"] = ShopCoinIndex, ["ShopCoin/purchase"] = ShopCoinPurchase,
@@ -230,7 +230,8 @@ namespace GameServer
 			Me.stamina = Math.Min(500, Me.stamina + (int)item["stamina"] * amount);
 			Me.tension = Math.Min(1000, Me.tension + (int)item["tension"] * amount);
 			if (Me.tension == 1000) Me.tension_max_end_date = State.DateIn(600);
-			return new JsonObject { ["stamina_data"] = new JsonObject { ["stamina_post"] = Me.stamina }, ["tension_data"] = TensionData() };
+			// not_safe_num: how many eaten were spoiled (weaker recovery); the plain stand-in's food is always good.
+			return new JsonObject { ["stamina_data"] = new JsonObject { ["stamina_post"] = Me.stamina }, ["tension_data"] = TensionData(), ["not_safe_num"] = 0 };
 		}
 
 		JsonObject TensionData()
@@ -286,6 +287,7 @@ namespace GameServer
 		JsonObject VisitCamp(Request r)
 		{
 			var p = PersonOf(r.Int("target_user_id"));
+			TrashLevels(p);
 			return new JsonObject { ["user_status"] = N(p), ["obj_list"] = Arr(p.Camp), ["obj_combine_list"] = new JsonArray(), ["trash_list"] = Arr(p.Trash),
 				["delivery_npc_list"] = new JsonArray(), ["kiosk_npc_list"] = new JsonArray() };
 		}

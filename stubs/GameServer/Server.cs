@@ -166,7 +166,7 @@ namespace GameServer
 				try
 				{
 					var data = handler(req) ?? new JsonObject();
-					o = new JsonObject { ["res_status"] = 0, ["now"] = State.Now, ["accident"] = new JsonArray() };
+					o = new JsonObject { ["res_status"] = 0, ["now"] = State.Now, ["accident"] = AccidentNews(req.Path) };
 					foreach (var kv in data.ToList()) { data.Remove(kv.Key); o[kv.Key] = kv.Value; }
 					if (missionClear != null) o["mission_camp_clear"] = missionClear;
 				}

@@ -63,6 +63,16 @@ namespace GameServer
 		public List<Resource> sell_item = new List<Resource>();
 	}
 
+	public class AccidentResult { public int exp, coin; public List<Pair> item_list = new List<Pair>(); }
+	/// <summary>A random camp event: rain and fog for weather_value minutes; cleared by making something before end_date.</summary>
+	public class Accident
+	{
+		public int status = 1, weather_type = 1, time_limit;
+		public double weather_value = 5;
+		public string title = "大雨", description = "キャンプに大雨がふってきた！", solution = "かまどで何か作って体をあたためよう", end_date;
+		public AccidentResult result = new AccidentResult { exp = 10, coin = 100, item_list = { new Pair(1030299, 2) } };
+	}
+
 	public class CoCombineEntry { public int co_combine_id, user_combine_id, user_id, supply_state_flag, amount, rejected_flag, status, token_num_flg, item_id, index, tension; public string user_name; }
 	public class CoCombine
 	{
@@ -94,6 +104,9 @@ namespace GameServer
 		/// <summary>Receipts issued by Billing/confirm: receipt_id -> product_id; a receipt grants once.</summary>
 		public Dictionary<int, string> Receipts = new Dictionary<int, string>();
 		public int PaidThisMonth;
+		/// <summary>When the next accident begins (null: none due); the running one.</summary>
+		public string AccidentDate;
+		public Accident Accident;
 		int nextId = 1000;
 
 		public int NewId() { return ++nextId; }
@@ -159,7 +172,7 @@ namespace GameServer
 			Me.Trash.Add(new Trash { user_obj_id = junk.id, from_user_id = 2, from_user_name = a.name, item_id = 2061923, create_date = Date(now - 3600), item_collectable_date = Date(now - 60) });
 			Place(a.Camp, m, 1010001, 30, 30); Place(a.Camp, m, 3040001, 34, 30); Place(a.Camp, m, 3090001, 30, 34);
 			var mine = Place(a.Camp, m, 8010001, 28, 36);
-			a.Trash.Add(new Trash { user_obj_id = mine.id, from_user_id = 1, from_user_name = Me.name, item_id = 1060103, create_date = Date(now - 86400 * 2), item_collectable_date = Date(now - 60) });
+			a.Trash.Add(new Trash { user_obj_id = mine.id, from_user_id = 1, from_user_name = Me.name, item_id = 1060103, create_date = Date(now - 86400 * 3 - 60), item_collectable_date = Date(now - 60) });
 			Place(b.Camp, m, 1010001, 30, 30);
 			var stored = new CampObj { store_obj_id = NewId(), obj_id = 6010001, create_date = Date(now) };
 			Store.Add(stored);

@@ -358,6 +358,14 @@ public class AccountTests
         Assert.True(Until(() => shot != null, 120));
         Assert.Equal(new[] { 173, 300 }, new[] { shot.width, shot.height });
         Assert.Equal(17, thumb.Character.Loader.Avatar.layer);
+        Texture icon = null, part = null;                                                       // the studios' thumbnails
+        AvatarStudio.Instance.GetTexture(looks, avatar, "avatar_1").Subscribe(t => icon = t);
+        PartsStudio.Instance.GetTexture(301000001, t => part = t);
+        Assert.True(Until(() => icon != null && part != null, 120));
+        Assert.Equal(new[] { 64, 64, 512 }, new[] { icon.width, icon.height, part.width });
+        Texture again = null;
+        AvatarStudio.Instance.GetTexture(looks, avatar, "avatar_1").Subscribe(t => again = t);
+        Assert.Same(icon, again);                                                                // cached by id
         looks.HairColor = Island.Master.LooksColor.Get(2);
         looks.EyeColor = Island.Master.LooksColor.Get(18);
         Assert.True(Until(() => face.GetColor("_EyeColor") == Island.Master.LooksColor.Get(18).color, 60));

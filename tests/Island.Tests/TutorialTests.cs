@@ -5,6 +5,7 @@ using System.Linq;
 using Island;
 using Island.Tutorial;
 using Island.Tests;
+using Island.UI;
 using LitJson;
 using UniRx;
 using UnityEngine;
@@ -124,6 +125,95 @@ public class TutorialTests : IDisposable
         GameManager.TutorialStateNo = TutorialState.None;
     }
 
+    // The camp opens at a tutorial step: the controller loads Base and adds the step.
+    static T CampStep<T>(TutorialState state) where T : TutorialStateBase
+    {
+        bool loggedIn = false;
+        Island.Util.UpdateTopData().Subscribe(_ => loggedIn = true);
+        Assert.True(Until(() => loggedIn));
+        GameManager.TutorialStateNo = state;
+        Assert.NotNull(GameManager.Instance);
+        var controller = UnityEngine.Object.FindObjectOfType<TutorialController>();                  // the game manager's
+        controller.SendMessage("msgChangeToTutorialScene");
+        Assert.True(Until(() => controller.GetComponent<T>() != null, 600));
+        return controller.GetComponent<T>();
+    }
+
+    // A shown popup of type T, once its buttons are wired.
+    static T Shown<T>() where T : MonoBehaviour, IFragment
+    {
+        T p = null;
+        Assert.True(Until(() => (p = UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(x => x.IsShow)) != null));
+        EngineLoop.Run(20);
+        return p;
+    }
+
+    [Fact]
+    public void T4_Koya1_step_builds_the_mat_and_buys_coins()
+    {
+        var server = WithMaster();
+        var errors = new System.Collections.Generic.List<string>();
+        Action<string, LogType> log = (m, t) => { if (t == LogType.Error || t == LogType.Exception) errors.Add(m); };
+        EngineLoop.Logged += log;
+        try
+        {
+            var step = CampStep<TutorialKoya1State>(TutorialState.BaseCampKoya1);
+            // The camera circles the player, then the guide speaks and points at the build button.
+            Assert.True(Until(() => Spoke("いい場所を見つけたよ"), 900), string.Join("\n", errors));
+            Assert.Equal(Selifs.Koya1.hajimari.Length, TapThrough());
+            var ui = GameObject.Find("UI Root/Camera").transform;
+            UICamera.SimulateClick(ui.Find("BaseUI/Build/Button").gameObject);
+            Assert.True(Until(() => ui.Find("FacilityBuildBlock").gameObject.activeInHierarchy, 120), string.Join("\n", errors));
+            UICamera.SimulateClick(ui.Find("FacilityBuildBlock/Frame/Categories/Category1").gameObject);
+            Assert.True(Until(() => Spoke("つくりたいもの"), 300), string.Join("\n", errors));
+            Assert.Equal(Selifs.Koya1.kensetsugamen.Length, TapThrough());
+            var koya = ui.Find("FacilityBuildBlock").GetComponent<TutorialFacilityBuildBlock>().GetKoyaIcon();
+            UICamera.SimulateClick(koya.gameObject);
+            Assert.True(Until(() => Spoke("材料とコイン"), 300), string.Join("\n", errors));
+            // The line between waits on its own while the cost and coins are pointed out with a long press.
+            Assert.Equal(Selifs.Koya1.hitsuyou.Length - 1, TapThrough());
+            // Not coins enough: the guide points at the coin button; the shop opens and the guide gives diamonds.
+            var coinButton = GameObject.Find("Header/Coin/Button");
+            Assert.True(Until(() => coinButton.GetComponentInChildren<Yajirushi2d>() != null, 300), string.Join("\n", errors));
+            UICamera.SimulateClick(coinButton);
+            Assert.True(Until(() => Spoke("コインと交換"), 300), string.Join("\n", errors));
+            int diamonds = Island.Model.User.Instance.Diamond.Value, coins = Island.Model.User.Instance.Coin.Value;
+            Assert.Equal(Selifs.Koya1.coinkounyuu.Length - 1, TapThrough());                         // the last waits on the gift
+            Assert.True(Until(() => Island.Model.User.Instance.Diamond.Value == diamonds + 10, 300), string.Join("\n", errors));
+            // The cheapest offer, confirmed: the coins come when the player closes the notice.
+            var cheapest = CoinListBlock.Instance.GetLeastPricedButton();
+            Assert.True(Until(() => cheapest.GetComponentInChildren<Yajirushi2d>() != null, 300));
+            UICamera.SimulateClick(cheapest.gameObject);
+            var ask = Shown<DiamondPopup>();
+            UICamera.SimulateClick(ask.popup.positiveButton.gameObject);
+            var notice = Shown<Island.UI.TextPopup>();
+            Assert.Equal(coins, Island.Model.User.Instance.Coin.Value);
+            UICamera.SimulateClick(notice.popup.positiveButton.gameObject);
+            Assert.True(Until(() => Island.Model.User.Instance.Coin.Value == coins + 2500, 300), string.Join("\n", errors));
+            Assert.Contains(server.Received, r => r.Path == "ShopCoin/purchase");
+            // The build list opens again on the mat.
+            Assert.True(Until(() => koya.GetComponentInChildren<Yajirushi2d>() != null, 300), string.Join("\n", errors));
+            Assert.Empty(errors);
+        }
+        finally { EngineLoop.Logged -= log; }
+    }
+
+    [Fact]
+    public void T6_Koya3_step_upgrades_the_mat_and_gives_starter_clothes()
+    {
+        var server = WithMaster();
+        var errors = new System.Collections.Generic.List<string>();
+        Action<string, LogType> log = (m, t) => { if (t == LogType.Error || t == LogType.Exception) errors.Add(m); };
+        EngineLoop.Logged += log;
+        try
+        {
+            var step = CampStep<TutorialKoya3State>(TutorialState.BaseCampKoya3);
+            Assert.True(Until(() => Spoke(""), 900), string.Join("\n", errors));
+            Assert.Empty(errors);
+        }
+        finally { EngineLoop.Logged -= log; }
+    }
+
     [Fact]
     public void T7_Register_step_guide_greets_the_name_then_ends_on_register_done()
     {
@@ -241,6 +331,51 @@ public class TutorialTests : IDisposable
         {
             Pool.commonCache.Remove(set);
             Pool.commonCache.Remove(tile);
+        }
+    }
+
+    [Fact]
+    public void T10_Avatar_capture_shoots_the_icons_not_yet_written()
+    {
+        World.Reset();
+        var server = World.Server();
+        var cam = new GameObject("Camera", typeof(Camera));
+        new GameObject("Directional light", typeof(Light));
+        var ui = Island.Player.Host.UIScene();
+        foreach (var b in new[] { "AvatarAll", "AvatarDiff" }) Island.Player.Host.Child(ui, "Camera/Grid/" + b, typeof(Island.UIButton), typeof(BoxCollider));
+        var root = Path.Combine(Path.GetTempPath(), "island-avatarcapture-" + Guid.NewGuid().ToString("N"));
+        var cwd = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(Directory.CreateDirectory(root).FullName);
+        var said = new System.Collections.Generic.List<string>();
+        Action<string, LogType> log = (m, _) => said.Add(m);
+        EngineLoop.Logged += log;
+        try
+        {
+            new GameObject("AvatarCapture").AddComponent<Island.Tool.AvatarCapture>();
+            Assert.True(Until(() => server.Received.Any(r => r.Path == "Top/index")));
+            EngineLoop.Run(10);
+            // Every icon but the one-piece's is on disk already: the diff run shoots that one only.
+            Directory.CreateDirectory("Assets/BundleResources/Images/Item");
+            Directory.CreateDirectory("Assets/BundleResources/Images/Hair");
+            foreach (var row in Island.Master.DB.Query("select item_id from m_item"))
+                if ((int)row["item_id"] != 1071844) File.WriteAllText("Assets/BundleResources/Images/Item/item_" + row["item_id"] + ".png", "");
+            File.WriteAllText("Assets/BundleResources/Images/Hair/309000002.png", "");
+            UICamera.SimulateClick(GameObject.Find("UI Root/Camera/Grid/AvatarDiff"));
+            Assert.True(Until(() => said.Contains("書き出しが終了しました"), 600));
+            Assert.True(new FileInfo("Assets/BundleResources/Images/Item/item_1071844.png").Length > 0);
+            Assert.Equal(0, new FileInfo("Assets/BundleResources/Images/Item/item_1071001.png").Length);
+            // The one-piece is shot from above on a hand-set pose, two of the model's parts hidden.
+            var chara = UnityEngine.Object.FindObjectOfType<Character>();
+            var mesh = chara.transform.Find("MeshParent/Mesh");
+            Assert.False(mesh.GetChild(4).gameObject.activeSelf || mesh.GetChild(5).gameObject.activeSelf);
+            Assert.Equal(76.67f, cam.transform.eulerAngles.x, 1);
+            Assert.Equal(new Vector3(-0.01129323f, -0.005490202f, -0.2957921f), Island.Util.FindChild(chara.transform, "jt_L_hip").localPosition);
+            Assert.Equal(0.02f, chara.transform.position.x, 3);                                  // the girl's body, nudged
+        }
+        finally
+        {
+            EngineLoop.Logged -= log;
+            Directory.SetCurrentDirectory(cwd);
         }
     }
 

@@ -187,7 +187,7 @@ namespace Island.Base
                 new FanMenuAdapter("苗", (IInventory)subset, (entity) => Observable.Return<float>(0)),
                 new FanMenuAdapter("肥料", (IInventory)manureSubset, (entity) => Observable.Return<float>(0))
             );
-            fanMenu.Show(fanMenuAdapter);
+            fanMenu.Show(fanMenuAdapter, true);
             Tutorial.Setsumei tutorial1 = Tutorial.Setsumei.seisan;
             Island.Tutorial.Kinou.Explain(tutorial1, true);
         }

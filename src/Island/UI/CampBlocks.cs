@@ -114,6 +114,8 @@ namespace Island.UI
 			base.Awake();
 			buyCoin = Find("Coin/Button").GetComponent<UIButton>();
 			buyDiamond = Find("Diamond/Button").GetComponent<UIButton>();
+			// The coin button opens the scene's coin shop.
+			buyCoin.AsClickObservable().Subscribe(_ => { if (CoinListBlock.Instance != null) CoinListBlock.Instance.PushTo(); }).AddTo(this);
 		}
 
 		Transform Find(string path) { return myTransform.Find(path); }
