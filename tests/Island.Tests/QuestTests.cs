@@ -1,0 +1,654 @@
+using System;
+using System.Linq;
+using Island;
+using Island.Model;
+using Island.Model.Quest;
+using Island.Quest;
+using Island.UI;
+using Island.UI.Quest;
+using UniRx;
+using UnityEngine;
+using Xunit;
+using Island.Tests;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
+using QuestPlayer = Island.Quest.Player;
+
+public class QuestTests : IDisposable
+{
+    // Each test's quest ends as leaving the scene ends it (OnDestroy: the quest's registries and subscriptions go),
+    // since the next test's fresh world drops objects without that.
+    public void Dispose()
+    {
+        if (QuestManager.Instance == null) return;
+        EngineLoop.RegisterScene("Empty", () => { });
+        Application.LoadLevel("Empty");
+        EngineLoop.Run(2);
+    }
+
+    static bool Until(Func<bool> cond, int frames = 900) => EngineLoop.RunUntil(cond, frames);
+    static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
+
+    // A user signed in with the master data, as the camp has them before a quest.
+    static GameServer.Server Fresh(params ItemPair[] rucksack)
+    {
+        World.Reset();
+        UITouchGuard.EnableTouch();                                      // as a new start of the app has it
+        var s = World.Server();
+        GameManager.TutorialStateNo = TutorialState.None;
+        Fragments.ClearStack();
+        if (Island.Master.DB.Version == 0)                                // the master data, once for all tests
+        {
+            SingletonMonobehaviour.Instance.StartCoroutine(Island.Master.DB.Download("http://game-server.example/Master/master.sql"));
+            Assert.True(Until(() => Island.Master.DB.Version > 0, 60));
+        }
+        Func<string, LitJson.JsonData> post = path => LitJson.JsonMapper.ToObject(
+            new System.Net.Http.HttpClient().PostAsync("http://127.0.0.1:" + s.Port + "/" + path, null).Result.Content.ReadAsStringAsync().Result);
+        Util.ImportTopData(post("Top/index"));
+        GlobalObject.Instance.UserRucksack.Add(rucksack);
+        DreamNote.ImportAllMissionData(post("Mission/index"));
+        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(NetworkManager).TypeHandle);
+        if (Find<NetworkManager>() == null) new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        return s;
+    }
+
+    // What the matching room leaves behind (a room of the mission, the stage started), then the Quest scene
+    // until the intro is over and the player can move.
+    static QuestManager EnterQuest(int mission = 11)
+    {
+        GlobalObject.Instance.SelectQuestMissionId = mission;
+        RoomData room = null;
+        NetworkManager.Connect().SelectMany(_ => NetworkManager.JoinRoom(mission, null, false)).Subscribe(r => room = r);
+        Assert.True(Until(() => room != null, 120));
+        Hashtable stage = null;
+        NetworkManager.OnEventCall.Where(e => e.eventCode == CustomEventCode.PreloadStage).Take(1).Subscribe(e => stage = e.GetHash());
+        NetworkManager.PreloadStage();
+        bool started = false;
+        NetworkManager.StageStart(mission, room.room_name).Subscribe(_ => started = true);
+        Assert.True(Until(() => stage != null && started, 120));
+        GlobalObject.Instance.NextQuestData = new StageStart(stage);
+        GlobalObject.Instance.CurrentRoomData = NetworkManager.Room.Value;
+        SceneManager.Instance.ChangeToQuestScene();
+        Assert.True(Until(() => QuestManager.Instance != null, 60));
+        bool loaded = false;
+        QuestManager.Instance.LoadProgress.Subscribe(_ => { }, () => loaded = true);
+        Assert.True(Until(() => loaded, 1200));
+        EngineLoop.Run(200);                                              // the intro: banner, fade out and in
+        return QuestManager.Instance;
+    }
+
+    [Fact]
+    public void Q1_Enter_a_quest_joins_the_room_and_spawns_the_player()
+    {
+        Fresh();
+        int stamina = User.Instance.Stamina.Value;
+        var quest = EnterQuest();
+        var me = QuestPlayer.LocalPlayer;
+        Assert.True(quest.MapManager.Ready.Value);
+        Assert.Equal(3, quest.MapManager.Tiles.Count);
+        Assert.Equal(1, me.CurrentTile.start_flag);                       // on the start tile
+        Assert.Equal(PhotonNetwork.room.name, GlobalObject.Instance.CurrentRoomData.room_name);
+        Assert.Equal(stamina - GlobalObject.Instance.SelectMission.Stage.stamina_enter, User.Instance.Stamina.Value);
+        Assert.NotNull(ReConnectionInfo.Get());                           // a cut-off quest can be joined again
+        Assert.True(Find<Island.Quest.Tree>() != null);                   // the start tile's objects are out
+        Assert.Equal(me.CurrentTile.X, ReConnectionInfo.Get().LastTileX);
+    }
+
+    // The stick: a touch that starts and drags up the screen, held for some frames, then let go.
+    static void Stick(Vector2 from, Vector2 to, int frames)
+    {
+        Input.SetTouches(new Touch(0, from, TouchPhase.Began));
+        EngineLoop.Run(1);
+        Input.SetTouches(new Touch(0, to, TouchPhase.Moved));
+        EngineLoop.Run(frames);
+        Input.SetTouches();
+        EngineLoop.Run(2);
+    }
+
+    [Fact]
+    public void Q2_Walk_with_the_stick_and_move_to_the_next_tile_through_a_gateway()
+    {
+        Fresh();
+        var quest = EnterQuest();
+        var me = QuestPlayer.LocalPlayer;
+        var from = me.Position;
+        Stick(new Vector2(320, 300), new Vector2(320, 700), 30);
+        Assert.True((me.Position - from).magnitude > 1f);
+
+        // The player reaches the gateway toward x+1 (the physics stand-in has no triggers: the host reports the entry).
+        var gate = quest.MapManager.GetQuestMap(me.CurrentTile).Gateways[2];
+        gate.SendMessage("OnTriggerEnter", me.GetComponent<Collider>());
+        Assert.True(Until(() => me.CurrentTile.x == 2, 300));
+        EngineLoop.Run(30);
+        Assert.Equal(QuestMapTile.GatewayState.Activated, quest.MapManager.GetTile(0, 0).GatewayStates[2].Value);
+        Assert.Equal(QuestMapTile.GatewayState.Activated, me.CurrentTile.GatewayStates[4].Value);   // the way back is open
+        Assert.Equal(1, ReConnectionInfo.Get().LastTileX);
+        Assert.True(Vector3.Distance(me.Position, quest.MapManager.GetQuestMap(me.CurrentTile).Gateways[4].Transform.position) < 3f);
+    }
+
+    // Another player of the room, as the matching room lets one in; with spawn, its client puts its player in.
+    static RemotePlayer Friend(int user_id = 8, bool spawn = false)
+    {
+        var friend = PhotonNetwork.AddRemotePlayer("friend");
+        var info = new UserInfo { user_id = user_id, disp_id = "8", name = "ともだち", comment = "", looks = User.Instance.user_info.looks, avatar = User.Instance.user_info.avatar };
+        friend.SetCustomProperties(new Hashtable { { "user_id", user_id }, { "user_info", info.ToHash() } });
+        EngineLoop.Run(2);
+        if (spawn) friend.Instantiate("Prefabs/Quest/Player", QuestPlayer.LocalPlayer.Position + Vector3.right, Quaternion.identity);
+        return friend;
+    }
+
+    static string Notice => Find<MessageNotice>().GetComponentInChildren<UILabel>().text;
+
+    [Fact]
+    public void Q5_A_sub_mission_achieved_in_the_room_is_announced()
+    {
+        Fresh();
+        EnterQuest();
+        var friend = Friend();
+        friend.RaiseEvent(CustomEventCode.SetContributionCount, new Hashtable { { "user_id", 8 }, { "count", 1 }, { "clear_sub_mission", new object[] { 1101 } } });
+        EngineLoop.Run(3);
+        Assert.Equal("木の枝を3つ集めるを達成！", Notice);
+    }
+
+    // A tap on an object, as the touch screen reports it: EasyTouch picks what the main camera sees there.
+    static void Tap(Component target)
+    {
+        var screen = Camera.main.WorldToScreenPoint(target.GetComponent<Collider>().bounds.center);
+        Input.SetMouse(screen, true);
+        EngineLoop.Run(1);
+        Input.SetMouse(screen, false);
+        EngineLoop.Run(2);
+    }
+
+    static FanIcon[] Icons() => UnityEngine.Object.FindObjectsOfType<FanIcon>().Where(i => i.gameObject.activeInHierarchy && i.Model != null).ToArray();
+
+    [Fact]
+    public void Q8_Targeting_a_tree_locks_on_and_opens_the_tool_menu()
+    {
+        Fresh(new ItemPair(1030299, 3));
+        var quest = EnterQuest();
+        var tree = Find<Island.Quest.Tree>();
+        QuestPlayer.LocalPlayer.MoveToImmediate(tree.transform.position + new Vector3(0, 0, -2));
+        EngineLoop.Run(5);
+        Tap(tree);
+        Assert.True(tree.IsTarget);
+        Assert.True(FanMenu.Instance.IsShow);
+        Assert.True(Find<LockOnCircle>().gameObject.activeSelf);
+        EngineLoop.Run(30);
+        var icons = Icons();
+        Assert.Equal(new[] { "リュック" }, icons.Select(i => i.Model.Children.AdapterName).ToArray());
+        UICamera.SimulateClick(icons[0].transform.Find("Container").gameObject);   // the rucksack's tools that fell trees
+        EngineLoop.Run(30);
+        Assert.Contains(Icons(), i => i.Model.Item != null && i.Model.Item.item_id == 1030299);
+        Tap(tree);                                                               // a second tap lets go
+        Assert.False(tree.IsTarget);
+        Assert.False(FanMenu.Instance.IsShow);
+    }
+
+    static FanIcon Icon(int item_id) => Icons().Single(i => i.Model.Item != null && i.Model.Item.item_id == item_id);
+
+    [Fact]
+    public void Q16_Chopping_a_tree_with_a_branch_fells_it_and_drops_its_items()
+    {
+        Fresh(new ItemPair(1030299, 3));
+        EnterQuest();
+        var tree = Find<Island.Quest.Tree>();
+        int stamina = User.Instance.Stamina.Value;
+        QuestPlayer.LocalPlayer.MoveToImmediate(tree.transform.position + new Vector3(0, 0, -2));
+        Tap(tree);
+        EngineLoop.Run(30);
+        UICamera.SimulateClick(Icons()[0].transform.Find("Container").gameObject);
+        EngineLoop.Run(30);
+        UICamera.SimulateClick(Icon(1030299).transform.Find("Container").gameObject);
+        Assert.True(Until(() => tree.Model.hp.Value == 0, 120));                     // 3 hp, felled in one blow
+        Assert.Equal(stamina - 2, User.Instance.Stamina.Value);
+        Assert.True(Until(() => Find<DropItem>() != null, 60));
+        Assert.Equal(new[] { 1030299, 1032151 }, Find<DropItem>().Model.ItemPairs.Select(p => p.item_id).OrderBy(i => i).ToArray());
+        Assert.True(Until(() => tree.transform.Find("Model/Tree_CutDown").gameObject.activeSelf, 200));
+        Assert.False(tree.Target());                                                 // a felled tree can't be targeted
+    }
+
+    [Fact]
+    public void Q15_Tapping_a_field_item_walks_there_and_picks_it_up()
+    {
+        Fresh();
+        EnterQuest();
+        int stamina = User.Instance.Stamina.Value;
+        var item = Find<QuestItem>();
+        var spot = item.transform.position;
+        QuestPlayer.LocalPlayer.MoveToImmediate(spot + new Vector3(0, 0, 4));     // a few steps away, the item in sight
+        EngineLoop.Run(30);
+        Tap(item);
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1030299) == 1, 300));
+        Assert.True(Vector3.Distance(QuestPlayer.LocalPlayer.Position, spot) < 1f);    // it walked to the item
+        Assert.Equal(stamina - 1, User.Instance.Stamina.Value);
+        EngineLoop.Run(10);
+        Assert.Single(QuestPlayer.LocalPlayer.CurrentTile.drop_item_list);             // the server puts one back
+    }
+
+    static void Click(FanIcon icon) => UICamera.SimulateClick(icon.transform.Find("Container").gameObject);
+    static FanIcon Entry(string adapterName, string under = null) =>
+        Icons().Single(i => i.Model.Children != null && i.Model.Children.AdapterName == adapterName && i.Model.Parent.AdapterName == under);
+
+    // What the others last received of the player's view (position, rotation, ping, mesh rotation, tile, motion, ...).
+    static object[] SeenBy(RemotePlayer other, Component player)
+    {
+        object[] data;
+        return other.SerializedViews.TryGetValue(player.GetComponent<PhotonView>().viewID, out data) ? data : new object[8];
+    }
+
+    [Fact]
+    public void Q9_A_wave_chosen_from_the_own_menu_is_played_and_seen_by_the_others()
+    {
+        Fresh();
+        EnterQuest();
+        var friend = Friend();
+        var me = QuestPlayer.LocalPlayer;
+        Tap(me);
+        EngineLoop.Run(30);
+        Click(Entry("エモーション"));
+        EngineLoop.Run(30);
+        Click(Icons().Single(i => i.Model.Emotion == Emotion.WaveHand));
+        Assert.True(Until(() => me.Animation.PlayingName == CharacterAnimation.WaveHand, 30));
+        Assert.True(Until(() => (string)SeenBy(friend, me)[6] == CharacterAnimation.WaveHand, 60));
+        Assert.True(Until(() => me.Animation.PlayingName == CharacterAnimation.Stand, 200));   // back to standing
+    }
+
+    // A popup that has shown and whose buttons are wired (the show tween has finished).
+    static T Shown<T>() where T : MonoBehaviour, IFragment
+    {
+        T p = null;
+        Assert.True(Until(() => (p = Find<T>()) != null && p.IsShow, 120));
+        EngineLoop.Run(20);
+        return p;
+    }
+
+    [Fact]
+    public void Q11_Eating_a_sweet_potato_from_the_rucksack_restores_stamina()
+    {
+        Fresh(new ItemPair(1050195, 2));
+        EnterQuest();
+        var me = QuestPlayer.LocalPlayer;
+        int stamina = User.Instance.Stamina.Value;
+        Tap(me);
+        EngineLoop.Run(30);
+        Click(Entry("つかう"));
+        EngineLoop.Run(30);
+        Click(Entry("リュック", "つかう"));
+        EngineLoop.Run(30);
+        Click(Icon(1050195));
+        Assert.True(Until(() => User.Instance.Stamina.Value == stamina + 20, 120));
+        Assert.Equal(1, GlobalObject.Instance.UserRucksack.GetItemAmount(1050195));
+        Assert.Equal("おいしかったのでいっぱい回復！", Notice);
+    }
+
+    [Fact]
+    public void Q13_Discarding_an_item_asks_first_then_throws_one_away()
+    {
+        Fresh(new ItemPair(1030299, 2));
+        EnterQuest();
+        Tap(QuestPlayer.LocalPlayer);
+        EngineLoop.Run(30);
+        Click(Entry("リュック"));
+        EngineLoop.Run(30);
+        Click(Icon(1030299));
+        var ask = Shown<TextPopup>();
+        Assert.Equal("木の枝を捨てますか？", ask.transform.Find("Label").GetComponent<UILabel>().text);
+        UICamera.SimulateClick(ask.popup.positiveButton.gameObject);
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1030299) == 1, 120));
+    }
+
+    [Fact]
+    public void Q18_A_chat_message_goes_to_the_room_and_into_everyone_s_log()
+    {
+        Fresh();
+        EnterQuest();
+        var friend = Friend();
+        var chat = Find<Chat>();
+        var input = chat.GetComponentInChildren<UIInput>();
+        input.value = "こんにちは";
+        input.Submit();
+        EngineLoop.Run(3);
+        var sent = friend.Received.Single(e => e.code == 25).Hash;
+        Assert.Equal("こんにちは", (string)((Hashtable)sent["hash"])["message"]);
+        friend.RaiseEvent(25, new Hashtable { { "fromUserName", "ともだち" }, { "fromUserId", 8 }, { "type", 1 }, { "hash", new Hashtable { { "message", "やあ" } } } });
+        EngineLoop.Run(3);
+        var log = chat.transform.Find("ScrollView/Label").GetComponent<UILabel>().text;
+        Assert.Contains(User.Instance.user_info.name + ":こんにちは", log);
+        Assert.Contains("ともだち:やあ", log);
+        Assert.True(log.IndexOf("やあ") < log.IndexOf("こんにちは"));                   // the newest on top
+    }
+
+    [Fact]
+    public void Q19_Dragging_the_camera_slider_turns_the_camera_and_a_tap_turns_it_back()
+    {
+        Fresh();
+        EnterQuest();
+        var rig = TrackingCamera.Instance.Transform;
+        var slider = GameObject.Find("UI Root/Camera/CameraSliderBar/Slider");
+        float before = rig.eulerAngles.y;
+        Input.SetMouse(new Vector3(320, 100, 0), true);
+        UICamera.SimulatePress(slider, true);
+        UICamera.SimulateDrag(slider, new Vector2(300, 0));
+        EngineLoop.Run(6);
+        UICamera.SimulatePress(slider, false);
+        float turned = Mathf.DeltaAngle(before, rig.eulerAngles.y);
+        Assert.True(Mathf.Abs(turned) > 20f);
+        EngineLoop.Run(30);
+        Assert.Equal(turned, Mathf.DeltaAngle(before, rig.eulerAngles.y), 1);      // it stays where it was turned
+        UICamera.SimulateClick(slider);
+        Assert.True(Until(() => Mathf.Abs(Mathf.DeltaAngle(before, rig.eulerAngles.y)) < 1f, 120));
+    }
+
+    [Fact]
+    public void Q20_Low_stamina_shows_the_crisis_a_full_tension_gauge_the_fever_and_joins_are_logged()
+    {
+        Fresh();
+        EnterQuest();
+        var ui = GameObject.Find("UI Root/Camera").transform;
+        Assert.False(ui.Find("CrisisScreen").gameObject.activeSelf);
+        User.Instance.AddStamina(-(User.Instance.Stamina.Value - 90));                   // under a fifth of 500
+        EngineLoop.Run(2);
+        Assert.True(ui.Find("CrisisScreen").gameObject.activeSelf);
+        var full = DateTime.Now.AddMinutes(5).ToString("yyyy-MM-dd HH:mm:ss");
+        User.Instance.ImportTensionData(new TensionData(new Hashtable { { "tension", 1000 }, { "tension_max_end_date", full }, { "tension_cool_end_date", full } }));
+        EngineLoop.Run(2);
+        Assert.True(ui.Find("FeverTimeText").gameObject.activeSelf);
+        Assert.True(QuestManager.Instance.SameTileWithTensionMax.Value);
+        Assert.True(ui.Find("FeverTimeScreen").gameObject.activeSelf);
+        Friend(spawn: true);
+        EngineLoop.Run(5);
+        Assert.Contains(Find<Timeline>().Logs, l => l.transform.Find("Container/Message/Label").GetComponent<UILabel>().text.Contains("ともだちが参加しました"));
+    }
+
+    [Fact]
+    public void Q21_An_effect_fired_on_a_tile_shows_for_everyone_on_that_tile_only()
+    {
+        Fresh();
+        EnterQuest();
+        var friend = Friend();
+        var tile = QuestPlayer.LocalPlayer.CurrentTile;
+        EffectManager.Instance.Fire("FX/stamina_up", new Vector3(1, 0, 1), Quaternion.identity, tile);
+        EngineLoop.Run(3);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == "stamina_up(Clone)" && t.position == new Vector3(1, 0, 1));
+        var sent = friend.Received.Single(e => e.code == CustomEventCode.EffectManagerInstantiate).Hash;
+        Assert.Equal(tile.X, (int)sent["tileX"]);
+        foreach (var x in new[] { tile.X, tile.X + 1 })                 // the friend's effects: on this tile, then on the next one
+            friend.RaiseEvent(CustomEventCode.EffectManagerInstantiate, new Hashtable { { "prefabPath", "FX/tension_hi" }, { "position", Vector3.zero },
+                { "rotation", Quaternion.identity }, { "tileX", x }, { "tileY", tile.Y } });
+        EngineLoop.Run(3);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == "tension_hi(Clone)" && t.position == Vector3.zero);
+    }
+
+    static string Text(Component popup) => popup.transform.Find("Label").GetComponent<UILabel>().text;
+
+    [Fact]
+    public void Q6_Out_of_stamina_the_player_goes_down_then_continues_for_diamonds()
+    {
+        Fresh();
+        EnterQuest();
+        var me = QuestPlayer.LocalPlayer;
+        User.Instance.AddDiamond(40);                                                        // 70
+        User.Instance.AddStamina(-User.Instance.Stamina.Value);
+        Assert.True(Until(() => me.Animation.PlayingName == "101034_Orz", 60));             // sinks to the ground
+        Assert.Equal("9", me.PlayerBillboard.transform.Find("Container/RemainingTime").GetComponent<UILabel>().text);
+        Assert.True(Until(() => me.IsDead.Value, 400));                                     // ten seconds later: down
+        var ask = Shown<TextPopup>();
+        Assert.Contains("ダイヤ50個でスタミナが全回復します", Text(ask));
+        UICamera.SimulateClick(ask.popup.positiveButton.gameObject);
+        Assert.True(Until(() => User.Instance.Stamina.Value == 500, 120));
+        Assert.Equal(20, User.Instance.Diamond.Value);
+        Assert.True(Until(() => !me.IsDead.Value && me.Animation.PlayingName == CharacterAnimation.Stand, 200));   // up again
+    }
+
+    // The friend's client answers a request its player gets from ours (NetworkObject's request/response events).
+    static void Answer(RemotePlayer friend, string method, object response)
+    {
+        friend.OnEvent += (code, content, sender) =>
+        {
+            var h = content as Hashtable;
+            if (code != CustomEventCode.NetworkObjectRequest || (string)h["method"] != method) return;
+            friend.RaiseEvent(CustomEventCode.NetworkObjectResponse, new Hashtable { { "owner_id", h["owner_id"] }, { "view_id", h["view_id"] },
+                { "request_id", h["request_id"] }, { "response", response } }, new RaiseEventOptions { TargetActors = new[] { sender } });
+        };
+    }
+
+    [Fact]
+    public void Q10_A_handshake_the_friend_accepts_is_played_by_both_and_raises_tension()
+    {
+        Fresh();
+        EnterQuest();
+        var friend = Friend(spawn: true);
+        Answer(friend, "ReceiveJointEmotionRequest", true);
+        var me = QuestPlayer.LocalPlayer;
+        var other = QuestPlayer.Players.Values.Single(p => p != me);
+        int tension = User.Instance.Tension.Value;
+        Tap(other);
+        EngineLoop.Run(30);
+        Click(Entry("エモーション"));
+        EngineLoop.Run(30);
+        Click(Icons().Single(i => i.Model.Emotion == Emotion.JointHandshake));
+        Assert.True(Until(() => me.Animation.PlayingName == CharacterAnimation.JointHandshake, 120));
+        Assert.Equal(CharacterAnimation.JointHandshake, other.Animation.PlayingName);       // the friend's player shakes too
+        Assert.True(Until(() => User.Instance.Tension.Value > tension, 120));
+    }
+
+    [Fact]
+    public void Q12_Feeding_a_friend_from_the_rucksack_gives_the_friend_stamina()
+    {
+        Fresh(new ItemPair(1050195, 2));
+        EnterQuest();
+        var friend = Friend(spawn: true);
+        var me = QuestPlayer.LocalPlayer;
+        var other = QuestPlayer.Players.Values.Single(p => p != me);
+        var tile = me.CurrentTile;                                                // the friend's client tells it is tired
+        friend.SendSerializeView(other.GetComponent<PhotonView>(), other.Position, Quaternion.identity, 0, Quaternion.identity, tile.X, tile.Y, "Stand", false, 500, 300);
+        EngineLoop.Run(2);
+        Assert.Equal(300, other.Stamina.Value);
+        Tap(other);
+        EngineLoop.Run(30);
+        Click(Entry("つかう"));
+        EngineLoop.Run(30);
+        Click(Entry("リュック", "つかう"));
+        EngineLoop.Run(30);
+        Click(Icon(1050195));
+        Assert.True(Until(() => friend.Received.Any(e => e.code == CustomEventCode.UseItemForFriend), 300));
+        var used = friend.Received.First(e => e.code == CustomEventCode.UseItemForFriend).Hash;
+        Assert.Equal(8, Convert.ToInt32(used["to_user_id"]));
+        Assert.Equal(20, (int)used["stamina_add"]);
+        Assert.Equal(1, GlobalObject.Instance.UserRucksack.GetItemAmount(1050195));
+    }
+
+    [Fact]
+    public void Q14_A_present_goes_to_the_friend_and_one_from_the_friend_is_taken_from_the_box()
+    {
+        Fresh();
+        EnterQuest();
+        var me = QuestPlayer.LocalPlayer;
+        var item = Find<QuestItem>();                                          // something found in this quest to give
+        me.MoveToImmediate(item.transform.position + new Vector3(0, 0, 4));
+        EngineLoop.Run(30);
+        Tap(item);
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1030299) == 1, 300));
+        var friend = Friend(spawn: true);
+        Tap(QuestPlayer.Players.Values.Single(p => p != me));
+        EngineLoop.Run(30);
+        Click(Entry("プレゼント"));
+        EngineLoop.Run(30);
+        Click(Icon(1030299));
+        Assert.True(Until(() => Notice == "アイテムをプレゼントしました", 120));
+        Assert.Equal(0, GlobalObject.Instance.UserRucksack.GetItemAmount(1030299));
+        Assert.Equal(8, Convert.ToInt32(friend.Received.First(e => e.code == CustomEventCode.SendPresent).Hash["to_user_id"]));
+
+        friend.RaiseEvent(CustomEventCode.SendPresent, new Hashtable { { "to_user_id", User.Instance.user_info.user_id }, { "item_id", 1050195 }, { "amount", 1 } },
+            new RaiseEventOptions { Receivers = ExitGames.Client.Photon.Lite.ReceiverGroup.All });
+        PresentBoxItem gift = null;
+        Assert.True(Until(() => (gift = Find<PresentBoxItem>()) != null && gift.gameObject.activeSelf, 60));
+        UICamera.SimulateClick(gift.transform.Find("Button").gameObject);
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1050195) == 1, 120));
+        Assert.True(Until(() => QuestManager.Instance.PresentManager.Presents.Count == 0, 30));
+    }
+
+    [Fact]
+    public void Q7_After_the_connection_drops_reconnect_joins_the_same_room_again()
+    {
+        var server = Fresh();
+        EnterQuest();
+        var room = PhotonNetwork.room.name;
+        var panel = GameObject.Find("UI Root/Camera").transform.Find("QuestDisconnected").gameObject;
+        Assert.False(panel.activeSelf);
+        RoomServer.DropConnection();
+        Assert.True(Until(() => panel.activeSelf, 60));
+        Assert.Null(PhotonNetwork.room);
+        UICamera.SimulateClick(panel.transform.Find("Reconnect").gameObject);
+        Assert.True(Until(() => !panel.activeSelf, 600));
+        Assert.Equal(room, PhotonNetwork.room.name);
+        Assert.True(Until(() => QuestPlayer.LocalPlayer != null, 60));                  // the player is back in the room
+        Assert.Contains(server.Received, r => r.Path == "Quest/isClear");
+    }
+
+    static string Scene => Application.loadedLevelName;
+
+    [Fact]
+    public void Q3_The_start_gate_asks_then_takes_the_found_items_home()
+    {
+        Fresh();
+        var quest = EnterQuest();
+        var me = QuestPlayer.LocalPlayer;
+        var item = Find<QuestItem>();                                          // a branch found on the way
+        me.MoveToImmediate(item.transform.position + new Vector3(0, 0, 4));
+        EngineLoop.Run(30);
+        Tap(item);
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1030299) == 1, 300));
+
+        var goalTile = quest.MapManager.Tiles.Single(t => t.goal_flag == 1);   // the gates off the map: goal there, start here
+        Assert.Equal(QuestMapTile.GatewayState.Goal, goalTile.GatewayStates.Values.Single(g => g.Value == QuestMapTile.GatewayState.Goal).Value);
+        var start = quest.MapManager.GetQuestMap(me.CurrentTile).Gateways[1];
+        Assert.Equal(QuestMapTile.GatewayState.Start, me.CurrentTile.GatewayStates[1].Value);
+        start.SendMessage("OnTriggerEnter", me.GetComponent<Collider>());       // out through the start gate
+        var ask = Shown<TextPopup>();
+        Assert.Equal("アイテムをキャンプへ持ち帰りますか？", Text(ask));
+        UICamera.SimulateClick(ask.popup.positiveButton.gameObject);
+        Assert.True(Until(() => Scene == "QuestResult", 300));
+        Assert.Contains(GlobalObject.Instance.ClearedQuestData.get_item_list, p => p.item_id == 1030299 && p.amount == 1);
+        Assert.Null(GlobalObject.Instance.ClearedQuestData.user_list);         // going home is no clear
+    }
+
+    [Fact]
+    public void Q4_When_the_room_has_the_dream_s_items_the_quest_clears_into_the_result()
+    {
+        Fresh();
+        var quest = EnterQuest();
+        var friend = Friend(spawn: true);
+        friend.RaiseEvent(CustomEventCode.SetContributionCount, new Hashtable { { "user_id", 8 }, { "count", 1 } });   // the friend hands in the coconut
+        Assert.True(Until(() => quest.Cleared, 60));
+        Assert.True(GameObject.Find("UI Root/Camera/MissionCompleteMulti").activeSelf);
+        Assert.False(GameObject.Find("UI Root/Camera").transform.Find("Retire").gameObject.activeSelf);
+        Assert.True(Until(() => Scene == "QuestResult", 900));
+        var result = GlobalObject.Instance.ClearedQuestData;
+        Assert.Equal(1, result.mission_clear_data.mission_clear_after);
+        Assert.Equal(new[] { "ともだち", User.Instance.user_info.name }.OrderBy(n => n), result.user_list.Select(u => u.user_info.name).OrderBy(n => n));
+        Assert.Equal(1, result.user_list.Single(u => u.user_id == 8).clear_item_cnt);
+        Assert.Equal(11, GlobalObject.Instance.ClearedQuestMissionId);
+    }
+
+    static QuestMapTile Tile(int x, int y, string code, int start = 0, int goal = 0, params object[] objects) => new QuestMapTile(new Hashtable
+    {
+        { "x", x }, { "y", y }, { "tile_code", code }, { "start_flag", start }, { "goal_flag", goal }, { "rotation", 0 },
+        { "drop_item_list", new object[0] }, { "gather_object_list", objects },
+    });
+
+    static Hashtable Guard(int gateway, int hp) => new Hashtable
+    {
+        { "obj_id", 9L }, { "place", 1 }, { "x", 1 }, { "y", 1 }, { "rank", 1 }, { "max_hp", 10 }, { "hp", hp }, { "combo", 0 },
+        { "animal_id", 100301 }, { "guard_gateway", gateway }, { "gather_type", (int)GatherType.Hunting },
+    };
+
+    [Fact]
+    public void Tile_rules_gateways_from_the_code_or_the_neighbours_gates_off_the_map_and_guards()
+    {
+        World.Reset();
+        var start = Tile(1, 1, "forest_01", start: 1, objects: Guard(3, 10));
+        var east = Tile(2, 1, "cave_0101_0");
+        var north = Tile(1, 2, "forest_02", goal: 1);
+        var tiles = new System.Collections.Generic.List<QuestMapTile> { start, east, north };
+        foreach (var t in tiles) t.Initialize(tiles);
+        foreach (var t in tiles) t.LinkOtherTiles(tiles);
+
+        Assert.Equal(new[] { 1, 1, 1, 0 }, start.MapType);          // neighbours east and north, the start gate on a free side
+        Assert.Equal(new[] { 0, 1, 0, 1 }, east.MapType);           // as its code says
+        Assert.Equal("Prefabs/Quest/Maps/cave/cave_0101_0", east.MapPath);
+        Assert.Equal(QuestMapTile.GatewayState.Start, start.GatewayStates[1].Value);
+        Assert.Equal(QuestMapTile.GatewayState.Locked, east.GatewayStates[2].Value);   // leads nowhere
+        Assert.Equal(QuestMapTile.GatewayState.Goal, north.GatewayStates.Values.Single(g => g.Value != QuestMapTile.GatewayState.Unactivated).Value);
+
+        Assert.Equal(QuestMapTile.GatewayState.Locked, start.GatewayStates[3].Value);  // guarded by a living animal
+        start.ActivateGate(3, false);
+        Assert.Equal(QuestMapTile.GatewayState.Locked, start.GatewayStates[3].Value);
+        start.gather_object_list[0].hp.Value = 0;
+        Assert.Equal(QuestMapTile.GatewayState.Unactivated, start.GatewayStates[3].Value);
+
+        start.ActivateGate(2, false);                                 // opening a gate opens the facing one next door
+        Assert.Equal(QuestMapTile.GatewayState.Activated, east.GatewayStates[4].Value);
+        start.ActivateGate(1, false);
+        Assert.Equal(QuestMapTile.GatewayState.Start, start.GatewayStates[1].Value); // the start gate stays what it is
+    }
+
+    [Fact]
+    public void Tile_rules_a_field_item_picked_up_goes_and_the_server_s_repop_comes_back_elsewhere()
+    {
+        World.Reset();
+        var tile = Tile(1, 1, "forest_01");
+        tile.drop_item_list.Add(new QuestItemModel { item_id = 1030299, amount = 1, area_index = 0, x = 2, y = 2 });
+        tile.drop_item_list.Add(new QuestItemModel { item_id = 1050195, amount = 1, area_index = 1, x = 3, y = 3 });
+        tile.PickUpItem(new QuestItemModel { item_id = 1030299, amount = 1, area_index = 0 });
+        Assert.Equal(new[] { 1 }, tile.drop_item_list.Select(i => i.area_index));
+        tile.RepopItem(new QuestRepopItemModel(new Hashtable { { "x", 1 }, { "y", 1 }, { "item_id", 1030577 }, { "amount", 2 }, { "area_index", 0 }, { "item_x", 1.5 }, { "item_y", 0.5 } }));
+        Assert.Equal(1030577, tile.drop_item_list.Single(i => i.area_index == 0).item_id);
+        Assert.Equal(1.5, tile.drop_item_list.Single(i => i.area_index == 0).x);
+    }
+
+    // Walks out through a gateway of the current tile (the physics stand-in has no triggers: the host reports the entry).
+    static void Through(QuestManager quest, int gateway)
+    {
+        var me = QuestPlayer.LocalPlayer;
+        var from = me.CurrentTile;
+        quest.MapManager.GetQuestMap(from).Gateways[gateway].SendMessage("OnTriggerEnter", me.GetComponent<Collider>());
+        EngineLoop.Run(2);
+    }
+
+    [Fact]
+    public void Goal_gate_rules_the_goal_asks_first_and_a_gather_mission_does_not_clear_at_the_gate()
+    {
+        Fresh();
+        var quest = EnterQuest();
+        var me = QuestPlayer.LocalPlayer;
+        Through(quest, 2);
+        Assert.True(Until(() => me.CurrentTile.x == 2 && me.CurrentTile.y == 1, 300));
+        EngineLoop.Run(30);
+        Through(quest, 3);
+        Assert.True(Until(() => me.CurrentTile.goal_flag == 1, 300));
+        EngineLoop.Run(30);
+        Through(quest, me.CurrentTile.GatewayStates.Single(g => g.Value.Value == QuestMapTile.GatewayState.Goal).Key);
+        var ask = Shown<TextPopup>();
+        Assert.Contains("ゲートをくぐると夢を達成できます", Text(ask));
+        UICamera.SimulateClick(ask.popup.positiveButton.gameObject);
+        EngineLoop.Run(60);
+        Assert.False(quest.Cleared);                                  // the coconut is still missing
+        Assert.Equal("Quest", Scene);
+    }
+
+    [Fact]
+    public void Retire_rules_the_retire_button_asks_then_leaves_the_room_for_the_camp_without_the_items()
+    {
+        Fresh();
+        EnterQuest();
+        UICamera.SimulateClick(GameObject.Find("UI Root/Camera/Retire"));
+        var ask = Shown<TextPopup>();
+        Assert.Equal("獲得したアイテムは持ち帰れません\nリタイアしますか？", Text(ask));        // no waiting for help when asked on purpose
+        UICamera.SimulateClick(ask.popup.positiveButton.gameObject);
+        Assert.True(Until(() => GameObject.Find("UI Root/Camera/MissionFailure") != null && GameObject.Find("UI Root/Camera/MissionFailure").activeSelf, 30));
+        Assert.True(Until(() => Scene == "Base", 300));
+        Assert.Null(PhotonNetwork.room);
+        Assert.Null(ReConnectionInfo.Get());
+    }
+}
