@@ -72,8 +72,8 @@ namespace Island.Player {
 			});
 			foreach (var path in new[] { "FX/801901_building_sparks", "FX/802001_build_complete", "FX/802101_build_upgraded", "FX/802901_object_remove",
 				"FX/803001_GomiCleaning02", "FX/803801_gomi_item", "FX/Fx_Harvest", "FX/Fx_Harvest02", "Prefabs/UI/GomiMotion",
-				"Prefabs/Effects/ActiveEffect_musicalnotes", "Prefabs/Effects/Cloud_Enter", "prefabs/NewUI/Base/harvest01", "Prefabs/NewUI/Base/GomiCleaning01" })
-				Prefab(path, t => { });
+				"Prefabs/Effects/ActiveEffect_musicalnotes", "Prefabs/Effects/ActiveEffect_scissors", "Prefabs/Effects/Cloud_Enter", "prefabs/NewUI/Base/harvest01", "Prefabs/NewUI/Base/GomiCleaning01" })
+				Prefab(path, t => { if (path.Contains("ActiveEffect_")) Node(t, "total_group"); });
 			Prefab("Prefabs/UI/FarmPopup", t => {
 				Node(t, "Items"); Node(t, "DraggingPanel");
 				t.gameObject.AddComponent<TweenAlpha>(); t.gameObject.AddComponent<TweenScale>(); t.gameObject.AddComponent<FarmPopup>();
@@ -148,11 +148,13 @@ namespace Island.Player {
 			TitlePlate<Island.UI.TitlePlate>(blocks);
 			Labels(blocks, "FriendDetailBlock/Name", "FriendDetailBlock/Level", "FriendDetailBlock/Comment");
 			Add<FriendDetailBlock>(blocks, "FriendDetailBlock");
-			foreach (var name in new[] { "AvatarEquipmentBlock", "CombineSlot" }) Node(blocks, name);
+			DressingBlock(blocks);
 			StatusBlock(blocks);
+			GroupCombinePopups(blocks);
 			if (UnityEngine.Object.FindObjectOfType<AccidentManager>() == null) Add<AccidentManager>(null, "AccidentManager");
 			var fan = Node(blocks, "FanMenu");
 			fan.AddComponent<UIWidget>(); fan.AddComponent<TweenAlpha>(); fan.AddComponent<Island.UI.Quest.FanMenu>();
+			CombineSlotAt(blocks);
 			Node(blocks, "FriendListBlock/NoFriend");
 			Add<FriendListBlock>(blocks, "FriendListBlock");
 			var note = Node(null, "DreamNotePaginationCamera").transform;
@@ -221,6 +223,25 @@ namespace Island.Player {
 		}
 
 		static void RegisterCamp2() {
+			Prefab("Prefabs/UI/ReelNumber", t => t.gameObject.AddComponent<UILabel>());
+			EngineLoop.RegisterResource("Prefabs/NewUI/Base/CombineSlotLine", () => EngineLoop.Prefab(() => {   // built on load: it holds the common icon
+				var t = new GameObject("CombineSlotLine").transform;
+				t.gameObject.AddComponent<UIWidget>();
+				ResourceIcon.Create(Node(t, "ResourceIconContainer").transform).name = "ResourceIcon";
+				Buttons(t, "Billing", "ShorterTimes"); Labels(t, "Billing/Label", "RemainingTime");
+				t.gameObject.AddComponent<CombineSlotLine>();
+				return t.gameObject;
+			}));
+			Prefab("Prefabs/NewUI/Base/SlotBox", t => { IconAt(t, "Icon"); t.gameObject.AddComponent<SlotBox>(); });
+			Prefab("Prefabs/NewUI/Base/HangerIcon", t => {
+				t.gameObject.AddComponent<BoxCollider>(); t.gameObject.AddComponent<UIEventListener>();
+				IconAt(t, "Pivot/Container/Icon"); Node(t, "Pivot/Container/Equipped");
+				t.gameObject.AddComponent<HangerIcon>();
+			});
+			Prefab("Prefabs/UI/GetDiaOrCoin", t => {
+				Add<UISprite>(t, "Texture"); Add<UILabel>(t, "Label");
+				t.gameObject.AddComponent<GetDiaOrCoin>().curve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 0));
+			});
 			foreach (var path in new[] { "Prefabs/Base/Facilities/prefab_8010001_3", "Prefabs/Base/Facilities/prefab_8010001_4",
 				"Prefabs/Base/Farms/farm_1050001_1", "Prefabs/Base/Farms/farm_1050001_2", "Prefabs/Base/Farms/farm_1050001_3", "Prefabs/Base/Farms/farm_1050001_4" })
 				Pool.commonCache[path] = Prefab(path, t => { });
@@ -249,5 +270,96 @@ namespace Island.Player {
 			Buttons(b, "Frame/Texture/UserChange", "Frame/Container/Comment/Button");
 			b.gameObject.AddComponent<StatusDetailBlock>();
 		}
-	}
+	
+		static Transform Popup(Transform blocks, string name) {
+			var p = Node(blocks, name).transform;
+			p.gameObject.AddComponent<UIPanel>(); p.gameObject.AddComponent<TweenAlpha>(); p.gameObject.AddComponent<TweenScale>();
+			Buttons(p, "Frame/Close");
+			return p;
+		}
+
+		/// <summary>The joint workbench's popups: the craft, its request and confirm steps, the lists, members, input and pick-up.</summary>
+		static void GroupCombinePopups(Transform blocks) {
+			var p = Popup(blocks, "Popup_g_combine");
+			Buttons(p, "Frame/btn_irai", "Frame/btn_start", "Frame/btn_quit", "Frame/btn_blue", "Frame/btn_crystal");
+			Labels(p, "Frame/btn_crystal/Label", "Frame/plate_s_2/Label_time_type", "Frame/plate_s_2/Label_time_hour", "Frame/plate_s_2/Label_tx_hour",
+				"Frame/plate_s_2/Label_time_minute", "Frame/plate_s_2/Label_tx_minute");
+			Add<UIScrollView>(p, "Frame/ScrollViewItemOrigin"); Add<ScrollViewLocker>(p, "Frame/ScrollViewItemOrigin");
+			var paging = Add<UIGridPaging>(p, "Frame/ScrollViewItemOrigin/UnderGrid");
+			paging.maxPerLine = 4; paging.maxPerColumn = 2;                   // a page of eight materials
+			Add<UIGrid>(p, "Frame/UpperGrid"); Add<UIGrid>(p, "Frame/FaceGrid");
+			p.gameObject.AddComponent<Popup_g_combine>();
+			Buttons(p = Popup(blocks, "Popup_g_combine_irai"), "Frame/btn_tofriend", "Frame/btn_togeneral");
+			p.gameObject.AddComponent<Popup_g_combine_irai>();
+			Buttons(p = Popup(blocks, "Popup_g_combine_confirm1"), "Frame/btn_send");
+			p.gameObject.AddComponent<Popup_g_combine_confirm1>();
+			Buttons(p = Popup(blocks, "Popup_g_combine_confirm2"), "Frame/btn_send");
+			p.gameObject.AddComponent<Popup_g_combine_confirm2>();
+			p = Popup(blocks, "Popup_g_combine_lists");
+			foreach (var list in new[] { "Combine", "Irai" }) {
+				Add<UIScrollView>(p, "Frame/ScrollView" + list + "List"); Add<UIGrid>(p, "Frame/ScrollView" + list + "List/Grid");
+				Node(p, "Frame/bg_" + list.ToLower() + "List"); Node(p, "Frame/TabBg" + list);
+				Node(p, "Frame/Tab/" + list.ToLower() + "_on"); Buttons(p, "Frame/Tab/" + list.ToLower() + "_off");
+			}
+			Node(p, "Frame/Tab/icon_import");
+			p.gameObject.AddComponent<Popup_g_combine_lists>();
+			Popup(blocks, "Popup_g_combine_members").gameObject.AddComponent<Popup_g_combine_members>();
+			p = Popup(blocks, "CombineInputPopup");
+			Add<UISprite>(p, "Frame/ItemIcon"); Add<ItemIcon>(p, "Frame/ItemIcon");
+			Buttons(p, "Frame/BtnOk", "Frame/BtnCancel"); Labels(p, "Frame/PlateTitle/Label");
+			foreach (var reel in new[] { "Reel1", "Reel10", "Reel100" }) {
+				Add<UIScrollView>(p, "Frame/" + reel + "/Scroll"); Add<UIGrid>(p, "Frame/" + reel + "/Scroll/Grid"); Add<Reel>(p, "Frame/" + reel);
+			}
+			p.gameObject.AddComponent<CombineInputPopup>();
+			p = Popup(blocks, "Popup_g_combine_itemget");
+			Labels(p, "Frame/SelectNum/number"); Add<UISprite>(p, "Frame/ItemIcon"); Add<ItemIcon>(p, "Frame/ItemIcon"); Buttons(p, "Frame/btn_itemget");
+			p.gameObject.AddComponent<Popup_g_combine_itemget>();
+		}
+
+		static void IconAt(Transform parent, string path) {
+			Add<UISprite>(parent, path + "/Sprite"); Add<UITexture>(parent, path + "/Texture"); Add<UIWidget>(parent, path); Add<Icon>(parent, path);
+		}
+
+		/// <summary>The dressing screen: slot tabs, the hanger list, the avatar picture with emotions, and the worn slots.</summary>
+		static void DressingBlock(Transform blocks) {
+			var b = Node(blocks, "AvatarEquipmentBlock").transform;
+			b.gameObject.AddComponent<UIPanel>(); b.gameObject.AddComponent<TweenAlpha>();
+			foreach (var type in new[] { "Hat", "Face", "Tops", "Bottoms", "Shoes", "Accessory" }) {
+				Buttons(b, "Frame/Selector/Types/" + type); Labels(b, "Frame/Selector/Types/" + type + "/Label");
+				Buttons(b, "Frame/View/Equipments/" + type); Node(b, "Frame/View/Equipments/" + type + "/Remove"); IconAt(b, "Frame/View/Equipments/" + type + "/Icon");
+			}
+			Add<UITexture>(b, "Frame/View/Avatar"); Add<AvatarCameraTexture>(b, "Frame/View/Avatar");
+			Add<UIScrollView>(b, "Frame/Selector/List/Container/ScrollView"); Add<UIGrid>(b, "Frame/Selector/List/Container/ScrollView/Grid");
+			Node(b, "Frame/Selector/List/Container/NoAvatarMessage");
+			Buttons(b, "Frame/View/Emotions/Joy", "Frame/View/Esthetic");
+			b.gameObject.AddComponent<AvatarEquipmentBlock>();
+		}
+
+		/// <summary>The combine slots over a converting facility: spot, recipe tip, lines, ten slots, the tower and its anchors.</summary>
+		static void CombineSlotAt(Transform blocks) {
+			var c = Node(blocks, "CombineSlot");
+			c.SetActive(false);                                // the inspector fields are set before Awake, as a prefab has them
+			var t = c.transform;
+			Node(t, "Container/Spot");
+			Node(t, "Container/Detail/Target");
+			for (int i = 0; i < 5; i++) Node(t, "Container/Detail/Recipe/Grid/ResourceIconContainer" + i);
+			Add<RecipeDetailTip>(t, "Container/Detail");
+			Add<UIGrid>(t, "Container/Lines"); Node(t, "Container/DraggingPanel");
+			Labels(t, "Container/Slots/NeedTime");
+			for (int i = 0; i < 10; i++) {
+				var slot = "Container/Slots/Grid/Slot" + i;
+				Add<UISprite>(t, slot); IconAt(t, slot + "/Icon"); Node(t, slot + "/Over"); Add<SlotItem>(t, slot);
+				var box = Add<BoxCollider>(t, slot);                // the drop target, in a row in front of the UI camera
+				box.size = new Vector3(100, 100, 1);
+				box.gameObject.layer = 8;
+				box.transform.localPosition = new Vector3(200 * i, 0, 5);
+			}
+			var slots = c.AddComponent<CombineSlot>();
+			slots.destinationAnchor = Node(t, "Container/Destination").transform;
+			slots.boxAnchor = Node(t, "Container/BoxAnchor").transform;
+			slots.tower = Add<SlotTower>(t, "Container/Tower");
+			slots.tower.PopTarget = Node(t, "Container/Tower/PopTarget").transform;
+			c.SetActive(true);
+		}
+}
 }

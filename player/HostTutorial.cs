@@ -14,7 +14,8 @@ namespace Island.Player {
 
 		/// <summary>
 		/// What the camp scene holds beside the HUD that the tutorial's camp steps use: the build block with its three
-		/// categories, the menu fan (PinterestMenu), the warehouse badge and the grey-scale effect on the camp camera.
+		/// categories, the account menus, the menu fan (PinterestMenu), the warehouse badge, the buttons' colliders and the
+		/// camp camera (main, with its grey-scale effect). Parts the camp already has are kept.
 		/// </summary>
 		static void CampTutorialParts() {
 			var camera = GameObject.Find("UI Root/Camera");
@@ -26,32 +27,24 @@ namespace Island.Player {
 			Child(build, "Frame/List/Title/Label", typeof(UILabel));
 			Child(build, "Frame/List/ScrollView", typeof(UIScrollView));
 			Child(build, "Frame/List/ScrollView/Grid", typeof(UIGrid));
-			build.AddComponent<Island.UI.Base.FacilityBuildBlock>();
+			Child(camera, "FacilityBuildBlock", typeof(Island.UI.Base.FacilityBuildBlock));
 			Child(camera, "FacilityBuildDetailBlock/Frame/Container/Bg/Sprite/Label", typeof(UILabel));
-			AccountBlocks(camera.transform);
-			var avatars = Child(camera, "AvatarEquipmentBlock", typeof(UIWidget));
-			Child(avatars, "Frame/Selector/Types");
-			Child(avatars, "Frame/View/Avatar", typeof(UITexture), typeof(AvatarCameraTexture));
-			Child(avatars, "Frame/Selector/List/Container/ScrollView", typeof(UIScrollView));
-			Child(avatars, "Frame/Selector/List/Container/ScrollView/Grid", typeof(UIGrid));
-			Child(avatars, "Frame/Selector/List/Container/NoAvatarMessage");
-			Child(avatars, "Frame/View/Emotions");
-			Child(avatars, "Frame/View/Equipments");
-			Child(avatars, "Frame/View/Esthetic", typeof(Island.UIButton), typeof(BoxCollider));
-			avatars.AddComponent<Island.UI.Base.AvatarEquipmentBlock>();
+			if (camera.transform.Find("CoinListBlock") == null) AccountBlocks(camera.transform);
 			var pin = Child(camera, "BaseUI/PinterestMenu", typeof(UIWidget));
 			Child(pin, "Trigger", typeof(Island.UIButton), typeof(BoxCollider));
 			foreach (var b in new[] { "WorldMap", "Friend", "Home", "Option" }) Child(pin, "Buttons/" + b + "/Button", typeof(Island.UIButton), typeof(BoxCollider));
 			Child(pin, "Buttons", typeof(TweenScale));
-			pin.AddComponent<Island.UI.PinterestMenu>();
+			Child(camera, "BaseUI/PinterestMenu", typeof(Island.UI.PinterestMenu));
+			foreach (var b in new[] { "Information", "Friend", "Gift" }) Child(camera, "InformationBlock/Frame/Buttons/" + b, typeof(Island.UIButton), typeof(BoxCollider));
+			Child(camera, "InformationBlock", typeof(UIWidget), typeof(InformationBlock));
 			Child(camera, "BaseUI/Warehouse/InventoryNotification", typeof(UISprite), typeof(Island.UI.InventoryNotification));
-			Child(GameObject.Find("BaseCamera"), "GameObject/Camera", typeof(GrayscaleEffect));
+			Child(GameObject.Find("BaseCamera"), "GameObject/Camera", typeof(GrayscaleEffect)).tag = "MainCamera";
 			// The buttons' colliders, which the steps turn off and on.
 			foreach (var b in new[] { "Build", "Info", "DreamNote", "Warehouse", "Home" }) Child(camera, "BaseUI/" + b + "/Button", typeof(BoxCollider));
 			foreach (var b in new[] { "Coin", "Diamond" }) { Child(camera, "Header/" + b + "/Button", typeof(BoxCollider)); Child(camera, "Header/" + b + "/Icon"); }
 			// The build list's icons show a facility through the icon prefab's Facility parts.
 			var icon = Pool.Load<GameObject>("Prefabs/NewUI/Common/ResourceIcon");
-			foreach (var part in new[] { "Background", "NameBg", "Label", "Question" }) Child(icon, "Container/SubComponents/Facility/" + part);
+			if (icon != null) foreach (var part in new[] { "Background", "NameBg", "Label", "Question" }) Child(icon, "Container/SubComponents/Facility/" + part);
 		}
 
 		static partial void RegisterTutorial() {
@@ -104,6 +97,13 @@ namespace Island.Player {
 				g.AddComponent<TutorialLongTapNotify>();
 				return g;
 			});
+			Prefab("Prefabs/Tutorial/Dreamnote/Dreamnote", () => new GameObject("Dreamnote", typeof(UIWidget), typeof(TweenScale), typeof(NGUITweenAnimation)));
+			Prefab("Prefabs/Tutorial/Dreamnote/flash02", () => new GameObject("flash02", typeof(UISprite)));
+			Prefab("Prefabs/Tutorial/Dreamnote/TutorialYumenoteButton", () => {
+				var g = new GameObject("TutorialYumenoteButton", typeof(UISprite), typeof(Island.UIButton), typeof(BoxCollider));
+				g.AddComponent<TutorialYumenoteButton>().curve = new AnimationCurve(new Keyframe(0, 0), new Keyframe(0.5f, 1), new Keyframe(1, 0));   // an arc up
+				return g;
+			});
 			Prefab("Prefabs/Tutorial/Dreamnote/ItemDrag", () => new GameObject("ItemDrag"));
 			Prefab("Fx/FX_IntensiveLine", () => new GameObject("FX_IntensiveLine"));
 			Prefab("Prefabs/Tutorial/TutorialGetDiaOrCoin", () => {
@@ -116,6 +116,7 @@ namespace Island.Player {
 			Prefab("Prefabs/Tutorial/Animation/AvatarGetFx", () => {
 				var g = new GameObject("AvatarGetFx", typeof(UIWidget));
 				Child(g, "makimono", typeof(TweenScale));
+				Child(g, "makimono/bg_paperMaki_center", typeof(UISprite), typeof(TweenScale));
 				Child(g, "Label_get", typeof(UILabel));
 				for (int i = 0; i < 5; i++) Child(g, "makimono/img_avatar" + i, typeof(UISprite));
 				g.AddComponent<AvatarGetFx>();

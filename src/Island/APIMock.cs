@@ -29,7 +29,11 @@ namespace Island
 		public static RequestObject Request(string url, Hashtable parameter)
 		{
 			string json;
-			if (!answers.TryGetValue(new Uri(url).AbsolutePath.TrimStart('/'), out json)) return null;
+			var path = new Uri(url).AbsolutePath.TrimStart('/');
+			// In the last camp step the outfit goes to the step, which sends it with its clear report (TutorialCleared8).
+			if (path == "Avatar/change" && GameManager.TutorialStateNo == TutorialState.BaseCampKoya3
+				&& Tutorial.TutorialController.BroadcastMessage("msgChangeAvatar", parameter)) json = "{}";
+			else if (!answers.TryGetValue(path, out json)) return null;
 			var request = new RequestObject();
 			request.SetResponse(JsonMapper.ToObject(json));
 			return request;

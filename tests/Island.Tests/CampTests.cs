@@ -479,5 +479,180 @@ public class CampTests
         Assert.Equal(2, friend.Camp.Count(c => c.obj_id == 8010001));                          // a trash object there now
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1060103) == 1, 30));
     }
+
+    [Fact]
+    public void B24_An_accident_brings_rain_then_times_out()
+    {
+        var state = new GameServer.State(new GameServer.Server().Master) { AccidentDate = GameServer.State.Date(0) };   // due now
+        var (server, _) = EnterCamp(state);
+        Island.UI.Accident ui = null;
+        Assert.True(Until(() => (ui = Find<Island.UI.Accident>()) != null && ui.transform.Find("accident_2").gameObject.activeSelf, 300));
+        Assert.Equal("大雨", ui.transform.Find("accident_2/obi_top/warning/Label").GetComponent<UILabel>().text);
+        Input.SetMouse(new Vector3(5, 5, 0), true); EngineLoop.Step();          // a touch anywhere reads it
+        Input.SetMouse(new Vector3(5, 5, 0), false);
+        Assert.True(Until(() => Find<WeatherManager>().RainLevel > 0, 60));
+        Assert.Equal(0.3f, Find<WeatherManager>().FogLevel);
+
+        server.State.ClockOffset += 400;                                            // past its five minutes
+        API.GetUserData();
+        Assert.True(Until(() => server.Received.Any(r => r.Path == "Accident/timeup"), 90));
+        Assert.True(Until(() => server.State.Accident == null, 30));
+    }
+
+    static void OpenHomeEntry(string name)
+    {
+        var home = Find<Grid>().Contents.Values.Single(c => c.Model.obj_id == 1010001);
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(home.Transform.position));
+        Assert.True(Until(() => Island.UI.Quest.FanMenu.Instance.IsShow, 30));
+        EngineLoop.Run(20);
+        Click(Icons().Single(i => i.Model.Single != null && i.Model.Single.name == name));
+    }
+
+    [Fact]
+    public void B19_Change_the_profile_comment_and_name()
+    {
+        var (server, _) = EnterCamp();
+        EngineLoop.Run(90);
+        OpenHomeEntry("ステータス");
+        var block = GameObject.Find("UI Root/Camera").transform.Find("StatusDetailBlock");
+        Assert.True(Until(() => block.GetComponent<Island.UI.Base.StatusDetailBlock>().IsShow && block.gameObject.activeInHierarchy, 120));
+        EngineLoop.Run(20);
+        Assert.Equal("よろしくね", block.Find("Frame/Container/Comment/Value").GetComponent<UILabel>().text);
+
+        UICamera.SimulateClick(block.Find("Frame/Container/Comment/Button").gameObject);
+        var popup = Shown<InputConfirmPopup>();
+        popup.transform.Find("Input/Label").GetComponent<UIInput>().value = "いっしょに遊ぼう";
+        UICamera.SimulateClick(popup.popup.positiveButton.gameObject);
+        Assert.True(Until(() => block.Find("Frame/Container/Comment/Value").GetComponent<UILabel>().text == "いっしょに遊ぼう", 60));
+        Assert.Equal("いっしょに遊ぼう", server.State.Me.comment);
+
+        Assert.True(Until(() => Find<InputConfirmPopup>() == null, 60));
+        UICamera.SimulateClick(block.Find("Frame/Texture/UserChange").gameObject);
+        popup = Shown<InputConfirmPopup>();
+        popup.transform.Find("Input/Label").GetComponent<UIInput>().value = "ともだちA";             // taken
+        UICamera.SimulateClick(popup.popup.positiveButton.gameObject);
+        Assert.True(Until(() => popup.transform.Find("Message").gameObject.activeSelf, 60));
+        popup.transform.Find("Input/Label").GetComponent<UIInput>().value = "しまんちゅ";
+        UICamera.SimulateClick(popup.popup.positiveButton.gameObject);
+        Assert.True(Until(() => server.State.Me.name == "しまんちゅ", 60));
+        Assert.True(Until(() => User.Instance.Diamond.Value == 10, 60));             // 20 diamonds
+        Assert.Equal("しまんちゅ", block.Find("Frame/Container/Name/Value").GetComponent<UILabel>().text);
+    }
+
+    /// <summary>Opens the fan menu's group, long-presses the item's icon and drags it onto the content.</summary>
+    static void DropOn(GridContent target, string group, int item_id)
+    {
+        EngineLoop.Run(30);
+        var open = Icons().FirstOrDefault(i => i.Model.Item != null);
+        if (open != null) { UICamera.SimulateClick(open.Parent.gameObject); EngineLoop.Run(20); }   // back from the open group
+        Click(Icons().Single(i => i.Model.Children != null && i.Model.Children.AdapterName == group));
+        EngineLoop.Run(20);
+        var icon = Icons().Single(i => i.Model.Item != null && i.Model.Item.item_id == item_id).transform.Find("Container").gameObject;
+        var at = BaseCamera.Instance.Camera.WorldToScreenPoint(target.Transform.position);
+        UICamera.SimulatePress(icon, true);
+        EngineLoop.Run(6);                                                          // a long press picks it up
+        Input.SetMouse(at, true);
+        UICamera.SimulateDrag(icon, new Vector2(5, 5)); EngineLoop.Step();
+        UICamera.SimulatePress(icon, false);
+        Input.SetMouse(at, false); EngineLoop.Run(2);
+    }
+
+    [Fact]
+    public void B8_Manure_plant_and_harvest_a_crop()
+    {
+        var (server, _) = EnterCamp();
+        EngineLoop.Run(90);
+        var farm = Find<Grid>().Contents.Values.OfType<GridContentFarm>().Single();
+        var onServer = server.State.Camp.Single(c => c.id == farm.Model.id);
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(farm.Transform.position));
+        Assert.True(Until(() => Island.UI.Quest.FanMenu.Instance.IsShow, 30));
+        EngineLoop.Run(40);
+        DropOn(farm, "肥料", 1040001);                                               // rarity 2: four times the crop
+        Assert.True(Until(() => onServer.manured_value == 2, 60));
+        DropOn(farm, "苗", 1050001);
+        Assert.True(Until(() => server.State.Recipes.Any(r => r.user_obj_id == farm.Model.id && r.combine_id == 7), 60));
+        Assert.Equal(2, GlobalObject.Instance.UserWarehouse.GetItemAmount(1050001));
+
+        EngineLoop.Run(30);
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(farm.Transform.position));        // the time left
+        var crystal = Island.UI.Base.RemainingTime.Instance.transform.Find("CrystalButton").gameObject;
+        Assert.True(Until(() => crystal.activeInHierarchy, 30));
+        UICamera.SimulateClick(crystal);
+        UICamera.SimulateClick(Shown<DiamondPopup>().popup.positiveButton.gameObject);
+        Assert.True(Until(() => GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == farm.Model.id && r.status == 2), 90));
+        var at = BaseCamera.Instance.Camera.WorldToScreenPoint(farm.Transform.position);
+        Input.SetMouse(at, true); EngineLoop.Step();                                  // a touch on the ripe farm harvests
+        Input.SetMouse(at + new Vector3(4, 0, 0), true); EngineLoop.Step();
+        Input.SetMouse(at, false);
+        Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1050195) == 12, 90));
+        Assert.Equal(12, server.State.Amount(1050195));
+        Assert.Equal(6, server.State.Amount(1050001));
+    }
+
+    [Fact]
+    public void B14_Collect_from_the_own_trash_grown_in_a_friends_camp()
+    {
+        var (server, _) = EnterCamp();
+        GameObject.Find("UI Root/Camera").transform.Find("FriendListBlock").GetComponent<FriendListBlock>().Visit(2);
+        Assert.True(Until(() => Application.loadedLevelName == "FriendBase" && Find<Island.Base.Friend.FriendBaseEntryPoint>() != null));
+        float progress = 0;
+        Find<Island.Base.Friend.FriendBaseEntryPoint>().LoadProgress.Subscribe(p => progress = p.Item1);
+        Assert.True(Until(() => progress >= 1f));
+        EngineLoop.Run(90);
+        var trash = Find<Grid>().Contents.Values.OfType<GridContentTrash>().Single();     // thrown three days ago: level 4
+        Assert.Equal(4, trash.Model.obj_lv);
+        int coin = User.Instance.Coin.Value;
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(trash.Transform.position));
+        Assert.True(Until(() => server.Received.Any(r => r.Path == "Friend/getItemFromTrash"), 60));
+        Assert.True(Until(() => User.Instance.Coin.Value == coin + 50, 120));
+        Assert.Equal(3050, server.State.Me.coin);
+    }
+
+    [Fact]
+    public void B20_Dress_the_avatar_from_the_hanger_rack()
+    {
+        var state = new GameServer.State(new GameServer.Server().Master);
+        state.Add(1071002, 1);                                                    // a striped shirt in the warehouse
+        var (server, _) = EnterCamp(state);
+        EngineLoop.Run(90);
+        OpenHomeEntry("アバター");
+        var block = GameObject.Find("UI Root/Camera").transform.Find("AvatarEquipmentBlock");
+        Assert.True(Until(() => block.GetComponent<Island.UI.Base.AvatarEquipmentBlock>().IsShow && block.gameObject.activeInHierarchy, 600));
+        EngineLoop.Run(30);
+        UICamera.SimulateClick(block.Find("Frame/Selector/Types/Tops").gameObject);
+        EngineLoop.Run(5);
+        var hangers = block.GetComponentsInChildren<Island.UI.Base.HangerIcon>().Where(h => h.gameObject.activeSelf).ToArray();
+        Assert.Equal(2, hangers.Length);                                          // the shirt and the worn T-shirt, by item id
+        UICamera.SimulatePress(hangers[0].gameObject, true); EngineLoop.Step();
+        UICamera.SimulatePress(hangers[0].gameObject, false); EngineLoop.Run(5);
+        Assert.True(hangers[0].transform.Find("Pivot/Container/Equipped").gameObject.activeSelf);
+        Assert.False(hangers[1].transform.Find("Pivot/Container/Equipped").gameObject.activeSelf);
+
+        UICamera.SimulateClick(Find<Island.UI.TitlePlate>().transform.Find("Container/BackButton").gameObject);   // 決定
+        Assert.True(Until(() => server.State.Me.avatar.tops == 1071002, 120));
+        Assert.Equal(1071002, User.Instance.user_info.avatar.GetItemIdByType(Island.Master.AvatarType.Tops));
+    }
+
+    [Fact]
+    public void B9_Combine_by_dragging_a_recipe_into_the_slots()
+    {
+        var (server, _) = EnterCamp();
+        EngineLoop.Run(90);
+        var stove = Find<Grid>().Contents.Values.Single(c => c.Model.obj_id == 3040001);
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(stove.Transform.position));
+        Assert.True(Until(() => Island.UI.Quest.FanMenu.Instance.IsShow, 30));
+        EngineLoop.Run(40);
+        var icon = Icons().Single(i => i.Model.Recipe != null && i.Model.Recipe.combine_id == 1).transform.Find("Container").gameObject;  // two twigs: a log
+        var slot = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+        UICamera.SimulatePress(icon, true);
+        EngineLoop.Run(20);                                                         // picked up; the slots open
+        Input.SetMouse(slot, true);
+        UICamera.SimulateDrag(icon, new Vector2(5, 5)); EngineLoop.Step();
+        UICamera.SimulatePress(icon, false);
+        Input.SetMouse(slot, false);
+        Assert.True(Until(() => server.State.Recipes.Any(r => r.user_obj_id == stove.Model.id && r.combine_id == 1), 150));
+        Assert.Equal(8, server.State.Amount(1030299));
+        Assert.Equal(8, GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299));
+    }
 }
 }

@@ -32,7 +32,8 @@ public class QuestTests : IDisposable
     static GameServer.Server Fresh(params ItemPair[] rucksack)
     {
         World.Reset();
-        UITouchGuard.EnableTouch();                                      // as a new start of the app has it
+        UITouchGuard.EnableTouch();                                      // touch on, as a new start of the app has it
+        EasyTouch.SetEnabled(true);
         var s = World.Server();
         GameManager.TutorialStateNo = TutorialState.None;
         Fragments.ClearStack();
@@ -72,7 +73,10 @@ public class QuestTests : IDisposable
         bool loaded = false;
         QuestManager.Instance.LoadProgress.Subscribe(_ => { }, () => loaded = true);
         Assert.True(Until(() => loaded, 1200));
-        EngineLoop.Run(200);                                              // the intro: banner, fade out and in
+        var input = Find<Island.Quest.InputManager>();                   // the intro (banner, fade out and in) hands over the input
+        var delegated = typeof(Island.Quest.InputManager).GetField("tapDelegated", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Assert.True(Until(() => (bool)delegated.GetValue(input), 900));
+        EngineLoop.Run(2);
         return QuestManager.Instance;
     }
 
@@ -549,6 +553,14 @@ public class QuestTests : IDisposable
         Assert.Equal(new[] { "ともだち", User.Instance.user_info.name }.OrderBy(n => n), result.user_list.Select(u => u.user_info.name).OrderBy(n => n));
         Assert.Equal(1, result.user_list.Single(u => u.user_id == 8).clear_item_cnt);
         Assert.Equal(11, GlobalObject.Instance.ClearedQuestMissionId);
+        var ranking = Find<Island.UI.QuestResult.RankingResultBlock>();               // the ranking: the friend who brought it first
+        Assert.True(Until(() => ranking.IsShow && ranking.gameObject.activeSelf, 900));    // on screen once the avatars are drawn
+        Assert.Equal("ともだち", ranking.transform.Find("Frame/Player0/Plate/PlayerName").GetComponent<UILabel>().text);
+        Assert.Equal("1", ranking.transform.Find("Frame/Player0/Plate/Sprite/Item/Label").GetComponent<UILabel>().text);
+        Assert.False(ranking.transform.Find("Frame/Player2").gameObject.activeSelf);
+        UICamera.SimulateClick(ranking.transform.Find("Frame/Button").gameObject);
+        Assert.True(Until(() => Scene == "Base", 300));
+        EngineLoop.Run(300);                                                     // the camp settles in
     }
 
     static QuestMapTile Tile(int x, int y, string code, int start = 0, int goal = 0, params object[] objects) => new QuestMapTile(new Hashtable
@@ -648,7 +660,35 @@ public class QuestTests : IDisposable
         UICamera.SimulateClick(ask.popup.positiveButton.gameObject);
         Assert.True(Until(() => GameObject.Find("UI Root/Camera/MissionFailure") != null && GameObject.Find("UI Root/Camera/MissionFailure").activeSelf, 30));
         Assert.True(Until(() => Scene == "Base", 300));
+        EngineLoop.Run(300);                                                     // the camp settles in
         Assert.Null(PhotonNetwork.room);
         Assert.Null(ReConnectionInfo.Get());
+    }
+
+    [Fact]
+    public void Q17_A_wolf_on_the_tile_wanders_is_synced_to_the_others_and_attacks_a_player_it_sees()
+    {
+        Fresh();
+        RoomServer.StageData = id =>                                            // this stage has a wolf on the start tile
+        {
+            var stage = Island.Player.Host.MasterStage(id);
+            var start = ((object[])stage["tile_list"]).Cast<Hashtable>().Single(t => (int)t["start_flag"] == 1);
+            start["gather_object_list"] = ((object[])start["gather_object_list"]).Concat(new object[] { new Hashtable {
+                { "obj_id", 50L }, { "place", 1 }, { "x", start["x"] }, { "y", start["y"] }, { "rank", 1 }, { "max_hp", 10 }, { "hp", 10 }, { "combo", 0 },
+                { "animal_id", 100101 }, { "attack", 1 }, { "guard_gateway", 0 }, { "gather_type", (int)GatherType.Hunting } } }).ToArray();
+            stage["m_gather_object"] = ((object[])stage["m_gather_object"]).Concat(new object[] { new Hashtable {
+                { "gather_type", (int)GatherType.Hunting }, { "animal_id", 100101 }, { "prefab_name", "Wolf" } } }).ToArray();
+            return stage;
+        };
+        EnterQuest();
+        var friend = Friend();
+        var wolf = Find<Island.Quest.Enemy>();
+        Assert.NotNull(wolf);
+        var from = wolf.Position;
+        Assert.True(Until(() => (wolf.Position - from).magnitude > 0.5f, 900)); // it wanders
+        Assert.Contains(friend.Received, e => e.code == 4 && (int)e.Hash["view_id"] == wolf.GetComponent<PhotonView>().viewID);   // the leader's moves go out
+        int stamina = User.Instance.Stamina.Value;
+        QuestPlayer.LocalPlayer.MoveToImmediate(wolf.Position + wolf.MeshTransform.forward * 2f);
+        Assert.True(Until(() => User.Instance.Stamina.Value < stamina, 900));  // it notices, comes and hits
     }
 }

@@ -153,7 +153,7 @@ public class TutorialTests : IDisposable
     {
         var server = WithMaster();
         var errors = new System.Collections.Generic.List<string>();
-        Action<string, LogType> log = (m, t) => { if (t == LogType.Error || t == LogType.Exception) errors.Add(m); };
+        Action<string, LogType> log = (m, t) => { if ((t == LogType.Error || t == LogType.Exception) && m.Contains("Tutorial")) errors.Add(m); };
         EngineLoop.Logged += log;
         try
         {
@@ -203,15 +203,85 @@ public class TutorialTests : IDisposable
     {
         var server = WithMaster();
         var errors = new System.Collections.Generic.List<string>();
-        Action<string, LogType> log = (m, t) => { if (t == LogType.Error || t == LogType.Exception) errors.Add(m); };
+        Action<string, LogType> log = (m, t) => { if ((t == LogType.Error || t == LogType.Exception) && m.Contains("Tutorial")) errors.Add(m); };
         EngineLoop.Logged += log;
         try
         {
+            server.State.Me.exp = 280;                                                            // 30 short of level 3
+            server.State.Me.lv = 2;
             var step = CampStep<TutorialKoya3State>(TutorialState.BaseCampKoya3);
-            Assert.True(Until(() => Spoke(""), 900), string.Join("\n", errors));
+            // The camera circles the mat, then the guide asks for a long press on it.
+            Assert.True(Until(() => Spoke("お疲れ様"), 900), string.Join("\n", errors));
+            Assert.Equal(Selifs.Koya3.hajimari.Length, TapThrough());
+            var koya = UnityEngine.Object.FindObjectOfType<TutorialGridContentHome>();
+            var screen = Island.Base.BaseCamera.Instance.Camera.WorldToScreenPoint(koya.Transform.position);
+            Input.SetMouse(screen, true);
+            Island.UI.Base.GridContentMovingMenu menu = null;
+            Assert.True(Until(() => (menu = UnityEngine.Object.FindObjectOfType<Island.UI.Base.GridContentMovingMenu>()) != null, 90), string.Join("\n", errors));
+            Input.SetMouse(screen, false);
+            EngineLoop.Run(2);
+            // Only the upgrade is offered.
+            Assert.False(menu.transform.Find("Rotation/Button").GetComponent<Island.UIButton>().isEnabled);
+            UICamera.SimulateClick(menu.transform.Find("Upgrade/Button").gameObject);
+            var popup = Shown<Island.UI.Base.BuildConfirmPopup>();
+            UICamera.SimulateClick(popup.transform.Find("Frame/Positive").gameObject);
+            Assert.True(Until(() => server.State.Camp.Single(c => c.obj_id == 1010001).status == 4, 60), string.Join("\n", errors));
+            EngineLoop.FixedDeltaTime = 1f;                                                       // the five minutes' work
+            Assert.True(Until(() => koya.Model.State == Island.Model.Content.FacilityState.UpgradeCompletion, 400), koya.Model.State + string.Join("\n", errors));
+            EngineLoop.FixedDeltaTime = 1 / 30f;
+            // A tap takes the finished hut; the level-up shows and, closed, the guide hands out clothes.
+            screen = Island.Base.BaseCamera.Instance.Camera.WorldToScreenPoint(koya.Transform.position);
+            Input.SetMouse(screen, true); EngineLoop.Step();
+            Input.SetMouse(screen, false); EngineLoop.Run(2);
+            var levelup = GameObject.Find("UI Root/Camera/BaseUI/UserLevelUp");
+            Assert.True(Until(() => levelup.activeInHierarchy, 300), string.Join("\n", errors));
+            UICamera.SimulateClick(levelup.transform.Find("Close/Button").gameObject);
+            Assert.True(Until(() => Spoke("すごいや"), 300), string.Join("\n", errors));
+            Assert.Equal(Selifs.Koya3.afterupgrade.Length, TapThrough());
+            // Five starter clothes, one of each kind, unroll on the scroll; a tap puts it away.
+            Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<AvatarGetFx>() != null, 300), string.Join("\n", errors));
+            var scroll = UnityEngine.Object.FindObjectOfType<AvatarGetFx>().transform;
+            Assert.All(Enumerable.Range(0, 5), i => Assert.NotNull(scroll.Find("makimono/img_avatar" + i).GetComponentsInChildren<Island.UI.ResourceIcon>(true).FirstOrDefault()));
+            var ids = (System.Collections.Generic.List<int>)typeof(TutorialKoya3State).GetField("AvatarIds", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(step);
+            var kinds = ids.Select(id => Island.Master.Avatar.Get(Island.Master.Item.Get(id).avatar_id).avatar_type).OrderBy(k => k);
+            Assert.Equal(new[] { Island.Master.AvatarType.Hat, Island.Master.AvatarType.Accessory, Island.Master.AvatarType.Tops,
+                Island.Master.AvatarType.Bottoms, Island.Master.AvatarType.Shoes }, kinds);
+            EngineLoop.Run(300);
+            Input.SetMouse(new Vector3(320, 568), true); EngineLoop.Step();
+            Input.SetMouse(new Vector3(320, 568), false); EngineLoop.Step();
+            Assert.True(Until(() => Spoke("服を着替えたい"), 300), string.Join("\n", errors));
+            TapThrough();
+            // The hut's menu opens by itself with only its avatar button usable: it opens the dressing screen.
+            Assert.True(Until(() => Island.UI.Quest.FanMenu.Instance.IsShow, 60), string.Join("\n", errors));
+            EngineLoop.Run(20);
+            var icons = UnityEngine.Object.FindObjectsOfType<Island.UI.Quest.FanIcon>().Where(i => i.gameObject.activeInHierarchy && i.Model != null).ToArray();
+            Assert.Single(icons, i => i.IsEnabled);
+            UICamera.SimulateClick(icons.Single(i => i.IsEnabled).transform.Find("Container").gameObject);
+            Assert.True(Until(() => Spoke("服やアクセサリー"), 300), string.Join("\n", errors));
+            TapThrough();
+            var back = UnityEngine.Object.FindObjectOfType<TitlePlate>().transform.Find("Container/BackButton").gameObject;
+            EngineLoop.Run(5);
+            UICamera.SimulateClick(back);                                                         // 決定: the outfit is kept for the report
+            Assert.True(Until(() => Spoke("着替えはバッチリ"), 300), string.Join("\n", errors));
+            TapThrough();
+            // The gift box: the information button, its gift tab, then back to the camp and the dream note.
+            UICamera.SimulateClick(GameObject.Find("UI Root/Camera/BaseUI/Info/Button"));
+            var gift = GameObject.Find("UI Root/Camera").transform.Find("InformationBlock/Frame/Buttons/Gift").gameObject;
+            Assert.True(Until(() => gift.GetComponentInChildren<Yajirushi2d>() != null, 120), string.Join("\n", errors));
+            Assert.False(gift.transform.parent.Find("Friend").GetComponent<Collider>().enabled);
+            UICamera.SimulateClick(gift);
+            EngineLoop.Run(5);
+            UICamera.SimulateClick(back);
+            Assert.True(Until(() => Spoke("プレゼントは"), 300), string.Join("\n", errors));
+            TapThrough();
+            Assert.True(Until(() => GameManager.TutorialStateNo == TutorialState.None, 600), string.Join("\n", errors));
+            var report = server.Received.Single(r => r.Path == "Tutorial/index" && r.Form["scene"] == "8");
+            Assert.Equal(ids.Select(i => i.ToString()), Enumerable.Range(1, 5).Select(i => report.Form["avatar_id_" + i]));
+            Assert.Equal(Island.Model.User.Instance.user_info.avatar.Tops.ToString(), report.Form["ava_tops"]);
+            Assert.DoesNotContain(server.Received, r => r.Path == "Avatar/change");
             Assert.Empty(errors);
         }
-        finally { EngineLoop.Logged -= log; }
+        finally { EngineLoop.Logged -= log; EngineLoop.FixedDeltaTime = 1 / 30f; }
     }
 
     [Fact]

@@ -38,6 +38,9 @@ namespace Island.Tests {
 			if (PhotonNetwork.OnEventCall != null)
 				PhotonNetwork.OnEventCall = (EventCallback)Delegate.Combine(Array.FindAll(PhotonNetwork.OnEventCall.GetInvocationList(),
 					d => !(d.Target is UnityEngine.Object) || (UnityEngine.Object)d.Target != null));
+			// Nor does it have touch listeners: those of the objects torn down go.
+			foreach (var f in typeof(EasyTouch).GetFields(statics))
+				if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
 		}
 
 		/// <summary>Starts the server once, gives it a fresh state and points http_proxy at it.</summary>
