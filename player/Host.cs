@@ -11,6 +11,7 @@ namespace Island.Player {
 			RegisterCamp();
 			RegisterQuest();
 			RegisterTutorial();
+			RegisterTutorialQuest();
 		}
 
 		static partial void RegisterCommon();
@@ -19,5 +20,6 @@ namespace Island.Player {
 		static partial void RegisterCamp();
 		static partial void RegisterQuest();
 		static partial void RegisterTutorial();
+		static partial void RegisterTutorialQuest();
 	}
 }

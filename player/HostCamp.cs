@@ -188,6 +188,8 @@ namespace Island.Player {
 			Buttons(header, "Coin/Button", "Diamond/Button");
 			Node(header, "Level"); Node(header, "Exp"); Node(header, "Params");
 			header.gameObject.AddComponent<Header>();
+			if (!friend) WorldMap(camera.transform, hud);
+			if (!friend) MatchingRoomAt(blocks);
 			if (friend) ui.gameObject.AddComponent<FriendBaseUIManager>(); else ui.gameObject.AddComponent<BaseUIManager>();
 
 			if (friend) {
@@ -223,6 +225,33 @@ namespace Island.Player {
 		}
 
 		static void RegisterCamp2() {
+			Prefab("Prefabs/UI/ItemIconDraggable", t => {
+				Add<UISprite>(t, "Sprite"); Add<UILabel>(t, "Label"); t.gameObject.AddComponent<BoxCollider>(); t.gameObject.AddComponent<ItemIconDraggable>();
+			});
+			Prefab("Prefabs/UI/GroupCombineList", t => {
+				t.gameObject.AddComponent<BoxCollider>();
+				Labels(t, "Label_hostName", "Label_time_1", "Label_time_text_1", "Label_time_2", "Label_time_text_2", "Label_timeType", "mark_status/Label");
+				Node(t, "mark_ishost"); Node(t, "mark_isfriend"); Add<UIGrid>(t, "Grid");
+				t.gameObject.AddComponent<GroupCombineList>();
+			});
+			Prefab("Prefabs/NewUI/Common/InputPopup", t => {
+				t.gameObject.AddComponent<UIWidget>();
+				Labels(t, "SubMessage", "Message");
+				Add<UILabel>(t, "Input/Label"); Add<UIInput>(t, "Input/Label").label = t.Find("Input/Label").GetComponent<UILabel>();
+				t.gameObject.AddComponent<InputPopup>();
+			});
+			Prefab("Prefabs/NewUI/Base/MatchingRobbyRoom", t => {
+				Labels(t, "Title/Label", "RemainingTime/Value"); Buttons(t, "Join"); MembersAt(t);
+				t.gameObject.AddComponent<MatchingRobbyRoom>();
+			});
+			Prefab("Prefabs/NewUI/WorldMap/WorldMapMessagePopup", t => {
+				t.gameObject.AddComponent<UIPanel>();
+				Labels(t, "Frame/Title/Label"); Buttons(t, "Frame/Close");
+				var m = t.gameObject.AddComponent<WorldMapMessage>();
+				m.m_lblName = Add<UILabel>(t, "Frame/Name"); m.m_lblMessage = Add<UILabel>(t, "Frame/Guide/Message");
+				m.m_objOk = Add<Island.UIButton>(t, "Frame/Ok").gameObject; m.m_objNg = Add<Island.UIButton>(t, "Frame/Ng").gameObject;
+				m.m_objNext = Add<Island.UIButton>(t, "Frame/Next").gameObject; m.m_objLock = Node(t, "Frame/Lock"); m.m_objGuide = Node(t, "Frame/Guide");
+			});
 			Prefab("Prefabs/UI/ReelNumber", t => t.gameObject.AddComponent<UILabel>());
 			EngineLoop.RegisterResource("Prefabs/NewUI/Base/CombineSlotLine", () => EngineLoop.Prefab(() => {   // built on load: it holds the common icon
 				var t = new GameObject("CombineSlotLine").transform;
@@ -360,6 +389,51 @@ namespace Island.Player {
 			slots.tower = Add<SlotTower>(t, "Container/Tower");
 			slots.tower.PopTarget = Node(t, "Container/Tower/PopTarget").transform;
 			c.SetActive(true);
+		}
+
+		/// <summary>The menu fan's world map button and the world map: its screen, scale, scroll view and the eleven stage pointers.</summary>
+		static void WorldMap(Transform camera, Transform hud) {
+			var pin = Node(hud, "PinterestMenu").transform;
+			Buttons(pin, "Trigger", "Buttons/WorldMap/Button", "Buttons/Friend/Button", "Buttons/Home/Button", "Buttons/Option/Button");
+			Add<TweenScale>(pin, "Buttons");
+			pin.gameObject.AddComponent<PinterestMenu>();
+			if (UnityEngine.Object.FindObjectOfType<EasyTouch>() == null) Add<EasyTouch>(null, "EasyTouch");
+			var map = Node(camera, "WorldMap");
+			map.SetActive(false);                              // the inspector fields come before Awake and OnEnable
+			map.AddComponent<UIPanel>(); map.AddComponent<TweenAlpha>();
+			var w = map.AddComponent<WorldMapManager>();
+			w.m_objMapScreen = Node(map.transform, "Screen"); w.m_objMapScale = Node(map.transform, "Screen/Scale");
+			w.m_objScrollView = Node(map.transform, "Screen/Scale/ScrollView");
+			w.m_objScrollView.AddComponent<UIPanel>(); w.m_uiScrollView = w.m_objScrollView.AddComponent<UIScrollView>();
+			for (int i = 0; i < w.m_objPointerHook.Length; i++) {
+				var hook = w.m_objPointerHook[i] = Node(w.m_objScrollView.transform, "Map/Point" + i);
+				var v = Add<WorldMapPointView>(hook.transform, "Pointer");
+				var p = v.transform;
+				v.m_lblStageName = Add<UILabel>(p, "NamePlate/Label");
+				if (i == 0) v.m_lblStageName.text = "はじまりの森";
+				v.m_objNamePlate = Node(p, "NamePlate"); v.m_objLock = Node(p, "Lock"); v.m_SprPointer = Add<UISprite>(p, "Pointer");
+				v.m_btnPointer = Add<Island.UIButton>(p, "Pointer"); v.m_btnMessage = Add<Island.UIButton>(p, "NamePlate");
+				v.m_twnPointer = Add<TweenPosition>(p, "Pointer");
+			}
+			map.SetActive(true);
+		}
+
+		/// <summary>Five seats of a matching room, each a player's level, name, follow mark, tension, picture and waiting mark.</summary>
+		static void MembersAt(Transform t) {
+			for (int i = 0; i < 5; i++) {
+				var seat = "Members/player_" + i;
+				Labels(t, seat + "/Lv", seat + "/Name"); Add<UISprite>(t, seat + "/Friend/Sprite"); Add<UISprite>(t, seat + "/Tension");
+				Add<UITexture>(t, seat + "/Avatar"); Node(t, seat + "/Wait"); Add<PlayerAvatar>(t, seat);
+			}
+			Add<MatchingRoomMembers>(t, "Members");
+		}
+
+		/// <summary>The matching room for a multiplayer quest: its message, members, remaining time and the create, exit and start buttons.</summary>
+		static void MatchingRoomAt(Transform blocks) {
+			var t = Node(blocks, "MatchingRoom").transform;
+			Labels(t, "Title/Label", "RemainingTime/Value"); MembersAt(t);
+			Buttons(t, "ExitHost", "ExitMember", "Start", "Create"); Node(t, "TextNotSelectRoom");
+			t.gameObject.AddComponent<MatchingRoom>();
 		}
 }
 }

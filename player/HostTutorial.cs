@@ -97,6 +97,12 @@ namespace Island.Player {
 				g.AddComponent<TutorialLongTapNotify>();
 				return g;
 			});
+			Prefab("Prefabs/Tutorial/TutorialFlashFx06", () => {
+				var g = new GameObject("TutorialFlashFx06", typeof(UIWidget));
+				Child(g, "Label", typeof(UILabel)); Child(g, "LabelBg", typeof(UISprite));
+				g.AddComponent<TutorialFlashFx06>();
+				return g;
+			});
 			Prefab("Prefabs/Tutorial/Dreamnote/Dreamnote", () => new GameObject("Dreamnote", typeof(UIWidget), typeof(TweenScale), typeof(NGUITweenAnimation)));
 			Prefab("Prefabs/Tutorial/Dreamnote/flash02", () => new GameObject("flash02", typeof(UISprite)));
 			Prefab("Prefabs/Tutorial/Dreamnote/TutorialYumenoteButton", () => {

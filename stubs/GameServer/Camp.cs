@@ -277,7 +277,10 @@ namespace GameServer
 		JsonObject IndexCoCombine(Request r)
 		{
 			int host = r.Int("host_user_id", Me.user_id);
-			return new JsonObject { ["join_list"] = Arr(State.CoCombines.Where(c => c.user_id == host)), ["relief_list"] = Arr(State.CoCombines.Where(c => c.relief_flag != 0 && c.user_id != host)) };
+			var join = State.CoCombines.Where(c => c.user_id == host).ToList();
+			// The own list starts with the entry for opening a new combine (co_combine_id 0), as the lists popup expects.
+			if (host == Me.user_id) join.Insert(0, new CoCombine { user_id = Me.user_id, user_name = Me.name, status = 0 });
+			return new JsonObject { ["join_list"] = Arr(join), ["relief_list"] = Arr(State.CoCombines.Where(c => c.relief_flag != 0 && c.user_id != host)) };
 		}
 
 		CoCombine Co(Request r) { return State.CoCombines.FirstOrDefault(c => c.co_combine_id == r.Int("co_combine_id")) ?? throw new Refused(3); }

@@ -654,5 +654,84 @@ public class CampTests
         Assert.Equal(8, server.State.Amount(1030299));
         Assert.Equal(8, GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299));
     }
+
+    [Fact]
+    public void B22_World_map_shows_the_stages_and_opens_the_first()
+    {
+        EnterCamp();
+        EngineLoop.Run(90);
+        UICamera.SimulateClick(GameObject.Find("UI Root/Camera/BaseUI/PinterestMenu/Buttons/WorldMap/Button"));
+        var map = GameObject.Find("UI Root/Camera").transform.Find("WorldMap");
+        Assert.True(Until(() => map.gameObject.activeInHierarchy && Island.UI.Base.WorldMapManager.disp, 120));
+        EngineLoop.Run(10);
+        var points = map.GetComponentsInChildren<Island.UI.Base.WorldMapPointView>();
+        Assert.False(points[0].m_objLock.activeSelf);
+        Assert.Equal("はじまりの森", points[0].m_lblStageName.text);
+        Assert.True(points[2].m_objLock.activeSelf);                                // category 3 is not open
+        Assert.Equal("未開地", points[2].m_lblStageName.text);
+
+        UICamera.SimulateClick(points[0].m_btnPointer.gameObject);
+        var message = Shown<Island.UI.Base.WorldMapMessage>();
+        Assert.Equal("はじまりの森", message.m_lblName.text);
+        Assert.True(message.m_objOk.activeSelf);
+        Assert.Equal(1, Island.UI.Base.WorldMapManager.selStageId);
+        UICamera.SimulateClick(message.m_objOk);                                    // to the dream note of that stage
+        var note = GameObject.Find("UI Root/Camera").transform.Find("MissionBlock").GetComponent<Island.UI.Base.MissionBlock>();
+        Assert.True(Until(() => note.IsShow, 60));
+        Assert.True(Island.UI.Base.WorldMapManager.swWorldMap);
+    }
+
+    [Fact]
+    public void B23_Matching_room_is_created_listed_and_left()
+    {
+        EnterCamp();
+        EngineLoop.Run(30);
+        GlobalObject.Instance.SelectQuestMissionId = 11;                             // a forest mission for up to four
+        if (Find<NetworkManager>() == null) new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        bool lobby = false;
+        NetworkManager.Connect().Subscribe(_ => lobby = true);
+        Assert.True(Until(() => lobby, 120));
+        var room = GameObject.Find("UI Root/Camera/MatchingRoom").transform;
+        Assert.True(room.Find("Create").gameObject.activeSelf);
+
+        UICamera.SimulateClick(room.Find("Create").gameObject);
+        var popup = Shown<InputPopup>();
+        popup.transform.Find("Input/Label").GetComponent<UIInput>().value = "いっしょに森へ";
+        UICamera.SimulateClick(popup.popup.positiveButton.gameObject);
+        Assert.True(Until(() => NetworkManager.Room.Value != RoomData.None, 120));
+        EngineLoop.Run(5);
+        Assert.Equal("いっしょに森へ", room.Find("Title/Label").GetComponent<UILabel>().text);
+        Assert.True(room.Find("Start").gameObject.activeSelf);                       // the host starts
+        Assert.False(room.Find("Create").gameObject.activeSelf);
+        var entry = Island.UI.Base.MatchingRobbyRoom.Create(room);                                  // the room as the lobby lists it
+        entry.Render(NetworkManager.Room.Value);
+        Assert.False(entry.transform.Find("Join").GetComponent<UIButton>().isEnabled);   // already in a room
+
+        UICamera.SimulateClick(room.Find("ExitHost").gameObject);
+        Assert.True(Until(() => NetworkManager.Room.Value == RoomData.None, 120));
+        EngineLoop.Run(5);
+        Assert.True(room.Find("Create").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void B11_Joint_workbench_lists_its_combines_and_opens_a_new_one()
+    {
+        var master = new GameServer.Server().Master;
+        var state = new GameServer.State(master);
+        state.Place(state.Camp, master, 3090001, 40, 30);                          // the joint workbench
+        var (server, _) = EnterCamp(state);
+        EngineLoop.Run(90);
+        var bench = Find<Grid>().Contents.Values.Single(c => c.Model.obj_id == 3090001);
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(bench.Transform.position));
+        var lists = GameObject.Find("UI Root/Camera").transform.Find("Popup_g_combine_lists").GetComponent<Island.UI.Base.Popup_g_combine_lists>();
+        Assert.True(Until(() => lists.IsShow && lists.gameObject.activeInHierarchy, 60));
+        Assert.Contains(server.Received, r => r.Path == "CampObj/indexCoCombine");
+        EngineLoop.Run(40);
+        var row = lists.GetComponentsInChildren<Island.UI.Base.GroupCombineList>().Single();      // none running yet: only the new one
+        Assert.Equal("新規合成を開始する", row.hostNameLabel.text);
+        UICamera.SimulatePress(row.gameObject, true); UICamera.SimulatePress(row.gameObject, false);
+        var panel = GameObject.Find("UI Root/Camera").transform.Find("Popup_g_combine").GetComponent<Island.UI.Base.Popup_g_combine>();
+        Assert.True(Until(() => panel.IsShow && panel.gameObject.activeInHierarchy, 60));
+    }
 }
 }

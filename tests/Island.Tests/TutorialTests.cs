@@ -152,6 +152,9 @@ public class TutorialTests : IDisposable
     public void T4_Koya1_step_builds_the_mat_and_buys_coins()
     {
         var server = WithMaster();
+        server.State.Camp.RemoveAll(c => c.obj_id == 1010001);                                  // no hut yet
+        server.State.Me.exp = 280;                                                              // 30 short of level 3
+        server.State.Me.lv = 2;
         var errors = new System.Collections.Generic.List<string>();
         Action<string, LogType> log = (m, t) => { if ((t == LogType.Error || t == LogType.Exception) && m.Contains("Tutorial")) errors.Add(m); };
         EngineLoop.Logged += log;
@@ -193,6 +196,22 @@ public class TutorialTests : IDisposable
             Assert.Contains(server.Received, r => r.Path == "ShopCoin/purchase");
             // The build list opens again on the mat.
             Assert.True(Until(() => koya.GetComponentInChildren<Yajirushi2d>() != null, 300), string.Join("\n", errors));
+            // The mat is placed: its build button, the guide's tips on moving it, then Yes.
+            UICamera.SimulateClick(koya.gameObject);
+            var build = ui.Find("FacilityBuildDetailBlock/Frame/List/ScrollView/Grid/FacilityBuildDetailNewPlate/Container/Button").gameObject;
+            Assert.True(Until(() => build.GetComponentInChildren<Yajirushi2d>() != null, 300), string.Join("\n", errors));
+            EngineLoop.Run(20);
+            UICamera.SimulateClick(build);
+            Island.UI.Base.GridContentBuildingMenu menu = null;
+            Assert.True(Until(() => (menu = UnityEngine.Object.FindObjectOfType<Island.UI.Base.GridContentBuildingMenu>()) != null, 120), string.Join("\n", errors));
+            Assert.True(Until(() => NaviCharaL.Instance.CurrentState == NaviCharaBase.State.WaitClick, 600), string.Join("\n", errors));
+            TapThrough();
+            UICamera.SimulateClick(menu.transform.Find("Yes/Button").gameObject);
+            Assert.True(Until(() => Spoke("必ず時間がかかる"), 300), string.Join("\n", errors));
+            // The mat is under way and its time held until the guide has shown the crystals.
+            var mat = UnityEngine.Object.FindObjectOfType<Island.Base.Grid>().Contents.Values.Single(c => c.Model.obj_id == 1010001);
+            Assert.Equal(Island.Model.Content.FacilityState.Building, mat.Model.State);
+            Assert.True(mat.Model.IsStop && Island.UI.Base.RemainingTime.Instance.IsStop);
             Assert.Empty(errors);
         }
         finally { EngineLoop.Logged -= log; }
