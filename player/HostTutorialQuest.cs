@@ -23,7 +23,7 @@ namespace Island.Player {
 				main.AddComponent<JitterMotion>();
 				Child(main, "lowerResolutionCamera", typeof(GlobalFog));
 				main.AddComponent<TutorialEffectCamera>();
-				foreach (var code in new[] { "tutorial_1010_0" }) {
+				foreach (var code in new[] { "tutorial_1010_0", "tutorial_1000_0" }) {
 					var c = code;
 					var tile = new Island.Quest.QuestMapTile { tile_code = c };
 					CacheQuestAssets(new Island.Model.Quest.StageStart { tile_list = new System.Collections.Generic.List<Island.Quest.QuestMapTile> { tile },

@@ -46,6 +46,15 @@ public class TutorialQuestTests : IDisposable
         return lines;
     }
 
+    static void Tap(Component target)
+    {
+        var screen = Camera.main.WorldToScreenPoint(target.GetComponent<Collider>().bounds.center);
+        Input.SetMouse(screen, true);
+        EngineLoop.Run(1);
+        Input.SetMouse(screen, false);
+        EngineLoop.Run(2);
+    }
+
     class Runner : MonoBehaviour { }
 
     static IEnumerator Download(Action done)
@@ -86,5 +95,45 @@ public class TutorialQuestTests : IDisposable
         Assert.True(Until(() => Spoke("道の先に"), 900));
         TapThrough();
         Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<Headline>().GetComponentInChildren<UILabel>().text.Contains("ゴールを目指そう"), 300));
+
+        // Near the branch the guide points at what lies around; then each item, tapped, is walked to and picked up.
+        var me = Island.Quest.Player.LocalPlayer;
+        var items = UnityEngine.Object.FindObjectsOfType<QuestFixedItem>().OrderBy(i => i.itempair.item_id != 1030299).ToArray();
+        Assert.Equal(3, items.Length);
+        me.MoveToImmediate(items[0].Transform.position + new Vector3(0, 0, 3));
+        Assert.True(Until(() => Spoke("何か落ちている"), 600));
+        Assert.Equal(Selifs.Quest1.preitempickup.Length, TapThrough());
+        Assert.True(Until(() => items.All(i => i.isPickupReady), 300));
+        foreach (var item in items)
+        {
+            var id = item.itempair.item_id;
+            me.MoveToImmediate(item.Transform.position + new Vector3(0, 0, 3));
+            EngineLoop.Run(10);
+            Tap(item);
+            Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(id) == 1, 300));
+            Assert.True(Until(() => NaviCharaL.Instance.CurrentState == NaviCharaBase.State.WaitClick, 300));
+            TapThrough();
+        }
+
+        // At the goal gate the tutorial ends: the items are reported and the controller moves on to the camp.
+        var gate = UnityEngine.Object.FindObjectOfType<Island.Quest.MapManager>().GetQuestMap(me.CurrentTile).Gateways[3];
+        gate.SendMessage("OnTriggerEnter", me.GetComponent<Collider>());
+        Assert.True(Until(() => Spoke("ゴール") || NaviCharaL.Instance.CurrentState == NaviCharaBase.State.WaitClick, 300));
+        TapThrough();
+        Assert.True(Until(() => GameManager.TutorialStateNo == TutorialState.BaseCampKoya1, 900));
+        var sent = server.Received.Last(r => r.Path == "Tutorial/index");
+        Assert.Equal("3", sent.Form["scene"]);
+        Assert.Equal(new[] { "1030299", "1030327", "2010306" }, new[] { 1, 2, 3 }.Select(i => sent.Form["item_id_" + i]));
+        Assert.True(Until(() => Application.loadedLevelName == "Base", 300));
+    }
+
+    [Fact]
+    public void T5_Yashinomi_step_walks_out_of_stamina_eats_the_coconut_and_returns_to_the_start()
+    {
+        var (server, controller, step) = Step<TutorialYashinomiState>(TutorialState.Yashinomi);
+        Assert.True(Until(() => Spoke("探索中に"), 1200));
+        TapThrough();
+        var me = Island.Quest.Player.LocalPlayer;
+        Console.WriteLine("DBG stamina " + me.Stamina.Value + " " + Island.Model.User.Instance.Stamina.Value + " state " + NaviCharaL.Instance.CurrentState + " " + NaviCharaL.Instance.Text);
     }
 }

@@ -162,7 +162,7 @@ namespace Island.Quest
 
 					// With no horizontal offset the angle is undefined and angle / theta would
 					// divide by zero.
-					if (cross == 0 && dot == 0)
+					if (theta == 0)
 					{
 						myTransform.position = destination;
 					}
