@@ -14,7 +14,7 @@ namespace Island.Player {
 				foreach (var n in new[] { "QuestManager", "StageEffectManager" }) UnityEngine.Object.DestroyImmediate(GameObject.Find(n));
 				new GameObject("TutorialStageEffectManager", typeof(TutorialStageEffectManager));
 				// The movie's cuts, in the inspector's order.
-				var cuts = new[] { "Cut1", "Cut2", "Cut3", "Cut4" }.Select(n => new GameObject(n).AddComponent<CameraCut>()).ToArray();
+				var cuts = new[] { "Cut1", "Cut2", "Cut3" }.Select(n => new GameObject(n).AddComponent<CameraCut>()).ToArray();
 				typeof(CameraCutManager).GetField("cuts", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(UnityEngine.Object.FindObjectOfType<CameraCutManager>(), cuts);
 				var ui = GameObject.Find("UI Root/Camera");
 				Child(ui, "FadeTexture", typeof(UITexture), typeof(TweenAlpha));
@@ -23,18 +23,22 @@ namespace Island.Player {
 				main.AddComponent<JitterMotion>();
 				Child(main, "lowerResolutionCamera", typeof(GlobalFog));
 				main.AddComponent<TutorialEffectCamera>();
-				foreach (var code in new[] { "tutorial_1010_0", "tutorial_1000_0" }) {
-					var c = code;
-					var tile = new Island.Quest.QuestMapTile { tile_code = c };
-					CacheQuestAssets(new Island.Model.Quest.StageStart { tile_list = new System.Collections.Generic.List<Island.Quest.QuestMapTile> { tile },
-						m_gather_object = new System.Collections.Generic.List<Island.Master.GatherObject>() });
+				// The players' clips and sounds as for a quest; the tutorial tiles' chips, each with its start and goal gateway effects.
+				var tiles = new[] { "tutorial_1010_0", "tutorial_1000_0" }.Select(c => new Island.Quest.QuestMapTile { tile_code = c }).ToList();
+				CacheQuestAssets(new Island.Model.Quest.StageStart { tile_list = tiles, m_gather_object = new System.Collections.Generic.List<Island.Master.GatherObject>() });
+				foreach (var tile in tiles) {
+					var c = tile.tile_code;
 					Bundle(tile.MapPath, EngineLoop.Prefab(() => {
 						var map = QuestMapChip(c);
 						Child(map, "Fx_Gateway_start");
 						Child(map, "Gateway3/Fx_Gateway_arrow_White");
 						return map;
 					}));
-					Bundle(tile.NavMeshPath, new TextAsset("{}"));
+				}
+				// Item images carry their asset's name (the coconut step looks its icon up by it).
+				foreach (var item in Island.Master.DB.Query("select item_id from m_item")) {
+					var path = Util.GetItemTexturePath((int)item["item_id"]);
+					Bundle(path, new Texture2D(1, 1) { name = path.Substring(path.LastIndexOf('/') + 1) });
 				}
 				Bundle("Prefabs/Quest/Objects/Animals/mod_100301", EngineLoop.Prefab(() => {
 					var g = new GameObject("mod_100301", typeof(UnityEngine.Animation));

@@ -5,6 +5,7 @@ using Island;
 using Island.Tutorial;
 using Island.Tests;
 using UniRx;
+using Island.UI.Quest;
 using UnityEngine;
 using Xunit;
 
@@ -54,6 +55,12 @@ public class TutorialQuestTests : IDisposable
         Input.SetMouse(screen, false);
         EngineLoop.Run(2);
     }
+
+    static FanIcon[] Icons() => UnityEngine.Object.FindObjectsOfType<FanIcon>().Where(i => i.gameObject.activeInHierarchy && i.Model != null).ToArray();
+    static FanIcon Icon(int item_id) => Icons().Single(i => i.Model.Item != null && i.Model.Item.item_id == item_id);
+    static FanIcon Entry(string adapterName, string under = null) =>
+        Icons().Single(i => i.Model.Children != null && i.Model.Children.AdapterName == adapterName && i.Model.Parent.AdapterName == under);
+    static void Click(FanIcon icon) => UICamera.SimulateClick(icon.transform.Find("Container").gameObject);
 
     class Runner : MonoBehaviour { }
 
@@ -128,12 +135,38 @@ public class TutorialQuestTests : IDisposable
     }
 
     [Fact]
-    public void T5_Yashinomi_step_walks_out_of_stamina_eats_the_coconut_and_returns_to_the_start()
+    public void T5_Yashinomi_step_drains_stamina_then_the_coconut_is_picked_and_eating_guided()
     {
         var (server, controller, step) = Step<TutorialYashinomiState>(TutorialState.Yashinomi);
         Assert.True(Until(() => Spoke("探索中に"), 1200));
         TapThrough();
         var me = Island.Quest.Player.LocalPlayer;
-        Console.WriteLine("DBG stamina " + me.Stamina.Value + " " + Island.Model.User.Instance.Stamina.Value + " state " + NaviCharaL.Instance.CurrentState + " " + NaviCharaL.Instance.Text);
+        var user = Island.Model.User.Instance;
+        Assert.Equal(500, user.Stamina.Value);                                          // the step tops stamina up
+
+        // Near the sweet potatoes the guide speaks, and walking costs stamina from then on: the player walks until low.
+        me.MoveToImmediate(new Vector3(-10, 0, 20));
+        Assert.True(Until(() => NaviCharaL.Instance.CurrentState == NaviCharaBase.State.WaitClick, 300));
+        TapThrough();
+        Input.SetTouches(new Touch(0, new Vector2(320, 300), TouchPhase.Began));
+        EngineLoop.Run(1);
+        Input.SetTouches(new Touch(0, new Vector2(320, 700), TouchPhase.Moved));
+        Assert.True(Until(() => user.Stamina.Value <= 1000 / 6, 1200));
+        Input.SetTouches();
+
+        // A coconut shows up near the player; the guide says to eat it. Tapped, it is walked to and picked up.
+        Assert.True(Until(() => Spoke("スタミナが減ってきた"), 600));
+        Assert.Equal(Selifs.Yashinomi.staminaone.Length, TapThrough());
+        var coconut = UnityEngine.Object.FindObjectsOfType<QuestFixedItem>().Single(i => i.itempair.item_id == 1032151);
+        Assert.True(coconut.isPickupReady);
+        Tap(coconut);
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1032151) == 1, 300));
+        TapThrough();
+
+        // Tapping oneself opens the own menu with only "つかう" live, the way to eat it.
+        Tap(me);
+        Assert.True(Until(() => Icons().Any(), 60));
+        EngineLoop.Run(30);
+        Assert.Equal(new[] { "つかう" }, Icons().Where(i => i.IsEnabled).Select(i => i.Model.Children.AdapterName));
     }
 }

@@ -160,8 +160,8 @@ namespace Island.Quest
 						theta = Mathf.Abs(angle);
 					}
 
-					// With no horizontal offset the angle is undefined and angle / theta would
-					// divide by zero.
+					// With no horizontal offset, or straight backward motion folded to 0, angle / theta
+					// would divide by zero.
 					if (theta == 0)
 					{
 						myTransform.position = destination;
