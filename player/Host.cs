@@ -5,6 +5,9 @@ namespace Island.Player {
 	/// </summary>
 	public static partial class Host {
 		public static void RegisterAll() {
+			// The UUID the device keeps in its Android preferences, which the game reads through the activity.
+			typeof(OSInfo).GetField("uuid", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.SetValue(Singleton<OSInfo>.Instance, UnityEngine.SystemInfo.deviceUniqueIdentifier);
 			RegisterCommon();
 			RegisterStart();
 			RegisterAccount();

@@ -72,7 +72,7 @@ namespace Island.Player {
 			});
 			foreach (var path in new[] { "FX/801901_building_sparks", "FX/802001_build_complete", "FX/802101_build_upgraded", "FX/802901_object_remove",
 				"FX/803001_GomiCleaning02", "FX/803801_gomi_item", "FX/Fx_Harvest", "FX/Fx_Harvest02", "Prefabs/UI/GomiMotion",
-				"Prefabs/Effects/ActiveEffect_musicalnotes", "Prefabs/Effects/ActiveEffect_scissors", "Prefabs/Effects/Cloud_Enter", "prefabs/NewUI/Base/harvest01", "Prefabs/NewUI/Base/GomiCleaning01" })
+				"Prefabs/Effects/ActiveEffect_musicalnotes", "Prefabs/Effects/ActiveEffect_scissors", "Prefabs/Effects/Cloud_Enter", "prefabs/NewUI/Base/harvest01", "Prefabs/NewUI/Base/GomiCleaning01", "Prefabs/Effects/CompleteCombineItem" })
 				Prefab(path, t => { if (path.Contains("ActiveEffect_")) Node(t, "total_group"); });
 			Prefab("Prefabs/UI/FarmPopup", t => {
 				Node(t, "Items"); Node(t, "DraggingPanel");
@@ -228,6 +228,13 @@ namespace Island.Player {
 			Prefab("Prefabs/UI/ItemIconDraggable", t => {
 				Add<UISprite>(t, "Sprite"); Add<UILabel>(t, "Label"); t.gameObject.AddComponent<BoxCollider>(); t.gameObject.AddComponent<ItemIconDraggable>();
 			});
+			Prefab("Prefabs/UI/GroupCombineListIcon", t => {
+				Add<UISprite>(t, "Sprite"); Add<UILabel>(t, "Label"); Buttons(t, "btn_reject"); t.gameObject.AddComponent<GroupCombineListIcon>();
+			});
+			Prefab("Prefabs/UI/FaceIconCoCombine", t => {
+				Add<UITexture>(t, "Texture"); Add<UILabel>(t, "Name"); Buttons(t, "btn_reject", "btn_friend"); Add<UISprite>(t, "icon_tention_3");
+				t.gameObject.AddComponent<FaceIconCoCombine>();
+			});
 			Prefab("Prefabs/UI/GroupCombineList", t => {
 				t.gameObject.AddComponent<BoxCollider>();
 				Labels(t, "Label_hostName", "Label_time_1", "Label_time_text_1", "Label_time_2", "Label_time_text_2", "Label_timeType", "mark_status/Label");
@@ -337,7 +344,7 @@ namespace Island.Player {
 			Add<UISprite>(p, "Frame/ItemIcon"); Add<ItemIcon>(p, "Frame/ItemIcon");
 			Buttons(p, "Frame/BtnOk", "Frame/BtnCancel"); Labels(p, "Frame/PlateTitle/Label");
 			foreach (var reel in new[] { "Reel1", "Reel10", "Reel100" }) {
-				Add<UIScrollView>(p, "Frame/" + reel + "/Scroll"); Add<UIGrid>(p, "Frame/" + reel + "/Scroll/Grid"); Add<Reel>(p, "Frame/" + reel);
+				Add<UIPanel>(p, "Frame/" + reel + "/Scroll"); Add<UIScrollView>(p, "Frame/" + reel + "/Scroll").movement = UIScrollView.Movement.Vertical; Add<UIGrid>(p, "Frame/" + reel + "/Scroll/Grid"); Add<Reel>(p, "Frame/" + reel);
 			}
 			p.gameObject.AddComponent<CombineInputPopup>();
 			p = Popup(blocks, "Popup_g_combine_itemget");

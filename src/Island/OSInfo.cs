@@ -95,7 +95,6 @@ namespace Island {
 
 			AndroidJavaClass up = new AndroidJavaClass ("com.unity3d.player.UnityPlayer");
 			AndroidJavaObject currentActivity = up.GetStatic<AndroidJavaObject> ("currentActivity");
-			if (currentActivity == null) return uuid = SystemInfo.deviceUniqueIdentifier;
 
 			// UUIDを保存、取得するための処理
 			AndroidJavaObject preferences = currentActivity.Call<AndroidJavaObject> ("getSharedPreferences", "pref", 0);

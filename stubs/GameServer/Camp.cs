@@ -353,7 +353,7 @@ namespace GameServer
 			State.Consume(new[] { new Pair(id, 1) });
 			var t = new Trash { user_obj_id = o.id, from_user_id = Me.user_id, from_user_name = Me.name, item_id = id, create_date = o.create_date, item_collectable_date = State.DateIn(86400) };
 			f.Trash.Add(t);
-			return new JsonObject { ["user_obj_id"] = o.id, ["trash"] = N(t) };
+			return new JsonObject { ["user_obj_id"] = o.id, ["trash_list"] = N(t) };
 		}
 
 		JsonObject GetItemFromTrash(Request r)

@@ -682,7 +682,7 @@ public class CampTests
     }
 
     [Fact]
-    public void B23_Matching_room_is_created_listed_and_left()
+    public void B23_Matching_room_is_created_and_left_then_another_players_room_joined()
     {
         EnterCamp();
         EngineLoop.Run(30);
@@ -711,10 +711,28 @@ public class CampTests
         Assert.True(Until(() => NetworkManager.Room.Value == RoomData.None, 120));
         EngineLoop.Run(5);
         Assert.True(room.Find("Create").gameObject.activeSelf);
+
+        var other = PhotonNetwork.AddRemotePlayer("2");                               // another player opens a room for the same mission
+        var info = Singleton<User>.Instance.user_info.ToHash(); info["user_id"] = 2; info["name"] = "なかま";
+        other.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "user_id", 2 }, { "user_info", info } });
+        Assert.True(other.CreateRoom("11_other", new RoomOptions { maxPlayers = 4, customRoomProperties = new ExitGames.Client.Photon.Hashtable {
+            { "create_date", Timer.NowDateTime().ToString() }, { "mission_id", 11 }, { "message", "森へ行こう" } } }));
+        System.Collections.Generic.List<RoomData> listed = null;
+        NetworkManager.GetRoomList(11).Subscribe(l => listed = l);
+        Assert.True(Until(() => listed != null, 120));
+        entry.Render(listed.Single());
+        Assert.True(entry.transform.Find("Join").GetComponent<UIButton>().isEnabled);
+        UICamera.SimulateClick(entry.transform.Find("Join").gameObject);
+        Assert.True(Until(() => NetworkManager.Room.Value != RoomData.None, 120));
+        EngineLoop.Run(5);
+        Assert.Equal(new[] { 1, 2 }, NetworkManager.Room.Value.user_list.Select(u => u.user_id).OrderBy(i => i));
+        Assert.Equal("森へ行こう", room.Find("Title/Label").GetComponent<UILabel>().text);
+        Assert.True(room.Find("ExitMember").gameObject.activeSelf);                  // a member, not the host
+        Assert.False(room.Find("ExitHost").gameObject.activeSelf);
     }
 
     [Fact]
-    public void B11_Joint_workbench_lists_its_combines_and_opens_a_new_one()
+    public void B11_Joint_workbench_combine_is_filled_started_and_picked_up()
     {
         var master = new GameServer.Server().Master;
         var state = new GameServer.State(master);
@@ -732,6 +750,39 @@ public class CampTests
         UICamera.SimulatePress(row.gameObject, true); UICamera.SimulatePress(row.gameObject, false);
         var panel = GameObject.Find("UI Root/Camera").transform.Find("Popup_g_combine").GetComponent<Island.UI.Base.Popup_g_combine>();
         Assert.True(Until(() => panel.IsShow && panel.gameObject.activeInHierarchy, 60));
+        EngineLoop.Run(20);
+
+        panel.Content.PutItemDropPanel(new ItemPair(1030299, 10));                  // a material dropped on the pot
+        var put = GameObject.Find("UI Root/Camera").transform.Find("CombineInputPopup").GetComponent<Island.UI.Base.CombineInputPopup>();
+        Assert.True(Until(() => put.IsShow && put.gameObject.activeInHierarchy, 60)); EngineLoop.Run(20);
+        put.transform.Find("Frame/Reel1").GetComponent<Island.UI.Base.Reel>().SetNumber(3);
+        Assert.True(Until(() => put.Value == 3, 120)); EngineLoop.Run(2);
+        UICamera.SimulateClick(put.transform.Find("Frame/BtnOk").gameObject);
+        Assert.True(Until(() => server.Received.Any(r => r.Path == "CampObj/inputCoCombine"), 60));
+        Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299) == 7, 60));
+        var co = server.State.CoCombines.Single();                                  // another player puts two in
+        co.item_list.Add(new GameServer.CoCombineEntry { co_combine_id = co.co_combine_id, user_id = 999, user_name = "なかま", item_id = 1030327, amount = 2, index = 1, status = 1 });
+
+        Assert.True(Until(() => panel.IsShow, 60)); EngineLoop.Run(20);              // closed and opened again to see them
+        UICamera.SimulateClick(panel.transform.Find("Frame/Close").gameObject); EngineLoop.Run(20);
+        UICamera.SimulateClick(lists.transform.Find("Frame/Close").gameObject); EngineLoop.Run(40);
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(bench.Transform.position));
+        Assert.True(Until(() => lists.IsShow && lists.gameObject.activeInHierarchy, 60)); EngineLoop.Run(40);
+        row = lists.GetComponentsInChildren<Island.UI.Base.GroupCombineList>().Single(r => r.co_combine_id == co.co_combine_id);
+        UICamera.SimulatePress(row.gameObject, true); UICamera.SimulatePress(row.gameObject, false);
+        Assert.True(Until(() => panel.IsShow && panel.transform.Find("Frame/btn_start").gameObject.activeInHierarchy, 60));
+        UICamera.SimulateClick(panel.transform.Find("Frame/btn_start").gameObject);
+        Assert.True(Until(() => GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == bench.Model.id && r.status == 1), 60));
+        Assert.Equal(2, co.status);
+
+        server.State.ClockOffset += 700;                                            // past its ten minutes
+        bool synced = false; Util.UpdateTopData().Subscribe(_ => synced = true);
+        Assert.True(Until(() => synced && !GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == bench.Model.id && r.status == 1), 120));
+        EngineLoop.Run(20);
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(bench.Transform.position));   // the host picks the result up
+        Assert.True(Until(() => server.Received.Any(r => r.Path == "CampObj/combineComplete"), 120));
+        Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1010106) == 1, 60));
+        Assert.True(Until(() => !GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == bench.Model.id), 60));
     }
 }
 }

@@ -153,7 +153,7 @@ public class TutorialTests : IDisposable
     {
         var server = WithMaster();
         server.State.Camp.RemoveAll(c => c.obj_id == 1010001);                                  // no hut yet
-        server.State.Me.exp = 280;                                                              // 30 short of level 3
+        server.State.Me.exp = 290;                                                              // the mat's 10 short of level 3
         server.State.Me.lv = 2;
         var errors = new System.Collections.Generic.List<string>();
         Action<string, LogType> log = (m, t) => { if ((t == LogType.Error || t == LogType.Exception) && m.Contains("Tutorial")) errors.Add(m); };
@@ -212,6 +212,34 @@ public class TutorialTests : IDisposable
             var mat = UnityEngine.Object.FindObjectOfType<Island.Base.Grid>().Contents.Values.Single(c => c.Model.obj_id == 1010001);
             Assert.Equal(Island.Model.Content.FacilityState.Building, mat.Model.State);
             Assert.True(mat.Model.IsStop && Island.UI.Base.RemainingTime.Instance.IsStop);
+            // The guide gives diamonds and points at the crystals: spent, the mat is done at once.
+            TapThrough();
+            var crystal = Island.UI.Base.RemainingTime.Instance.transform.Find("CrystalButton").gameObject;
+            Assert.True(Until(() => crystal.GetComponentInChildren<Yajirushi2d>() != null, 600), string.Join("\n", errors));
+            diamonds = Island.Model.User.Instance.Diamond.Value;
+            UICamera.SimulateClick(crystal);
+            UICamera.SimulateClick(Shown<DiamondPopup>().popup.positiveButton.gameObject);
+            Assert.True(Until(() => Spoke("できた"), 600), mat.Model.State + string.Join("\n", errors));
+            Assert.Equal(diamonds - 1, Island.Model.User.Instance.Diamond.Value);
+            TapThrough();
+            // Tapped, the mat gives its experience: level 3; closed, the guide shows level and experience, then reports.
+            EngineLoop.Run(30);
+            // The grid's blank template lies at the origin, under the mat: its art has no collider of its own size.
+            foreach (var t in UnityEngine.Object.FindObjectsOfType<BoxCollider>().Where(c => c.tag == "Object" && c.GetComponent<Island.Base.GridContent>() == null)) t.size = Vector3.zero;
+            var screen = Island.Base.BaseCamera.Instance.Camera.WorldToScreenPoint(mat.Transform.position);
+            Input.SetMouse(screen, true); EngineLoop.Step();
+            Input.SetMouse(screen, false); EngineLoop.Run(2);
+            Assert.True(Until(() => Island.Model.User.Instance.user_info.lv == 3, 300), mat.Model.State + string.Join("\n", errors));
+            var levelup = GameObject.Find("UI Root/Camera/BaseUI/UserLevelUp");
+            Assert.True(Until(() => levelup.activeInHierarchy, 300), string.Join("\n", errors));
+            UICamera.SimulateClick(levelup.transform.Find("Close/Button").gameObject);
+            var model = mat.Model;
+            TapThrough();
+            Assert.True(Until(() => GameManager.TutorialStateNo == TutorialState.Yashinomi, 600), string.Join("\n", errors));
+            var sent = server.Received.Last(r => r.Path == "Tutorial/index");
+            Assert.Equal(new[] { "4", model.x_1.ToString() }, new[] { sent.Form["scene"], sent.Form["x"] });
+            Assert.Equal(server.State.Camp.Single(c => c.obj_id == 1010001).id, model.id);
+            Assert.DoesNotContain(server.Received, r => r.Path.StartsWith("Camp/build"));
             Assert.Empty(errors);
         }
         finally { EngineLoop.Logged -= log; }

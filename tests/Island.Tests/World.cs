@@ -38,6 +38,9 @@ namespace Island.Tests {
 			if (PhotonNetwork.OnEventCall != null)
 				PhotonNetwork.OnEventCall = (EventCallback)Delegate.Combine(Array.FindAll(PhotonNetwork.OnEventCall.GetInvocationList(),
 					d => !(d.Target is UnityEngine.Object) || (UnityEngine.Object)d.Target != null));
+			// The screen stack is static too: a transition cut off by the reset never finishes, so a new start has none.
+			Island.UI.Fragments.ClearStack();
+			((global::ReactiveProperty<bool>)typeof(Island.UI.Fragments).GetField("isRunning", statics).GetValue(null)).Value = false;
 			// Nor does it have touch listeners: those of the objects torn down go.
 			foreach (var f in typeof(EasyTouch).GetFields(statics))
 				if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);

@@ -99,7 +99,7 @@ namespace Island.Base
 			
 			int count = 0;
 			int contentsCount = mapModel.Count ();
-			foreach (Model.Content model in mapModel.ToList ()) {
+			foreach (Model.Content model in mapModel) {
 				if (stopwatch.Elapsed.TotalMilliseconds > frameBudget) {
 					yield return null;
 					stopwatch.Reset ();

@@ -386,7 +386,7 @@ namespace Island.Base
 			{
 				tempTrashItem = null;
 				// 指してるAPI通信
-				trash = JsonMapper.ToObject<Island.Model.Trash>(r.GetJson()["trash"].ToJson()); // 上書き更新
+				trash = JsonMapper.ToObject<Island.Model.Trash>(r.GetJson()["trash_list"].ToJson()); // 上書き更新
 				Tutorial.Kinou.Explain(Tutorial.Setsumei.gomiokiniiku, true);
 			});
 			

@@ -26,6 +26,17 @@ namespace Island.Tutorial
 			return base.Target();
 		}
 
+		/// <summary>
+		/// The tutorial room is offline, with no quest manager or room server: the item is eaten here.
+		/// </summary>
+		protected override IObservable<float> OnClickUseItemForMyself(Island.Model.Quest.FanMenuEntity model, Inventory useFrom)
+		{
+			var item = Island.Master.Item.Get(model.Item.item_id);
+			if (!useFrom.ConsumeItem(new ItemPair(item.item_id, 1))) return UniRx.Observable.Return(0f);
+			Island.Model.User.Instance.AddStamina(item.stamina);
+			return UniRx.Observable.Return(1f);
+		}
+
 		public void PickUpFixedItem(QuestFixedItem item)
 		{
 			scheduledState = new StatePickUpFixedItem(this, item);

@@ -89,7 +89,7 @@ namespace Island.UI
             }
 
             // 注釈
-            var noticeGo = Util.Instantiate("Prefabs/NewUI/Billing/DiamondListBlockItemNotice");
+            var noticeGo = Util.Instantiate("Prefabs/NewUi/Billing/DiamondListBlockItemNotice");
             noticeGo.transform.parent = grid.transform;
             noticeGo.transform.localScale = Vector3.one;
             noticeGo.transform.localPosition = Vector3.zero;

@@ -179,8 +179,6 @@ namespace Island.UI
         {
             queue.Clear();
             stack.Clear();
-            // A transition of the emptied stack (its screens go with the scene) never finishes.
-            isRunning.Value = false;
         }
 
         public static IFragment GetBeforeFragment(IFragment fragment)
