@@ -168,5 +168,31 @@ public class TutorialQuestTests : IDisposable
         Assert.True(Until(() => Icons().Any(), 60));
         EngineLoop.Run(30);
         Assert.Equal(new[] { "つかう" }, Icons().Where(i => i.IsEnabled).Select(i => i.Model.Children.AdapterName));
+        // つかう, then the rucksack, then the coconut: eaten, it fills stamina.
+        Click(Entry("つかう"));
+        EngineLoop.Run(30);
+        Click(Entry("リュック", "つかう"));
+        EngineLoop.Run(30);
+        Click(Icon(1032151));
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1032151) == 0, 300));
+        Assert.Equal(500, user.Stamina.Value);
+        // Full again, the guide explains resting.
+        Assert.True(Until(() => Spoke("スタミナが減らないよ"), 600));
+        TapThrough();
+
+        // The sweet potatoes show up; picked, back at the start gate the rest is handed over, the step ends and reports.
+        QuestFixedItem potato = null;
+        Assert.True(Until(() => (potato = UnityEngine.Object.FindObjectsOfType<QuestFixedItem>().FirstOrDefault(i => i.itempair.item_id == 1050195 && i.isPickupReady)) != null, 300));
+        me.MoveToImmediate(potato.Transform.position + new Vector3(3, 0, 0));
+        EngineLoop.Run(10);
+        Tap(potato);
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1050195) == 5, 300));
+        TapThrough();
+        var gate = UnityEngine.Object.FindObjectOfType<Island.Quest.MapManager>().GetQuestMap(me.CurrentTile).Gateways[1];
+        gate.SendMessage("OnTriggerEnter", me.GetComponent<Collider>());
+        Assert.True(Until(() => NaviCharaL.Instance.CurrentState == NaviCharaBase.State.WaitClick, 300));
+        TapThrough();
+        Assert.True(Until(() => GameManager.TutorialStateNo == TutorialState.BaseCampKoya2, 1500));
+        Assert.Equal("5", server.Received.Last(r => r.Path == "Tutorial/index").Form["scene"]);
     }
 }

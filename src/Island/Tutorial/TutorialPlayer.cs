@@ -27,13 +27,13 @@ namespace Island.Tutorial
 		}
 
 		/// <summary>
-		/// The tutorial room is offline, with no quest manager or room server: the item is eaten here.
+		/// The tutorial room is offline, with no quest manager or room server: the item is eaten here,
+		/// and fills stamina (the Yashinomi step waits for 500 after the coconut).
 		/// </summary>
 		protected override IObservable<float> OnClickUseItemForMyself(Island.Model.Quest.FanMenuEntity model, Inventory useFrom)
 		{
-			var item = Island.Master.Item.Get(model.Item.item_id);
-			if (!useFrom.ConsumeItem(new ItemPair(item.item_id, 1))) return UniRx.Observable.Return(0f);
-			Island.Model.User.Instance.AddStamina(item.stamina);
+			if (!useFrom.ConsumeItem(new ItemPair(model.Item.item_id, 1))) return UniRx.Observable.Return(0f);
+			Island.Model.User.Instance.AddStamina(500);
 			return UniRx.Observable.Return(1f);
 		}
 
