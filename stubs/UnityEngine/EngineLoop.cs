@@ -43,7 +43,7 @@ namespace UnityEngine
             foreach (var g in objects.ToArray()) { foreach (var c in g.m_components) c.m_destroyed = true; g.m_destroyed = true; }
             objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); pending.Clear();
             sceneNames.Clear(); scenes.Clear(); resources.Clear(); loaded.Clear(); pendingLoad = null;
-            deferDepth = assetDepth = 0; time = unscaledTime = levelLoadTime = 0; frameCount = 0; Time.timeScale = 1; HasQuit = false;
+            deferDepth = assetDepth = 0; time = unscaledTime = levelLoadTime = 0; frameCount = 0; Time.timeScale = 1; HasQuit = false; Random.seed = 0;
             Application.loadedLevelName = ""; Application.loadedLevel = 0;
             PlayerPrefs.Clear(reloadSavedPrefs); Input.Reset(); Screen.Reset(); WWW.Reset();
         }
