@@ -110,7 +110,9 @@ namespace GameServer
 		int nextId = 1000;
 
 		public int NewId() { return ++nextId; }
-		public long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds() + ClockOffset; } }
+		/// <summary>The server's clock in unix seconds: the wall clock, or one a host shares with its engine.</summary>
+		public static Func<long> Clock = () => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+		public long Now { get { return Clock() + ClockOffset; } }
 		/// <summary>Server dates are Japan time (UTC+9), as Timer.UnixTimeToDateTime reads them.</summary>
 		public static string Date(long unix) { return DateTime.UnixEpoch.AddSeconds(unix).AddHours(9).ToString("yyyy-MM-dd HH:mm:ss"); }
 		public static long Unix(string date) { return (long)(DateTime.Parse(date) - DateTime.UnixEpoch.AddHours(9)).TotalSeconds; }

@@ -338,6 +338,7 @@ public static class PhotonNetwork
         spawned.Clear();
         room = null;
         offline = false;
+        serializeTimer = 0;
         state = PeerState.PeerCreated;
         player = new PhotonPlayer(-1, "");
         isMessageQueueRunning = true;

@@ -27,6 +27,9 @@ namespace UnityEngine
         {
             this.url = url;
             task = Send(url, postData, headers);
+            // The server has the request handled before the game goes on (no thread still at work while the host looks);
+            // the game sees the answer at the start of the next frame.
+            try { task.Wait(TimeSpan.FromSeconds(90)); } catch (Exception) { }
             inFlight.Add(this);
         }
 

@@ -11,10 +11,16 @@ namespace Island.Tests {
 		static readonly string data = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "island-tests-" + Environment.ProcessId);
 
 		static World() {
+			// The server's clock is the engine's: a start fixed at each reset plus engine time, so dates on both sides agree
+			// however fast the frames run. The server reads it only while the engine waits for its answer.
+			GameServer.State.Clock = () => start + (long)Time.realtimeSinceStartup;
 			AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { System.IO.Directory.Delete(data, true); } catch (Exception) { } };
 		}
 
+		static long start = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+
 		public static void Reset() {
+			start = Math.Max(DateTimeOffset.UtcNow.ToUnixTimeSeconds(), GameServer.State.Clock());   // engine time starts again at 0
 			// Saved PlayerPrefs and master data go apart from the start's (player/) and other test runs'.
 			Environment.SetEnvironmentVariable("ISLAND_DATA_PATH", data);
 			Island.API.ClearRequestQueue();
