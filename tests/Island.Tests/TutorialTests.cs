@@ -209,7 +209,9 @@ public class TutorialTests : IDisposable
             UICamera.SimulateClick(menu.transform.Find("Yes/Button").gameObject);
             Assert.True(Until(() => Spoke("必ず時間がかかる"), 300), string.Join("\n", errors));
             // The mat is under way and its time held until the guide has shown the crystals.
-            var mat = UnityEngine.Object.FindObjectOfType<Island.Base.Grid>().Contents.Values.Single(c => c.Model.obj_id == 1010001);
+            var grid = UnityEngine.Object.FindObjectOfType<Island.Base.Grid>();
+            Assert.True(Until(() => grid.Contents.Values.Any(c => c.Model.obj_id == 1010001), 300), string.Join("\n", errors));
+            var mat = grid.Contents.Values.Single(c => c.Model.obj_id == 1010001);
             Assert.Equal(Island.Model.Content.FacilityState.Building, mat.Model.State);
             Assert.True(mat.Model.IsStop && Island.UI.Base.RemainingTime.Instance.IsStop);
             // The guide gives diamonds and points at the crystals: spent, the mat is done at once.
