@@ -72,27 +72,24 @@ namespace Island.Player {
 		static readonly string[] faceIds = { "1030001", "1030002", "2010003", "2020001", "2010004", "3030001", "3030002" };
 
 		/// <summary>
-		/// The avatar art the device holds (the Avatars bundle, already in Pool's cache): one blank part (a triangle) per
-		/// avatar id of the master data and one blank texture (and mask) per face part.
+		/// The avatar art of the Avatars bundle: one blank part (a triangle) per avatar id of the master data and one blank
+		/// texture (and mask) per face part.
 		/// </summary>
 		static void AvatarArt() {
-			var paths = new System.Collections.Generic.List<string>();
 			foreach (var id in avatarIds) {
 				var i = id;
-				paths.Add("Avatars/Avatar/" + i);
-				Prefab(paths[paths.Count - 1], () => {
+				var part = EngineLoop.Prefab(() => {
 					var g = new GameObject(i, typeof(MeshFilter), typeof(MeshRenderer));
 					g.GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right } };
 					return g;
 				});
+				EngineLoop.RegisterBundleAsset("Avatars/Avatar/" + i, _ => part);
 			}
 			foreach (var id in faceIds)
 				foreach (var path in new[] { "Avatars/Face/" + id, "Avatars/Face/mask/" + id + "_mask" }) {
 					var name = id;
-					paths.Add(path);
-					EngineLoop.RegisterResource(path, () => new Texture2D(2, 2) { name = name });
+					EngineLoop.RegisterBundleAsset(path, _ => new Texture2D(2, 2) { name = name });
 				}
-			Pool.CreateTempCacheFromResources(paths.ToArray());
 		}
 
 		/// <summary>

@@ -31,13 +31,14 @@ namespace Island.Player {
 		static void Labels(Transform root, params string[] paths) { foreach (var p in paths) Add<UILabel>(root, p); }
 		static void Buttons(Transform root, params string[] paths) { foreach (var p in paths) Add<Island.UIButton>(root, p); }
 
-		static GameObject Prefab(string path, Action<Transform> build) {
+		static GameObject Prefab(string path, Action<Transform> build, bool inBundle = false) {
 			var go = EngineLoop.Prefab(() => {
 				var root = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
 				build(root.transform);
 				return root;
 			});
-			EngineLoop.RegisterResource(path, () => go);
+			if (inBundle) EngineLoop.RegisterBundleAsset(path, _ => go);
+			else EngineLoop.RegisterResource(path, () => go);
 			return go;
 		}
 
@@ -48,20 +49,19 @@ namespace Island.Player {
 				t.gameObject.AddComponent<BoxCollider>();
 				Node(t, "Model"); Node(t, "Scaffold");
 			});
-			// Asset-bundle art the device holds: blank models, served from Pool's cache.
-			Pool.commonCache["Prefabs/Base/Character"] = Prefab("Prefabs/Base/Character", t => {
+			Prefab("Prefabs/Base/Character", t => {
 				Node(t, "MeshParent");
 				t.gameObject.AddComponent<CapsuleCollider>();
 				t.gameObject.AddComponent<AvatarLoader>();
 			});
 			Prefab("Models/Chr/player", t => { t.gameObject.AddComponent<nk_Island_AvatarCombine>(); t.gameObject.AddComponent<Island.Quest.CharacterAnimation>(); });
+			// The camp objects' models of the PrefabsBase bundle and the player's camp tools (PrefabsCommon): blank.
+			foreach (var path in new[] { "Prefabs/Common/400101_Hoe", "Prefabs/Common/400201_Hammer" })
+				Prefab(path, t => { }, true);
 			foreach (var path in new[] { "Prefabs/Base/Facilities/prefab_construction_2x2", "Prefabs/Base/Facilities/prefab_construction_3x3" })
-				Pool.commonCache[path] = Prefab(path, t => { });
+				Prefab(path, t => { }, true);
 			foreach (var id in new[] { 1010001, 3040001, 3050001, 3060001, 3070001, 3090001, 4010001, 4010005, 6010001, 8010001 })
-				for (int lv = 1; lv <= 2; lv++) {
-					var path = "Prefabs/Base/Facilities/prefab_" + id + "_" + lv;
-					Pool.commonCache[path] = Prefab(path, t => { });
-				}
+				for (int lv = 1; lv <= 2; lv++) Prefab("Prefabs/Base/Facilities/prefab_" + id + "_" + lv, t => { }, true);
 			Prefab("Prefabs/NewUI/Base/GridContentMovingMenu", t => {
 				Buttons(t, "Rotation/Button", "Store/Button", "Upgrade/Button");
 				t.gameObject.AddComponent<GridContentMovingMenu>();
@@ -129,7 +129,6 @@ namespace Island.Player {
 		/// <summary>The camp scene: the UI root with the HUD and blocks, the header, the grid, camera, weather, input and entry point.</summary>
 		static void BuildCamp(bool friend) {
 			if (OrientationObserver.Instance == null) Add<OrientationObserver>(null, "OrientationObserver");
-			AvatarArt();                                       // the device's avatar parts, for the profile and dressing pictures
 			var ui = Node(null, "UI Root").transform;
 			ui.gameObject.AddComponent<UIRoot>();
 			var camera = Node(ui, "Camera");
@@ -280,7 +279,7 @@ namespace Island.Player {
 			});
 			foreach (var path in new[] { "Prefabs/Base/Facilities/prefab_8010001_3", "Prefabs/Base/Facilities/prefab_8010001_4",
 				"Prefabs/Base/Farms/farm_1050001_1", "Prefabs/Base/Farms/farm_1050001_2", "Prefabs/Base/Farms/farm_1050001_3", "Prefabs/Base/Farms/farm_1050001_4" })
-				Pool.commonCache[path] = Prefab(path, t => { });
+				Prefab(path, t => { }, true);
 			Prefab("Prefabs/Effects/PlantCrop", t => { Add<MeshRenderer>(t, "ItemContainer/Quad"); t.gameObject.AddComponent<PlantCrop>(); });
 			Prefab("Prefabs/UI/Accident", t => {
 				t.gameObject.AddComponent<BoxCollider>();

@@ -38,6 +38,9 @@ namespace Island.Player {
 		}
 
 		static partial void RegisterCommon() {
+			// Sounds and pictures of the bundles: blank, one a path.
+			EngineLoop.RegisterBundleAsset("Sounds/", path => new AudioClip { name = path.Substring(7), length = 1f });
+			EngineLoop.RegisterBundleAsset("Images/", path => new Texture2D(1, 1));
 			Prefab("Prefabs/Common/TransitionManager", () => {
 				var g = new GameObject("TransitionManager");
 				Get<SpriteRenderer>(g, "Black").sharedMaterial = new Material((Shader)null) { color = new Color(0, 0, 0, 0) };

@@ -17,6 +17,19 @@ namespace Island.Player {
 			RoomServer.ItemStamina = id => { var item = Island.Master.Item.Get(id); return item == null ? 0 : item.stamina; };
 			EngineLoop.RegisterScene("Quest", QuestScene);
 			EngineLoop.RegisterScene("QuestResult", QuestResultScene);
+			// The players' motion clips and tools (bundles AnimationsCommon and PrefabsCommon), blank.
+			EngineLoop.RegisterBundleAsset("Animations/Common/Player/", path => {
+				var clip = path.Substring(25);
+				return new AnimationClip { name = clip, length = 1f, wrapMode = clip.Contains("Stand") || clip.Contains("Walk") || clip.Contains("Run") ? WrapMode.Loop : WrapMode.ClampForever };
+			});
+			foreach (var tool in new[] { "600101_Axe", "600201_Pickaxe", "600401_Spear", "600501_FishingRod" })
+				Bundle("Prefabs/Common/" + tool, EngineLoop.Prefab(() => new GameObject(tool)));
+			Bundle("Prefabs/Common/600301_BowAndArrow", EngineLoop.Prefab(() => {
+				var g = new GameObject("600301_BowAndArrow");
+				Child(g, "bow");
+				Child(g, "arrow");
+				return g;
+			}));
 			foreach (var fx in new[] { "FX/tension_hi", "FX/tention_low_3d", "FX/tention_up_3d", "FX/tention_dw_3d", "FX/stamina_up",
 				"FX/Fx_Gateway_start", "FX/Fx_Gateway_goal", "FX/Fx_Gateway_arrow_White", "FX/Fx_Gateway_arrow", "FX/Fx_Gateway_exclamation",
 				"FX/Fx_GateChange", "FX/Fx_GateChange2" }) {
@@ -156,9 +169,9 @@ namespace Island.Player {
 			new GameObject("QuestResultManager").AddComponent<Island.UI.QuestResult.QuestResultManager>().ranking = block.AddComponent<Island.UI.QuestResult.RankingResultBlock>();
 		}
 
-		/// <summary>What the Quest scene holds; the stage's assets are cached first, as the matching room preloads them.</summary>
+		/// <summary>What the Quest scene holds, and what the stage's bundles hold.</summary>
 		static void QuestScene() {
-			CacheQuestAssets(GlobalObject.Instance.NextQuestData);
+			StageAssets(GlobalObject.Instance.NextQuestData);
 			var cameraRoot = new GameObject("TrackingCamera");
 			var camera = Child(cameraRoot, "GameObject/Camera", typeof(Camera));
 			camera.tag = "MainCamera";
@@ -246,41 +259,16 @@ namespace Island.Player {
 		}
 
 		/// <summary>
-		/// Puts into Pool's cache what the stage's bundles hold: a map chip per tile code (a gateway on each side, two
-		/// units from the centre, with the placeholders), its nav mesh, the players' motion clips and tools, the gather
-		/// objects' prefabs.
+		/// What the stage's bundles hold: a map chip per tile code (a gateway on each side, two units from the centre, with
+		/// the placeholders), its nav mesh, the gather objects' prefabs.
 		/// </summary>
-		public static void CacheQuestAssets(Island.Model.Quest.StageStart stage) {
-			foreach (var name in new[] { "PrefabsQuestObjects", "AnimationsQuest", "Prefabs/Quest/" })
-				if (!Pool.AssetBundles.Any(b => b.name == name))
-					Pool.AssetBundles.Add(new Island.Model.AssetBundle { name = name, path = name == "Prefabs/Quest/" ? name : "bundle:" + name, app_version = "1.1.0" });
-			var sounds = new[] { "Quest/BGM/bgm_forest_daytime", "Quest/BGM/bgm_forest_night", "Common/BGM/bgm_feavertime", "Quest/Jingle/Continue",
-				"Quest/Jingle/QuestClear", "Quest/Jingle/QuestFail" };
-			foreach (var sound in sounds.Concat(Enumerable.Range(1, 100).SelectMany(i => new[] { "Common/SE/" + i, "Quest/SE/" + i })))
-				Bundle("Sounds/" + sound, new AudioClip { name = sound, length = 1f });
-			foreach (var item in DB.Query("select item_id from m_item"))
-				Bundle(Util.GetItemTexturePath((int)item["item_id"]), new Texture2D(1, 1));
+		public static void StageAssets(Island.Model.Quest.StageStart stage) {
 			if (stage == null) return;
 			foreach (var tile in stage.tile_list) {
 				var code = tile.tile_code;
 				Bundle(tile.MapPath, EngineLoop.Prefab(() => QuestMapChip(code)));
 				Bundle(tile.NavMeshPath, new TextAsset("{}"));
 			}
-			var clips = typeof(CharacterAnimation).GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.IsLiteral).Select(f => (string)f.GetValue(null))
-				.Concat(new[] { "100111_Joy", "100121_Joy_Girl", "100211_Angry", "100221_Angry_Girl", "100411_Surprise", "100421_Surprise_Girl",
-					"101213_Clap", "101223_Clap_Girl", "101214_Clap", "101224_Clap_Girl", "101215_Clap", "101225_Clap_Girl", "200112_Stand", "200122_Stand_Girl",
-					"200212_Walk", "200222_Walk_Girl", "200312_Run", "200322_Run_Girl", "201311_Alarmed", "201321_Alarmed_Girl", "201711_stumblefront",
-					"201721_stumblefront_Girl", "201811_stumbleback", "201821_stumbleback_Girl", "202211_WinningMotion", "202221_WinningMotion_Girl", "300121_EventLookUP" });
-			foreach (var clip in clips)
-				Bundle("Animations/Common/Player/" + clip, new AnimationClip { name = clip, length = 1f, wrapMode = clip.Contains("Stand") || clip.Contains("Walk") || clip.Contains("Run") ? WrapMode.Loop : WrapMode.ClampForever });
-			foreach (var tool in new[] { "600101_Axe", "600201_Pickaxe", "600401_Spear", "600501_FishingRod" })
-				Bundle("Prefabs/Common/" + tool, EngineLoop.Prefab(() => new GameObject(tool)));
-			Bundle("Prefabs/Common/600301_BowAndArrow", EngineLoop.Prefab(() => {
-				var g = new GameObject("600301_BowAndArrow");
-				Child(g, "bow");
-				Child(g, "arrow");
-				return g;
-			}));
 			foreach (var master in stage.m_gather_object.Where(m => m.PrefabPath != null && m.gather_type == GatherType.Hunting)) {
 				var animal = master.animal_id;
 				Bundle(master.PrefabPath, EngineLoop.Prefab(() => {
@@ -310,13 +298,9 @@ namespace Island.Player {
 			}
 		}
 
-		static readonly System.Collections.Generic.Dictionary<string, UnityEngine.Object> tempCache = (System.Collections.Generic.Dictionary<string, UnityEngine.Object>)
-			typeof(Pool).GetField("tempCache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-
-		/// <summary>An asset as a downloaded bundle leaves it: in Pool's caches (the bundle stand-in holds no assets).</summary>
+		/// <summary>An asset that the stage's bundles hold.</summary>
 		static void Bundle(string path, UnityEngine.Object asset) {
-			Pool.commonCache[path] = asset;
-			tempCache[path] = asset;
+			EngineLoop.RegisterBundleAsset(path, _ => asset);
 		}
 
 		static GameObject QuestMapChip(string code) {

@@ -23,9 +23,9 @@ namespace Island.Player {
 				main.AddComponent<JitterMotion>();
 				Child(main, "lowerResolutionCamera", typeof(GlobalFog));
 				main.AddComponent<TutorialEffectCamera>();
-				// The players' clips and sounds as for a quest; the tutorial tiles' chips, each with its start and goal gateway effects.
+				// The tutorial tiles' chips as for a quest stage, each with its start and goal gateway effects.
 				var tiles = new[] { "tutorial_1010_0", "tutorial_1000_0" }.Select(c => new Island.Quest.QuestMapTile { tile_code = c }).ToList();
-				CacheQuestAssets(new Island.Model.Quest.StageStart { tile_list = tiles, m_gather_object = new System.Collections.Generic.List<Island.Master.GatherObject>() });
+				StageAssets(new Island.Model.Quest.StageStart { tile_list = tiles, m_gather_object = new System.Collections.Generic.List<Island.Master.GatherObject>() });
 				foreach (var tile in tiles) {
 					var c = tile.tile_code;
 					Bundle(tile.MapPath, EngineLoop.Prefab(() => {

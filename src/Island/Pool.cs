@@ -71,9 +71,7 @@ namespace Island {
       }
 
       // assetbundleの制限をかけるため、手動でバンドルを選ばせる
-      var assetBundleModel = AssetBundles.SingleOrDefault(m => path.IndexOf(m.path) == 0);
-      // No announced bundle holds the path: it is read from Resources (null when none is there).
-      if(assetBundleModel == null) return Observable.Return(Resources.Load<T>(path));
+      var assetBundleModel = AssetBundles.Single(m => path.IndexOf(m.path) == 0);
       return CreateTempCacheFromBundle(assetBundleModel, path)
         .Select(_ => (T)tempCache[path]);
     }

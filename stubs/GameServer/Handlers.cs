@@ -54,8 +54,14 @@ namespace GameServer
 
 		JsonObject AssetIndex(Request r)
 		{
-			// The master data is plain SQL, so the key is empty: there is nothing to decrypt.
-			return new JsonObject { ["m"] = new JsonObject { ["u"] = "http://" + r.Host + "/Master/master.sql", ["k"] = "" } };
+			// The master data is plain SQL, so the key is empty: there is nothing to decrypt. Each bundle file is served
+			// under Asset/bundle/ (see Answer), for this app version.
+			var bundles = new JsonArray();
+			foreach (var b in Master.Bundles["bundles"].AsArray())
+				bundles.Add(new JsonObject { ["name"] = (string)b["name"], ["path"] = (string)b["path"], ["version"] = 1, ["crc"] = 0, ["app_version"] = "1.1.0",
+					["url"] = "http://" + r.Host + "/Asset/bundle/" + (string)b["name"] });
+			return new JsonObject { ["m"] = new JsonObject { ["u"] = "http://" + r.Host + "/Master/master.sql", ["k"] = "" },
+				["a"] = bundles, ["p"] = Master.Bundles["preload"].DeepClone() };
 		}
 
 		JsonObject CheckUser(Request r) { return new JsonObject { ["user_id"] = State.Registered ? Me.user_id : 0, ["install_flag"] = State.Registered ? 0 : 1 }; }

@@ -11,12 +11,15 @@ namespace GameServer
 	public class MasterData : IDisposable
 	{
 		public readonly string Sql;
+		/// <summary>The asset bundles (src/Island/Master/asset_bundles.json): each one's name and folder, and what the game caches at the start.</summary>
+		public readonly JsonNode Bundles;
 		readonly SqliteConnection db;
 
 		public MasterData()
 		{
 			using (var s = typeof(MasterData).Assembly.GetManifestResourceStream("master.sql"))
 			using (var r = new StreamReader(s)) Sql = r.ReadToEnd();
+			using (var s = typeof(MasterData).Assembly.GetManifestResourceStream("asset_bundles.json")) Bundles = JsonNode.Parse(s);
 			db = new SqliteConnection("Data Source=:memory:");
 			db.Open();
 			using (var cmd = db.CreateCommand()) { cmd.CommandText = Sql; cmd.ExecuteNonQuery(); }

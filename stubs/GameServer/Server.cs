@@ -157,6 +157,12 @@ namespace GameServer
 		{
 			contentType = "application/json; charset=utf-8";
 			if (req.Path == "Master/master.sql") { contentType = "text/plain; charset=utf-8"; reply = Master.Sql; return 200; }
+			if (req.Path.StartsWith("Asset/bundle/"))
+			{
+				// A bundle file here holds the folder the bundle is built from (the engine stand-in's AssetBundle reads it).
+				var bundle = Master.Bundles["bundles"].AsArray().FirstOrDefault(b => (string)b["name"] == req.Path.Substring(13));
+				contentType = "text/plain; charset=utf-8"; reply = bundle == null ? "" : (string)bundle["path"]; return bundle == null ? 404 : 200;
+			}
 			Func<Request, JsonObject> handler;
 			if (!handlers.TryGetValue(req.Path, out handler)) { reply = "{\"error\":\"unknown path\"}"; return 404; }
 			JsonObject o;

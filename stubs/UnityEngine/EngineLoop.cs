@@ -31,6 +31,8 @@ namespace UnityEngine
         static (string name, bool additive, AsyncOperation op)? pendingLoad;
         internal static readonly Dictionary<string, Func<Object>> resources = new Dictionary<string, Func<Object>>(StringComparer.OrdinalIgnoreCase);
         internal static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+        static readonly Dictionary<string, Func<string, Object>> bundleAssets = new Dictionary<string, Func<string, Object>>(StringComparer.OrdinalIgnoreCase);
+        static readonly Dictionary<string, Object> bundleLoaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
         internal class Invocation { public MonoBehaviour mb; public string name; public double at; public float repeat; public int frame; }
 
@@ -42,7 +44,7 @@ namespace UnityEngine
             foreach (var mb in Live()) if (mb.m_awoken) Call(mb, "OnDestroy");   // the old world is torn down as at quit
             foreach (var g in objects.ToArray()) { foreach (var c in g.m_components) c.m_destroyed = true; g.m_destroyed = true; }
             objects.Clear(); behaviours.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear(); pending.Clear();
-            sceneNames.Clear(); scenes.Clear(); resources.Clear(); loaded.Clear(); pendingLoad = null;
+            sceneNames.Clear(); scenes.Clear(); resources.Clear(); loaded.Clear(); bundleAssets.Clear(); bundleLoaded.Clear(); pendingLoad = null;
             deferDepth = assetDepth = 0; time = unscaledTime = levelLoadTime = 0; frameCount = 0; Time.timeScale = 1; HasQuit = false; Random.seed = 0;
             Application.loadedLevelName = ""; Application.loadedLevel = 0;
             PlayerPrefs.Clear(reloadSavedPrefs); Input.Reset(); Screen.Reset(); WWW.Reset();
@@ -58,6 +60,11 @@ namespace UnityEngine
 
         public static void RegisterScene(string name, Action build) { if (!scenes.ContainsKey(name)) sceneNames.Add(name); scenes[name] = build; }
         public static void RegisterResource(string path, Func<Object> make) { resources[path] = make; loaded.Remove(path); }
+        /// <summary>
+        /// What the built asset bundles hold: the asset at path, or, for a path ending in '/', every asset under that
+        /// folder, made from its path. A bundle hands out those under the folder it was built from.
+        /// </summary>
+        public static void RegisterBundleAsset(string path, Func<string, Object> make) { bundleAssets[path] = make; bundleLoaded.Clear(); }
 
         /// <summary>Builds a prefab: objects made inside are assets (no messages, not in the scene) until Instantiate'd.</summary>
         public static GameObject Prefab(Func<GameObject> build) { assetDepth++; try { return build(); } finally { assetDepth--; } }
@@ -374,6 +381,20 @@ namespace UnityEngine
             loaded[path] = o;
             return o;
         }
+        internal static Object LoadBundleAsset(string path)
+        {
+            if (bundleLoaded.TryGetValue(path, out var o) && o != null) return o;
+            var key = bundleAssets.ContainsKey(path) ? path
+                : bundleAssets.Keys.Where(k => k.EndsWith("/") && path.StartsWith(k, StringComparison.OrdinalIgnoreCase)).OrderByDescending(k => k.Length).FirstOrDefault();
+            if (key == null) return null;
+            assetDepth++;
+            try { o = bundleAssets[key](path); }
+            catch (Exception e) { Debug.LogException(e); o = null; }
+            finally { assetDepth--; }
+            if (o != null && o.name == "") o.name = path.Substring(path.LastIndexOf('/') + 1);
+            return bundleLoaded[path] = o;
+        }
+
         internal static IEnumerable<string> ResourcePaths(string folder) =>
             resources.Keys.Where(k => folder == "" || string.Equals(k, folder, StringComparison.OrdinalIgnoreCase) || k.StartsWith(folder.TrimEnd('/') + "/", StringComparison.OrdinalIgnoreCase)).ToList();
 

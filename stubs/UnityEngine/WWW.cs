@@ -42,7 +42,8 @@ namespace UnityEngine
         public string text => Encoding.UTF8.GetString(bytes).TrimStart('\uFEFF');
         public Dictionary<string, string> responseHeaders => result?.headers ?? new Dictionary<string, string>();
         public Texture2D texture => new Texture2D(2, 2);
-        public AssetBundle assetBundle => isDone && error == null ? new AssetBundle { name = url } : null;
+        // A bundle file of the game-server stand-in holds the folder the bundle was built from.
+        public AssetBundle assetBundle => isDone && error == null ? new AssetBundle { name = url, m_folder = text.Trim() } : null;
         public ThreadPriority threadPriority { get; set; } = ThreadPriority.Normal;
         public void Dispose() { }
 
@@ -116,13 +117,15 @@ namespace UnityEngine
         public byte[] data => Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => WebUtility.UrlEncode(f.Key) + "=" + WebUtility.UrlEncode(f.Value))));
     }
 
+    /// <summary>A downloaded bundle: it hands out what the host registered as built under its folder (EngineLoop.RegisterBundleAsset).</summary>
     public class AssetBundle : Object
     {
+        internal string m_folder = "";
         public Object mainAsset => null;
-        public Object Load(string name) => null;
-        public Object Load(string name, Type type) => null;
+        public Object Load(string name) => Contains(name) ? EngineLoop.LoadBundleAsset(name) : null;
+        public Object Load(string name, Type type) { var o = Load(name); return o != null && type.IsInstanceOfType(o) ? o : null; }
         public Object[] LoadAll() => new Object[0];
-        public bool Contains(string name) => false;
+        public bool Contains(string name) => m_folder != "" && name.StartsWith(m_folder, StringComparison.OrdinalIgnoreCase) && EngineLoop.LoadBundleAsset(name) != null;
         public void Unload(bool unloadAllLoadedObjects) { }
     }
 }

@@ -29,6 +29,7 @@ public class AccountTests
     {
         World.Reset();
         var s = World.Server();
+        if (Pool.AssetBundles.Count == 0) World.Download();              // what the download scene got, once for all tests
         GameManager.TutorialStateNo = TutorialState.None;
         Fragments.ClearStack();
         AbstractBlock.Clear();
@@ -253,6 +254,8 @@ public class AccountTests
     public void A11_Camp_menu_opens_closes_and_reports_its_buttons()
     {
         World.Reset();
+        World.Server();
+        if (Pool.AssetBundles.Count == 0) World.Download();
         var menu = new GameObject("PinterestMenu");
         Island.Player.Host.Child(menu, "Trigger", typeof(Island.UIButton));
         foreach (var b in new[] { "WorldMap", "Friend", "Home", "Option" })
@@ -314,9 +317,7 @@ public class AccountTests
 
     static void LoadMaster()
     {
-        int v = Island.Master.DB.Version;
-        SingletonMonobehaviour.Instance.StartCoroutine(Island.Master.DB.Download("http://game-server.example/Master/master.sql"));
-        Assert.True(Until(() => Island.Master.DB.Version > v, 120));
+        World.Download();
     }
 
     static Character Dressed(EquippedAvatar avatar, EquippedLooks looks, AvatarLoader.ComponentType type)

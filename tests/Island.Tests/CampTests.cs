@@ -46,7 +46,7 @@ public class CampTests
 
     static System.Collections.IEnumerator Download(Action done)
     {
-        yield return Island.Master.DB.Download("http://game-server.example/Master/master.sql");
+        yield return Island.LoadAssets.Download();
         done();
     }
 

@@ -38,10 +38,7 @@ public class QuestTests : IDisposable
         GameManager.TutorialStateNo = TutorialState.None;
         Fragments.ClearStack();
         if (Island.Master.DB.Version == 0)                                // the master data, once for all tests
-        {
-            SingletonMonobehaviour.Instance.StartCoroutine(Island.Master.DB.Download("http://game-server.example/Master/master.sql"));
-            Assert.True(Until(() => Island.Master.DB.Version > 0, 60));
-        }
+            World.Download();
         Func<string, LitJson.JsonData> post = path => LitJson.JsonMapper.ToObject(
             new System.Net.Http.HttpClient().PostAsync("http://127.0.0.1:" + s.Port + "/" + path, null).Result.Content.ReadAsStringAsync().Result);
         Util.ImportTopData(post("Top/index"));

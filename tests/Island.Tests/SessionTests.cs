@@ -88,6 +88,8 @@ public class SessionTests
             Input.SetTouches(new Touch(0, new Vector2(300, 300), TouchPhase.Ended));
             Assert.True(Until(() => Scene == "Top", 10));
             Assert.True(Time.time < 30f);
+            // The title's music, from a bundle the download listed.
+            Assert.True(Until(() => UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(a => a.isPlaying && a.clip.name == "Common/BGM/bgm_title"), 30));
         }
         finally { VideoPlayerPlugin.Length = 0; }
 
@@ -272,9 +274,7 @@ public class SessionTests
 
     static void LoadMaster()
     {
-        int v = Island.Master.DB.Version;
-        SingletonMonobehaviour.Instance.StartCoroutine(Island.Master.DB.Download("http://game-server.example/Master/master.sql"));
-        Assert.True(Until(() => Island.Master.DB.Version > v, 60));
+        World.Download();
     }
 
     [Fact]

@@ -11,17 +11,8 @@ using Xunit;
 
 public class TutorialQuestTests : IDisposable
 {
-    static readonly string[] sounds = { "Base/BGM/bgm_tutorial", "Common/SE/Bird_confused", "Common/SE/Bird_exhausted", "Common/SE/Bird_happy",
-        "Common/SE/Bird_pointing", "Common/SE/Bird_shocked", "Common/SE/Bird_superhappy" };
-
-    public TutorialQuestTests()
-    {
-        foreach (var s in sounds) Pool.commonCache["Sounds/" + s] = new AudioClip { name = s, length = 1f };
-    }
-
     public void Dispose()
     {
-        foreach (var s in sounds) Pool.commonCache.Remove("Sounds/" + s);
         DG.Tweening.DOTween.defaultAutoKill = true;
         GameManager.TutorialStateNo = TutorialState.None;
         EngineLoop.RegisterScene("Empty", () => { });
@@ -66,7 +57,7 @@ public class TutorialQuestTests : IDisposable
 
     static IEnumerator Download(Action done)
     {
-        yield return Island.Master.DB.Download("http://game-server.example/Master/master.sql");
+        yield return Island.LoadAssets.Download();
         done();
     }
 

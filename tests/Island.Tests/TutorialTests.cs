@@ -13,20 +13,8 @@ using Xunit;
 
 public class TutorialTests : IDisposable
 {
-    // The tutorial's sounds, as their bundles hold them; cached for these tests only.
-    static readonly string[] sounds = { "Base/BGM/bgm_dreamnote", "Base/BGM/bgm_tutorial", "Base/Jingle/Gacha", "Common/BGM/bgm_title",
-        "Common/SE/3", "Common/SE/23", "Common/SE/24", "Common/SE/26", "Common/SE/38", "Common/SE/49", "Quest/SE/58",
-        "Common/SE/Bird_confused", "Common/SE/Bird_exhausted", "Common/SE/Bird_happy", "Common/SE/Bird_pointing",
-        "Common/SE/Bird_shocked", "Common/SE/Bird_superhappy" };
-
-    public TutorialTests()
-    {
-        foreach (var s in sounds) Pool.commonCache["Sounds/" + s] = new AudioClip { name = s, length = 1f };
-    }
-
     public void Dispose()
     {
-        foreach (var s in sounds) Pool.commonCache.Remove("Sounds/" + s);
         // The controller's tween defaults and the step number outlive a test; later tests expect the usual ones.
         DG.Tweening.DOTween.defaultAutoKill = true;
         GameManager.TutorialStateNo = TutorialState.None;
@@ -75,7 +63,7 @@ public class TutorialTests : IDisposable
 
     static IEnumerator Download(Action done)
     {
-        yield return Island.Master.DB.Download("http://game-server.example/Master/master.sql");
+        yield return Island.LoadAssets.Download();
         done();
     }
 
@@ -409,12 +397,13 @@ public class TutorialTests : IDisposable
     {
         WithMaster();
         const string set = "Prefabs/Quest/Movies/MovieSetClearJungle", tile = "Prefabs/Quest/Maps/lake/lake_1010_1";
-        Pool.commonCache[set] = EngineLoop.Prefab(() => {
+        var movieSet = EngineLoop.Prefab(() => {
             var g = new GameObject("MovieSetClearJungle", typeof(Animator), typeof(Island.Movie.MovieSound));
             for (int i = 1; i <= 5; i++) Island.Player.Host.Child(g, "Player0" + i, typeof(Island.Movie.MovieCharacter));
             return g;
         });
-        Pool.commonCache[tile] = EngineLoop.Prefab(() => new GameObject("lake_1010_1"));
+        EngineLoop.RegisterBundleAsset(set, _ => movieSet);
+        EngineLoop.RegisterBundleAsset(tile, _ => EngineLoop.Prefab(() => new GameObject("lake_1010_1")));
         try
         {
             GlobalObject.Instance.SelectQuestMissionId = 131;
@@ -448,8 +437,7 @@ public class TutorialTests : IDisposable
         }
         finally
         {
-            Pool.commonCache.Remove(set);
-            Pool.commonCache.Remove(tile);
+            Pool.ClearTempCacheAll();
         }
     }
 

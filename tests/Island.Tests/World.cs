@@ -27,6 +27,7 @@ namespace Island.Tests {
 			EngineLoop.Reset();
 			RoomServer.Reset();
 			Island.APIMock.Clear();
+			Island.Pool.UnloadAllAssetBundles();                           // no bundle download carries over, as at a new start
 			FreshNetworkManager();
 			Island.Player.Host.RegisterAll();
 		}
@@ -51,6 +52,15 @@ namespace Island.Tests {
 			foreach (var f in typeof(EasyTouch).GetFields(statics))
 				if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
 		}
+
+		/// <summary>What the download scene gets (LoadAssets): the master data, the bundle list and the bundles cached at the start.</summary>
+		public static void Download() {
+			bool done = false;
+			SingletonMonobehaviour.Instance.StartCoroutine(Then(Island.LoadAssets.Download(), () => done = true));
+			Xunit.Assert.True(EngineLoop.RunUntil(() => done, 300));
+		}
+
+		static System.Collections.IEnumerator Then(System.Collections.IEnumerator e, Action done) { yield return e; done(); }
 
 		/// <summary>Starts the server once, gives it a fresh state and points http_proxy at it.</summary>
 		public static GameServer.Server Server(GameServer.State state = null) {

@@ -442,11 +442,13 @@ namespace Island.Quest
 			// Hunting targets also need their animation clips cached, which come from a separate
 			// bundle.
 			var animations = animal_ids.SelectMany(animal_id => EnemyAnimation.GetAnimationPath(animal_id));
+			// Enemy.Load3DModel reads each hunting target's model from the cache too.
+			var models = animal_ids.Select(animal_id => "Prefabs/Quest/Objects/Animals/mod_" + animal_id);
 
 			// Single throws if the bundle is missing or appears twice.
 			var assetBundle = Pool.AssetBundles.Single(m => m.name == "PrefabsQuestObjects");
 			return
-				Pool.CreateTempCacheFromBundle(assetBundle, paths.ToArray())
+				Pool.CreateTempCacheFromBundle(assetBundle, paths.Concat(models).ToArray())
 					.SelectMany(_ => Pool.CreateTempCacheFromBundle(Pool.AssetBundles.Single(m => m.name == "AnimationsQuest"), animations.ToArray()));
 		}
 

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using DG.Tweening;
+using System.Linq;
 using UniRx;
 using Island.Quest;
 
@@ -27,10 +28,13 @@ namespace Island.Tutorial
 			animal.MeshParent = new GameObject("MeshParent").transform;
 			animal.MeshParent.parent = go.transform;
 			animal.MeshParent.ResetLocally();
-			var model = Island.Util.InstantiateFromBundle("Prefabs/Quest/Objects/Animals/mod_" + animal_id);
-			model.transform.parent = animal.MeshParent;
-			model.transform.ResetLocally();
-			return Observable.Return(animal);
+			var path = "Prefabs/Quest/Objects/Animals/mod_" + animal_id;
+			return Pool.CreateTempCacheFromBundle(Pool.AssetBundles.Single(m => m.name == "PrefabsQuestObjects"), path).Select(_ => {
+				var model = Island.Util.InstantiateFromBundle(path);
+				model.transform.parent = animal.MeshParent;
+				model.transform.ResetLocally();
+				return animal;
+			});
 		}
 
 		/// <summary>
