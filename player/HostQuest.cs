@@ -166,7 +166,26 @@ namespace Island.Player {
 				Child(board, "Plate/Friend");
 				Child(board, "Plate/Tension/Sprite", typeof(UISprite));
 			}
-			new GameObject("QuestResultManager").AddComponent<Island.UI.QuestResult.QuestResultManager>().ranking = block.AddComponent<Island.UI.QuestResult.RankingResultBlock>();
+			// The guide: the bird (a child a pose), its line, the scenario's items and the tap overlay; the scenario the scene sets.
+			var guide = Child(ui, "GuideScenario");
+			guide.SetActive(false);
+			Child(guide, "Overlay", typeof(Island.UIButton));
+			var bird = Child(guide, "Bird").AddComponent<Island.Tutorial.Bird>();
+			bird.objs = Enumerable.Range(0, 7).Select(i => Child(bird.gameObject, "Pose" + i, typeof(SpriteRenderer), typeof(TweenScale))).ToArray();
+			var items = Child(guide, "Items").AddComponent<Island.UI.GuideScenarioItemView>();
+			for (int i = 0; i < 5; i++) {
+				items.m_objItem[i] = Child(guide, "Items/Item" + i);
+				items.m_itemTexture[i] = Get<UITexture>(guide, "Items/Item" + i + "/Texture");
+			}
+			var scenario = guide.AddComponent<Island.UI.QuestResult.GuideScenarioManager>();
+			scenario.m_textPlane = Child(guide, "Text", typeof(UILabel), typeof(Island.Tutorial.TypeWriterFx)).GetComponent<Island.Tutorial.TypeWriterFx>();
+			scenario.m_viewItem = items;
+			scenario.m_clsBird = bird;
+			scenario.m_scenarioID = 1;
+			guide.SetActive(true);
+			var manager = new GameObject("QuestResultManager").AddComponent<Island.UI.QuestResult.QuestResultManager>();
+			manager.ranking = block.AddComponent<Island.UI.QuestResult.RankingResultBlock>();
+			manager.guide = scenario;
 		}
 
 		/// <summary>What the Quest scene holds, and what the stage's bundles hold.</summary>

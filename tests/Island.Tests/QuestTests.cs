@@ -555,8 +555,19 @@ public class QuestTests : IDisposable
         Assert.Equal("ともだち", ranking.transform.Find("Frame/Player0/Plate/PlayerName").GetComponent<UILabel>().text);
         Assert.Equal("1", ranking.transform.Find("Frame/Player0/Plate/Sprite/Item/Label").GetComponent<UILabel>().text);
         Assert.False(ranking.transform.Find("Frame/Player2").gameObject.activeSelf);
+        GameManager.fGuideScenario = "";                                        // the guide is unread
         UICamera.SimulateClick(ranking.transform.Find("Frame/Button").gameObject);
+        // then the bird's guide, a page a tap
+        var guide = GameObject.Find("UI Root/Camera").transform.Find("GuideScenario").GetComponent<Island.UI.QuestResult.GuideScenarioManager>();
+        var line = guide.m_textPlane.GetComponent<UILabel>();
+        Assert.True(Until(() => guide.IsShow && line.text == "よくがんばったね！", 300));
+        UICamera.SimulateClick(guide.transform.Find("Overlay").gameObject);
+        Assert.True(Until(() => line.text == "ごほうびに特大ヤシの実をあげる！", 300));
+        Assert.Equal(1, guide.m_viewItem.m_itemCount);                          // with the reward's picture
+        Assert.NotEqual("Base", Scene);
+        UICamera.SimulateClick(guide.transform.Find("Overlay").gameObject);
         Assert.True(Until(() => Scene == "Base", 300));
+        Assert.Equal("1,", GameManager.fGuideScenario);                         // read: not shown again
         EngineLoop.Run(300);                                                     // the camp settles in
     }
 
