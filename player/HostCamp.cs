@@ -55,6 +55,13 @@ namespace Island.Player {
 				t.gameObject.AddComponent<AvatarLoader>();
 			});
 			Prefab("Models/Chr/player", t => { t.gameObject.AddComponent<nk_Island_AvatarCombine>(); t.gameObject.AddComponent<Island.Quest.CharacterAnimation>(); });
+			// A pen's animal, and its model per pen (PrefabsBase): sheep and cow with a mesh a state, the hen one mesh.
+			Prefab("Prefabs/Base/DomesticAnimal", t => { Node(t, "Container"); t.gameObject.AddComponent<BoxCollider>(); t.gameObject.AddComponent<DomesticAnimal>(); });
+			foreach (var (id, mesh) in new[] { (3060001, "ani_0101"), (3060002, "ani_0201"), (3060003, "") })
+				Prefab("Prefabs/Base/Animals/ani_" + id + "_mod", t => {
+					t.gameObject.AddComponent<UnityEngine.Animation>();
+					for (int i = 1; mesh != "" && i <= 3; i++) Node(t, "mesh/" + mesh + i);
+				}, true);
 			// The camp objects' models of the PrefabsBase bundle and the player's camp tools (PrefabsCommon): blank.
 			foreach (var path in new[] { "Prefabs/Common/400101_Hoe", "Prefabs/Common/400201_Hammer" })
 				Prefab(path, t => { }, true);

@@ -415,7 +415,7 @@ public class CampTests
     }
 
     [Fact]
-    public void B10_Call_an_animal_into_a_pen()
+    public void B10_Call_an_animal_into_a_pen_and_feed_it()
     {
         var master = new GameServer.Server().Master;
         var state = new GameServer.State(master);
@@ -429,6 +429,23 @@ public class CampTests
         Assert.True(Until(() => pen.animal_cnt == 1, 60));
         Assert.Equal(1, fence.Model.animal_cnt);
         Assert.Equal(1, GlobalObject.Instance.UserWarehouse.GetItemAmount(1070001));
+        var sheep = fence.Transform.GetComponentsInChildren<DomesticAnimal>();                // in the pen, hungry
+        Assert.Single(sheep);
+        Assert.True(Until(() => sheep[0].transform.Find("Container/ani_3060001_mod(Clone)/mesh/ani_01011") is Transform t && t.gameObject.activeSelf, 30));
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(sheep[0].transform.position));     // fed from the pen's menu
+        Assert.True(Until(() => Island.UI.Quest.FanMenu.Instance.IsShow, 30));
+        EngineLoop.Run(40);
+        var icon = Icons().Single(i => i.Model.Recipe != null && i.Model.Recipe.combine_id == 4).transform.Find("Container").gameObject;
+        var slot = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+        UICamera.SimulatePress(icon, true);
+        EngineLoop.Run(20);
+        Input.SetMouse(slot, true);
+        UICamera.SimulateDrag(icon, new Vector2(5, 5)); EngineLoop.Step();
+        UICamera.SimulatePress(icon, false);
+        Input.SetMouse(slot, false);
+        Assert.True(Until(() => server.State.Recipes.Any(r => r.user_obj_id == fence.Model.id && r.combine_id == 4), 150));
+        Assert.Equal(4, server.State.Amount(1030327));
+        Assert.True(Until(() => sheep[0].transform.Find("Container/ani_3060001_mod(Clone)/mesh/ani_01012").gameObject.activeSelf, 30));   // eating, moving
     }
 
     [Fact]
