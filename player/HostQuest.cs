@@ -3,7 +3,6 @@
 // the master data.
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Island.Master;
 using Island.Quest;
