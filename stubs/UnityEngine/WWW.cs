@@ -121,11 +121,11 @@ namespace UnityEngine
     public class AssetBundle : Object
     {
         internal string m_folder = "";
-        public Object mainAsset => null;
-        public Object Load(string name) => Contains(name) ? EngineLoop.LoadBundleAsset(name) : null;
-        public Object Load(string name, Type type) { var o = Load(name); return o != null && type.IsInstanceOfType(o) ? o : null; }
-        public Object[] LoadAll() => new Object[0];
-        public bool Contains(string name) => m_folder != "" && name.StartsWith(m_folder, StringComparison.OrdinalIgnoreCase) && EngineLoop.LoadBundleAsset(name) != null;
+        public Object Load(string name, Type type)
+        {
+            var o = m_folder != "" && name.StartsWith(m_folder, StringComparison.OrdinalIgnoreCase) ? EngineLoop.LoadBundleAsset(name) : null;
+            return o != null && type.IsInstanceOfType(o) ? o : null;
+        }
         public void Unload(bool unloadAllLoadedObjects) { }
     }
 }

@@ -11,8 +11,6 @@ using Xunit;
 namespace Island.Tests {
 public class CampTests
 {
-    class Runner : MonoBehaviour { }
-
     static bool Until(Func<bool> cond, int frames = 900) => EngineLoop.RunUntil(cond, frames);
     static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
@@ -28,11 +26,8 @@ public class CampTests
         Pool.ClearTempCacheAll();
         // A returning player has heard every guide explanation.
         foreach (Island.Tutorial.Setsumei s in Enum.GetValues(typeof(Island.Tutorial.Setsumei))) Island.Tutorial.Kinou.DoneDone(s);
-        var runner = new GameObject("runner").AddComponent<Runner>();
+        World.Download();
         bool done = false;
-        runner.StartCoroutine(Download(() => done = true));
-        Assert.True(Until(() => done));
-        done = false;
         Util.UpdateTopData().Subscribe(_ => done = true);
         Assert.True(Until(() => done));
         SceneManager.Instance.ChangeToBaseScene();
@@ -42,12 +37,6 @@ public class CampTests
         entry.LoadProgress.Subscribe(p => progress = p.Item1);
         Assert.True(Until(() => progress >= 1f), "progress " + progress + " scene " + Application.loadedLevelName);
         return (server, entry);
-    }
-
-    static System.Collections.IEnumerator Download(Action done)
-    {
-        yield return Island.LoadAssets.Download();
-        done();
     }
 
     [Fact]
@@ -84,16 +73,21 @@ public class CampTests
         return p;
     }
 
+    /// <summary>Visits friend 2's camp from the friend list, until it has loaded.</summary>
+    static void VisitFriend()
+    {
+        GameObject.Find("UI Root/Camera").transform.Find("FriendListBlock").GetComponent<FriendListBlock>().Visit(2);
+        Assert.True(Until(() => Application.loadedLevelName == "FriendBase" && Find<Island.Base.Friend.FriendBaseEntryPoint>() != null));
+        float progress = 0;
+        Find<Island.Base.Friend.FriendBaseEntryPoint>().LoadProgress.Subscribe(p => progress = p.Item1);
+        Assert.True(Until(() => progress >= 1f));
+    }
+
     [Fact]
     public void B2_Visit_a_friends_camp_and_return()
     {
         var (server, _) = EnterCamp();
-        GameObject.Find("UI Root/Camera").transform.Find("FriendListBlock").GetComponent<FriendListBlock>().Visit(2);
-        Assert.True(Until(() => Application.loadedLevelName == "FriendBase"));
-        var entry = Find<Island.Base.Friend.FriendBaseEntryPoint>();
-        float progress = 0;
-        entry.LoadProgress.Subscribe(p => progress = p.Item1);
-        Assert.True(Until(() => progress >= 1f));
+        VisitFriend();
         Assert.Equal("2", server.Received.Last(r => r.Path == "Friend/visitCamp").Form["target_user_id"]);
         var ids = Find<Grid>().Contents.Values.Select(c => c.Model.obj_id).OrderBy(i => i).ToArray();
         Assert.Equal(new[] { 1010001, 3040001, 3090001, 8010001 }, ids);
@@ -326,10 +320,7 @@ public class CampTests
 
         World.Reset();
         World.Server();
-        var runner = new GameObject("runner").AddComponent<Runner>();
-        bool done = false;
-        runner.StartCoroutine(Download(() => done = true));
-        Assert.True(Until(() => done));
+        World.Download();
         Assert.Equal(Recipe.Type.Produce, new Recipe { combine_id = 6 }.recipe_type);     // on the joint workbench
         Assert.Equal(Recipe.Type.Converte, new Recipe { combine_id = 1 }.recipe_type);    // in the stove
         Assert.Equal(GroupCombine.ListState.ready, (GroupCombine.ListState)1);           // the server's open and started states
@@ -435,14 +426,7 @@ public class CampTests
         Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(sheep[0].transform.position));     // fed from the pen's menu
         Assert.True(Until(() => Island.UI.Quest.FanMenu.Instance.IsShow, 30));
         EngineLoop.Run(40);
-        var icon = Icons().Single(i => i.Model.Recipe != null && i.Model.Recipe.combine_id == 4).transform.Find("Container").gameObject;
-        var slot = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
-        UICamera.SimulatePress(icon, true);
-        EngineLoop.Run(20);
-        Input.SetMouse(slot, true);
-        UICamera.SimulateDrag(icon, new Vector2(5, 5)); EngineLoop.Step();
-        UICamera.SimulatePress(icon, false);
-        Input.SetMouse(slot, false);
+        DragRecipe(4);
         Assert.True(Until(() => server.State.Recipes.Any(r => r.user_obj_id == fence.Model.id && r.combine_id == 4), 150));
         Assert.Equal(4, server.State.Amount(1030327));
         Assert.True(Until(() => sheep[0].transform.Find("Container/ani_3060001_mod(Clone)/mesh/ani_01012").gameObject.activeSelf, 30));   // eating, moving
@@ -470,11 +454,7 @@ public class CampTests
     public void B14_Dump_trash_in_a_friends_camp()
     {
         var (server, _) = EnterCamp();
-        GameObject.Find("UI Root/Camera").transform.Find("FriendListBlock").GetComponent<FriendListBlock>().Visit(2);
-        Assert.True(Until(() => Application.loadedLevelName == "FriendBase" && Find<Island.Base.Friend.FriendBaseEntryPoint>() != null));
-        float progress = 0;
-        Find<Island.Base.Friend.FriendBaseEntryPoint>().LoadProgress.Subscribe(p => progress = p.Item1);
-        Assert.True(Until(() => progress >= 1f));
+        VisitFriend();
         EngineLoop.Run(30);
 
         var icon = GameObject.Find("UI Root/Camera/FriendBaseUI/DumpTrash/Grid/Trash1/Container");    // 1060103, two held
@@ -610,11 +590,7 @@ public class CampTests
     public void B14_Collect_from_the_own_trash_grown_in_a_friends_camp()
     {
         var (server, _) = EnterCamp();
-        GameObject.Find("UI Root/Camera").transform.Find("FriendListBlock").GetComponent<FriendListBlock>().Visit(2);
-        Assert.True(Until(() => Application.loadedLevelName == "FriendBase" && Find<Island.Base.Friend.FriendBaseEntryPoint>() != null));
-        float progress = 0;
-        Find<Island.Base.Friend.FriendBaseEntryPoint>().LoadProgress.Subscribe(p => progress = p.Item1);
-        Assert.True(Until(() => progress >= 1f));
+        VisitFriend();
         EngineLoop.Run(90);
         var trash = Find<Grid>().Contents.Values.OfType<GridContentTrash>().Single();     // thrown three days ago: level 4
         Assert.Equal(4, trash.Model.obj_lv);
@@ -650,6 +626,19 @@ public class CampTests
         Assert.Equal(1071002, User.Instance.user_info.avatar.GetItemIdByType(Island.Master.AvatarType.Tops));
     }
 
+    /// <summary>Drags the recipe's icon from the open menu into the slots at the screen's centre.</summary>
+    static void DragRecipe(int combine_id)
+    {
+        var icon = Icons().Single(i => i.Model.Recipe != null && i.Model.Recipe.combine_id == combine_id).transform.Find("Container").gameObject;
+        var slot = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+        UICamera.SimulatePress(icon, true);
+        EngineLoop.Run(20);                                                         // picked up; the slots open
+        Input.SetMouse(slot, true);
+        UICamera.SimulateDrag(icon, new Vector2(5, 5)); EngineLoop.Step();
+        UICamera.SimulatePress(icon, false);
+        Input.SetMouse(slot, false);
+    }
+
     [Fact]
     public void B9_Combine_by_dragging_a_recipe_into_the_slots()
     {
@@ -659,14 +648,7 @@ public class CampTests
         Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(stove.Transform.position));
         Assert.True(Until(() => Island.UI.Quest.FanMenu.Instance.IsShow, 30));
         EngineLoop.Run(40);
-        var icon = Icons().Single(i => i.Model.Recipe != null && i.Model.Recipe.combine_id == 1).transform.Find("Container").gameObject;  // two twigs: a log
-        var slot = new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
-        UICamera.SimulatePress(icon, true);
-        EngineLoop.Run(20);                                                         // picked up; the slots open
-        Input.SetMouse(slot, true);
-        UICamera.SimulateDrag(icon, new Vector2(5, 5)); EngineLoop.Step();
-        UICamera.SimulatePress(icon, false);
-        Input.SetMouse(slot, false);
+        DragRecipe(1);                                                              // two twigs: a log
         Assert.True(Until(() => server.State.Recipes.Any(r => r.user_obj_id == stove.Model.id && r.combine_id == 1), 150));
         Assert.Equal(8, server.State.Amount(1030299));
         Assert.Equal(8, GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299));

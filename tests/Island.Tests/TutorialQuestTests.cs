@@ -53,22 +53,12 @@ public class TutorialQuestTests : IDisposable
         Icons().Single(i => i.Model.Children != null && i.Model.Children.AdapterName == adapterName && i.Model.Parent.AdapterName == under);
     static void Click(FanIcon icon) => UICamera.SimulateClick(icon.transform.Find("Container").gameObject);
 
-    class Runner : MonoBehaviour { }
-
-    static IEnumerator Download(Action done)
-    {
-        yield return Island.LoadAssets.Download();
-        done();
-    }
-
     // Signed in with the master data, the controller opens the step's scene.
     static (GameServer.Server, TutorialController, T) Step<T>(TutorialState state) where T : TutorialStateBase
     {
         World.Reset();
         var server = World.Server();
-        bool done = false;
-        new GameObject("runner").AddComponent<Runner>().StartCoroutine(Download(() => done = true));
-        Assert.True(Until(() => done));
+        World.Download();
         bool loggedIn = false;
         Island.Util.UpdateTopData().Subscribe(_ => loggedIn = true);
         Assert.True(Until(() => loggedIn));

@@ -48,23 +48,13 @@ public class TutorialTests : IDisposable
         return lines;
     }
 
-    class Runner : MonoBehaviour { }
-
     // The master data downloaded, as the start does before any step.
     static GameServer.Server WithMaster()
     {
         World.Reset();
         var server = World.Server();
-        bool done = false;
-        new GameObject("runner").AddComponent<Runner>().StartCoroutine(Download(() => done = true));
-        Assert.True(Until(() => done));
+        World.Download();
         return server;
-    }
-
-    static IEnumerator Download(Action done)
-    {
-        yield return Island.LoadAssets.Download();
-        done();
     }
 
     [Fact]
