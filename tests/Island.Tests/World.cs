@@ -60,6 +60,18 @@ namespace Island.Tests {
 			Xunit.Assert.True(EngineLoop.RunUntil(() => done, 300));
 		}
 
+		/// <summary>A launch of the installed game as a player has it: the start, the download, the title and a tap on it,
+		/// then frames until the scene the title leads to is loaded.</summary>
+		public static void ThroughTitle(string scene) {
+			PlayerPrefs.SetInt(Island.GameManager.InstalledKey, 1);
+			Application.LoadLevel("Starting");
+			Xunit.Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == "Top", 600));
+			Xunit.Assert.True(EngineLoop.RunUntil(() => server.Received.Exists(r => r.Path == "Top/index"), 30));
+			EngineLoop.Run(30);
+			UICamera.SimulateClick(GameObject.Find("UI Root/Camera/Container"));
+			Xunit.Assert.True(EngineLoop.RunUntil(() => Application.loadedLevelName == scene, 60), "scene " + Application.loadedLevelName);
+		}
+
 		static System.Collections.IEnumerator Then(System.Collections.IEnumerator e, Action done) { yield return e; done(); }
 
 		/// <summary>Starts the server once, gives it a fresh state and points http_proxy at it.</summary>
