@@ -15,6 +15,7 @@ namespace Island.Player {
 			RegisterQuest();
 			RegisterTutorial();
 			RegisterTutorialQuest();
+			RegisterTools();
 		}
 
 		static partial void RegisterCommon();
@@ -24,5 +25,6 @@ namespace Island.Player {
 		static partial void RegisterQuest();
 		static partial void RegisterTutorial();
 		static partial void RegisterTutorialQuest();
+		static partial void RegisterTools();
 	}
 }

@@ -219,7 +219,7 @@ namespace Island.Player {
 			Add<WeatherManager>(null, "WeatherManager");
 			var baseCamera = Node(null, "BaseCamera");
 			Add<Camera>(baseCamera.transform, "GameObject/Camera").transform.localRotation = Quaternion.Euler(90, 0, 0);    // looks down on the camp
-			Add<nk_PostFX_FakeHDR>(baseCamera.transform, "GameObject/Camera");
+			Add<nk_PostFX_FakeHDR>(baseCamera.transform, "GameObject/Camera").shader = Shader.Find(FakeHDRShader);
 			baseCamera.AddComponent<BaseCamera>();
 			if (friend) {
 				Add<FriendBaseInputManager>(null, "InputManager");

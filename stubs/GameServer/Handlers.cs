@@ -476,7 +476,7 @@ namespace GameServer
 			{
 				case "coin": o["coin"] = Me.coin = v; break;
 				case "diamond": Me.diamond_debug = v - Me.diamond_free - Me.diamond_paid; o["diamond"] = v; break;
-				case "lv": Me.lv = v; Me.exp = (int)(Master.Row("select exp from m_user_lv where lv=$1", v) ?? throw new Refused(3))["exp"]; o["lv"] = v; o["exp"] = Me.exp; break;
+				case "lv": Me.exp = (int)(Master.Row("select exp from m_user_lv where lv=$1", v) ?? throw new Refused(3))["exp"]; Me.lv = v; o["lv"] = v; o["exp"] = Me.exp; break;
 				case "exp": Me.exp = v; Me.lv = Master.LvOf(v); o["lv"] = Me.lv; o["exp"] = v; break;
 				case "stamina": o["stamina"] = Me.stamina = Math.Max(0, Math.Min(500, v)); break;
 				default: throw new Refused(3);

@@ -106,7 +106,13 @@ namespace UnityEngine
         public static T Load<T>(string path) where T : Object => Load(path) as T;
         public static Object[] LoadAll(string path) => EngineLoop.ResourcePaths(path).Select(Load).Where(o => o != null).ToArray();
         public static Object[] LoadAll(string path, Type systemTypeInstance) => LoadAll(path).Where(systemTypeInstance.IsInstanceOfType).ToArray();
-        public static Object LoadAssetAtPath(string assetPath, Type type) => null;
+        /// <summary>A project path, as the editor has it: under Assets/BundleResources/ lie the assets the bundles are built from.</summary>
+        public static Object LoadAssetAtPath(string assetPath, Type type)
+        {
+            const string bundles = "Assets/BundleResources/";
+            var o = assetPath.StartsWith(bundles) ? EngineLoop.LoadBundleAsset(Path.ChangeExtension(assetPath.Substring(bundles.Length), null)) : null;
+            return type.IsInstanceOfType(o) ? o : null;
+        }
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true };
         public static void UnloadAsset(Object assetToUnload) { }
     }

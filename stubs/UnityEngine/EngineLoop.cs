@@ -47,7 +47,7 @@ namespace UnityEngine
             sceneNames.Clear(); scenes.Clear(); resources.Clear(); loaded.Clear(); bundleAssets.Clear(); bundleLoaded.Clear(); pendingLoad = null;
             deferDepth = assetDepth = 0; time = unscaledTime = levelLoadTime = 0; frameCount = 0; Time.timeScale = 1; HasQuit = false; Random.seed = 0;
             Application.loadedLevelName = ""; Application.loadedLevel = 0;
-            PlayerPrefs.Clear(reloadSavedPrefs); Input.Reset(); Screen.Reset(); WWW.Reset();
+            PlayerPrefs.Clear(reloadSavedPrefs); Input.Reset(); Screen.Reset(); WWW.Reset(); GUILayout.Clear();
         }
 
         public static void Run(int frames) { for (int i = 0; i < frames && !HasQuit; i++) Step(); }
@@ -98,7 +98,9 @@ namespace UnityEngine
                 Each("LateUpdate");
                 Raise(AfterLateUpdate);
                 foreach (var mb in Live()) if (mb.m_started && mb.m_live && !mb.m_destroyed && mb.GetComponent<Camera>() is Camera c && c.enabled) { Call(mb, "OnPreRender"); Call(mb, "OnPostRender"); }
+                foreach (var cam in Object.FindObjectsOfType<Camera>().Where(c => c.enabled && c.gameObject.activeInHierarchy).OrderBy(c => c.depth)) RenderImage(cam);
                 Each("OnGUI");
+                GUILayout.Clear();
                 RunCoroutines(true);
                 RunDestroys();
                 if (pendingLoad.HasValue) { var (n, add, op) = pendingLoad.Value; pendingLoad = null; DoLoad(n, add); op.isDone = true; }
@@ -112,6 +114,23 @@ namespace UnityEngine
             if (a == null) return;
             foreach (Action h in a.GetInvocationList())
                 try { h(); } catch (Exception e) { Debug.LogException(e); }
+        }
+
+        // The camera's image effects, as Unity runs them once it has rendered: each script's OnRenderImage in component
+        // order, the image handed from one to the next, the last one writing to the camera's target (null: the screen).
+        static void RenderImage(Camera cam)
+        {
+            var effects = cam.GetComponents<MonoBehaviour>().Where(mb => mb.m_started && mb.m_live && !mb.m_destroyed)
+                .Select(mb => (mb, m: Methods(mb.GetType(), "OnRenderImage").FirstOrDefault(m => m.GetParameters().Length == 2))).Where(e => e.m != null).ToList();
+            if (effects.Count == 0) return;
+            var source = RenderTexture.GetTemporary(cam.pixelWidth, cam.pixelHeight, 24);
+            for (int i = 0; i < effects.Count; i++)
+            {
+                var destination = i == effects.Count - 1 ? cam.targetTexture : RenderTexture.GetTemporary(cam.pixelWidth, cam.pixelHeight, 0);
+                Run(effects[i].mb, effects[i].m, source, destination);
+                RenderTexture.ReleaseTemporary(source);
+                source = destination;
+            }
         }
 
         static void Each(string message) { foreach (var mb in Live()) if (mb.m_started && mb.m_live && !mb.m_destroyed) Call(mb, message); }
@@ -209,7 +228,7 @@ namespace UnityEngine
             var l = new List<MethodInfo>();
             for (var b = t; b != null && b != typeof(MonoBehaviour); b = b.BaseType)
                 l.AddRange(b.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .Where(m => m.Name == name && m.GetParameters().Length <= 1 && !m.IsGenericMethodDefinition));
+                    .Where(m => m.Name == name && m.GetParameters().Length <= 2 && !m.IsGenericMethodDefinition));
             return methodCache[(t, name)] = l.ToArray();
         }
 
@@ -230,8 +249,12 @@ namespace UnityEngine
         internal static object Invoke(MonoBehaviour mb, string name, object arg, bool hasArg)
         {
             var m = Pick(mb, name, arg, hasArg);
-            if (m == null) return null;
-            try { return m.Invoke(mb, m.GetParameters().Length == 1 ? new[] { arg } : null); }
+            return m == null ? null : Run(mb, m, m.GetParameters().Length == 1 ? new[] { arg } : null);
+        }
+
+        static object Run(MonoBehaviour mb, MethodInfo m, params object[] args)
+        {
+            try { return m.Invoke(mb, args); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, mb); }
             catch (ArgumentException e) { Debug.LogException(e, mb); }
             return null;

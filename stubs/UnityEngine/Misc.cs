@@ -62,7 +62,16 @@ namespace UnityEngine
 
     public static class GUILayout
     {
-        public static bool Button(string text, params GUILayoutOption[] options) => false;
+        static string clicked;
+        /// <summary>The host's click on the button that shows text: in the next OnGUI pass the first such button answers true.</summary>
+        public static void SimulateClick(string text) { clicked = text; }
+        internal static void Clear() { clicked = null; }
+        public static bool Button(string text, params GUILayoutOption[] options)
+        {
+            if (text != clicked) return false;
+            clicked = null;
+            return true;
+        }
         public static void Label(string text, params GUILayoutOption[] options) { }
         public static GUILayoutOption Width(float width) => new GUILayoutOption();
         public static GUILayoutOption Height(float height) => new GUILayoutOption();

@@ -136,7 +136,7 @@ namespace UnityEngine
         {
             if (name == null) return null;
             var t = this;
-            foreach (var part in name.Split('/'))
+            foreach (var part in name.TrimEnd('/').Split('/'))   // a trailing '/' names the same child
             {
                 Transform next = null;
                 foreach (var c in t.m_children) if (c.gameObject.name == part) { next = c; break; }

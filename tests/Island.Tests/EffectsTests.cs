@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -309,136 +310,114 @@ public class EffectsTests
     [Fact]
     public void E10_Post_effects_and_resolution()
     {
-        EngineLoop.Reset();
-        var main = Obj("main", typeof(Camera));
-        main.AddComponent<nk_LowerResolution>();
-        Assert.Equal(320, Screen.width); Assert.Equal(568, Screen.height);
-        var low = main.AddComponent<nk_LowerResolution4>();
-        main.AddComponent<nk_PostFX_SunAndMoon>();
-        var selection = main.AddComponent<nk_PostFX_selection>();
-        selection.lineSize = 0.7f;
-        var test = Obj("test", typeof(Camera)).AddComponent<TestMainCamera>();
-        test.HiddenReplaceShader = Shader.Find("replace"); test.CompositeShader = Shader.Find("composite");
-        test.blendMaterial = new Material(Shader.Find("blend"));
-        EngineLoop.Run(20);
-        Assert.Equal(4.1f, low.factor, 1e-4f);   // 30 fps is under 50: the factor rises every half second
-        Assert.Equal(0, main.camera.cullingMask);
-        Assert.Equal(DepthTextureMode.Depth, main.camera.depthTextureMode);
-        var sunCam = main.transform.Find("ShaderCamera(SunAndMoon)").camera;
-        Assert.Equal(CameraClearFlags.SolidColor, sunCam.clearFlags); Near(Color.black, sunCam.backgroundColor);
-        main.SendMessage("OnPostRender");
-        test.SendMessage("OnPostRender");
-        Assert.Equal(0.7f, selection.blendMaterial.GetFloat("_LineSize"));
-        Assert.Equal(160, test.particlesRT.width);
-        Assert.Same(test.CompositeShader, test.blendMaterial.shader);
-        Assert.Equal(DepthTextureMode.None, test.cam.depthTextureMode);
-        var hdr = Obj("hdr", typeof(Camera)).AddComponent<nk_PostFX_FakeHDR>();
-        var option = hdr.gameObject.AddComponent<nk_test_RenderOption>();
+        Island.Tests.World.Reset();
+        Island.Tests.World.Server();
+        Island.Tests.World.ThroughTitle("Base");
+        var hdr = UnityEngine.Object.FindObjectOfType<nk_PostFX_FakeHDR>();
+        Assert.Equal(Island.GameManager.OriginalScreenSize.x / hdr.resolutionFactor, Screen.width);
+        Assert.True(EngineLoop.RunUntil(() => hdr.material != null, 30));   // the camp camera's image, each frame
+        Near(new Vector4(2, 0, 0.5f, 1), hdr.material.GetVector("_Parameter"));   // blur, the threshold over the HDR strength, intensity
+        Assert.Equal(1f, hdr.material.GetFloat("_Tone"));
+        Assert.NotNull(hdr.material.GetTexture("_SkyDome"));
+        Assert.Equal(CameraClearFlags.SolidColor, hdr.lowerResolutionCamera.camera.clearFlags);
+    }
+
+    // The map capture tool's scene, run in the project folder as the editor runs it, until it shows its first tile.
+    static nk_Island_MapTile CaptureScene()
+    {
+        Island.Tests.World.Reset();
+        var cwd = System.IO.Directory.GetCurrentDirectory();
+        System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetDirectoryName(Application.dataPath));
+        try
+        {
+            Application.LoadLevel("MapCapture");
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<nk_Island_MapTile>() != null, 60));
+        }
+        finally { System.IO.Directory.SetCurrentDirectory(cwd); }
         EngineLoop.Step();
-        option.Shadow(); option.Depth();
-        Assert.False(hdr.hardShadow); Assert.False(hdr.cameraDepth);
-        option.Shadow();
-        Assert.True(hdr.hardShadow);
-        UnityEngine.Object.DestroyImmediate(hdr.gameObject);   // OnDestroy ends its option subscription
+        return UnityEngine.Object.FindObjectOfType<nk_Island_MapTile>();
     }
 
     [Fact]
     public void E11_Sky_time_drives_light_sun_stars_fog_and_rain_for_the_map_tile()
     {
-        EngineLoop.Reset();
-        var root = Obj("CameraAndSky");
-        var cam = Obj("Camera", typeof(Camera), typeof(GlobalFog)).At(Vector3.zero, Obj("GameObject").At(Vector3.zero, Obj("Camera_root").At(Vector3.zero, root.transform).transform).transform);
-        Island.OptionManager.Instance.HighQualityGraphic.Value = 0;
-        var hdr = cam.AddComponent<nk_PostFX_FakeHDR>();
-        Assert.Equal(320, Screen.width);   // the high quality option is off: half resolution
-        var skyGo = Obj("Sky and Light").At(Vector3.zero, root.transform);
-        Obj("LandMark").At(Vector3.zero, skyGo.transform);
-        GameObject Part(string n, params Type[] t) => Obj(n, t).At(Vector3.zero, skyGo.transform);
-        var rain = Part("rain").AddComponent<nk_IslandRain>();
-        var sky = skyGo.Add<nk_Island_SkyTime>(s =>
-        {
-            s.LightObj = Part("light", typeof(Light)).light; s.CameraObj = cam; s.Rain = rain.gameObject; s.SunAndMoon = Part("sunAndMoon");
-            s.Sun = Part("sun", typeof(MeshRenderer), typeof(LensFlare)); s.Moon = Part("moon", typeof(MeshRenderer)); s.Star = Part("star", typeof(MeshRenderer));
-            s.Sky = Part("sky", typeof(MeshRenderer)); s.Cloud = Part("cloud", typeof(MeshRenderer));
-            s.SunFLare = Part("flare"); s.SunFLareChase = Part("chase"); s.SunFLareTemp = Part("temp");
-            s.LightColor = new Gradient(); s.sunColor = new Gradient(); s.moonColor = new Gradient();
-            s.LightColor_Results = new Gradient(); s.sunColor_Results = new Gradient(); s.moonColor_Results = new Gradient();
-            for (int i = 0; i < 5; i++) { s.skyColor[i] = new Gradient(); s.skyColor_Results[i] = new Gradient(); }
-            s.time = 20; s.rainDrops = 500;
-        });
-        var tile = Obj("Island07_a").Add<nk_Island_MapTile>(s => { s.fog = 0.1f; s.fogHeightAnime = true; s.tone = 0.8f; });
-        Assert.Equal(0.8f, hdr.tone); Assert.True(hdr.AirDistance); Assert.Equal(0.1f, sky.globalDensity);
-        EngineLoop.Step();
+        CaptureScene();
+        var cam = GameObject.Find("CameraAndSky/Camera_root/GameObject/Camera");
+        var hdr = cam.GetComponent<nk_PostFX_FakeHDR>();
+        var sky = GameObject.Find("CameraAndSky/Sky and Light").GetComponent<nk_Island_SkyTime>();
+        Assert.Equal(0.8f, hdr.material.GetFloat("_Tone"));                     // the tile's tone
+        Assert.Equal(hdr.fakeHDRstrength, sky.LightIntensity_FakeHDR);
+        Assert.Equal(0.5f / hdr.fakeHDRstrength, sky.LightObj.intensity, 1e-5f);
         var fog = hdr.lowerResolutionCamera.GetComponent<GlobalFog>();
-        Assert.Equal(0.2f, fog.globalDensity, 1e-5f); Assert.Equal(8f, fog.heightScale, 1e-4f);   // rain thickens the fog
+        Assert.Equal(0.1f, fog.globalDensity, 1e-5f); Assert.Equal(4f, fog.heightScale, 1e-4f);   // the tile's fog, thickened by the rain
         Assert.False(cam.GetComponent<GlobalFog>().enabled);
-        Assert.Equal(500, rain.rainDrops);
-        Assert.Equal(60f, sky.SunAndMoon.transform.localEulerAngles.z, 0.01f);   // 20:00 is 300 degrees round
-        Assert.Equal(42f, sky.LightObj.transform.localEulerAngles.y, 0.01f);    // folded to -60, times -0.7
-        Assert.True(sky.Star.activeSelf); Assert.Equal(2f, sky.Star.renderer.material.GetColor("_Color").a, 1e-4f);
+        Assert.Equal(250, sky.Rain.GetComponent<nk_IslandRain>().rainDrops);
+        Assert.Equal(135f, sky.SunAndMoon.transform.localEulerAngles.z, 0.01f);   // 15:00 is 225 degrees round
+        Assert.Equal(328.5f, sky.LightObj.transform.localEulerAngles.y, 0.01f);   // folded to 45, times -0.7
+        Assert.False(sky.Star.activeSelf);
         Assert.Equal(1.5f - Mathf.Sin(Time.time * 0.5f), sky.height, 1e-5f);
-        UnityEngine.Object.DestroyImmediate(root);   // OnDestroy ends the effect's option subscription
+        var sun = cam.GetComponent<nk_PostFX_SunAndMoon>();
+        Assert.Equal(CameraClearFlags.SolidColor, cam.transform.Find("ShaderCamera(SunAndMoon)").camera.clearFlags);
+        Assert.NotNull(sun.material.GetTexture("_Bloom"));                       // the sun and moon's glow, each frame
     }
 
     [Fact]
     public void E12_Gateway_change_swaps_the_effect_and_plays_the_switch()
     {
-        EngineLoop.Reset();
-        foreach (var n in new[] { "Fx_Gateway_start", "Fx_Gateway_exclamation", "Fx_Gateway_arrow_White", "Fx_GateChange" })
-            EngineLoop.RegisterResource("FX/" + n, () =>
-            {
-                var g = new GameObject(n);
-                g.AddComponent<nk_MeshAnime>().enabled = false; g.AddComponent<nk_MeshAnime>().enabled = false;
-                return g;
-            });
-        var gate = Obj("gate").At(new Vector3(3, 0, 0)).AddComponent<nk_Island_GatewayChange>();
-        gate.changeGate(1);
+        var tile = CaptureScene();
+        // Each marker of the tile became a gateway in its place.
+        var gates = tile.GetComponentsInChildren<Island.Quest.Gateway>();
+        Assert.Equal(new[] { 1, 2, 3, 4 }, gates.Select(g => g.GatewayId).OrderBy(i => i));
+        Assert.Empty(tile.GetComponentsInChildren<nk_Island_FxGateway>());
+        var gate = gates.Single(g => g.GatewayId == 2);
+        Near(new Vector3(8, 0, 0), gate.transform.localPosition);
+        gate.ChangeState(Island.Quest.QuestMapTile.GatewayState.Start);
         var start = gate.transform.Find("Fx_Gateway_start");
-        Near(new Vector3(3, 0, 0), start.position);
-        gate.changeGate(5);   // the old gateway animates out with its last anime, the new one in with its first
-        var mark = gate.transform.Find("Fx_Gateway_exclamation").GetComponents<nk_MeshAnime>();
-        Assert.True(start.GetComponents<nk_MeshAnime>()[1].enabled); Assert.False(start.GetComponents<nk_MeshAnime>()[0].enabled);
-        Assert.True(mark[0].enabled); Assert.False(mark[1].enabled);
+        Near(gate.transform.position, start.position);
+        gate.ChangeState(Island.Quest.QuestMapTile.GatewayState.Locked);   // the old gateway animates out, the new one in
+        Assert.True(start.GetComponent<nk_MeshAnime>().enabled);
+        Assert.True(gate.transform.Find("Fx_Gateway_exclamation").GetComponent<nk_MeshAnime>().enabled);
         Assert.Null(gate.transform.Find("Fx_GateChange(Clone)"));
-        gate.changeGate(3);   // leaving the "!" gateway plays the change effect
+        gate.ChangeState(Island.Quest.QuestMapTile.GatewayState.Unactivated);   // leaving the "!" gateway plays the change effect
         Assert.NotNull(gate.transform.Find("Fx_GateChange(Clone)"));
         Assert.NotNull(gate.transform.Find("Fx_Gateway_arrow_White"));
-
-        EngineLoop.RegisterResource("FX/Fx_Gateway", () => { var g = new GameObject("Fx_Gateway"); g.AddComponent<Island.Quest.Gateway>(); return g; });
-        var tile = Obj("tile");
-        var marker = Obj("marker").At(new Vector3(2, 0, 0), tile.transform).Add<nk_Island_FxGateway>(s => s.ID = 4);
-        var gw = tile.transform.Find("Fx_Gateway").GetComponent<Island.Quest.Gateway>();   // the marker becomes a gateway
-        Assert.Equal(4, gw.GatewayId); Near(new Vector3(2, 0, 0), gw.transform.localPosition);
-        EngineLoop.Step();
-        Assert.True(marker == null);
     }
 
     [Fact]
     public void E13_Motion_test_players_play_the_numbered_clip_and_return_to_stand()
     {
-        EngineLoop.Reset();
-        EngineLoop.RegisterResource("Fx/Motion/0001_fx", () => new GameObject("0001_fx"));
+        Island.Tests.World.Reset();
+        var player = Obj("player", typeof(Animation));
+        var playerFx = Obj("motionFx").At(Vector3.zero, player.transform);
+        var motion = player.AddComponent<nk_Island_Motion_test>();
         var actor = Obj("actor", typeof(Animation));
         var anim = actor.animation;
-        anim.AddClip(new AnimationClip { name = "0001_wave", length = 1 }, "0001_wave");
+        anim.AddClip(new AnimationClip { name = "1003_wave", length = 1 }, "1003_wave");
         anim.AddClip(new AnimationClip { name = "Stand" }, "Stand");
         var motionFx = Obj("motionFx").At(Vector3.zero, actor.transform);
         var emotion = actor.AddComponent<nk_Island_emotion_test>();
-        emotion.number = "0001"; emotion.go = true;
+        emotion.number = "1003"; emotion.go = true;
         var changer = Obj("changer", typeof(Animation)).Add<nk_Island_MotionChanger>(s => { s.clip = new AnimationClip { name = "Run" }; s.startTime = 0.5f; });
-        EngineLoop.Run(2);
-        Assert.True(anim.IsPlaying("0001_wave"));
+        EngineLoop.Step();
+        Assert.True(player.animation.IsPlaying("200112_Stand"));                 // the stand clip of the project's motions
+        motion.number = "1003"; motion.go = true;
+        EngineLoop.Step();
+        Assert.True(anim.IsPlaying("1003_wave"));
         Assert.Equal(1, motionFx.transform.childCount);   // the matching effect
+        Assert.True(player.animation.IsPlaying("100331_Handwave"));
+        Assert.Equal(1, playerFx.transform.childCount);
         Assert.False(changer.animation.IsPlaying("Run"));
-        EngineLoop.Run(35);
-        Assert.True(anim.IsPlaying("Stand")); Assert.False(anim.IsPlaying("0001_wave"));
+        EngineLoop.Run(50);
+        Assert.True(anim.IsPlaying("Stand")); Assert.False(anim.IsPlaying("1003_wave"));
         Assert.True(changer.animation.IsPlaying("Run"));
+        Assert.True(player.animation.IsPlaying("200112_Stand"));
+        Assert.Equal(1, player.animation.GetClipCount());                        // back to the stand clip alone
     }
 
     [Fact]
     public void E14_Enemy_approaches_and_crouches_when_a_bullet_hits()
     {
-        EngineLoop.Reset();
+        Island.Tests.World.Reset();
         Obj("ground", typeof(BoxCollider)).At(new Vector3(0, -0.5f, 0)).GetComponent<BoxCollider>().size = new Vector3(100, 1, 100);
         var player = Obj("player").At(new Vector3(0, 0.01f, 10));
         var sheep = Obj("sheep", typeof(CharacterController), typeof(Animation)).At(new Vector3(0, 0.01f, 0));
@@ -447,26 +426,23 @@ public class EffectsTests
         EngineLoop.Run(31);   // farther than 5: walks at 3 a second toward the target (from the second frame)
         Near(new Vector3(0, 0.01f, 3), sheep.transform.position);
         Assert.True(sheep.animation.IsPlaying("0121_sheepWalk"));
-        var bullet = Obj("bullet").At(new Vector3(0, 1, 0));
-        bullet.transform.eulerAngles = new Vector3(0, 90, 0);
-        bullet.AddComponent<tkBulletShot>();
-        EngineLoop.Run(6);
-        Near(new Vector3(2, 1, 0), bullet.transform.position);   // 10 a second along its own facing
-        bullet.SendMessage("OnTriggerEnter", sheep.GetComponent<CharacterController>());
-        EngineLoop.Step();
-        Assert.True(bullet == null);
-        Assert.True(sheep.animation.IsPlaying("Crouch"));
-        EngineLoop.RegisterResource("Prefabs/Quest/AtkBullet", () => EngineLoop.Prefab(() => Obj("AtkBullet")));
-        var actor = Obj("actor", typeof(CharacterController), typeof(Animation));
-        Obj("AtkPoint").At(new Vector3(0, 1, 1), actor.transform);
+        var actor = Obj("actor", typeof(CharacterController), typeof(Animation)).At(new Vector3(0, 0, -2));
+        Obj("AtkPoint").At(new Vector3(0, 1, -1), actor.transform);
         actor.AddComponent<tkActCharacter>();
         EngineLoop.Step();
         Input.SetButton("Fire1", true);
         EngineLoop.Step();
         Input.SetButton("Fire1", false);
-        Assert.Equal(new Vector3(0, 1, 1), actor.transform.Find("AtkBullet(Clone)").position);   // shot from the attack point
+        var bullet = actor.transform.Find("AtkBullet(Clone)");
+        Near(new Vector3(0, 1, -1), bullet.position);   // shot from the attack point
         EngineLoop.Step();
         Assert.True(actor.animation.IsPlaying("PickUp"));
+        EngineLoop.Run(5);
+        Near(new Vector3(0, 1, 1), bullet.position);    // 10 a second along its facing
+        bullet.SendMessage("OnTriggerEnter", sheep.GetComponent<CharacterController>());
+        EngineLoop.Step();
+        Assert.True(bullet == null);
+        Assert.True(sheep.animation.IsPlaying("Crouch"));
     }
 
     [Fact]
@@ -503,17 +479,6 @@ public class EffectsTests
         Assert.True(OrientationObserver.IsLandscape());
         Assert.Equal(90f, effect.transform.localEulerAngles.z, 0.01f);
         UnityEngine.Object.DestroyImmediate(effect.gameObject);   // OnDestroy ends its subscription
-    }
-
-    [Fact]
-    public void E17_Log_viewer_draws_the_logged_lines_each_frame()
-    {
-        EngineLoop.Reset();
-        var go = Obj("Reporter", typeof(Reporter));
-        go.AddComponent<ReporterGUI>();
-        Debug.Log("shown in the viewer");
-        EngineLoop.Step();
-        Assert.Equal(1, go.GetComponent<Reporter>().shownLines);
     }
 
     [Fact]

@@ -386,14 +386,6 @@ public class TutorialTests : IDisposable
     public void T9_Stage_clear_movie_plays_with_the_party_then_a_tap_returns_to_camp()
     {
         WithMaster();
-        const string set = "Prefabs/Quest/Movies/MovieSetClearJungle", tile = "Prefabs/Quest/Maps/lake/lake_1010_1";
-        var movieSet = EngineLoop.Prefab(() => {
-            var g = new GameObject("MovieSetClearJungle", typeof(Animator), typeof(Island.Movie.MovieSound));
-            for (int i = 1; i <= 5; i++) Island.Player.Host.Child(g, "Player0" + i, typeof(Island.Movie.MovieCharacter));
-            return g;
-        });
-        EngineLoop.RegisterBundleAsset(set, _ => movieSet);
-        EngineLoop.RegisterBundleAsset(tile, _ => EngineLoop.Prefab(() => new GameObject("lake_1010_1")));
         try
         {
             GlobalObject.Instance.SelectQuestMissionId = 131;
@@ -403,12 +395,8 @@ public class TutorialTests : IDisposable
                     return new Island.Model.Quest.StageClear.UserData { user_info = new Island.Model.Friend { looks = looks, avatar = Island.Model.EquippedAvatar.Default(looks) } };
                 }).ToArray() };
             GlobalObject.Instance.ClearedQuestData.user_list[2].user_info = GlobalObject.Instance.ClearedQuestData.user_list[0].user_info;
-            var ui = Island.Player.Host.UIScene();
-            Island.Player.Host.Child(ui, "Camera/ClearMovieText/Frame/Label", typeof(UILabel));
-            var tap = Island.Player.Host.Child(ui, "Camera/ClearMovieText/Frame/tapcol", typeof(Island.UIButton), typeof(BoxCollider));
-            Island.Player.Host.Child(ui, "Camera/ClearMovieText").AddComponent<Island.UI.ClearMovieText>();
-
-            new GameObject("Movie").AddComponent<Island.Movie.MovieSelector>();
+            Application.LoadLevel("ClearMovie");
+            var tap = GameObject.Find("UI Root/Camera/ClearMovieText/Frame/tapcol");
             Animator animator = null;
             Assert.True(Until(() => (animator = UnityEngine.Object.FindObjectOfType<Animator>()) != null && animator.speed == 1, 600));
             Assert.NotNull(GameObject.Find("lake_1010_1(Clone)"));
@@ -436,10 +424,6 @@ public class TutorialTests : IDisposable
     {
         World.Reset();
         var server = World.Server();
-        var cam = new GameObject("Camera", typeof(Camera));
-        new GameObject("Directional light", typeof(Light));
-        var ui = Island.Player.Host.UIScene();
-        foreach (var b in new[] { "AvatarAll", "AvatarDiff" }) Island.Player.Host.Child(ui, "Camera/Grid/" + b, typeof(Island.UIButton), typeof(BoxCollider));
         var root = Path.Combine(Path.GetTempPath(), "island-avatarcapture-" + Guid.NewGuid().ToString("N"));
         var cwd = Directory.GetCurrentDirectory();
         Directory.SetCurrentDirectory(Directory.CreateDirectory(root).FullName);
@@ -448,7 +432,8 @@ public class TutorialTests : IDisposable
         EngineLoop.Logged += log;
         try
         {
-            new GameObject("AvatarCapture").AddComponent<Island.Tool.AvatarCapture>();
+            Application.LoadLevel("AvatarCapture");
+            var cam = GameObject.Find("Camera");
             Assert.True(Until(() => server.Received.Any(r => r.Path == "Top/index")));
             EngineLoop.Run(10);
             // Every icon but the one-piece's is on disk already: the diff run shoots that one only.
@@ -480,29 +465,13 @@ public class TutorialTests : IDisposable
     public void T11_Facility_layout_tool_places_a_facility_and_writes_the_layout()
     {
         var server = WithMaster();
-        // The camp's name label over a selected facility (the tool selects what it places).
-        Island.Player.Host.Prefab("Prefabs/NewUI/Base/GridContentStatus", () => {
-            var g = new GameObject("GridContentStatus", typeof(UILabel), typeof(TweenAlpha), typeof(TweenScale));
-            g.AddComponent<Island.UI.Base.GridContentStatus>();
-            return g;
-        });
-        Island.Player.Host.UIScene();
-        var grid = new GameObject("Grid");
-        Island.Player.Host.Child(grid, "GridContents");
-        var model = grid.AddComponent<Island.Base.Grid>();
-        var eye = new GameObject("BaseCamera");
-        Island.Player.Host.Child(eye, "GameObject/Camera", typeof(Camera), typeof(nk_PostFX_FakeHDR));
-        eye.AddComponent<Island.Base.BaseCamera>();
-        Island.Player.Host.Child(new GameObject("ObjList"), "ScrollPanel/Grid");
-        var output = new GameObject("OutputButton", typeof(Island.UIButton), typeof(BoxCollider));
-        for (int id = 4010001; id <= 4010009; id++) new GameObject("Facility" + id, typeof(Island.UIButton), typeof(BoxCollider));
         var root = Path.Combine(Path.GetTempPath(), "island-baseinit-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(root);
         var cwd = Directory.GetCurrentDirectory();
         Directory.SetCurrentDirectory(root);
         try
         {
-            new GameObject("BaseInit").AddComponent<Island.Tool.BaseInit>();
+            Application.LoadLevel("BaseInit");
             Assert.True(Until(() => server.Received.Any(r => r.Path == "Top/index")));
             EngineLoop.Run(10);
 
@@ -511,10 +480,10 @@ public class TutorialTests : IDisposable
             Assert.NotNull(building);
             UICamera.SimulateClick(building.transform.Find("Yes/Button").gameObject);
             EngineLoop.Run(5);
-            var placed = Assert.Single(model.Contents.Values);
+            var placed = Assert.Single(UnityEngine.Object.FindObjectOfType<Island.Base.Grid>().Contents.Values);
             Assert.Equal(4010001, placed.Model.obj_id);
 
-            UICamera.SimulateClick(output);
+            UICamera.SimulateClick(GameObject.Find("OutputButton"));
             var lines = File.ReadAllLines(Path.Combine(root, "Capture/output.txt"));
             Assert.Equal(new[] { placed.Model.x_1 + "\t" + placed.Model.y_1 + "\t4010001\t1" }, lines);
         }
@@ -525,37 +494,32 @@ public class TutorialTests : IDisposable
     public void T12_Map_capture_shows_each_tile_in_turn_and_shoots_it()
     {
         World.Reset();
-        var root = Path.Combine(Path.GetTempPath(), "island-mapcapture-" + Guid.NewGuid().ToString("N"));
-        var maps = Path.Combine(root, "Assets/BundleResources/Prefabs/Quest/Maps/sands");
-        Directory.CreateDirectory(maps);
-        foreach (var f in new[] { "sands_1100_1.prefab", "sands_1100_2.prefab", "sands_1100_1.prefab.meta" }) File.WriteAllText(Path.Combine(maps, f), "");
-        foreach (var t in new[] { "sands_1100_1", "sands_1100_2" })
-            Pool.commonCache["Prefabs/Quest/Maps/sands/" + t] = EngineLoop.Prefab(() => new GameObject(t));
         var shots = new System.Collections.Generic.List<string>();
         Action<string, LogType> log = (m, _) => { if (m.StartsWith("CaptureScreenshot: ")) shots.Add(m.Substring(19)); };
         var cwd = Directory.GetCurrentDirectory();
-        Directory.SetCurrentDirectory(root);
+        var project = Path.GetDirectoryName(Application.dataPath);
+        Directory.SetCurrentDirectory(project);                     // the tool runs in the project folder, as in the editor
         EngineLoop.Logged += log;
         try
         {
-            new GameObject("MapCapture").AddComponent<Island.Tool.MapCapture>();
+            Application.LoadLevel("MapCapture");
             Assert.True(Until(() => shots.Count == 1, 40));
-            var tiles = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name.StartsWith("sands_1100_")).ToList();
-            Assert.Single(tiles);
-            Assert.Equal(90f, tiles[0].eulerAngles.y, 2);
+            var tile = Assert.Single(UnityEngine.Object.FindObjectsOfType<nk_Island_MapTile>());
+            Assert.Equal(90f, tile.transform.eulerAngles.y, 2);
             Assert.True(Until(() => shots.Count == 2, 40));
-            Assert.Single(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name.StartsWith("sands_1100_"));
-            Assert.Equal(new[] { "Capture/sands_1100_1.png", "Capture/sands_1100_2.png" }, shots.OrderBy(x => x));
+            Assert.True(tile == null);
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<nk_Island_MapTile>());
+            // One shot a tile prefab that the project holds, then no more.
+            var prefabs = Directory.GetFiles(Path.Combine(Application.dataPath, "BundleResources/Prefabs/Quest/Maps"), "*.prefab", SearchOption.AllDirectories);
+            Assert.True(Until(() => shots.Count == prefabs.Length, 40 * prefabs.Length));
             EngineLoop.Run(60);
-            Assert.Equal(2, shots.Count);
-            Assert.True(Directory.Exists(Path.Combine(root, "Capture")));
+            Assert.Equal(prefabs.Select(f => "Capture/" + Path.GetFileNameWithoutExtension(f) + ".png").OrderBy(x => x), shots.OrderBy(x => x));
+            Assert.True(Directory.Exists(Path.Combine(project, "Capture")));
         }
         finally
         {
             EngineLoop.Logged -= log;
             Directory.SetCurrentDirectory(cwd);
-            Pool.commonCache.Remove("Prefabs/Quest/Maps/sands/sands_1100_1");
-            Pool.commonCache.Remove("Prefabs/Quest/Maps/sands/sands_1100_2");
         }
     }
 
@@ -567,26 +531,10 @@ public class TutorialTests : IDisposable
         Island.Player.Host.UIScene();
         new GameObject("DebugObserver").AddComponent<DebugObserver>();
         var sky = new GameObject("CameraAndSky");
-        var popup = new GameObject("DebugPopup", typeof(TweenAlpha), typeof(TweenScale));
-        popup.SetActive(false);
-        Type button = typeof(Island.UIButton);
-        foreach (var b in new[] { "MenuContents/StatusButton", "MenuContents/ItemButton", "MenuContents/SnsButton", "StatusContents/BackButton",
-            "ItemContents/SaveButton", "ItemContents/BackButton", "SnsContents/MailButton", "SnsContents/LineButton", "SnsContents/TwitterButton",
-            "SnsContents/FacebookButton", "SnsContents/BackButton" })
-            Island.Player.Host.Child(popup, "Frame/" + b, button, typeof(BoxCollider));
-        foreach (var p in new[] { "Coin", "Diamond", "Lv", "Exp", "Stamina" })
-        {
-            Island.Player.Host.Child(popup, "Frame/StatusContents/ListPanel/Grid/" + p + "Panel/SaveButton", button, typeof(BoxCollider));
-            Island.Player.Host.Child(popup, "Frame/StatusContents/ListPanel/Grid/" + p + "Panel/Value", typeof(UIInput));
-        }
-        Island.Player.Host.Child(popup, "Frame/ItemContents/ListPanel", typeof(UIScrollView));
-        Island.Player.Host.Child(popup, "Frame/ItemContents/ListPanel/Grid", typeof(UIGrid));
-        Island.Player.Host.Child(popup, "Frame/ItemContents/AmountInput", typeof(UIInput));
-        popup.AddComponent<DebugPopup>();
-        popup.SetActive(true);
+        var popup = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Debug/DebugPopup"))).GetComponent<DebugPopup>();
         EngineLoop.Step();
         Assert.True(GameObject.Find("DebugObserver") == null);
-        popup.GetComponent<DebugPopup>().Show(null);
+        BackStack.Push(popup);
         Assert.False(sky.activeSelf);
 
         Island.Model.User.Instance.Stamina.Value = 100;
@@ -602,37 +550,52 @@ public class TutorialTests : IDisposable
         Assert.Contains(server.Received, r => r.Path == "DebugUnity/updateUserStatus" && r.Form["target"] == "stamina" && r.Form["value"] == "9999");
     }
 
-    [Fact]
-    public void T14_Developer_test_scenes_ready_their_helpers()
+    // A click on the IMGUI button showing text, answered in the next frame's OnGUI.
+    static void Press(string text)
     {
-        Scene();
-        var dev = new GameObject("Dev");
-        dev.AddComponent<IxsarioTest>();
-        dev.AddComponent<kinoutest>();
-        dev.AddComponent<TestZennelin>();
-        dev.AddComponent<TestZennelin2>();
+        GUILayout.SimulateClick(text);
         EngineLoop.Step();
-        var made = GameObject.Find("UI Root/Camera/TutorialObjs").GetComponentsInChildren<Transform>(true).Select(t => t.name).ToList();
-        Assert.Contains("NaviCharaL", made);
-        Assert.Contains("AvatarGetFx", made);
-        Assert.Contains("TutorialGetDiaOrCoin", made);
+    }
 
-        var errors = new System.Collections.Generic.List<string>();
-        var said = 0;
-        Action<string, LogType> log = (m, t) => { if (t == LogType.Error) errors.Add(m); if (m == "aaaa") said++; };
+    [Fact]
+    public void T14_Developer_test_scenes_answer_their_buttons()
+    {
+        World.Reset();
+        var said = new System.Collections.Generic.List<string>();
+        Action<string, LogType> log = (m, _) => said.Add(m);
         EngineLoop.Logged += log;
         try
         {
-            var hoge = new TestZennelin.Hoge();
-            hoge.Execute();
-            Assert.Equal(new[] { "No events handlers" }, errors);
-            hoge.OnTest += () => Debug.Log("aaaa");
-            hoge.OnTest += () => Debug.Log("aaaa");
-            hoge.Execute();
-            Assert.Equal(2, said);
-            hoge.Remove();
-            hoge.Execute();
-            Assert.Equal(2, errors.Count);
+            Application.LoadLevel("TestZennelin");
+            EngineLoop.Step();
+            Press("Show");
+            Press("Show");                                          // each press adds one more handler
+            Assert.Equal(3, said.Count(m => m == "aaaa"));
+            Press("remove");
+            Press("Show");
+            Assert.Equal(4, said.Count(m => m == "aaaa"));
+            Application.LoadLevel("TestZennelin2");
+            EngineLoop.Step();
+
+            Application.LoadLevel("IxsarioTest");
+            EngineLoop.Step();
+            var made = GameObject.Find("UI Root/Camera/TutorialObjs").GetComponentsInChildren<Transform>(true).Select(t => t.name).ToList();
+            Assert.Contains("NaviCharaL", made);
+            Assert.Contains("AvatarGetFx", made);
+            Assert.Contains("TutorialGetDiaOrCoin", made);
+            Press("brushfx");
+            var label = GameObject.Find("UI Root/Camera/BrushFx/Label").GetComponent<UILabel>();
+            Assert.Equal("サンプルスタジオ", label.text);
+            Assert.True(Until(() => label.text == "トゥモローアイランド", 300));
+
+            Application.LoadLevel("kinoutest");
+            EngineLoop.Step();
+            Press("bassai");
+            Assert.True(Setsumei.kari.IsDone());
+            Assert.True(Until(() => NaviCharaL.Instance.CurrentState == NaviCharaBase.State.WaitClick, 300));
+            Assert.True(PlayerPrefs.HasKey(Kinou.DONEDONEKEY));
+            Press("reset");
+            Assert.False(PlayerPrefs.HasKey(Kinou.DONEDONEKEY));
         }
         finally { EngineLoop.Logged -= log; }
     }

@@ -51,6 +51,8 @@ namespace Island.Tests {
 			// Nor does it have touch listeners: those of the objects torn down go.
 			foreach (var f in typeof(EasyTouch).GetFields(statics))
 				if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
+			// Nor the guide's tips cached in the scenes torn down.
+			Island.Tutorial.CTips.Instance.ClearCache();
 		}
 
 		/// <summary>What the download scene gets (LoadAssets): the master data, the bundle list and the bundles cached at the start.</summary>
