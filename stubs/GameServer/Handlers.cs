@@ -442,7 +442,7 @@ namespace GameServer
 			return new JsonObject { ["diamond_sub"] = sub, ["coin"] = Me.coin };
 		}
 
-		/// <summary>Tutorial scenes 1-8: each records the scene; 2 registers, 3 and 5 hand over the quest finds, 4 builds the hut, 8 dresses and ends.</summary>
+		/// <summary>Tutorial scenes 1-8: each records the scene; 2 registers, 3 and 5 hand over the quest finds, 4 builds the hut and credits its exp, 8 dresses and ends.</summary>
 		JsonObject Tutorial(Request r)
 		{
 			int scene = r.Int("scene");
@@ -453,6 +453,7 @@ namespace GameServer
 				case 3: foreach (var id in new[] { 1030299, 1030327, 2010306 }) State.Add(id, 1); break;
 				case 4:
 					var hut = State.Place(State.Camp, Master, r.Int("obj_id"), r.Int("x"), r.Int("y"));
+					Me.exp += (int)Master.Facility(hut.obj_id, 1)["exp"];
 					o["id"] = hut.id;
 					break;
 				case 5: foreach (var p in new[] { new Pair(1010068, 5), new Pair(1060588, 1), new Pair(1030577, 5), new Pair(1030299, 1), new Pair(1030327, 1), new Pair(1050195, 5) }) State.Add(p.item_id, p.amount); break;

@@ -9,35 +9,9 @@ using Island.UI.Quest;
 using UnityEngine;
 using Xunit;
 
-public class TutorialQuestTests : IDisposable
+// The tutorial's quest steps, walked by T1.
+public partial class TutorialTests
 {
-    public void Dispose()
-    {
-        DG.Tweening.DOTween.defaultAutoKill = true;
-        GameManager.TutorialStateNo = TutorialState.None;
-        EngineLoop.RegisterScene("Empty", () => { });
-        Application.LoadLevel("Empty");
-        EngineLoop.Run(2);
-    }
-
-    static bool Until(Func<bool> cond, int frames = 900) => EngineLoop.RunUntil(cond, frames);
-    static bool Spoke(string part) => NaviCharaL.Instance != null && NaviCharaL.Instance.CurrentState == NaviCharaBase.State.WaitClick && NaviCharaL.Instance.Text.Contains(part);
-    static void TapNavi() => UICamera.SimulateClick(NaviCharaL.Instance.gameObject);
-
-    // Taps through the guide's lines until it hides; returns how many.
-    static int TapThrough()
-    {
-        int lines = 0;
-        while (Until(() => NaviCharaL.Instance.CurrentState == NaviCharaBase.State.WaitClick, 300))
-        {
-            lines++;
-            TapNavi();
-            EngineLoop.Run(1);
-            if (NaviCharaL.Instance.CurrentState == NaviCharaBase.State.Hidden) break;
-        }
-        return lines;
-    }
-
     static void Tap(Component target)
     {
         var screen = Camera.main.WorldToScreenPoint(target.GetComponent<Collider>().bounds.center);
@@ -53,27 +27,10 @@ public class TutorialQuestTests : IDisposable
         Icons().Single(i => i.Model.Children != null && i.Model.Children.AdapterName == adapterName && i.Model.Parent.AdapterName == under);
     static void Click(FanIcon icon) => UICamera.SimulateClick(icon.transform.Find("Container").gameObject);
 
-    // Signed in with the master data, the controller opens the step's scene.
-    static (GameServer.Server, TutorialController, T) Step<T>(TutorialState state) where T : TutorialStateBase
+    // The first quest: the boar movie, the items picked, the goal reached.
+    static void Quest1(GameServer.Server server)
     {
-        World.Reset();
-        var server = World.Server();
-        World.Download();
-        bool loggedIn = false;
-        Island.Util.UpdateTopData().Subscribe(_ => loggedIn = true);
-        Assert.True(Until(() => loggedIn));
-        GameManager.TutorialStateNo = state;
-        var controller = new GameObject("TutorialController").AddComponent<TutorialController>();
-        controller.SendMessage("msgChangeToTutorialScene");
-        Assert.True(Until(() => controller.GetComponent<T>() != null, 600));
-        Assert.Equal("TutorialQuest", Application.loadedLevelName);
-        return (server, controller, controller.GetComponent<T>());
-    }
-
-    [Fact]
-    public void T3_First_tutorial_quest_plays_the_boar_movie_picks_the_items_and_reaches_the_goal()
-    {
-        var (server, controller, step) = Step<TutorialQuest1State>(TutorialState.Quest1);
+        var step = Step<TutorialQuest1State>();
         Assert.True(Until(() => Spoke("無人島で生活するなら"), 1200));
         Assert.Equal(Selifs.Quest1.intro.Length, TapThrough());
         // The movie: the boar charges, knocks the player down and runs off; the guide complains.
@@ -115,10 +72,10 @@ public class TutorialQuestTests : IDisposable
         Assert.True(Until(() => Application.loadedLevelName == "Base", 300));
     }
 
-    [Fact]
-    public void T5_Yashinomi_step_drains_stamina_then_the_coconut_is_picked_and_eating_guided()
+    // Yashinomi: stamina drains, then the coconut is picked and eating guided.
+    static void Yashinomi(GameServer.Server server)
     {
-        var (server, controller, step) = Step<TutorialYashinomiState>(TutorialState.Yashinomi);
+        Step<TutorialYashinomiState>();
         Assert.True(Until(() => Spoke("探索中に"), 1200));
         TapThrough();
         var me = Island.Quest.Player.LocalPlayer;
@@ -129,9 +86,10 @@ public class TutorialQuestTests : IDisposable
         me.MoveToImmediate(new Vector3(-10, 0, 20));
         Assert.True(Until(() => NaviCharaL.Instance.CurrentState == NaviCharaBase.State.WaitClick, 300));
         TapThrough();
-        Input.SetTouches(new Touch(0, new Vector2(320, 300), TouchPhase.Began));
+        EngineLoop.Run(1);                                                              // the pad takes a touch a frame after the guide
+        Input.SetTouches(new Touch(0, new Vector2(Screen.width / 2, Screen.height / 4), TouchPhase.Began));
         EngineLoop.Run(1);
-        Input.SetTouches(new Touch(0, new Vector2(320, 700), TouchPhase.Moved));
+        Input.SetTouches(new Touch(0, new Vector2(Screen.width / 2, Screen.height * 5 / 8), TouchPhase.Moved));
         Assert.True(Until(() => user.Stamina.Value <= 1000 / 6, 1200));
         Input.SetTouches();
 

@@ -11,7 +11,7 @@ using UniRx;
 using UnityEngine;
 using Xunit;
 
-public class TutorialTests : IDisposable
+public partial class TutorialTests : IDisposable
 {
     public void Dispose()
     {
@@ -58,40 +58,30 @@ public class TutorialTests : IDisposable
     }
 
     [Fact]
-    public void T1_Controller_walks_the_steps_across_scenes()
-    {
-        var server = WithMaster();
-        GameManager.TutorialStateNo = TutorialState.BaseCampKoya2;
-        var controller = new GameObject("TutorialController").AddComponent<TutorialController>();
-        controller.SendMessage("msgChangeToTutorialScene");
-        // Koya2 has no scene of its own: the data is refreshed, steps 6 and 7 reported, then Koya3 opens in the camp.
-        Assert.True(Until(() => controller.GetComponent<TutorialKoya3State>() != null, 600));
-        Assert.Equal(TutorialState.BaseCampKoya3, GameManager.TutorialStateNo);
-        Assert.Equal("Base", Application.loadedLevelName);
-        Assert.Contains(server.Received, r => r.Path == "Top/getUserData");
-
-        // The last step reports it is over: the tutorial ends and the camp opens without a step.
-        var step = controller.GetComponent<TutorialKoya3State>();
-        step.HelpCallBack(Help.TutorialIsOver, step);
-        Assert.Equal(TutorialState.None, GameManager.TutorialStateNo);
-        Assert.True(controller.GetComponent<TutorialKoya3State>() == null);
-        EngineLoop.Run(5);
-        Assert.Equal("Base", Application.loadedLevelName);
-        Assert.Null(controller.GetComponent<TutorialStateBase>());
-        GameManager.TutorialStateNo = TutorialState.None;
-    }
-
-    [Fact]
-    public void T2_Question_step_flies_over_the_island_then_the_guide_greets_and_ends()
+    public void T1_A_new_user_taps_from_the_title_through_every_step_to_the_camp()
     {
         World.Reset();
-        World.Server();
-        GameManager.TutorialStateNo = TutorialState.Question;
-        var controller = new GameObject("TutorialController").AddComponent<TutorialController>();
-        controller.SendMessage("msgChangeToTutorialScene");
-        Assert.True(Until(() => controller.GetComponent<TutorialQuestionState>() != null));
-        Assert.Equal("TutorialQuestion", Application.loadedLevelName);
+        var server = World.Server();
+        server.State = GameServer.State.NewInstall(server.Master);
+        FirstRun();
+        World.ThroughTitle("TutorialQuestion");
+        Question();
+        Register(server);
+        Quest1(server);
+        Koya1(server);
+        Yashinomi(server);
+        // Koya2 has no scene of its own: the data is refreshed, steps 6 and 7 reported, then Koya3 opens in the camp.
+        Koya3(server);
+        Assert.Equal(Enumerable.Range(1, 8).Select(i => i.ToString()), server.Received.Where(r => r.Path == "Tutorial/index").Select(r => r.Form["scene"]));
+        // The last step over, the camp opens without a step.
+        Assert.True(Until(() => Application.loadedLevelName == "Base", 300));
+        Assert.Null(UnityEngine.Object.FindObjectOfType<TutorialController>().GetComponent<TutorialStateBase>());
+    }
 
+    // The fly-over, then the guide greets; its last line ends the step.
+    static void Question()
+    {
+        var controller = Step<TutorialQuestionState>().GetComponent<TutorialController>();
         Assert.True(Until(() => Spoke("ようこそ"), 1200));
         Assert.Equal("トゥモローアイランド", BrushFx.Instance.GetComponentsInChildren<UILabel>(true)[0].text);
         var view = TutorialQuestCameraWork.Instance.mainquestcameraparent.position;
@@ -100,19 +90,13 @@ public class TutorialTests : IDisposable
         Assert.Equal(Selifs.Question.selif.Length, TapThrough());
         Assert.True(Until(() => GameManager.TutorialStateNo == TutorialState.Register, 300));
         Assert.True(controller.GetComponent<TutorialQuestionState>() == null);
-        GameManager.TutorialStateNo = TutorialState.None;
+        Assert.True(Until(() => Application.loadedLevelName == "Register", 300));
     }
 
-    // The camp opens at a tutorial step: the controller loads Base and adds the step.
-    static T CampStep<T>(TutorialState state) where T : TutorialStateBase
+    // The step that the game manager's controller adds once the step's scene is loaded.
+    static T Step<T>() where T : TutorialStateBase
     {
-        bool loggedIn = false;
-        Island.Util.UpdateTopData().Subscribe(_ => loggedIn = true);
-        Assert.True(Until(() => loggedIn));
-        GameManager.TutorialStateNo = state;
-        Assert.NotNull(GameManager.Instance);
         var controller = UnityEngine.Object.FindObjectOfType<TutorialController>();                  // the game manager's
-        controller.SendMessage("msgChangeToTutorialScene");
         Assert.True(Until(() => controller.GetComponent<T>() != null, 600));
         return controller.GetComponent<T>();
     }
@@ -126,19 +110,15 @@ public class TutorialTests : IDisposable
         return p;
     }
 
-    [Fact]
-    public void T4_Koya1_step_builds_the_mat_and_buys_coins()
+    // Koya1: the mat is built, coins bought, the mat finished with crystals and tapped.
+    static void Koya1(GameServer.Server server)
     {
-        var server = WithMaster();
-        server.State.Camp.RemoveAll(c => c.obj_id == 1010001);                                  // no hut yet
-        server.State.Me.exp = 290;                                                              // the mat's 10 short of level 3
-        server.State.Me.lv = 2;
         var errors = new System.Collections.Generic.List<string>();
         Action<string, LogType> log = (m, t) => { if ((t == LogType.Error || t == LogType.Exception) && m.Contains("Tutorial")) errors.Add(m); };
         EngineLoop.Logged += log;
         try
         {
-            var step = CampStep<TutorialKoya1State>(TutorialState.BaseCampKoya1);
+            Step<TutorialKoya1State>();
             // The camera circles the player, then the guide speaks and points at the build button.
             Assert.True(Until(() => Spoke("いい場所を見つけたよ"), 900), string.Join("\n", errors));
             Assert.Equal(Selifs.Koya1.hajimari.Length, TapThrough());
@@ -153,7 +133,7 @@ public class TutorialTests : IDisposable
             Assert.True(Until(() => Spoke("材料とコイン"), 300), string.Join("\n", errors));
             // The line between waits on its own while the cost and coins are pointed out with a long press.
             Assert.Equal(Selifs.Koya1.hitsuyou.Length - 1, TapThrough());
-            // Not coins enough: the guide points at the coin button; the shop opens and the guide gives diamonds.
+            // The guide points at the coin button; the shop opens and the guide gives diamonds.
             var coinButton = GameObject.Find("Header/Coin/Button");
             Assert.True(Until(() => coinButton.GetComponentInChildren<Yajirushi2d>() != null, 300), string.Join("\n", errors));
             UICamera.SimulateClick(coinButton);
@@ -202,12 +182,10 @@ public class TutorialTests : IDisposable
             Assert.True(Until(() => Spoke("できた"), 600), mat.Model.State + string.Join("\n", errors));
             Assert.Equal(diamonds - 1, Island.Model.User.Instance.Diamond.Value);
             TapThrough();
-            // Tapped, the mat gives its experience: level 3; closed, the guide shows level and experience, then reports.
+            // Tapped, the mat gives its experience: level 2; closed, the guide shows level and experience, then reports.
             EngineLoop.Run(30);
-            var screen = Island.Base.BaseCamera.Instance.Camera.WorldToScreenPoint(mat.Transform.position);
-            Input.SetMouse(screen, true); EngineLoop.Step();
-            Input.SetMouse(screen, false); EngineLoop.Run(2);
-            Assert.True(Until(() => Island.Model.User.Instance.user_info.lv == 3, 300), mat.Model.State + string.Join("\n", errors));
+            TapAt(Island.Base.BaseCamera.Instance.Camera, mat.Transform.position);
+            Assert.True(Until(() => Island.Model.User.Instance.user_info.lv == 2, 300), mat.Model.State + string.Join("\n", errors));
             var levelup = GameObject.Find("UI Root/Camera/BaseUI/UserLevelUp");
             Assert.True(Until(() => levelup.activeInHierarchy, 300), string.Join("\n", errors));
             UICamera.SimulateClick(levelup.transform.Find("Close/Button").gameObject);
@@ -223,18 +201,15 @@ public class TutorialTests : IDisposable
         finally { EngineLoop.Logged -= log; }
     }
 
-    [Fact]
-    public void T6_Koya3_step_upgrades_the_mat_and_gives_starter_clothes()
+    // Koya3: the mat upgraded, starter clothes given and put on, the gift box shown.
+    static void Koya3(GameServer.Server server)
     {
-        var server = WithMaster();
         var errors = new System.Collections.Generic.List<string>();
         Action<string, LogType> log = (m, t) => { if ((t == LogType.Error || t == LogType.Exception) && m.Contains("Tutorial")) errors.Add(m); };
         EngineLoop.Logged += log;
         try
         {
-            server.State.Me.exp = 280;                                                            // 30 short of level 3
-            server.State.Me.lv = 2;
-            var step = CampStep<TutorialKoya3State>(TutorialState.BaseCampKoya3);
+            var step = Step<TutorialKoya3State>();
             // The camera circles the mat, then the guide asks for a long press on it.
             Assert.True(Until(() => Spoke("お疲れ様"), 900), string.Join("\n", errors));
             Assert.Equal(Selifs.Koya3.hajimari.Length, TapThrough());
@@ -255,9 +230,7 @@ public class TutorialTests : IDisposable
             Assert.True(Until(() => koya.Model.State == Island.Model.Content.FacilityState.UpgradeCompletion, 400), koya.Model.State + string.Join("\n", errors));
             EngineLoop.FixedDeltaTime = 1 / 30f;
             // A tap takes the finished hut; the level-up shows and, closed, the guide hands out clothes.
-            screen = Island.Base.BaseCamera.Instance.Camera.WorldToScreenPoint(koya.Transform.position);
-            Input.SetMouse(screen, true); EngineLoop.Step();
-            Input.SetMouse(screen, false); EngineLoop.Run(2);
+            TapAt(Island.Base.BaseCamera.Instance.Camera, koya.Transform.position);
             var levelup = GameObject.Find("UI Root/Camera/BaseUI/UserLevelUp");
             Assert.True(Until(() => levelup.activeInHierarchy, 300), string.Join("\n", errors));
             UICamera.SimulateClick(levelup.transform.Find("Close/Button").gameObject);
@@ -309,33 +282,36 @@ public class TutorialTests : IDisposable
         finally { EngineLoop.Logged -= log; EngineLoop.FixedDeltaTime = 1 / 30f; }
     }
 
-    [Fact]
-    public void T7_Register_step_guide_greets_the_name_then_ends_on_register_done()
+    // Register: name, sex and looks; the guide answers each once and the wizard waits on it; confirmed, the first quest.
+    static void Register(GameServer.Server server)
     {
-        Scene();
-        FirstRun();
-        var go = new GameObject("TutorialController");
-        var step = go.AddComponent<TutorialRegisterState>();
-        object over = null;
-        step.HelpCallBack = (help, param) => over = param;
-        EngineLoop.Step();
-
-        bool named = false;
-        go.SendMessage("msgUserInputDone", new Hashtable { { "username", "タロウ" }, { "callback", (Action)(() => named = true) } });
+        var ui = GameObject.Find("UI Root/Camera").transform;
+        EngineLoop.Step();                                                                      // the wizard starts
+        ui.Find("NameInput/Input").GetComponent<UIInput>().value = "タロウ";
+        UICamera.SimulateClick(ui.Find("NameInput/OK").gameObject);
         Assert.True(Until(() => Spoke("タロウ！")));
-        Assert.False(named);
-        TapNavi();
-        Assert.True(named);
-        Assert.Equal(NaviCharaBase.State.Hidden, NaviCharaL.Instance.CurrentState);
+        Assert.False(ui.Find("SexNotice").gameObject.activeInHierarchy);
+        TapThrough();
+        Assert.True(Until(() => Spoke("男の子？"), 300));
+        TapThrough();
+        Assert.True(Until(() => ui.Find("SexNotice").gameObject.activeInHierarchy, 300));
+        TapAt(Camera.main, GameObject.Find("Man").transform.position + new Vector3(-0.1f, 0.5f, 0));
+        Assert.True(Until(() => ui.Find("SexConfirm").gameObject.activeInHierarchy, 120));
+        UICamera.SimulateClick(ui.Find("SexConfirm/Yes").gameObject);
+        Assert.True(Until(() => Spoke("どんな目や"), 300));
+        TapThrough();
+        Assert.True(Until(() => ui.Find("Next").gameObject.activeInHierarchy, 300));
+        UICamera.SimulateClick(ui.Find("Next").gameObject);
+        UICamera.SimulateClick(Shown<Island.UI.TextPopup>().popup.positiveButton.gameObject);
+        Assert.True(Until(() => GameManager.TutorialStateNo == TutorialState.Quest1, 300));
+        Assert.Equal("タロウ", server.State.Me.name);
+    }
 
-        go.SendMessage("msgSexstobeSelected", null);
-        Assert.True(Until(() => Spoke("男の子？")));
-        TapNavi();
-
-        go.SendMessage("msgRegisterDone");
-        Assert.True(Until(() => over != null));
-        Assert.Same(step, over);
-        FirstRun();
+    static void TapAt(Camera camera, Vector3 world)
+    {
+        var screen = camera.WorldToScreenPoint(world);
+        Input.SetMouse(screen, true); EngineLoop.Step();
+        Input.SetMouse(screen, false); EngineLoop.Run(2);
     }
 
     // The register step's reactions show once per run of the app: as at a fresh start.

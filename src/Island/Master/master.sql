@@ -55,8 +55,8 @@ CREATE TABLE m_facility (obj_id INTEGER, obj_lv INTEGER, obj_type INTEGER, name 
   combine_stock_cnt_init INTEGER, combine_stock_cnt_max INTEGER, animal_cnt_max INTEGER, animal_make_item TEXT, width INTEGER, height INTEGER,
   tall REAL, movable INTEGER, upgradable INTEGER, storable INTEGER, buildable INTEGER, kiosk_price INTEGER, PRIMARY KEY (obj_id, obj_lv));
 INSERT INTO m_facility VALUES
- (1010001,1,101,'小屋','寝泊まりする小屋',10,0,60,1,'[{"item_id":1030299,"amount":2}]','[]',0,10,0,0,0,0,'[]',2,2,1.5,1,1,0,1,0),
- (1010001,2,101,'大きな小屋','広くなった小屋',15,500,300,2,'[{"item_id":1010068,"amount":2}]','[]',0,30,0,0,0,0,'[]',2,2,2.0,1,0,0,1,0),
+ (1010001,1,101,'小屋','寝泊まりする小屋',10,0,60,1,'[{"item_id":1030299,"amount":1}]','[]',0,100,0,0,0,0,'[]',2,2,1.5,1,1,0,1,0),
+ (1010001,2,101,'大きな小屋','広くなった小屋',15,500,300,2,'[{"item_id":1010068,"amount":2}]','[]',0,200,0,0,0,0,'[]',2,2,2.0,1,0,0,1,0),
  (3040001,1,308,'かまど','焼いたり煮たりする',5,100,30,1,'[{"item_id":1030299,"amount":1}]','[]',0,5,3,2,4,0,'[]',2,2,1.0,1,0,1,1,300),
  (3050001,1,305,'畑','苗を植えて育てる',3,50,10,1,'[]','[]',0,3,1,1,1,0,'[]',2,2,0.2,1,0,1,1,100),
  (3060001,1,306,'羊小屋','羊を飼う',8,300,60,2,'[{"item_id":1010068,"amount":1}]','[]',0,8,0,3,3,3,'[1070001]',3,3,1.2,1,0,1,1,500),
