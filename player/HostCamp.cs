@@ -50,6 +50,7 @@ namespace Island.Player {
 				Node(t, "Model"); Node(t, "Scaffold");
 			});
 			Prefab("Prefabs/Base/Character", t => {
+				t.gameObject.tag = "Character";                    // what a tap on the camp looks for first
 				Node(t, "MeshParent");
 				t.gameObject.AddComponent<CapsuleCollider>();
 				t.gameObject.AddComponent<AvatarLoader>();

@@ -99,10 +99,11 @@ public class CampTests
     public void B15_Deliver_to_a_visiting_NPC()
     {
         var (server, _) = EnterCamp();
+        EngineLoop.Run(90);
         var npc = Find<CampDeliveryNPC>();
         Assert.True(Until(() => npc.Model.Step.Value == DeliveryNpc.Steps.Stay));
         int coin = User.Instance.Coin.Value;
-        npc.Select();
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(npc.transform.position));
         var popup = Shown<Island.UI.Base.DeliveryNpcPopup>();
         UICamera.SimulateClick(popup.popup.positiveButton.gameObject);
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299) == 7));
@@ -116,10 +117,11 @@ public class CampTests
     public void B16_Kiosk_NPC_sells_for_coins_and_a_rare_kiosk_comes_at_max_tension()
     {
         var (server, _) = EnterCamp();
+        EngineLoop.Run(90);
         var npc = Find<CampBaitenDeliveryNPC>();
         Assert.True(Until(() => npc.Model.Step.Value == DeliveryNpcBase.Steps.Stay));
         int coin = User.Instance.Coin.Value;
-        npc.Select();
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(npc.transform.position));
         var popup = Shown<Island.UI.Base.BaitenDeliveryNpcPopup>();
         UICamera.SimulateClick(popup.transform.Find("Item0").gameObject);          // 5012145, three in stock
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(5012145) == 3));
