@@ -70,6 +70,12 @@ namespace Island.Player {
 				Prefab(path, t => { }, true);
 			foreach (var id in new[] { 1010001, 3040001, 3050001, 3060001, 3070001, 3090001, 4010001, 4010005, 6010001, 8010001 })
 				for (int lv = 1; lv <= 2; lv++) Prefab("Prefabs/Base/Facilities/prefab_" + id + "_" + lv, t => { }, true);
+			Prefab("Prefabs/NewUI/Base/FacilityBuildDetailRestorePlate", t => {
+				Node(t, "Container/ResourceIconContainer");
+				Labels(t, "Container/Lv/Label", "Container/Cost/Value", "Container/Custom/Key", "Container/Custom/Value");
+				Buttons(t, "Container/Button");
+				t.gameObject.AddComponent<FacilityBuildDetailRestorePlate>();
+			});
 			Prefab("Prefabs/NewUI/Base/GridContentMovingMenu", t => {
 				Buttons(t, "Rotation/Button", "Store/Button", "Upgrade/Button");
 				t.gameObject.AddComponent<GridContentMovingMenu>();

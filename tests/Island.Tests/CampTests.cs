@@ -197,18 +197,30 @@ public class CampTests
         Assert.True(Until(() => Vector3.Distance(BaseCamera.Instance.Transform.position, rock.Transform.position) < 0.01f, 60));
     }
 
+    /// <summary>The build button, a category of the build list, then the named facility's icon: its build detail.</summary>
+    static Transform OpenBuildDetail(int category, string name)
+    {
+        var ui = GameObject.Find("UI Root/Camera").transform;
+        UICamera.SimulateClick(ui.Find("BaseUI/Build/Button").gameObject);
+        Assert.True(Until(() => ui.Find("FacilityBuildBlock").gameObject.activeInHierarchy, 120));
+        EngineLoop.Run(20);
+        UICamera.SimulateClick(ui.Find("FacilityBuildBlock/Frame/Categories/Category" + category).gameObject);
+        EngineLoop.Run(5);
+        var list = ui.Find("FacilityBuildBlock/Frame/List/ScrollView/Grid");
+        UICamera.SimulateClick(list.Cast<Transform>().Single(t => t.Find("Container/Name").GetComponent<UILabel>().text == name).gameObject);
+        var detail = ui.Find("FacilityBuildDetailBlock");
+        Assert.True(Until(() => detail.GetComponent<Island.UI.Base.FacilityBuildDetailBlock>().IsShow && detail.gameObject.activeInHierarchy, 120));
+        EngineLoop.Run(20);
+        return detail;
+    }
+
     [Fact]
     public void B5_Build_a_facility_then_finish_it_with_diamonds()
     {
         var (server, _) = EnterCamp();
         EngineLoop.Run(90);
-        var detail = GameObject.Find("UI Root/Camera").transform.Find("FacilityBuildDetailBlock").GetComponent<Island.UI.Base.FacilityBuildDetailBlock>();
-        detail.Init(Island.Master.Facility.Get(3050001));                  // a farm: 50 coins
-        var icon = detail.transform.Find("Frame/Container/Paper/ResourceIconContainer").GetChild(0);
-        foreach (var part in new[] { "Background", "NameBg", "Label", "Question" })       // the icon's facility face
-            Island.Player.Host.Node(icon, "Container/SubComponents/Facility/" + part);
-        detail.PushTo();
-        var build = detail.transform.Find("Frame/List/ScrollView/Grid/FacilityBuildDetailNewPlate/Container/Button").gameObject;
+        var detail = OpenBuildDetail(0, "畑");                                 // a farm: 50 coins
+        var build = detail.Find("Frame/List/ScrollView/Grid/FacilityBuildDetailNewPlate/Container/Button").gameObject;
         Assert.True(Until(() => build.activeInHierarchy, 120));
         EngineLoop.Run(20);
         UICamera.SimulateClick(build);
@@ -259,6 +271,15 @@ public class CampTests
         Assert.True(Until(() => server.State.Store.Any(o => o.obj_id == 3050001), 60));
         Assert.DoesNotContain(server.State.Camp, c => c.obj_id == 3050001);
         Assert.DoesNotContain(Find<Grid>().Contents.Values, c => c.Model.obj_id == 3050001);
+
+        var plate = OpenBuildDetail(0, "畑").GetComponentInChildren<Island.UI.Base.FacilityBuildDetailRestorePlate>();    // the stored farm
+        UICamera.SimulateClick(plate.transform.Find("Container/Button").gameObject);
+        Island.UI.Base.GridContentBuildingMenu building = null;
+        Assert.True(Until(() => (building = Find<Island.UI.Base.GridContentBuildingMenu>()) != null, 120));
+        UICamera.SimulateClick(building.transform.Find("Yes/Button").gameObject);
+        Assert.True(Until(() => server.State.Camp.Any(c => c.obj_id == 3050001), 60));
+        Assert.DoesNotContain(server.State.Store, o => o.obj_id == 3050001);
+        Assert.Contains(server.Received, r => r.Path == "Camp/restoreObj");
     }
 
     [Fact]
