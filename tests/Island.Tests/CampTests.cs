@@ -14,23 +14,17 @@ public class CampTests
     static bool Until(Func<bool> cond, int frames = 900) => EngineLoop.RunUntil(cond, frames);
     static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
-    /// <summary>A returning player (the server's default state) with the master data and the user loaded, in the camp.</summary>
+    /// <summary>A returning player (the server's default state) launches the game and taps the title: in the camp, loaded.</summary>
     static (GameServer.Server server, BaseEntryPoint entry) EnterCamp(GameServer.State state = null)
     {
         // What an earlier test left ends as a scene does, so that it stops listening (OnDestroy).
         foreach (var go in UnityEngine.Object.FindObjectsOfType<GameObject>()) UnityEngine.Object.DestroyImmediate(go);
         World.Reset();
         var server = World.Server(state);
-        GameManager.TutorialStateNo = TutorialState.None;
-        Fragments.ClearStack();
         Pool.ClearTempCacheAll();
         // A returning player has heard every guide explanation.
         foreach (Island.Tutorial.Setsumei s in Enum.GetValues(typeof(Island.Tutorial.Setsumei))) Island.Tutorial.Kinou.DoneDone(s);
-        World.Download();
-        bool done = false;
-        Util.UpdateTopData().Subscribe(_ => done = true);
-        Assert.True(Until(() => done));
-        SceneManager.Instance.ChangeToBaseScene();
+        World.ThroughTitle("Base");
         Assert.True(Until(() => Find<BaseEntryPoint>() != null));
         var entry = Find<BaseEntryPoint>();
         float progress = 0;
@@ -105,10 +99,11 @@ public class CampTests
     public void B15_Deliver_to_a_visiting_NPC()
     {
         var (server, _) = EnterCamp();
+        EngineLoop.Run(90);
         var npc = Find<CampDeliveryNPC>();
         Assert.True(Until(() => npc.Model.Step.Value == DeliveryNpc.Steps.Stay));
         int coin = User.Instance.Coin.Value;
-        npc.Select();
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(npc.transform.position));
         var popup = Shown<Island.UI.Base.DeliveryNpcPopup>();
         UICamera.SimulateClick(popup.popup.positiveButton.gameObject);
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299) == 7));
@@ -122,10 +117,11 @@ public class CampTests
     public void B16_Kiosk_NPC_sells_for_coins_and_a_rare_kiosk_comes_at_max_tension()
     {
         var (server, _) = EnterCamp();
+        EngineLoop.Run(90);
         var npc = Find<CampBaitenDeliveryNPC>();
         Assert.True(Until(() => npc.Model.Step.Value == DeliveryNpcBase.Steps.Stay));
         int coin = User.Instance.Coin.Value;
-        npc.Select();
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(npc.transform.position));
         var popup = Shown<Island.UI.Base.BaitenDeliveryNpcPopup>();
         UICamera.SimulateClick(popup.transform.Find("Item0").gameObject);          // 5012145, three in stock
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(5012145) == 3));
@@ -201,18 +197,30 @@ public class CampTests
         Assert.True(Until(() => Vector3.Distance(BaseCamera.Instance.Transform.position, rock.Transform.position) < 0.01f, 60));
     }
 
+    /// <summary>The build button, a category of the build list, then the named facility's icon: its build detail.</summary>
+    static Transform OpenBuildDetail(int category, string name)
+    {
+        var ui = GameObject.Find("UI Root/Camera").transform;
+        UICamera.SimulateClick(ui.Find("BaseUI/Build/Button").gameObject);
+        Assert.True(Until(() => ui.Find("FacilityBuildBlock").gameObject.activeInHierarchy, 120));
+        EngineLoop.Run(20);
+        UICamera.SimulateClick(ui.Find("FacilityBuildBlock/Frame/Categories/Category" + category).gameObject);
+        EngineLoop.Run(5);
+        var list = ui.Find("FacilityBuildBlock/Frame/List/ScrollView/Grid");
+        UICamera.SimulateClick(list.Cast<Transform>().Single(t => t.Find("Container/Name").GetComponent<UILabel>().text == name).gameObject);
+        var detail = ui.Find("FacilityBuildDetailBlock");
+        Assert.True(Until(() => detail.GetComponent<Island.UI.Base.FacilityBuildDetailBlock>().IsShow && detail.gameObject.activeInHierarchy, 120));
+        EngineLoop.Run(20);
+        return detail;
+    }
+
     [Fact]
     public void B5_Build_a_facility_then_finish_it_with_diamonds()
     {
         var (server, _) = EnterCamp();
         EngineLoop.Run(90);
-        var detail = GameObject.Find("UI Root/Camera").transform.Find("FacilityBuildDetailBlock").GetComponent<Island.UI.Base.FacilityBuildDetailBlock>();
-        detail.Init(Island.Master.Facility.Get(3050001));                  // a farm: 50 coins
-        var icon = detail.transform.Find("Frame/Container/Paper/ResourceIconContainer").GetChild(0);
-        foreach (var part in new[] { "Background", "NameBg", "Label", "Question" })       // the icon's facility face
-            Island.Player.Host.Node(icon, "Container/SubComponents/Facility/" + part);
-        detail.PushTo();
-        var build = detail.transform.Find("Frame/List/ScrollView/Grid/FacilityBuildDetailNewPlate/Container/Button").gameObject;
+        var detail = OpenBuildDetail(0, "畑");                                 // a farm: 50 coins
+        var build = detail.Find("Frame/List/ScrollView/Grid/FacilityBuildDetailNewPlate/Container/Button").gameObject;
         Assert.True(Until(() => build.activeInHierarchy, 120));
         EngineLoop.Run(20);
         UICamera.SimulateClick(build);
@@ -263,6 +271,15 @@ public class CampTests
         Assert.True(Until(() => server.State.Store.Any(o => o.obj_id == 3050001), 60));
         Assert.DoesNotContain(server.State.Camp, c => c.obj_id == 3050001);
         Assert.DoesNotContain(Find<Grid>().Contents.Values, c => c.Model.obj_id == 3050001);
+
+        var plate = OpenBuildDetail(0, "畑").GetComponentInChildren<Island.UI.Base.FacilityBuildDetailRestorePlate>();    // the stored farm
+        UICamera.SimulateClick(plate.transform.Find("Container/Button").gameObject);
+        Island.UI.Base.GridContentBuildingMenu building = null;
+        Assert.True(Until(() => (building = Find<Island.UI.Base.GridContentBuildingMenu>()) != null, 120));
+        UICamera.SimulateClick(building.transform.Find("Yes/Button").gameObject);
+        Assert.True(Until(() => server.State.Camp.Any(c => c.obj_id == 3050001), 60));
+        Assert.DoesNotContain(server.State.Store, o => o.obj_id == 3050001);
+        Assert.Contains(server.Received, r => r.Path == "Camp/restoreObj");
     }
 
     [Fact]
