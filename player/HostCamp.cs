@@ -46,10 +46,11 @@ namespace Island.Player {
 			Prefab("Prefabs/Base/GridContent", t => {
 				t.gameObject.tag = "Object";
 				t.gameObject.layer = 18;                           // the layer a seedling or manure drop looks for
-				t.gameObject.AddComponent<BoxCollider>();
+				t.gameObject.AddComponent<BoxCollider>().size = Vector3.zero;     // sized to each facility by GridContent.ApplyRotation
 				Node(t, "Model"); Node(t, "Scaffold");
 			});
 			Prefab("Prefabs/Base/Character", t => {
+				t.gameObject.tag = "Character";                    // what a tap on the camp looks for first
 				Node(t, "MeshParent");
 				t.gameObject.AddComponent<CapsuleCollider>();
 				t.gameObject.AddComponent<AvatarLoader>();
@@ -69,6 +70,12 @@ namespace Island.Player {
 				Prefab(path, t => { }, true);
 			foreach (var id in new[] { 1010001, 3040001, 3050001, 3060001, 3070001, 3090001, 4010001, 4010005, 6010001, 8010001 })
 				for (int lv = 1; lv <= 2; lv++) Prefab("Prefabs/Base/Facilities/prefab_" + id + "_" + lv, t => { }, true);
+			Prefab("Prefabs/NewUI/Base/FacilityBuildDetailRestorePlate", t => {
+				Node(t, "Container/ResourceIconContainer");
+				Labels(t, "Container/Lv/Label", "Container/Cost/Value", "Container/Custom/Key", "Container/Custom/Value");
+				Buttons(t, "Container/Button");
+				t.gameObject.AddComponent<FacilityBuildDetailRestorePlate>();
+			});
 			Prefab("Prefabs/NewUI/Base/GridContentMovingMenu", t => {
 				Buttons(t, "Rotation/Button", "Store/Button", "Upgrade/Button");
 				t.gameObject.AddComponent<GridContentMovingMenu>();
@@ -125,6 +132,11 @@ namespace Island.Player {
 				t.gameObject.AddComponent<UIWidget>(); Add<UILabel>(t, "Label");
 				for (int i = 0; i < 5; i++) { Node(t, "IconsOdd/ItemIcon" + i); if (i < 4) Node(t, "IconsEven/ItemIcon" + i); }
 				t.gameObject.AddComponent<ItemOrDiamondPopup>();
+			});
+			Prefab("Prefabs/NewUI/Common/SubstitutePopup", t => {
+				t.gameObject.AddComponent<UIWidget>(); Add<UIWidget>(t, "Container"); Labels(t, "Container/Coin/Label", "LabelUpper", "Label");
+				for (int n = 1; n <= 5; n++) for (int i = 0; i < n; i++) Node(t, "Container/Icons" + n + "/ItemIcon" + i);   // a row of icons a count of lacking items
+				t.gameObject.AddComponent<SubstitutePopup>();
 			});
 			Prefab("Prefabs/UI/Base/ManureBillboard", t => t.gameObject.AddComponent<ManureBillboard>());
 			Prefab("Prefabs/UI/Base/HomeBillboard", t => t.gameObject.AddComponent<HomeBillboard>());
