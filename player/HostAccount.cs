@@ -59,7 +59,10 @@ namespace Island.Player {
 				Child(page, "TabInfo/Detail/ResourceIconContainer");
 				Child(page, "TabInfo/Grid", typeof(UIGrid)); Child(page, "TabAchieve/Grid", typeof(UIGrid));
 				Child(page, "HideTabInfo", typeof(Island.UIButton)); Child(page, "HideTabAchieve", typeof(Island.UIButton));
-				page.AddComponent<ItemBookPage>();
+				var view = page.AddComponent<ItemBookPage>();
+				view.CategoryName = page.transform.Find("TabInfo/CategoryName").GetComponent<UILabel>();
+				view.subName = page.transform.Find("TabInfo/SubName").GetComponent<UILabel>();
+				view.subNum = page.transform.Find("TabInfo/SubNum").GetComponent<UILabel>();
 			});
 		}
 

@@ -116,7 +116,6 @@ public class API : MonoBehaviour {
 	public static RequestObject Information(int page, int count = 6){
 		Hashtable parameters = new Hashtable();
 		parameters.Add("page", page);
-		parameters.Add("count", count);
 		return AddRequest("http://game-server.example/Information/index", parameters);
 	}
 	
@@ -883,7 +882,7 @@ public class API : MonoBehaviour {
 	/// </summary>
 	public static RequestObject TutorialCleared1(int c1, int c2, int c3){
 		var parameters = new Hashtable (){
-			{ "scene", 1 }, { "c1", c1 }, { "c2", c2 }, { "c3", c3 }
+			{ "scene", 1 }
 		};
 		return AddRequest("http://game-server.example/Tutorial/index", parameters);
 	}
@@ -894,10 +893,6 @@ public class API : MonoBehaviour {
 		var parameters = new Hashtable (){
 			{ "scene", 3 }
 		};
-		for(int i = 0; i < items.Length; i++){
-			parameters [string.Format ("item_id_{0}", i + 1)] = items [i].Item1;
-			parameters [string.Format ("amount_{0}", i + 1)] = items [i].Item2;
-		}
 		return AddRequest("http://game-server.example/Tutorial/index", parameters);
 	}
 	/// <summary>
@@ -919,10 +914,6 @@ public class API : MonoBehaviour {
 		var parameters = new Hashtable (){
 			{ "scene", 5 }
 		};
-		for(int i = 0; i < items.Length; i++){
-			parameters [string.Format ("item_id_{0}", i + 1)] = items [i].Item1;
-			parameters [string.Format ("amount_{0}", i + 1)] = items [i].Item2;
-		}
 		return AddRequest("http://game-server.example/Tutorial/index", parameters);
 	}
 	/// <summary>

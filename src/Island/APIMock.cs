@@ -1,31 +1,16 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using LitJson;
 
 namespace Island
 {
 	/// <summary>
-	/// Local answers for server paths, used by API while the tutorial runs or in debug: a path
-	/// given an answer with Set is answered here without a request; any other goes to the server.
+	/// Local answers for server paths, used by API while the tutorial runs or in debug: the
+	/// tutorial's camp steps answer their build and outfit requests here; any other path goes to
+	/// the server.
 	/// </summary>
 	public static class APIMock
 	{
-		static readonly Dictionary<string, string> answers = new Dictionary<string, string>();
-
-		/// <summary>
-		/// path is the URL path without the host, e.g. "Tutorial/index"; json the answer.
-		/// </summary>
-		public static void Set(string path, string json)
-		{
-			answers[path] = json;
-		}
-
-		public static void Clear()
-		{
-			answers.Clear();
-		}
-
 		public static RequestObject Request(string url, Hashtable parameter)
 		{
 			string json;
@@ -38,7 +23,7 @@ namespace Island
 				|| Tutorial.TutorialController.BroadcastMessage("msgKoyaPosition", new Hashtable { { "posx", parameter["x"] }, { "posy", parameter["y"] } })))
 				json = path == "Camp/buildStart" ? "{\"user_obj_id\":1,\"complete_date\":\"" + Timer.UnixTimeToDateTime(Timer.NowUnixTime() + Master.Facility.Get((int)parameter["obj_id"]).need_time) + "\"}"
 					: path == "Camp/buildImmediateComplete" ? "{\"diamond_sub\":{\"diamond_paid\":0,\"diamond_free\":1,\"diamond_debug\":0}}" : "{}";
-			else if (!answers.TryGetValue(path, out json)) return null;
+			else return null;
 			var request = new RequestObject();
 			request.SetResponse(JsonMapper.ToObject(json));
 			return request;

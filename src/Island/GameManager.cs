@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using UniRx;
 using Island.Model;
@@ -95,58 +94,6 @@ namespace Island
 		void OnDestroy()
 		{
 			if (instance == this) instance = null;
-		}
-
-		/// <summary>
-		/// Local notifications handed to the OS; kept here as the list that would be scheduled.
-		/// </summary>
-		public class LocalPushPlugin
-		{
-			public readonly List<string[]> Scheduled = new List<string[]>();
-
-			public void SetLocalPushNotificationOnce(string id, string message, string title, string timing, string badge, string sound)
-			{
-				Scheduled.Add(new[] { id, message, title, timing, badge, sound });
-			}
-
-			public void CancelAllPushNotification()
-			{
-				Scheduled.Clear();
-			}
-		}
-
-		/// <summary>
-		/// Sharing through the LINE app, which this device doesn't have.
-		/// </summary>
-		public class LinePluginWrapper
-		{
-			public bool IsLineInstalled()
-			{
-				return false;
-			}
-
-			public void SendMessage(string message)
-			{
-				Debug.Log("LINE: " + message);
-			}
-
-			public void GoLineInstallPage()
-			{
-				Application.OpenURL("https://line.me/");
-			}
-		}
-
-		/// <summary>
-		/// Conversion tracking; records what would be sent.
-		/// </summary>
-		public class AdWordsPlugin
-		{
-			public readonly List<string> Sent = new List<string>();
-
-			public void SendEventTracking(string conversionId, string label)
-			{
-				Sent.Add(conversionId + " " + label);
-			}
 		}
 	}
 }

@@ -51,8 +51,7 @@ public class HttpClient : MonoBehaviour, System.IDisposable
 		// never see later replies.
 		Stream = new Subject<HttpClient>();
 		var stream = Stream as Subject<HttpClient>;
-		www = new WWW(url, form.data, headers);
-		dispose = Observable.EveryUpdate().Where(_ => www.isDone).Take(1).Select(_ => string.IsNullOrEmpty(www.error) ? www.text : throw new WWWErrorException(www))
+		dispose = ObservableWWW.PostWWW(url, form.data, headers).Do(w => www = w).Select(w => w.text)
 				.Subscribe(
 				text =>
 				{

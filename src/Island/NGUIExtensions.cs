@@ -21,7 +21,7 @@ namespace Island
             {
                 EventDelegate.Callback callback = () => observer.OnNext(button);
                 EventDelegate.Add(button.onClick, callback);
-                return new ActionDisposable(() => EventDelegate.Remove(button.onClick, callback));
+                return Disposable.Create(() => EventDelegate.Remove(button.onClick, callback));
             });
         }
 
@@ -53,20 +53,6 @@ namespace Island
             if (scrollView != null)
             {
                 scrollView.ResetPosition();
-            }
-        }
-
-        internal sealed class ActionDisposable : IDisposable
-        {
-            Action action;
-
-            public ActionDisposable(Action action) { this.action = action; }
-
-            public void Dispose()
-            {
-                Action a = action;
-                action = null;
-                if (a != null) a();
             }
         }
     }
@@ -103,10 +89,10 @@ namespace Island
                 {
                     observer.OnNext(Unit.Default);
                     observer.OnCompleted();
-                    return new NGUIExtensions.ActionDisposable(null);
+                    return Disposable.Empty;
                 }
                 observers.Add(observer);
-                return new NGUIExtensions.ActionDisposable(() => observers.Remove(observer));
+                return Disposable.Create(() => observers.Remove(observer));
             });
         }
     }

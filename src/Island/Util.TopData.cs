@@ -4,7 +4,6 @@ using Island.Model;
 
 namespace Island
 {
-	// The part of Util that fills the session models, kept apart so the rest of Util builds alone.
 	public static partial class Util
 	{
 		/// <summary>

@@ -384,7 +384,7 @@ public static class RoomServer
             h["user_list"] = room.players.Select(p =>
             {
                 var x = U(UserId(p));
-                return (object)new Hashtable { { "user_id", UserId(p) }, { "stamina_help_cnt", x.help }, { "clear_item_cnt", x.contribution }, { "quest_reward", new object[0] } };
+                return (object)new Hashtable { { "user_id", UserId(p) }, { "stamina_help_cnt", x.help }, { "clear_item_cnt", x.contribution }, { "quest_reward", new object[0] }, { "user_info", p.customProperties["user_info"] } };
             }).ToArray();
             return h;
         }

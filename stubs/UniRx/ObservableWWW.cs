@@ -1,4 +1,4 @@
-// Stand-in for UniRx's ObservableWWW.Post and WWWErrorException: the engine's WWW, polled once a frame in a coroutine.
+// Stand-in for UniRx's ObservableWWW.Post/PostWWW and WWWErrorException: the engine's WWW, polled once a frame in a coroutine.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,10 +10,16 @@ namespace UniRx
     {
         public static IObservable<string> Post(string url, byte[] postData, Dictionary<string, string> headers, IProgress<float> progress = null)
         {
-            return Observable.FromCoroutine<string>((o, cancel) => Fetch(new WWW(url, postData, headers), o, progress, cancel));
+            return PostWWW(url, postData, headers, progress).Select(www => { using (www) return www.text; });
         }
 
-        static IEnumerator Fetch(WWW www, IObserver<string> observer, IProgress<float> progress, CancellationToken cancel)
+        /// <summary>The finished WWW itself, left undisposed for the caller, as UniRx hands it on.</summary>
+        public static IObservable<WWW> PostWWW(string url, byte[] postData, Dictionary<string, string> headers, IProgress<float> progress = null)
+        {
+            return Observable.FromCoroutine<WWW>((o, cancel) => Fetch(new WWW(url, postData, headers), o, progress, cancel));
+        }
+
+        static IEnumerator Fetch(WWW www, IObserver<WWW> observer, IProgress<float> progress, CancellationToken cancel)
         {
             while (!www.isDone && !cancel.IsCancellationRequested)
             {
@@ -22,14 +28,16 @@ namespace UniRx
             }
             if (cancel.IsCancellationRequested) { www.Dispose(); yield break; }
             if (progress != null) progress.Report(www.progress);
-            if (!string.IsNullOrEmpty(www.error)) observer.OnError(new WWWErrorException(www));
+            if (!string.IsNullOrEmpty(www.error))
+            {
+                observer.OnError(new WWWErrorException(www));
+                www.Dispose();
+            }
             else
             {
-                var text = www.text;
-                observer.OnNext(text);
+                observer.OnNext(www);
                 observer.OnCompleted();
             }
-            www.Dispose();
         }
     }
 

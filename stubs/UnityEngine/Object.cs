@@ -52,7 +52,7 @@ namespace UnityEngine
 
         static IEnumerable<Object> Live(Type t)
         {
-            foreach (var go in EngineLoop.objects.ToArray())
+            foreach (var go in EngineLoop.objects.ToArray().Reverse())
             {
                 if (go.m_destroyed || !go.activeInHierarchy) continue;
                 if (t.IsInstanceOfType(go)) yield return go;

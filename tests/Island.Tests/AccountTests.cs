@@ -232,7 +232,6 @@ public class AccountTests
         infos.SetUnreadCount(2);
         infos.Fetch(1);
         Assert.True(Until(() => infos.Count() == 2, 120));
-        Assert.Equal("6", s.Received.Last(r => r.Path == "Information/index").Form["count"]);
         Assert.Equal(2, infos.First().id);                // newest first
         var camera = Island.Player.Host.AccountMenus();
         var item = Island.UI.Base.InformationItem.Create(camera);

@@ -191,16 +191,6 @@ public class SessionTests
         DialogManager.Instance.Answer(true);
         Assert.True(Until(() => s.Received.Count(r => r.Path == "No/where") == 4, 30));
         API.ClearRequestQueue();
-
-        // While the tutorial runs, a path given a local answer never reaches the server.
-        GameManager.TutorialStateNo = TutorialState.Quest1;
-        APIMock.Set("Tutorial/index", "{\"res_status\":0,\"scene\":3}");
-        JsonData mocked = null;
-        API.TutorialCleared6().Subscribe(r => mocked = r.GetJson());
-        Assert.True(Until(() => mocked != null, 30));
-        Assert.Equal(3, (int)mocked["scene"]);
-        Assert.DoesNotContain(s.Received, r => r.Path == "Tutorial/index");
-        GameManager.TutorialStateNo = TutorialState.None;
     }
 
     [Fact]

@@ -103,7 +103,7 @@ public class TutorialQuestTests : IDisposable
             TapThrough();
         }
 
-        // At the goal gate the tutorial ends: the items are reported and the controller moves on to the camp.
+        // At the goal gate the tutorial ends: the scene is reported and the controller moves on to the camp.
         var gate = UnityEngine.Object.FindObjectOfType<Island.Quest.MapManager>().GetQuestMap(me.CurrentTile).Gateways[3];
         gate.SendMessage("OnTriggerEnter", me.GetComponent<Collider>());
         Assert.True(Until(() => Spoke("ゴール") || NaviCharaL.Instance.CurrentState == NaviCharaBase.State.WaitClick, 300));
@@ -111,7 +111,6 @@ public class TutorialQuestTests : IDisposable
         Assert.True(Until(() => GameManager.TutorialStateNo == TutorialState.BaseCampKoya1, 900));
         var sent = server.Received.Last(r => r.Path == "Tutorial/index");
         Assert.Equal("3", sent.Form["scene"]);
-        Assert.Equal(new[] { "1030299", "1030327", "2010306" }, new[] { 1, 2, 3 }.Select(i => sent.Form["item_id_" + i]));
         Assert.True(Until(() => Application.loadedLevelName == "Base", 300));
     }
 

@@ -26,7 +26,6 @@ namespace Island.Tests {
 			Island.API.ClearRequestQueue();
 			EngineLoop.Reset();
 			RoomServer.Reset();
-			Island.APIMock.Clear();
 			Island.Pool.UnloadAllAssetBundles();                           // no bundle download carries over, as at a new start
 			FreshNetworkManager();
 			Island.Player.Host.RegisterAll();

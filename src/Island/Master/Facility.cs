@@ -36,9 +36,13 @@ namespace Island.Master
 
 		static List<Facility> All { get { return Table<Facility>.Rows("m_facility"); } }
 
+		/// <summary>
+		/// A row of its own for each call, as a query gives: what the caller sets on it stays there.
+		/// </summary>
 		public static Facility Get(int obj_id, int obj_lv = 1)
 		{
-			return All.FirstOrDefault(f => f.obj_id == obj_id && f.obj_lv == obj_lv);
+			var row = All.FirstOrDefault(f => f.obj_id == obj_id && f.obj_lv == obj_lv);
+			return row == null ? null : (Facility)row.MemberwiseClone();
 		}
 
 		public static IEnumerable<Facility> GetsByLv(int obj_lv)

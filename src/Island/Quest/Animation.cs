@@ -11,7 +11,7 @@ namespace Island.Quest
 	/// </summary>
 	public abstract class Animation : MonoBehaviour
 	{
-		protected UnityEngine.Animation myAnimation;
+		public UnityEngine.Animation myAnimation;
 		protected Transform myTransform;
 
 		readonly Subject<Tuple<AnimationTimings, int>> timings = new Subject<Tuple<AnimationTimings, int>>();

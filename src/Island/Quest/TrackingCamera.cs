@@ -160,8 +160,6 @@ namespace Island.Quest
 						theta = Mathf.Abs(angle);
 					}
 
-					// With no horizontal offset, or straight backward motion folded to 0, angle / theta
-					// would divide by zero.
 					if (theta == 0)
 					{
 						myTransform.position = destination;

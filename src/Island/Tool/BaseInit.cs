@@ -174,6 +174,8 @@ namespace Island.Tool
 			Debug.Log("click:" + id);
 
 			Content content = new Content(id);
+			//新建造生成中的建筑
+			content.Master.obj_type = 304;
 
 			GridContent gridContent = grid.CreateGridContent(content);
 

@@ -61,19 +61,19 @@ namespace Island.Tutorial
 				.SelectMany(_ => { 
 					            tutorialcamerawork.RotateAround2(playerGO.transform, false);
 
-					            wp = myAnimation.GetComponent<UnityEngine.Animation>()["Alarmed"].wrapMode;
-					            cachedSpeed = myAnimation.GetComponent<UnityEngine.Animation>()["Alarmed"].speed;
+					            wp = myAnimation.myAnimation["Alarmed"].wrapMode;
+					            cachedSpeed = myAnimation.myAnimation["Alarmed"].speed;
 
-								myAnimation.GetComponent<UnityEngine.Animation>()["Alarmed"].wrapMode = WrapMode.Loop;
-								myAnimation.GetComponent<UnityEngine.Animation>()["Alarmed"].speed = 0.3f;
+								myAnimation.myAnimation["Alarmed"].wrapMode = WrapMode.Loop;
+								myAnimation.myAnimation["Alarmed"].speed = 0.3f;
 								myAnimation.Play("Alarmed", true);
 								return Observable.Timer(TimeSpan.FromSeconds(5)); 
 				            })
 				.SelectMany(_ => { 
 					            // Restores the cached animation settings before zooming out, so
 					            // the slowed looping pose does not carry over into normal play.
-					            myAnimation.GetComponent<UnityEngine.Animation>()["Alarmed"].wrapMode = wp;
-								myAnimation.GetComponent<UnityEngine.Animation>()["Alarmed"].speed = cachedSpeed;
+					            myAnimation.myAnimation["Alarmed"].wrapMode = wp;
+								myAnimation.myAnimation["Alarmed"].speed = cachedSpeed;
 								return tutorialcamerawork.ZoomOutFrom(playerGO.transform, 4f); 
 				            })
 				.Subscribe(() => 

@@ -141,7 +141,7 @@ namespace Island.Tutorial {
             Debug.Log("Scene2");
 
             boar.gameObject.SetActive(true);
-            var fxsmoke = Island.Util.Instantiate("Prefabs/Effects/Fx_Smoke");
+            var fxsmoke = Util.Instantiate("Prefabs/Effects/Fx_Smoke");
             fxsmoke.transform.parent = boar.Transform;
             fxsmoke.transform.localPosition = new Vector3(0, 0, -1.1f);
             var cut = CameraCut.Create(Island.Util.FindChild(boar.MeshParent, "Mouth"), Vector3.up * 0.8f, Quaternion.Euler(317.27f, 0, 0), 0);
@@ -366,7 +366,7 @@ namespace Island.Tutorial {
             // ゴール地点転送を作る
             transGoalgate = GameObject.Find("Fx_Gateway_arrow_White").transform;
             var go = GameObject.Find("Fx_Gateway_arrow_White");
-            var o = Island.Util.Instantiate("FX/Fx_Gateway_goal");
+            var o = Util.Instantiate("FX/Fx_Gateway_goal");
             transGoalgate = o.transform;
             transGoalgate.parent = go.transform.parent;
             transGoalgate.ResetLocally();

@@ -575,7 +575,7 @@ namespace Island.Tutorial
                 Debug.Log("食べるが押された");
                 UnityEngine.Object.DestroyImmediate(yajirushi.gameObject);
                 this.FanIconsEnable(false, true);
-                var icon2 = _.First(icon3 => {
+                var icon2 = UnityEngine.Object.FindObjectsOfType<FanIcon>().First(icon3 => {
                     var label = icon3.transform.Find("Container/CategoryType").GetComponent<UILabel>();
                     return label.text == "リュック";
                 });

@@ -47,9 +47,6 @@ namespace Island.UI
 			HideTabAchieve = myTransform.Find("HideTabAchieve").GetComponent<UIButton>();
 			HideTabInfo.AsClickObservable().Subscribe(b => switchTab(b)).AddTo(disposables);
 			HideTabAchieve.AsClickObservable().Subscribe(b => switchTab(b)).AddTo(disposables);
-			CategoryName = myTransform.Find("TabInfo/CategoryName").GetComponent<UILabel>();
-			subName = myTransform.Find("TabInfo/SubName").GetComponent<UILabel>();
-			subNum = myTransform.Find("TabInfo/SubNum").GetComponent<UILabel>();
 			infoGrid = myTransform.Find("TabInfo/Grid").GetComponent<UIGrid>();
 			Detail = new Island.UI.Base.InventoryBlock.ItemDetailTip(myTransform.Find("TabInfo/Detail"));
 			achieveGrid = myTransform.Find("TabAchieve/Grid").GetComponent<UIGrid>();

@@ -48,10 +48,10 @@ namespace Island.Model.Quest
             // Timeouts are retried with no limit; any other error ends the request.
             var observable = QuestAPI.GetPresent(present_id)
                 .OnErrorRetry((TimeoutException e) => { })
-                .Select(e => new ItemPair((ExitGames.Client.Photon.Hashtable)e.GetHash()["item"]))
-                .Publish();
+                .Select(e => new ItemPair((ExitGames.Client.Photon.Hashtable)e.GetHash()["item"]));
 
-            // One request, shared by this subscription and the caller's.
+            // The returned observable is cold, so this subscription fires the request. A caller
+            // that subscribes to the return value sends the request a second time.
             observable.Finally(() => {
                 isRunning = false;
             }).Subscribe(item => {
@@ -59,7 +59,6 @@ namespace Island.Model.Quest
                 // The received item goes into the quest inventory at the local player's position.
                 QuestManager.Instance.Inventory.Add(item.ToArray(), Player.LocalPlayer.Position);
             });
-            observable.Connect();
 
             return observable;
         }

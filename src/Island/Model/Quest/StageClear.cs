@@ -86,13 +86,9 @@ namespace Island.Model.Quest
                 user_id = (int)hash["user_id"];
                 stamina_help_cnt = (int)hash["stamina_help_cnt"];
                 clear_item_cnt = (int)hash["clear_item_cnt"];
+                user_info = new Friend((Hashtable)hash["user_info"]);
 
                 quest_reward = ((object[])hash["quest_reward"]).Select(o => new ResourcePair((Hashtable)o)).ToArray();
-
-                // The player's profile comes from the room: as it is now, or as it was when the quest began.
-                var member = new[] { NetworkManager.Room.Value, GlobalObject.Instance.CurrentRoomData }
-                    .Where(room => room != null && room.user_list != null).SelectMany(room => room.user_list).FirstOrDefault(u => u.user_id == user_id);
-                if (member != null) user_info = member.user_info;
             }
 
             public UserData() { }
