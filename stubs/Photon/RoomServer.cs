@@ -98,7 +98,7 @@ public static class RoomServer
         return new Dictionary<string, object>
         {
             { "room_name", r.name }, { "create_date", (r.customProperties["create_date"] ?? "").ToString() },
-            { "message", r.customProperties["message"] }, { "user_list", users },
+            { "room_message", r.customProperties["message"] }, { "user_list", users },
             { "room_open", r.open ? 1 : 0 }, { "room_visible", r.visible ? 1 : 0 },
         };
     }

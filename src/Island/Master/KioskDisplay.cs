@@ -26,7 +26,6 @@ namespace Island.Master
 		{
 			var kioskDisplays = JsonMapper.ToObject<KioskDisplay[]>(data.ToJson());
 			list.Clear();
-			cache.Clear();
 
 			foreach(var kioskDisplay in kioskDisplays) {
 				Add(kioskDisplay);

@@ -66,10 +66,10 @@ namespace Island.Model {
 			room_name = (string)data["room_name"];
 			create_date = DateTime.Parse((string)data["create_date"]);
 
-			// message is optional; every other key read here must be present or the lookup
+			// room_message is optional; every other key read here must be present or the lookup
 			// throws.
-			if (data.ContainsKey("message")) {
-				message = (string)data["message"];
+			if (data.ContainsKey("room_message")) {
+				message = (string)data["room_message"];
 			}
 
 			var userList = (Dictionary<string, object>)data["user_list"];
