@@ -106,7 +106,6 @@ namespace Island.Base {
                             foreach (Content content in contents) {
                                 GlobalObject.Instance.UserMapModel.Add(content);
                             }
-                            GlobalObject.Instance.UserRecipeModel.Import(json["obj_combine_list"]);
 
                         }
                     } catch (Exception e) {

@@ -159,7 +159,7 @@ namespace Island.Quest
       tensionLow = Util.Instantiate("FX/tention_low_3d");
       tensionLow.transform.parent = meshParent;
       tensionLow.transform.localPosition = Vector3.zero;
-      tensionLow.SetActive(false);
+      tensionMax.SetActive(false);
 
       // Indexed by owner actor id; a newer Player for the same owner replaces the old entry
       // instead of throwing on a duplicate key.

@@ -305,7 +305,7 @@ namespace Island.Quest
 						// Every client receives event 5 with this user's id. The room reopens once
 						// all remaining members have sent it.
 						SendInitializeCompleteEvent();
-						Player.LocalPlayer.SendMessage("OnQuestInit", SendMessageOptions.DontRequireReceiver);
+						BroadcastMessage("OnQuestInit", SendMessageOptions.DontRequireReceiver);
 						questDisconnected.StartObserveDisconnect();
 					},
 					e =>
