@@ -3,8 +3,6 @@ using Island.Tutorial;
 
 namespace Island
 {
-	// The part of GameManager that starts the other persistent objects, kept apart so the rest
-	// of GameManager builds alone.
 	public partial class GameManager
 	{
 		partial void StartPersistentObjects()

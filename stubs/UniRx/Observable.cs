@@ -67,6 +67,7 @@ namespace UniRx
         public static IObservable<T> Merge<T>(params IObservable<T>[] sources) => R.Merge(Scheduler.Immediate, sources);
         public static IObservable<T> Merge<T>(this IObservable<T> first, params IObservable<T>[] seconds) => R.Merge(Scheduler.Immediate, new[] { first }.Concat(seconds).ToArray());
         public static IObservable<T> Concat<T>(params IObservable<T>[] sources) => R.Concat(sources);
+        public static IObservable<T> Concat<T>(this IEnumerable<IObservable<T>> sources) => R.Concat(sources);
         public static IObservable<IList<T>> Zip<T>(this IEnumerable<IObservable<T>> sources) => R.Zip(sources);
         public static IObservable<IList<T>> Zip<T>(params IObservable<T>[] sources) => R.Zip(sources);
         public static IObservable<TResult> Zip<TLeft, TRight, TResult>(this IObservable<TLeft> left, IObservable<TRight> right, Func<TLeft, TRight, TResult> selector) => R.Zip(left, right, selector);

@@ -12,5 +12,10 @@ namespace Island.Master
 		OnePiece,
 		Shoes,
 		Hair,
+		// The same slots under the capture tool's names.
+		HalfTops = Tops,
+		Shoe = Shoes,
+		Bag = Accessory,
+		ClosE = OnePiece,
 	}
 }

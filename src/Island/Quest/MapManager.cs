@@ -120,7 +120,7 @@ namespace Island.Quest
                   id => Pool.AssetBundles.Single(ab => id.IndexOf(ab.path) == 0),
                   id => id
                   )
-                  .Select (lookup => Pool.CancelableCreateTempCacheFromBundle (lookup.Key, lookup.ToArray ())).ToArray ()
+                  .Select (lookup => Pool.CancelableCreateTempCacheFromBundle (lookup.Key, lookup.ToArray ()))
                 )
                 .Subscribe(observer)
                 .AddTo(disposables);

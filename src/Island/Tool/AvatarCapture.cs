@@ -172,7 +172,7 @@ namespace Island.Tool{
 				var jt_L_shoulder = Util.FindChild(character.transform,"jt_L_shoulder");
 				var jt_R_shoulder = Util.FindChild(character.transform,"jt_R_shoulder");
 
-				// Animation is turned back on for each item, because the OnePiece case turns it off
+				// Animation is turned back on for each item, because the ClosE case turns it off
 				// to hold a hand-set pose.
 				anim.enabled = true;
 
@@ -191,7 +191,7 @@ namespace Island.Tool{
 						mainCam.transform.position = new Vector3(0.0f,0.8826113f,0.6868511f);
 						mainCam.transform.rotation = Quaternion.Euler(0.0f,180.0f,0.0f);
 						break;
-					case (int)AvatarType.Tops://トップス
+					case (int)AvatarType.HalfTops://トップス
 						mainCam.transform.position = new Vector3(-0.2317992f,0.697031f,0.6059706f);
 						mainCam.transform.rotation = Quaternion.Euler(11.77682f,159.7067f,358.6535f);
 						break;
@@ -199,15 +199,15 @@ namespace Island.Tool{
 						mainCam.transform.position = new Vector3(-0.2419602f,0.4929501f,0.6475777f);
 						mainCam.transform.rotation = Quaternion.Euler(11.77682f,159.7067f,358.6535f);
 						break;
-					case (int)AvatarType.Shoes://シューズ
+					case (int)AvatarType.Shoe://シューズ
 						mainCam.transform.position = new Vector3(-0.2761736f,0.6677731f,1.115985f);
 						mainCam.transform.rotation = Quaternion.Euler(11.85247f,166.2763f,0.0f);
 						break;
-					case (int)AvatarType.Accessory://カバン装備
+					case (int)AvatarType.Bag://カバン装備
 						mainCam.transform.position = new Vector3(0.0f,0.378052f,0.6119891f);
 						mainCam.transform.rotation = Quaternion.Euler(23.38568f,180.0057f,0.0f);
 						break;
-					case (int)AvatarType.OnePiece://クロースや
+					case (int)AvatarType.ClosE://クロースや
 						anim.enabled = false;
 						//服
 						jt_spine.localPosition = new Vector3(0.1294783f,0.002591964f);

@@ -1,6 +1,5 @@
 namespace Island.Tutorial
 {
-	// Kept apart from the rest of Extention, which builds without Kinou.
 	public static partial class Extention
 	{
 		/// <summary>

@@ -95,11 +95,25 @@ public static class Util
     }
 
     /// <summary>
-    /// Copies through JSON (BinaryFormatter is gone from .NET), so only T's public data is copied.
+    /// Copies through binary serialization, so T and everything it references must be serializable
+    /// or Serialize throws.
     /// </summary>
     public static T DeepCopy<T>(T target)
     {
-        return LitJson.JsonMapper.ToObject<T>(LitJson.JsonMapper.ToJson(target));
+        T copy;
+        BinaryFormatter formatter = new BinaryFormatter();
+        MemoryStream stream = new MemoryStream();
+        try
+        {
+            formatter.Serialize(stream, target);
+            stream.Position = 0;
+            copy = (T)formatter.Deserialize(stream);
+        }
+        finally
+        {
+            stream.Close();
+        }
+        return copy;
     }
 
     public static void WaitForAWhile(float duration, Action func) {
