@@ -50,7 +50,7 @@ namespace UnityEngine
             hit = default(RaycastHit);
             Matrix4x4 w2l = transform.worldToLocalMatrix, l2w = transform.localToWorldMatrix;
             Vector3 lo = w2l.MultiplyPoint3x4(ray.origin), ld = w2l.MultiplyVector(ray.direction);
-            if (ld.sqrMagnitude < 1e-20f) return false;
+            if (ld.sqrMagnitude < 1e-20f || LocalBox.size == Vector3.zero) return false;   // a shape of no size is hit by nothing
             var lray = new Ray(lo, ld); float d;
             if (!LocalBox.IntersectRay(lray, out d)) return false;
             Vector3 lp = lray.GetPoint(d), wp = l2w.MultiplyPoint3x4(lp);
