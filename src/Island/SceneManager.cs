@@ -6,7 +6,7 @@ using Island.UI;
 namespace Island
 {
 	/// <summary>
-	/// Changes scenes by name. The screen stacks of the old scene are emptied first, and onReady
+	/// Changes scenes by name. The screen and music stacks of the old scene are emptied first, and onReady
 	/// runs once, a frame after the new scene has loaded.
 	/// </summary>
 	public class SceneManager : MonoBehaviour
@@ -66,6 +66,7 @@ namespace Island
 			AbstractBlock.Clear();
 			AbstractPopup.Clear();
 			BackStack.Clear();
+			SoundManager.Instance.Clear();
 			Application.LoadLevel(sceneName);
 		}
 

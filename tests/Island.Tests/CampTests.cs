@@ -14,23 +14,17 @@ public class CampTests
     static bool Until(Func<bool> cond, int frames = 900) => EngineLoop.RunUntil(cond, frames);
     static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
-    /// <summary>A returning player (the server's default state) with the master data and the user loaded, in the camp.</summary>
+    /// <summary>A returning player (the server's default state) launches the game and taps the title: in the camp, loaded.</summary>
     static (GameServer.Server server, BaseEntryPoint entry) EnterCamp(GameServer.State state = null)
     {
         // What an earlier test left ends as a scene does, so that it stops listening (OnDestroy).
         foreach (var go in UnityEngine.Object.FindObjectsOfType<GameObject>()) UnityEngine.Object.DestroyImmediate(go);
         World.Reset();
         var server = World.Server(state);
-        GameManager.TutorialStateNo = TutorialState.None;
-        Fragments.ClearStack();
         Pool.ClearTempCacheAll();
         // A returning player has heard every guide explanation.
         foreach (Island.Tutorial.Setsumei s in Enum.GetValues(typeof(Island.Tutorial.Setsumei))) Island.Tutorial.Kinou.DoneDone(s);
-        World.Download();
-        bool done = false;
-        Util.UpdateTopData().Subscribe(_ => done = true);
-        Assert.True(Until(() => done));
-        SceneManager.Instance.ChangeToBaseScene();
+        World.ThroughTitle("Base");
         Assert.True(Until(() => Find<BaseEntryPoint>() != null));
         var entry = Find<BaseEntryPoint>();
         float progress = 0;
