@@ -161,18 +161,22 @@ namespace Island.Player {
 			var fan = Node(blocks, "FanMenu");
 			fan.AddComponent<UIWidget>(); fan.AddComponent<TweenAlpha>(); fan.AddComponent<Island.UI.Quest.FanMenu>();
 			CombineSlotAt(blocks);
-			Node(blocks, "FriendListBlock/NoFriend");
+			Node(blocks, "FriendListBlock/NoFriend"); Node(blocks, "FriendListBlock/List");
 			Add<FriendListBlock>(blocks, "FriendListBlock");
 			var note = Node(null, "DreamNotePaginationCamera").transform;
 			note.gameObject.AddComponent<Camera>();
 			Node(note, "DreamNoteBg");
 			foreach (var side in new[] { "Right", "Left" }) { Add<MeshRenderer>(note, "DreamNotePaginationTexture/" + side); Add<MegaPageFlip>(note, "DreamNotePaginationTexture/" + side); }
 			note.gameObject.AddComponent<DreamNotePaginationCamera>();
-			foreach (var name in new[] { "MissionCategoryBlock", "MissionBlock" }) {
+			foreach (var name in new[] { "MissionBlock", "MissionCategoryBlock" }) {     // the category page finds the mission page when it wakes
 				var page = Node(blocks, name);
 				page.AddComponent<UIPanel>(); page.AddComponent<TweenAlpha>();
-				if (name == "MissionBlock") page.AddComponent<MissionBlock>(); else page.AddComponent<MissionCategoryBlock>();
+				if (name == "MissionBlock") {
+					Labels(page.transform, "Category", "Mission/Name", "Mission/Description"); Node(page.transform, "Missions"); Node(page.transform, "Mission/SubMissions");
+					page.AddComponent<MissionBlock>();
+				} else { Node(page.transform, "Categories"); page.AddComponent<MissionCategoryBlock>(); }
 			}
+			if (!friend) CampMenusAt(blocks, hud);
 			var inventory = Node(blocks, "InventoryBlock").transform;
 			Buttons(inventory, "Frame/Rucksack/Button");
 			Labels(inventory, "Frame/Rucksack/CurrentValue", "Frame/Rucksack/ExtendMaxValue", "Frame/Rucksack/Button/Diamond/Label",
@@ -227,7 +231,32 @@ namespace Island.Player {
 			} else {
 				Add<InputManager>(null, "InputManager");
 				Add<BaseEntryPoint>(null, "BaseEntryPoint");
+				Labels(hud, "MissionProgress/Title", "MissionProgress/RateValue");     // it wakes once the entry point is there
+				Buttons(hud, "MissionProgress"); Add<MissionProgress>(hud, "MissionProgress");
 			}
+		}
+
+		/// <summary>
+		/// The own camp's menus: the dream note (covers, belt, the cleared categories' count, and the current, choose-a-category
+		/// and next mission panels), the news, followers and gifts block with its tabs, the account menus, and the HUD's item
+		/// book button.
+		/// </summary>
+		static void CampMenusAt(Transform blocks, Transform hud) {
+			var note = Node(blocks, "DreamNoteBlock").transform;
+			Buttons(note, "Frame/CoverDummy/OpenButton", "Frame/Belt/Button"); Node(note, "Frame/Cover");
+			Labels(note, "Frame/Container/Balloon/ClearCategoryCount/Count", "Frame/Container/NextMission/Title/Label");
+			foreach (var panel in new[] { "CurrentMission", "NoMissionCategorySelected", "NextMission" }) {
+				var p = "Frame/Container/" + panel;
+				Buttons(note, p); Add<UISprite>(note, p); Add<UISprite>(note, p + "/Title"); Labels(note, p + "/Label");
+				Node(note, p + "/TypeQuest"); Node(note, p + "/TypeCamp");
+			}
+			note.gameObject.AddComponent<DreamNoteBlock>();
+			var info = Node(blocks, "InformationBlock").transform;
+			Buttons(info, "Frame/Buttons/Information", "Frame/Buttons/Friend", "Frame/Buttons/Gift"); Node(info, "Frame/List");
+			info.gameObject.AddComponent<UIWidget>(); info.gameObject.AddComponent<InformationBlock>();
+			AccountBlocks(blocks);
+			var book = blocks.Find("ItemBook").GetComponent<ItemBook>();
+			EventDelegate.Add(Add<Island.UIButton>(hud, "ItemBook/Button").onClick, () => book.PushTo());
 		}
 
 		static void RegisterCamp2() {
@@ -274,6 +303,7 @@ namespace Island.Player {
 				t.gameObject.AddComponent<CombineSlotLine>();
 				return t.gameObject;
 			}));
+			Prefab("Prefabs/NewUI/Base/SubMissionPopupItem", t => { t.gameObject.AddComponent<UILabel>(); Node(t, "Clear"); Node(t, "Diamond"); t.gameObject.AddComponent<SubMissionPopupItem>(); });
 			Prefab("Prefabs/NewUI/Base/SlotBox", t => { IconAt(t, "Icon"); t.gameObject.AddComponent<SlotBox>(); });
 			Prefab("Prefabs/NewUI/Base/HangerIcon", t => {
 				t.gameObject.AddComponent<BoxCollider>(); t.gameObject.AddComponent<UIEventListener>();
@@ -404,7 +434,9 @@ namespace Island.Player {
 			c.SetActive(true);
 		}
 
-		/// <summary>The menu fan's world map button and the world map: its screen, scale, scroll view and the eleven stage pointers.</summary>
+		static readonly string[] stageNames = { "はじまりの森", "かがやく海岸", "鉄壁の崖", "霧の密林", "虹の湖", "夢の山路", "凍える洞窟", "洗礼の滝", "ステージＩ", "ステージＪ", "ステージＫ" };
+
+		/// <summary>The menu fan's world map button and the world map: its screen, scale, scroll view and the eleven named stage pointers.</summary>
 		static void WorldMap(Transform camera, Transform hud) {
 			var pin = Node(hud, "PinterestMenu").transform;
 			Buttons(pin, "Trigger", "Buttons/WorldMap/Button", "Buttons/Friend/Button", "Buttons/Home/Button", "Buttons/Option/Button");
@@ -423,7 +455,7 @@ namespace Island.Player {
 				var v = Add<WorldMapPointView>(hook.transform, "Pointer");
 				var p = v.transform;
 				v.m_lblStageName = Add<UILabel>(p, "NamePlate/Label");
-				if (i == 0) v.m_lblStageName.text = "はじまりの森";
+				v.m_lblStageName.text = stageNames[i];
 				v.m_objNamePlate = Node(p, "NamePlate"); v.m_objLock = Node(p, "Lock"); v.m_SprPointer = Add<UISprite>(p, "Pointer");
 				v.m_btnPointer = Add<Island.UIButton>(p, "Pointer"); v.m_btnMessage = Add<Island.UIButton>(p, "NamePlate");
 				v.m_twnPointer = Add<TweenPosition>(p, "Pointer");

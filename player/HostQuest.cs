@@ -84,7 +84,8 @@ namespace Island.Player {
 				Child(g, "Container/SubComponents/Item/Background/Color", typeof(UISprite));
 				Child(g, "Container/SubComponents/Item/SubAmount", typeof(UILabel));
 				Child(g, "Container/SubComponents/Item/New");
-				g.AddComponent<Island.UI.ResourceIcon>();
+				foreach (var part in new[] { "Background", "NameBg", "Label", "Question" }) Child(g, "Container/SubComponents/Facility/" + part);
+				Child(g, "Container/SubComponents/DiamondCoin");
 				return g;
 			});
 			Prefab("Prefabs/UI/Quest/FanLine", () => {

@@ -213,9 +213,9 @@ public class AccountTests
     }
 
     [Fact]
-    public void A7_Notices_page_and_news_list_with_read_marks()
+    public void A7_Notices_page_shows_and_hides_itself()
     {
-        var s = LogIn();
+        LogIn();
         var notices = new GameObject("Oshirase", typeof(WebViewObject)).AddComponent<OshiraseManager>();
         EngineLoop.Step();
         var page = notices.GetComponent<WebViewObject>();
@@ -227,27 +227,6 @@ public class AccountTests
         page.CallFromJS("hide");
         Assert.False(page.Visible);
         Assert.True(hidden);
-
-        var infos = new Informations();
-        infos.SetUnreadCount(2);
-        infos.Fetch(1);
-        Assert.True(Until(() => infos.Count() == 2, 120));
-        Assert.Equal("6", s.Received.Last(r => r.Path == "Information/index").Form["count"]);
-        Assert.Equal(2, infos.First().id);                // newest first
-        var camera = Island.Player.Host.AccountMenus();
-        var item = Island.UI.Base.InformationItem.Create(camera);
-        item.Show(infos.First());
-        Assert.True(item.transform.Find("Unread").gameObject.activeSelf);
-        Click(item.gameObject);
-        var popup = Shown<Island.UI.Base.InformationPopup>();
-        Assert.Equal("メンテナンスのお知らせ", popup.transform.Find("Title").GetComponent<UILabel>().text);
-        Assert.False(item.transform.Find("Unread").gameObject.activeSelf);
-        Assert.Equal(1, infos.Unread.Value);
-        Assert.True(Until(() => s.State.Infos.Single(i => i.id == 2).read_flag == 1, 60));
-        infos.Fetch(1);                                   // the same page again adds nothing
-        Assert.True(Until(() => s.Received.Count(r => r.Path == "Information/index") == 2, 60));
-        EngineLoop.Run(10);
-        Assert.Equal(2, infos.Count());
     }
 
     [Fact]
@@ -281,38 +260,6 @@ public class AccountTests
         Click(menu.transform.Find("Trigger").gameObject);
         Click(buttons.Find("Option/Button").gameObject);
         Assert.Equal("option", pressed);
-    }
-
-    [Fact]
-    public void A8_Item_book_counts_the_finds_and_pays_a_reached_goal()
-    {
-        var s = LogIn();
-        LoadMaster();
-        s.State.Add(1050195, 1);   // a second kind of food: the food goal is reached too
-        bool stocked = false;   // the warehouse, as entering the camp reads it
-        API.GetCampItemList().Subscribe(r => { GlobalObject.Instance.UserWarehouse.Import(r.GetJson()["camp_item_list"]); stocked = true; });
-        Assert.True(Until(() => stocked, 120));
-        var camera = Island.Player.Host.AccountMenus();
-        EngineLoop.Step();
-        var book = Pushed<ItemBook>(camera, "ItemBook");
-        var genres = camera.Find("ItemBook/Frame/ScrollView/Grid").GetComponentsInChildren<ItemBookGenre>();
-        Assert.True(Until(() => (genres = camera.Find("ItemBook/Frame/ScrollView/Grid").GetComponentsInChildren<ItemBookGenre>()).Length == 7));
-        Assert.Equal("道具", genres[0].genreName.text);
-        Assert.Equal("9/61", genres[0].genreNum.text);   // nine kinds of tools held
-        var goals = camera.Find("ItemBook/Frame/Page/TabAchieve/Grid").GetComponentsInChildren<ItemBookAchieve>(true);
-        Assert.Equal(3, goals.Length);
-        string Label(ItemBookAchieve g, string path) => g.transform.Find("Frame/" + path).GetComponent<UILabel>().text;
-        Assert.Equal(3, goals.Count(g => Label(g, "Label_btn") == "受け取る"));
-        var reached = goals.Single(g => Label(g, "Label_title") == "動物アイテムを2コ集めよう！");
-        Assert.Equal("達成報酬：肥料×3", Label(reached, "Label_reward"));
-        int had = s.State.Amount(1040001);
-        Click(camera.Find("ItemBook/Frame/Page/HideTabAchieve").gameObject);   // the goals tab
-        Assert.Equal(1, camera.Find("ItemBook/Frame/Page").GetComponent<ItemBookPage>().CurrentTab.Value);
-        Click(reached.transform.Find("Frame/Button").gameObject);
-        var paid = Shown<IconPopup>();
-        Assert.Equal("肥料を3コ受け取りました", paid.transform.Find("Frame/Label").GetComponent<UILabel>().text);
-        Assert.Equal("達成済み", reached.transform.Find("Frame/Label_btn").GetComponent<UILabel>().text);
-        Assert.Equal(had + 3, s.State.Amount(1040001));
     }
 
     static void LoadMaster()

@@ -67,10 +67,23 @@ public class CampTests
         return p;
     }
 
-    /// <summary>Visits friend 2's camp from the friend list, until it has loaded.</summary>
+    /// <summary>Opens the menu fan and taps one of its buttons.</summary>
+    static void Menu(string button)
+    {
+        UICamera.SimulateClick(GameObject.Find("UI Root/Camera/BaseUI/PinterestMenu/Trigger"));
+        EngineLoop.Run(15);
+        UICamera.SimulateClick(GameObject.Find("UI Root/Camera/BaseUI/PinterestMenu/Buttons/" + button + "/Button"));
+    }
+
+    /// <summary>Visits friend 2's camp from the menu's friend list, until it has loaded.</summary>
     static void VisitFriend()
     {
-        GameObject.Find("UI Root/Camera").transform.Find("FriendListBlock").GetComponent<FriendListBlock>().Visit(2);
+        Menu("Friend");
+        var list = GameObject.Find("UI Root/Camera").transform.Find("FriendListBlock/List");
+        Assert.True(Until(() => list.gameObject.activeInHierarchy && list.Find("ともだちA") != null, 120));
+        EngineLoop.Run(20);
+        Assert.Single(list.GetComponentsInChildren<UILabel>());                       // the one the player follows
+        UICamera.SimulateClick(list.Find("ともだちA").gameObject);
         Assert.True(Until(() => Application.loadedLevelName == "FriendBase" && Find<Island.Base.Friend.FriendBaseEntryPoint>() != null));
         float progress = 0;
         Find<Island.Base.Friend.FriendBaseEntryPoint>().LoadProgress.Subscribe(p => progress = p.Item1);
@@ -344,16 +357,36 @@ public class CampTests
     }
 
     [Fact]
-    public void B21_Clearing_the_camp_mission_shows_the_clear_popup_then_the_dream_note()
+    public void B21_Dream_note_and_HUD_show_the_missions_and_a_clear_pops_up_then_opens_its_page()
     {
         var (server, _) = EnterCamp();
         EngineLoop.Run(90);
-        Assert.Equal(1, User.Instance.camp_mission.mission_id.Value);             // build a stove
-        var detail = GameObject.Find("UI Root/Camera").transform.Find("FacilityBuildDetailBlock").GetComponent<Island.UI.Base.FacilityBuildDetailBlock>();
+        var ui = GameObject.Find("UI Root/Camera").transform;
+        string Text(Transform t, string path) => t.Find(path).GetComponent<UILabel>().text;
+        Assert.Equal("かまどは料理に使う", Text(ui, "BaseUI/MissionProgress/Title"));       // the camp mission: build a stove
+        Assert.Equal("0/1", Text(ui, "BaseUI/MissionProgress/RateValue"));
+
+        UICamera.SimulateClick(ui.Find("BaseUI/DreamNote/Button").gameObject);
+        var current = ui.Find("DreamNoteBlock/Frame/Container/CurrentMission");
+        Assert.True(Until(() => current.gameObject.activeInHierarchy, 120));
+        Assert.Equal("かまどを作ろう", Text(current, "Label"));
+        UICamera.SimulateClick(ui.Find("DreamNoteBlock/Frame/CoverDummy/OpenButton").gameObject);   // the categories
+        var categories = ui.Find("MissionCategoryBlock/Categories");
+        Assert.True(Until(() => categories.gameObject.activeInHierarchy && categories.Find("森の探索") != null, 120));
+        EngineLoop.Run(20);
+        UICamera.SimulateClick(categories.Find("森の探索").gameObject);
+        var page = ui.Find("MissionBlock");
+        Assert.True(Until(() => page.gameObject.activeInHierarchy && page.Find("Missions/ヤシの実を集めよう") != null, 120));
+        EngineLoop.Run(20);
+        UICamera.SimulateClick(page.Find("Missions/ヤシの実を集めよう").gameObject);
+        EngineLoop.Run(2);
+        Assert.Equal("森で特大ヤシの実を1つ集める", Text(page, "Mission/Description"));
+        Assert.Equal(new[] { "木の枝を3つ集める", "1人でクリアする" }, page.Find("Mission/SubMissions").GetComponentsInChildren<UILabel>().Select(l => l.text));
+        for (int i = 0; i < 3; i++) { Input.SetKey(KeyCode.Escape, true); EngineLoop.Step(); Input.SetKey(KeyCode.Escape, false); EngineLoop.Run(60); }
+        Assert.False(page.gameObject.activeInHierarchy);
+
+        var detail = ui.Find("FacilityBuildDetailBlock").GetComponent<Island.UI.Base.FacilityBuildDetailBlock>();
         detail.Init(Island.Master.Facility.Get(3040001));
-        var icon = detail.transform.Find("Frame/Container/Paper/ResourceIconContainer").GetChild(0);
-        foreach (var part in new[] { "Background", "NameBg", "Label", "Question" })
-            Island.Player.Host.Node(icon, "Container/SubComponents/Facility/" + part);
         detail.PushTo();
         var build = detail.transform.Find("Frame/List/ScrollView/Grid/FacilityBuildDetailNewPlate/Container/Button").gameObject;
         Assert.True(Until(() => build.activeInHierarchy, 120));
@@ -367,12 +400,65 @@ public class CampTests
         Assert.True(ShorterTimes.DoShorterTimes(stove));                    // finished at once: the mission is met
 
         var popup = Shown<Island.UI.Base.BaseMissionResultPopup>();
-        Assert.Equal(Island.Master.Mission.Get(1).name, popup.transform.Find("Frame/MissionName").GetComponent<UILabel>().text);
+        Assert.Equal("かまどを作ろう", Text(popup.transform, "Frame/MissionName"));
         Assert.Equal(2, server.State.Gifts.Count);                           // the clear reward waits in the present box
         UICamera.SimulateClick(popup.transform.Find("Frame/Button").gameObject);
-        var note = GameObject.Find("UI Root/Camera").transform.Find("MissionBlock").GetComponent<Island.UI.Base.MissionBlock>();
-        Assert.True(Until(() => note.IsShow, 60));
-        Assert.Equal(1, note.ClearMission.mission_id);
+        Assert.True(Until(() => page.GetComponent<Island.UI.Base.MissionBlock>().IsShow && page.gameObject.activeInHierarchy, 90));
+        Assert.Equal("はじまりのキャンプ", Text(page, "Category"));
+        Assert.Equal("かまどを1つ建てる", Text(page, "Mission/Description"));
+    }
+
+    [Fact]
+    public void A7_News_list_of_the_camp_with_read_marks()
+    {
+        var (server, _) = EnterCamp();
+        EngineLoop.Run(90);
+        var ui = GameObject.Find("UI Root/Camera").transform;
+        UICamera.SimulateClick(ui.Find("BaseUI/Info/Button").gameObject);
+        var list = ui.Find("InformationBlock/Frame/List");
+        Assert.True(Until(() => list.gameObject.activeInHierarchy && list.childCount == 2, 120));
+        UICamera.SimulateClick(ui.Find("InformationBlock/Frame/Buttons/Friend").gameObject);      // who newly follows
+        Assert.True(Until(() => list.childCount == 1 && list.Find("ともだちB") != null, 60));
+        UICamera.SimulateClick(ui.Find("InformationBlock/Frame/Buttons/Information").gameObject);
+        Assert.True(Until(() => list.childCount == 2, 60));
+        var item = list.GetChild(0);                                        // newest first
+        Assert.Equal("メンテナンスのお知らせ", item.Find("Title").GetComponent<UILabel>().text);
+        Assert.True(item.Find("Unread").gameObject.activeSelf);
+        UICamera.SimulateClick(item.gameObject);
+        var popup = Shown<Island.UI.Base.InformationPopup>();
+        Assert.Equal("メンテナンスは終わりました。", popup.transform.Find("ScrollView/Anchor/Message").GetComponent<UILabel>().text);
+        Assert.False(item.Find("Unread").gameObject.activeSelf);
+        Assert.Equal(1, GlobalObject.Instance.Informations.Unread.Value);
+        Assert.True(Until(() => server.State.Infos.Single(i => i.id == 2).read_flag == 1, 60));
+    }
+
+    [Fact]
+    public void A8_Item_book_counts_the_finds_and_pays_a_reached_goal()
+    {
+        var state = new GameServer.State(new GameServer.Server().Master);
+        state.Add(1050195, 1);                                              // a second kind of food: the food goal is reached too
+        var (server, _) = EnterCamp(state);
+        EngineLoop.Run(90);
+        var ui = GameObject.Find("UI Root/Camera").transform;
+        UICamera.SimulateClick(ui.Find("BaseUI/ItemBook/Button").gameObject);
+        var grid = ui.Find("ItemBook/Frame/ScrollView/Grid");
+        ItemBookGenre[] genres = null;
+        Assert.True(Until(() => (genres = grid.GetComponentsInChildren<ItemBookGenre>()).Length == 7, 120));
+        Assert.Equal("道具", genres[0].genreName.text);
+        Assert.Equal("9/61", genres[0].genreNum.text);                     // nine kinds of tools held
+        var goals = ui.Find("ItemBook/Frame/Page/TabAchieve/Grid").GetComponentsInChildren<ItemBookAchieve>(true);
+        string Label(ItemBookAchieve g, string path) => g.transform.Find("Frame/" + path).GetComponent<UILabel>().text;
+        Assert.Equal(3, goals.Count(g => Label(g, "Label_btn") == "受け取る"));
+        var reached = goals.Single(g => Label(g, "Label_title") == "動物アイテムを2コ集めよう！");
+        Assert.Equal("達成報酬：肥料×3", Label(reached, "Label_reward"));
+        int had = server.State.Amount(1040001);
+        UICamera.SimulateClick(ui.Find("ItemBook/Frame/Page/HideTabAchieve").gameObject);     // the goals tab
+        Assert.Equal(1, ui.Find("ItemBook/Frame/Page").GetComponent<ItemBookPage>().CurrentTab.Value);
+        UICamera.SimulateClick(reached.transform.Find("Frame/Button").gameObject);
+        var paid = Shown<IconPopup>();
+        Assert.Equal("肥料を3コ受け取りました", paid.transform.Find("Frame/Label").GetComponent<UILabel>().text);
+        Assert.Equal("達成済み", Label(reached, "Label_btn"));
+        Assert.Equal(had + 3, server.State.Amount(1040001));
     }
 
     [Fact]
@@ -653,7 +739,7 @@ public class CampTests
     {
         EnterCamp();
         EngineLoop.Run(90);
-        UICamera.SimulateClick(GameObject.Find("UI Root/Camera/BaseUI/PinterestMenu/Buttons/WorldMap/Button"));
+        Menu("WorldMap");
         var map = GameObject.Find("UI Root/Camera").transform.Find("WorldMap");
         Assert.True(Until(() => map.gameObject.activeInHierarchy && Island.UI.Base.WorldMapManager.disp, 120));
         EngineLoop.Run(10);
@@ -661,7 +747,7 @@ public class CampTests
         Assert.False(points[0].m_objLock.activeSelf);
         Assert.Equal("はじまりの森", points[0].m_lblStageName.text);
         Assert.True(points[2].m_objLock.activeSelf);                                // category 3 is not open
-        Assert.Equal("未開地", points[2].m_lblStageName.text);
+        Assert.Equal("鉄壁の崖", points[2].m_lblStageName.text);
 
         UICamera.SimulateClick(points[0].m_btnPointer.gameObject);
         var message = Shown<Island.UI.Base.WorldMapMessage>();

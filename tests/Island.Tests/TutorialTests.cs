@@ -297,7 +297,12 @@ public class TutorialTests : IDisposable
             Assert.True(Until(() => gift.GetComponentInChildren<Yajirushi2d>() != null, 120), string.Join("\n", errors));
             Assert.False(gift.transform.parent.Find("Friend").GetComponent<Collider>().enabled);
             UICamera.SimulateClick(gift);
-            EngineLoop.Run(5);
+            var box = gift.transform.parent.parent.Find("List");                                 // the gifts, one a row: a tap receives it
+            Assert.True(Until(() => box.Find("おわびのダイヤ") != null, 60), string.Join("\n", errors));
+            Assert.True(box.Find("おわびのダイヤ").GetComponentInChildren<Island.UI.ResourceIcon>().transform.Find("Container/SubComponents/DiamondCoin").gameObject.activeSelf);
+            int diamonds = Island.Model.User.Instance.Diamond.Value;
+            UICamera.SimulateClick(box.Find("おわびのダイヤ").gameObject);
+            Assert.True(Until(() => Island.Model.User.Instance.Diamond.Value == diamonds + 5 && server.State.Gifts.Count == 0, 60), string.Join("\n", errors));
             UICamera.SimulateClick(back);
             Assert.True(Until(() => Spoke("プレゼントは"), 300), string.Join("\n", errors));
             TapThrough();

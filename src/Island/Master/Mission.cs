@@ -10,6 +10,7 @@ namespace Island.Master
 		public int mission_id;
 		public int category_id;
 		public string name;
+		public string description;
 		public string sub_description;
 		public int mission_type;
 		public int target_cd;

@@ -7,6 +7,7 @@ namespace Island.Master
 	public class MissionCategory
 	{
 		public int category_id;
+		public string name;
 		public int unlock_coin;
 		public int test_flag;
 

@@ -15,6 +15,7 @@ namespace Island.UI
 		public List<JsonData> Friends { get; private set; }
 
 		protected GameObject noFriend;
+		protected Transform list;
 
 		protected override void Awake()
 		{
@@ -22,6 +23,7 @@ namespace Island.UI
 			Friends = new List<JsonData>();
 			var t = myTransform.Find("NoFriend");
 			noFriend = t != null ? t.gameObject : null;
+			list = myTransform.Find("List");
 		}
 
 		protected override IObservable<Unit> PrepareFromBeforeShow()
@@ -29,7 +31,12 @@ namespace Island.UI
 			if (noFriend != null) noFriend.SetActive(false);
 			return API.GetFriendList(1, false).Do(r => {
 				Friends.Clear();
-				foreach (JsonData f in r.GetJson()["friend_list"]) Friends.Add(f);
+				Rows.Clear(list);
+				foreach (JsonData f in r.GetJson()["friend_list"]) {
+					Friends.Add(f);
+					var user_id = (int)f["user_id"];
+					Rows.Add(list, (string)f["name"], () => Visit(user_id));
+				}
 			}).Select(_ => Unit.Default).Catch((Exception e) => Observable.Return(Unit.Default));
 		}
 
@@ -75,10 +82,91 @@ namespace Island.UI
 	}
 
 	/// <summary>
-	/// The news (information) block of the camp HUD.
+	/// The camp's news, new followers and gift box, a tab each (Frame/Buttons), listed under Frame/List: the news (a tap
+	/// reads one), the players who newly follow, and the gifts (a tap receives one). It opens on the news.
 	/// </summary>
 	public class InformationBlock : AbstractBlock
 	{
+		protected Transform list;
+
+		protected override void Awake()
+		{
+			base.Awake();
+			list = myTransform.Find("Frame/List");
+			Tab("Information", ShowInformations);
+			Tab("Friend", ShowFollowers);
+			Tab("Gift", ShowGifts);
+		}
+
+		void Tab(string name, Action show)
+		{
+			myTransform.Find("Frame/Buttons/" + name).GetComponent<UIButton>().AsClickObservable().Subscribe(_ => show()).AddTo(disposables);
+		}
+
+		protected override IObservable<Unit> PrepareFromBeforeShow()
+		{
+			ShowInformations();
+			return base.PrepareFromBeforeShow();
+		}
+
+		void ShowInformations()
+		{
+			var informations = GlobalObject.Instance.Informations;
+			informations.Fetch(1).Subscribe(_ => {
+				Rows.Clear(list);
+				foreach (var information in informations) Base.InformationItem.Create(list).Show(information);
+			});
+		}
+
+		void ShowFollowers()
+		{
+			API.GetNewFollower().Subscribe(r => {
+				Rows.Clear(list);
+				foreach (JsonData f in r.GetJson()["follower_list"]) Rows.Add(list, (string)f["name"]);
+			});
+		}
+
+		void ShowGifts()
+		{
+			API.PresentBoxIndex(1).Subscribe(r => {
+				Rows.Clear(list);
+				foreach (var gift in JsonMapper.ToObject<List<Model.Gift>>(r.GetJson()["present_list"].ToJson())) {
+					var g = gift;
+					ResourceIcon.Create(Rows.Add(list, gift.title, () => Receive(g)).transform).Render(gift);
+				}
+			});
+		}
+
+		void Receive(Model.Gift gift)
+		{
+			API.PresentBoxReceive(new List<int> { gift.id }).Subscribe(r => {
+				if (gift.resource_type == ResourceType.Item) GlobalObject.Instance.UserWarehouse.Add(gift.ToItemPair());
+				if (gift.resource_type == ResourceType.Coin) Model.User.Instance.AddCoin(gift.amount);
+				if (gift.resource_type == ResourceType.Diamond) Model.User.Instance.AddDiamond(gift.amount);
+				GlobalObject.Instance.GiftCount.Value = (int)r.GetJson()["present_cnt"];
+				ShowGifts();
+			});
+		}
+	}
+
+	/// <summary>
+	/// A plain list: its rows, each a label that a tap may act on.
+	/// </summary>
+	public static class Rows
+	{
+		public static void Clear(Transform list)
+		{
+			foreach (Transform row in list) UnityEngine.Object.Destroy(row.gameObject);
+		}
+
+		public static GameObject Add(Transform list, string text, Action tap = null)
+		{
+			var row = new GameObject(text, typeof(UILabel), typeof(UIButton));
+			row.transform.parent = list;
+			row.GetComponent<UILabel>().text = text;
+			if (tap != null) EventDelegate.Add(row.GetComponent<UIButton>().onClick, () => tap());
+			return row;
+		}
 	}
 
 	/// <summary>

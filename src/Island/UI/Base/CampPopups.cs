@@ -160,10 +160,31 @@ namespace Island.UI.Base
 	}
 
 	/// <summary>
-	/// The dream note's page of mission categories.
+	/// The dream note's page of mission categories: the open ones by name; a tap opens its missions.
 	/// </summary>
 	public class MissionCategoryBlock : AbstractDreamNoteBlock
 	{
+		protected MissionBlock missionBlock;
+
+		protected override void Awake()
+		{
+			base.Awake();
+			missionBlock = FindObjectOfType<MissionBlock>();
+		}
+
+		protected override IObservable<Unit> PrepareFromBeforeShow()
+		{
+			var list = myTransform.Find("Categories");
+			Rows.Clear(list);
+			foreach (var category in GlobalObject.Instance.UserMissionCategories.Where(c => c.Opened)) {
+				var c = category;
+				Rows.Add(list, c.Master.name, () => {
+					missionBlock.SetCategory(c);
+					missionBlock.PushTo(true);
+				});
+			}
+			return base.PrepareFromBeforeShow();
+		}
 	}
 
 	/// <summary>
@@ -174,6 +195,33 @@ namespace Island.UI.Base
 		public MissionCategory Category { get; private set; }
 		public Mission SelectedMission { get; private set; }
 		public Mission ClearMission { get; private set; }
+
+		protected override IObservable<Unit> PrepareFromBeforeShow()
+		{
+			Render();
+			return base.PrepareFromBeforeShow();
+		}
+
+		/// <summary>
+		/// The category's name and missions (a tap selects one), and the selected mission's name, description and
+		/// sub-missions.
+		/// </summary>
+		void Render()
+		{
+			Transform missions = myTransform.Find("Missions"), subs = myTransform.Find("Mission/SubMissions");
+			Rows.Clear(missions);
+			Rows.Clear(subs);
+			var selected = SelectedMission != null ? SelectedMission.Master : null;
+			myTransform.Find("Category").GetComponent<UILabel>().text = Category != null ? Category.Master.name : "";
+			myTransform.Find("Mission/Name").GetComponent<UILabel>().text = selected != null ? selected.name : "";
+			myTransform.Find("Mission/Description").GetComponent<UILabel>().text = selected != null ? selected.description : "";
+			foreach (var mission in Category != null ? Category.Missions : Enumerable.Empty<Mission>()) {
+				var m = mission;
+				Rows.Add(missions, m.Master.name, () => { SelectedMission = m; Render(); });
+			}
+			foreach (var sub in SelectedMission != null ? SelectedMission.sub_missions : Enumerable.Empty<Mission.SubMission>())
+				SubMissionPopupItem.Create(subs).Render(sub);
+		}
 
 		public void SetCategory(MissionCategory category)
 		{
