@@ -46,7 +46,7 @@ namespace Island.Player {
 			Prefab("Prefabs/Base/GridContent", t => {
 				t.gameObject.tag = "Object";
 				t.gameObject.layer = 18;                           // the layer a seedling or manure drop looks for
-				t.gameObject.AddComponent<BoxCollider>();
+				t.gameObject.AddComponent<BoxCollider>().size = Vector3.zero;     // sized to each facility by GridContent.ApplyRotation
 				Node(t, "Model"); Node(t, "Scaffold");
 			});
 			Prefab("Prefabs/Base/Character", t => {
@@ -125,6 +125,11 @@ namespace Island.Player {
 				t.gameObject.AddComponent<UIWidget>(); Add<UILabel>(t, "Label");
 				for (int i = 0; i < 5; i++) { Node(t, "IconsOdd/ItemIcon" + i); if (i < 4) Node(t, "IconsEven/ItemIcon" + i); }
 				t.gameObject.AddComponent<ItemOrDiamondPopup>();
+			});
+			Prefab("Prefabs/NewUI/Common/SubstitutePopup", t => {
+				t.gameObject.AddComponent<UIWidget>(); Add<UIWidget>(t, "Container"); Labels(t, "Container/Coin/Label", "LabelUpper", "Label");
+				for (int n = 1; n <= 5; n++) for (int i = 0; i < n; i++) Node(t, "Container/Icons" + n + "/ItemIcon" + i);   // a row of icons a count of lacking items
+				t.gameObject.AddComponent<SubstitutePopup>();
 			});
 			Prefab("Prefabs/UI/Base/ManureBillboard", t => t.gameObject.AddComponent<ManureBillboard>());
 			Prefab("Prefabs/UI/Base/HomeBillboard", t => t.gameObject.AddComponent<HomeBillboard>());

@@ -273,20 +273,25 @@ public class CampTests
     }
 
     [Fact]
-    public void B7_Upgrade_a_facility()
+    public void B7_Upgrade_a_facility_with_diamonds_for_the_coins_short()
     {
-        var (server, _) = EnterCamp();
+        var state = new GameServer.State(new GameServer.Server().Master);
+        state.Me.coin = 300;                                                    // 200 short of the 500: one diamond
+        var (server, _) = EnterCamp(state);
         EngineLoop.Run(90);
         var home = Find<Grid>().Contents.Values.Single(c => c.Model.obj_id == 1010001);
         var menu = LongTap(home);
         UICamera.SimulateClick(menu.transform.Find("Upgrade/Button").gameObject);
         var popup = Shown<Island.UI.Base.BuildConfirmPopup>();
-        Assert.StartsWith("[00ff00]500", popup.transform.Find("Frame/NeedCoin/Label").GetComponent<UILabel>().text);   // green: affordable
+        Assert.StartsWith("[ff0000]500", popup.transform.Find("Frame/NeedCoin/Label").GetComponent<UILabel>().text);   // red: short
         UICamera.SimulateClick(popup.transform.Find("Frame/Positive").gameObject);
+        var substitute = Shown<SubstitutePopup>();
+        UICamera.SimulateClick(substitute.popup.positiveButton.gameObject);
         Assert.True(Until(() => server.State.Camp.Single(c => c.obj_id == 1010001).status == 4, 60));
         Assert.Equal(2, server.State.Camp.Single(c => c.obj_id == 1010001).obj_lv);
         Assert.Equal(Content.FacilityState.Upgrading, home.Model.State);
-        Assert.Equal(2500, server.State.Me.coin);
+        Assert.Equal(0, server.State.Me.coin);
+        Assert.Equal(29, server.State.Me.diamond_total);
         Assert.Equal(1, GlobalObject.Instance.UserWarehouse.GetItemAmount(1010068));
     }
 

@@ -204,8 +204,6 @@ public class TutorialTests : IDisposable
             TapThrough();
             // Tapped, the mat gives its experience: level 3; closed, the guide shows level and experience, then reports.
             EngineLoop.Run(30);
-            // The grid's blank template lies at the origin, under the mat: its art has no collider of its own size.
-            foreach (var t in UnityEngine.Object.FindObjectsOfType<BoxCollider>().Where(c => c.tag == "Object" && c.GetComponent<Island.Base.GridContent>() == null)) t.size = Vector3.zero;
             var screen = Island.Base.BaseCamera.Instance.Camera.WorldToScreenPoint(mat.Transform.position);
             Input.SetMouse(screen, true); EngineLoop.Step();
             Input.SetMouse(screen, false); EngineLoop.Run(2);
