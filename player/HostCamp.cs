@@ -173,7 +173,7 @@ namespace Island.Player {
 			Node(note, "DreamNoteBg");
 			foreach (var side in new[] { "Right", "Left" }) { Add<MeshRenderer>(note, "DreamNotePaginationTexture/" + side); Add<MegaPageFlip>(note, "DreamNotePaginationTexture/" + side); }
 			note.gameObject.AddComponent<DreamNotePaginationCamera>();
-			foreach (var name in new[] { "MissionBlock", "MissionCategoryBlock" }) {     // the category page finds the mission page when it wakes
+			foreach (var name in new[] { "MissionCategoryBlock", "MissionBlock" }) {
 				var page = Node(blocks, name);
 				page.AddComponent<UIPanel>(); page.AddComponent<TweenAlpha>();
 				if (name == "MissionBlock") {
@@ -236,15 +236,13 @@ namespace Island.Player {
 			} else {
 				Add<InputManager>(null, "InputManager");
 				Add<BaseEntryPoint>(null, "BaseEntryPoint");
-				Labels(hud, "MissionProgress/Title", "MissionProgress/RateValue");     // it wakes once the entry point is there
-				Buttons(hud, "MissionProgress"); Add<MissionProgress>(hud, "MissionProgress");
 			}
 		}
 
 		/// <summary>
 		/// The own camp's menus: the dream note (covers, belt, the cleared categories' count, and the current, choose-a-category
-		/// and next mission panels), the news, followers and gifts block with its tabs, the account menus, and the HUD's item
-		/// book button.
+		/// and next mission panels), the news, followers and gifts block with its tabs, the account menus, and on the HUD the
+		/// camp mission's progress and the item book button.
 		/// </summary>
 		static void CampMenusAt(Transform blocks, Transform hud) {
 			var note = Node(blocks, "DreamNoteBlock").transform;
@@ -256,6 +254,7 @@ namespace Island.Player {
 				Node(note, p + "/TypeQuest"); Node(note, p + "/TypeCamp");
 			}
 			note.gameObject.AddComponent<DreamNoteBlock>();
+			Labels(hud, "MissionProgress/Title", "MissionProgress/RateValue"); Buttons(hud, "MissionProgress"); Add<MissionProgress>(hud, "MissionProgress");
 			var info = Node(blocks, "InformationBlock").transform;
 			Buttons(info, "Frame/Buttons/Information", "Frame/Buttons/Friend", "Frame/Buttons/Gift"); Node(info, "Frame/List");
 			info.gameObject.AddComponent<UIWidget>(); info.gameObject.AddComponent<InformationBlock>();

@@ -208,6 +208,23 @@ public class CampTests
         Assert.True(Until(() => Vector3.Distance(BaseCamera.Instance.Transform.position, rock.Transform.position) < 0.01f, 60));
     }
 
+    /// <summary>The build button, a category of the build list, then the named facility's icon: its build detail.</summary>
+    static Transform OpenBuildDetail(int category, string name)
+    {
+        var ui = GameObject.Find("UI Root/Camera").transform;
+        UICamera.SimulateClick(ui.Find("BaseUI/Build/Button").gameObject);
+        Assert.True(Until(() => ui.Find("FacilityBuildBlock").gameObject.activeInHierarchy, 120));
+        EngineLoop.Run(20);
+        UICamera.SimulateClick(ui.Find("FacilityBuildBlock/Frame/Categories/Category" + category).gameObject);
+        EngineLoop.Run(5);
+        var list = ui.Find("FacilityBuildBlock/Frame/List/ScrollView/Grid");
+        UICamera.SimulateClick(list.Cast<Transform>().Single(t => t.Find("Container/Name").GetComponent<UILabel>().text == name).gameObject);
+        var detail = ui.Find("FacilityBuildDetailBlock");
+        Assert.True(Until(() => detail.GetComponent<Island.UI.Base.FacilityBuildDetailBlock>().IsShow && detail.gameObject.activeInHierarchy, 120));
+        EngineLoop.Run(20);
+        return detail;
+    }
+
     [Fact]
     public void B5_Build_a_facility_then_finish_it_with_diamonds()
     {
@@ -390,10 +407,7 @@ public class CampTests
         for (int i = 0; i < 3; i++) { Input.SetKey(KeyCode.Escape, true); EngineLoop.Step(); Input.SetKey(KeyCode.Escape, false); EngineLoop.Run(60); }
         Assert.False(page.gameObject.activeInHierarchy);
 
-        var detail = ui.Find("FacilityBuildDetailBlock").GetComponent<Island.UI.Base.FacilityBuildDetailBlock>();
-        detail.Init(Island.Master.Facility.Get(3040001));
-        detail.PushTo();
-        var build = detail.transform.Find("Frame/List/ScrollView/Grid/FacilityBuildDetailNewPlate/Container/Button").gameObject;
+        var build = OpenBuildDetail(1, "かまど").Find("Frame/List/ScrollView/Grid/FacilityBuildDetailNewPlate/Container/Button").gameObject;
         Assert.True(Until(() => build.activeInHierarchy, 120));
         EngineLoop.Run(20);
         UICamera.SimulateClick(build);
@@ -402,7 +416,10 @@ public class CampTests
         UICamera.SimulateClick(menu.transform.Find("Yes/Button").gameObject);
         GridContent stove = null;
         Assert.True(Until(() => (stove = Find<Grid>().Contents.Values.FirstOrDefault(c => c.Model.obj_id == 3040001 && c.Model.id != 0 && c.Model.State == Content.FacilityState.Building)) != null, 60));
-        Assert.True(ShorterTimes.DoShorterTimes(stove));                    // finished at once: the mission is met
+        Assert.True(Until(() => menu == null, 10));
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(stove.Transform.position));    // finished for diamonds: the mission is met
+        UICamera.SimulateClick(Island.UI.Base.RemainingTime.Instance.transform.Find("CrystalButton").gameObject);
+        UICamera.SimulateClick(Shown<DiamondPopup>().popup.positiveButton.gameObject);
 
         var popup = Shown<Island.UI.Base.BaseMissionResultPopup>();
         Assert.Equal("かまどを作ろう", Text(popup.transform, "Frame/MissionName"));
