@@ -135,13 +135,13 @@ namespace GameServer
 			return true;
 		}
 
-		/// <summary>A fresh install: Top/index answers install_flag 1 until the player registers.</summary>
+		/// <summary>A fresh install: Top/index answers install_flag 1 until the player registers; the gift box holds what every player is given.</summary>
 		public static State NewInstall(MasterData m)
 		{
 			var s = new State(m);
 			s.Registered = false;
 			s.Me.tutorial_scene = 0; s.Me.tutorial_end_date = null; s.Me.name = ""; s.Me.lv = 1; s.Me.exp = 0;
-			s.Warehouse.Clear(); s.Camp.Clear(); s.Me.Trash.Clear(); s.Store.Clear(); s.Deliveries.Clear(); s.Kiosks.Clear(); s.Gifts.Clear();
+			s.Warehouse.Clear(); s.Camp.Clear(); s.Me.Trash.Clear(); s.Store.Clear(); s.Deliveries.Clear(); s.Kiosks.Clear();
 			s.Me.camp_mission = new CampMission();
 			return s;
 		}
