@@ -14,6 +14,7 @@ namespace Island.Player {
 		static partial void RegisterQuest() {
 			RoomServer.StageData = MasterStage;
 			RoomServer.ItemStamina = id => { var item = Island.Master.Item.Get(id); return item == null ? 0 : item.stamina; };
+			RoomServer.ItemTension = id => { var item = Island.Master.Item.Get(id); return item == null ? 0 : item.tension; };
 			EngineLoop.RegisterScene("Quest", QuestScene);
 			EngineLoop.RegisterScene("QuestResult", QuestResultScene);
 			// The players' motion clips and tools (bundles AnimationsCommon and PrefabsCommon), blank.
@@ -35,7 +36,13 @@ namespace Island.Player {
 				var name = fx;
 				Prefab(name, () => {
 					var g = new GameObject(name.Substring(3));
-					if (name.Contains("Gate")) g.AddComponent<nk_MeshAnime>().enabled = false;
+					// A gateway's effect comes in with its first animation and goes (killed) with its last.
+					if (name.Contains("Gate")) {
+						g.AddComponent<nk_MeshAnime>().enabled = false;
+						var leave = g.AddComponent<nk_MeshAnime>();
+						leave.EndMode = nk_MeshAnime.Mode.Kill;
+						leave.enabled = false;
+					}
 					return g;
 				});
 			}
@@ -121,33 +128,33 @@ namespace Island.Player {
 		}
 
 		/// <summary>
-		/// The stage a room plays, built from the master data: the stage's tiles, one of each of its gather objects
-		/// (not the animals) on the start tile, a field item (a branch) there, the drops of each object.
+		/// The stage a room plays, built from the master data: the stage's tiles, the gather objects and field items on each,
+		/// the drops of each object and the mission's sub-missions (for the room).
 		/// </summary>
 		public static Hashtable MasterStage(int mission_id) {
 			var mission = Island.Master.Mission.Get(mission_id);
 			if (mission == null) return null;
 			var stage = DB.Query("select * from m_stage where stage_id=$1", mission.stage_id).Single();
 			var objects = DB.Query("select * from m_gather_object where stage_id=$1", mission.stage_id);
-			var tiles = DB.Query("select * from m_stage_tile where tile_set_id=$1", stage["tile_set_id"]).Select(t => {
-				bool start = (int)t["start_flag"] == 1;
-				return (object)new Hashtable {
-					{ "x", t["x"] }, { "y", t["y"] }, { "tile_code", t["tile_code"] }, { "start_flag", t["start_flag"] }, { "goal_flag", t["goal_flag"] },
-					{ "rotation", (int)t["rotation"] / 90 },
-					{ "drop_item_list", start ? new object[] { new Hashtable { { "item_id", 1030299 }, { "amount", 1 }, { "area_index", 0 }, { "x", 2.0 }, { "y", 2.0 } } } : new object[0] },
-					{ "gather_object_list", !start ? new object[0] : objects.Where(o => (int)o["gather_type"] != (int)GatherType.Hunting).Select((o, i) => (object)new Hashtable {
-						{ "obj_id", (long)(int)o["gather_object_id"] }, { "place", i + 1 }, { "x", t["x"] }, { "y", t["y"] }, { "rank", 1 }, { "max_hp", o["hp"] }, { "hp", o["hp"] },
-						{ "combo", 0 }, { "animal_id", o["animal_id"] }, { "attack", 0 }, { "guard_gateway", 0 }, { "gather_type", o["gather_type"] } }).ToArray() },
-				};
+			var tiles = DB.Query("select * from m_stage_tile where tile_set_id=$1", stage["tile_set_id"]).Select(t => (object)new Hashtable {
+				{ "x", t["x"] }, { "y", t["y"] }, { "tile_code", t["tile_code"] }, { "start_flag", t["start_flag"] }, { "goal_flag", t["goal_flag"] },
+				{ "rotation", (int)t["rotation"] / 90 },
+				{ "drop_item_list", DB.Query("select * from m_stage_item where tile_set_id=$1 and x=$2 and y=$3", stage["tile_set_id"], t["x"], t["y"]).Select(i => (object)new Hashtable {
+					{ "item_id", i["item_id"] }, { "amount", i["amount"] }, { "area_index", i["area_index"] }, { "x", i["item_x"] }, { "y", i["item_y"] } }).ToArray() },
+				{ "gather_object_list", objects.Where(o => (int)o["x"] == (int)t["x"] && (int)o["y"] == (int)t["y"]).Select(o => (object)new Hashtable {
+					{ "obj_id", (long)(int)o["gather_object_id"] }, { "place", o["place"] }, { "x", o["x"] }, { "y", o["y"] }, { "rank", 1 }, { "max_hp", o["hp"] }, { "hp", o["hp"] },
+					{ "combo", 0 }, { "animal_id", o["animal_id"] }, { "attack", 0 }, { "guard_gateway", 0 }, { "gather_type", o["gather_type"] } }).ToArray() },
 			}).ToArray();
 			int clearType = (int)stage["clear_type"] != 0 ? (int)stage["clear_type"] : (int)stage["clear_item_id"] != 0 ? (int)QuestMissionType.GatherItem : (int)QuestMissionType.GoalGate;
 			return new Hashtable {
 				{ "mission_id", mission_id }, { "clear_type", clearType }, { "tile_set_id", stage["tile_set_id"] }, { "mission_time", 12 }, { "mission_time_fixed", 0 },
 				{ "stage_first_flag", 0 }, { "tile_list", tiles },
 				{ "clear_item", new Hashtable { { "item_id", stage["clear_item_id"] }, { "amount", stage["clear_item_amount"] } } },
-				{ "m_gather_object", objects.Where(o => (int)o["gather_type"] != (int)GatherType.Hunting).Select(o => (object)new Hashtable { { "gather_type", o["gather_type"] }, { "animal_id", o["animal_id"] }, { "prefab_name", o["prefab_name"] } }).ToArray() },
+				{ "m_gather_object", objects.Select(o => (object)new Hashtable { { "gather_type", o["gather_type"] }, { "animal_id", o["animal_id"] }, { "prefab_name", o["prefab_name"] } }).ToArray() },
 				{ "m_gather_item", DB.Query("select o.gather_type, i.item_id, i.amount from m_gather_item i join m_gather_object o using (gather_object_id) where o.stage_id=$1", mission.stage_id)
 					.Select(r => (object)new Hashtable { { "gather_type", r["gather_type"] }, { "rank", 1 }, { "item_id", r["item_id"] }, { "amount", r["amount"] } }).ToArray() },
+				{ "m_mission_sub", DB.Query("select * from m_mission_sub where mission_id=$1", mission_id)
+					.Select(r => (object)new Hashtable { { "sub_mission_id", r["sub_mission_id"] }, { "target_cd", r["target_cd"] }, { "target_id", r["target_id"] }, { "clear_value", r["clear_value"] } }).ToArray() },
 			};
 		}
 
@@ -198,6 +205,7 @@ namespace Island.Player {
 			var punicon = new GameObject("Punicon", typeof(Camera));
 			punicon.GetComponent<Camera>().orthographic = true;
 			Child(punicon, "GameObject/circle", typeof(MeshFilter));
+			punicon.transform.Find("GameObject").localRotation = Quaternion.Euler(0, 180, 0);   // the pad faces the camera, as in the scene
 			punicon.AddComponent<Punicon>();
 			new GameObject("ObjectPool");
 			new GameObject("RecastNavMeshQuery", typeof(RecastNavMeshQuery));
@@ -292,6 +300,7 @@ namespace Island.Player {
 				Bundle(master.PrefabPath, EngineLoop.Prefab(() => {
 					var g = new GameObject("Enemy", typeof(PhotonView), typeof(CharacterController), typeof(GatherObjectComposition), typeof(CustomDetourActor), typeof(Animal));
 					Child(g, "MeshParent/SkillParent");
+					Child(g, "TargetPoint", typeof(TargetPoint));
 					g.AddComponent<Island.Quest.Enemy>();
 					return g;
 				}));
@@ -307,8 +316,8 @@ namespace Island.Player {
 				var kind = master.gather_type == GatherType.Tree ? typeof(Island.Quest.Tree) : master.gather_type == GatherType.Mine ? typeof(Mine) : typeof(Fish);
 				var parts = master.gather_type == GatherType.Tree ? new[] { "broadleaf_B2_c1", "Tree_CutDown" } : master.gather_type == GatherType.Mine ? new[] { "Mine", "Mine_Broken" } : new[] { "FishSilhouette", "FishSilhouette_FX" };
 				Bundle(master.PrefabPath, EngineLoop.Prefab(() => {
-					var g = new GameObject(master.prefab_name, typeof(BoxCollider));
-					Child(g, "Model/" + parts[0]);
+					var g = new GameObject(master.prefab_name);
+					Child(g, "Model/" + parts[0], typeof(BoxCollider));             // gathered, it hides with its collider
 					Child(g, "Model/" + parts[1]).SetActive(false);
 					g.AddComponent(kind);
 					return g;

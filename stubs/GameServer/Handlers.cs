@@ -44,7 +44,7 @@ namespace GameServer
 				["PresentBox/index"] = PresentIndex, ["PresentBox/receive"] = PresentReceive,
 				["Billing/index"] = BillingIndex, ["Billing/confirmAndroid"] = BillingConfirm, ["Billing/purchaseAndroid"] = BillingPurchase,
 				["ShopCoin/index"] = ShopCoinIndex, ["ShopCoin/purchase"] = ShopCoinPurchase,
-				["Quest/isClear"] = r => new JsonObject { ["clear_flag"] = 0, ["close_flag"] = 0 },
+				["Quest/isClear"] = r => new JsonObject { ["clear_flag"] = 0, ["close_flag"] = 0 }, ["Quest/result"] = QuestResult, ["Quest/continue"] = QuestContinue,
 				["Tutorial/index"] = Tutorial, ["Option/push"] = r => { State.Me.push_flag = r.Int("on"); return null; },
 				["DebugUnity/updateUserStatus"] = DebugStatus, ["DebugUnity/updateUserItem"] = DebugItem,
 			};
@@ -225,6 +225,37 @@ namespace GameServer
 			var p = State.Rucksack.FirstOrDefault(x => x.item_id == r.Int("item_id"));
 			if (p != null && (p.amount -= r.Int("amount")) <= 0) State.Rucksack.Remove(p);
 			return null;
+		}
+
+		/// <summary>
+		/// What a quest brings home, handed on by the room server: the items go into the warehouse, with the coins and exp; on a
+		/// clear the mission and the sub-missions achieved are cleared, the mission's diamonds going to the present box the first
+		/// time. Another user's result is not this server's.
+		/// </summary>
+		JsonObject QuestResult(Request r)
+		{
+			if (r.Int("user_id") != Me.user_id) throw new Refused(3);
+			foreach (var p in MasterData.Pairs(JsonNode.Parse(r.Str("item_list")))) State.Add(p.item_id, p.amount);
+			Me.coin += r.Int("coin");
+			Me.exp += r.Int("exp");
+			if (r.Int("clear") == 0) return null;
+			var m = State.Missions.FirstOrDefault(x => x.mission_id == r.Int("mission_id")) ?? throw new Refused(3);
+			var mission = Master.Mission(m.mission_id);
+			var achieved = r.Str("sub_mission_list").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
+			var o = new JsonObject { ["mission_clear_before"] = m.clear_flag, ["mission_clear_after"] = 1, ["mission_coin"] = r.Int("coin"),
+				["sub_mission_clear_before"] = Arr(m.sub_missions.Where(x => x.clear_flag == 1).Select(x => x.sub_mission_id)),
+				["mission_diamond"] = m.clear_flag == 1 ? 0 : Reward((int)mission["reward_diamond"], (string)mission["name"]) };
+			m.clear_flag = 1;
+			foreach (var x in m.sub_missions.Where(x => achieved.Contains(x.sub_mission_id))) x.clear_flag = 1;
+			o["sub_mission_clear_after"] = Arr(m.sub_missions.Where(x => x.clear_flag == 1).Select(x => x.sub_mission_id));
+			return new JsonObject { ["mission_clear_data"] = o };
+		}
+
+		/// <summary>A continue in a quest, handed on by the room server: 50 diamonds.</summary>
+		JsonObject QuestContinue(Request r)
+		{
+			if (r.Int("user_id") != Me.user_id) throw new Refused(3);
+			return new JsonObject { ["diamond_sub"] = SpendDiamond(50) };
 		}
 
 		/// <summary>Eating in the camp: stamina and tension rise by the item's values, capped at 500 and 1000.</summary>

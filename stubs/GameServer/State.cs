@@ -90,7 +90,7 @@ namespace GameServer
 		public User Me = new User();
 		public List<Person> Friends = new List<Person>();
 		public List<InvItem> Warehouse = new List<InvItem>();
-		public List<Pair> Rucksack = new List<Pair>();
+		public List<InvItem> Rucksack = new List<InvItem>();
 		public List<CampObj> Store = new List<CampObj>();
 		public List<Recipe> Recipes = new List<Recipe>();
 		public List<DeliveryNpc> Deliveries = new List<DeliveryNpc>();

@@ -50,6 +50,7 @@ public class Room : RoomInfo
 {
     internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
     internal readonly List<RoomServer.CachedEvent> cache = new List<RoomServer.CachedEvent>();
+    internal readonly List<RoomServer.Instantiation> instantiations = new List<RoomServer.Instantiation>();
     internal RoomServer.Quest quest;
     internal int lastActor;
     internal bool offline;
@@ -247,6 +248,7 @@ public static class PhotonNetwork
         if (created) Post(() => SendMonoMessage("OnCreatedRoom"));
         Post(() => SendMonoMessage("OnJoinedRoom"));
         RoomServer.ReplayCache(r, player);
+        foreach (var i in r.instantiations.ToList()) Post(() => Spawn(i.prefab, i.position, i.rotation, i.owner));
     }
 
     public static bool LeaveRoom()
@@ -290,6 +292,7 @@ public static class PhotonNetwork
     public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, int group)
     {
         if (room == null && !offline) { Debug.LogError("PhotonNetwork.Instantiate " + prefabName + ": not in a room"); return null; }
+        if (room != null) room.instantiations.Add(new RoomServer.Instantiation { owner = player.ID, prefab = prefabName, position = position, rotation = rotation });
         return Spawn(prefabName, position, rotation, player.ID);
     }
 

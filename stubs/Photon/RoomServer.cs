@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.Lite;
@@ -9,21 +11,26 @@ using ExitGames.Client.Photon.Lite;
 public static class RoomServer
 {
     internal class CachedEvent { public byte code; public object content; public int sender; public bool global; }
+    internal class Instantiation { public int owner; public string prefab; public Vector3 position; public Quaternion rotation; }
 
     static readonly List<Room> rooms = new List<Room>();
 
-    // Host settings: refuse the next connections; stage data per mission_id (the StageStart hash); stamina an item gives.
+    // Host settings: refuse the next connections; stage data per mission_id (the StageStart hash, with the mission's
+    // m_mission_sub); stamina and tension an item gives.
     public static bool RefuseConnections;
-    public static Func<int, Hashtable> StageData = DefaultStage;
-    public static Func<int, int> ItemStamina = DefaultItemStamina;
+    public static Func<int, Hashtable> StageData;
+    public static Func<int, int> ItemStamina, ItemTension;
+
+    // The game server, reached as the game reaches it (its host name, through the http_proxy setting).
+    public static string GameServer = "http://game-server.example/";
 
     public static void Reset()
     {
         rooms.Clear();
         PhotonNetwork.ResetClient();
         RefuseConnections = false;
-        StageData = DefaultStage;
-        ItemStamina = DefaultItemStamina;
+        StageData = null;
+        ItemStamina = ItemTension = null;
     }
 
     // Host: the connection breaks (OnConnectionFail, OnDisconnectedFromPhoton).
@@ -79,6 +86,7 @@ public static class RoomServer
         r.players.Remove(p);
         p.room = null;
         r.cache.RemoveAll(e => !e.global && e.sender == p.ID);
+        r.instantiations.RemoveAll(i => i.owner == p.ID);
         if (r.players.Count == 0 && !r.quest.Running) rooms.Remove(r);
         if (p.remote == null || !LocalIn(r)) return;
         PhotonNetwork.Post(() =>
@@ -152,29 +160,23 @@ public static class RoomServer
         PhotonNetwork.Post(() => { var cb = PhotonNetwork.OnEventCall; if (cb != null) cb(code, c, sender); });
     }
 
-    static int DefaultItemStamina(int item_id) { return 100; }
-
-    // A two-tile stage (start tile with one field item and one tree, goal tile) until the master data is wired in.
-    static Hashtable DefaultStage(int mission_id)
+    // Posts a form to a path of the game server; its answer, or null when it refuses or can't be reached.
+    static Hashtable HandOn(string path, Dictionary<string, string> form)
     {
-        Func<int, int, int, object[], object[], Hashtable> tile = (x, start, goal, items, objs) => new Hashtable
+        try
         {
-            { "x", x }, { "y", 1 }, { "tile_code", "T0" + x }, { "start_flag", start }, { "goal_flag", goal }, { "rotation", 0 },
-            { "drop_item_list", items }, { "gather_object_list", objs },
-        };
-        var item = new Hashtable { { "item_id", 1 }, { "amount", 1 }, { "area_index", 0 }, { "x", 0.5 }, { "y", 0.5 } };
-        var tree = new Hashtable
-        {
-            { "obj_id", 1L }, { "place", 1 }, { "x", 1 }, { "y", 1 }, { "rank", 1 }, { "max_hp", 30 }, { "hp", 30 }, { "combo", 0 },
-            { "animal_id", 0 }, { "attack", 0 }, { "guard_gateway", 0 }, { "gather_type", 1 },
-        };
-        return new Hashtable
-        {
-            { "mission_id", mission_id }, { "clear_type", 0 }, { "tile_set_id", 1 }, { "mission_time", 12 }, { "mission_time_fixed", 0 },
-            { "stage_first_flag", 0 }, { "tile_list", new object[] { tile(1, 1, 0, new object[] { item }, new object[] { tree }), tile(2, 0, 1, new object[0], new object[0]) } },
-            { "m_gather_object", new object[0] },
-            { "m_gather_item", new object[] { new Hashtable { { "gather_type", 1 }, { "rank", 1 }, { "item_id", 1 }, { "amount", 2 } } } },
-        };
+            var reply = WWW.Client().PostAsync(GameServer + path, new FormUrlEncodedContent(form)).Result;
+            var h = (Hashtable)FromJson(JsonNode.Parse(reply.Content.ReadAsStringAsync().Result));
+            return Convert.ToInt32(h["res_status"]) == 0 ? h : null;
+        }
+        catch (Exception e) { Debug.LogException(e); return null; }
+    }
+
+    static object FromJson(JsonNode n)
+    {
+        if (n is JsonObject o) { var h = new Hashtable(); foreach (var kv in o) h[kv.Key] = FromJson(kv.Value); return h; }
+        if (n is JsonArray a) return a.Select(FromJson).ToArray();
+        return n == null ? null : n.GetValueKind() == System.Text.Json.JsonValueKind.Number ? (object)(int)n.GetValue<double>() : n.ToString();
     }
 
     // The quest plug-in of one room: answers the QuestAPI requests from the room's own state.
@@ -184,7 +186,8 @@ public static class RoomServer
         {
             public int stamina = 500, tension = 500, contribution, help, exp, combo;
             public long comboObj;
-            public readonly Dictionary<int, int> items = new Dictionary<int, int>();
+            public readonly Dictionary<int, int> items = new Dictionary<int, int>(), found = new Dictionary<int, int>();
+            public readonly List<int> subMissions = new List<int>();
         }
 
         readonly Room room;
@@ -231,11 +234,15 @@ public static class RoomServer
                     return true;
                 case 100: Load(); r = stage; break;
                 case 101: Load(); r = new Hashtable { { "mission_id", q["mission_id"] }, { "room_name", q["room_name"] } }; break;
-                case 103: r = Result(u, false); break;
+                case 103: r = Result(uid, u, false); break;
                 case 104:
-                    u.stamina = 500;
-                    r = new Hashtable { { "stamina", u.stamina }, { "diamond_sub", new Hashtable { { "diamond_paid", 0 }, { "diamond_free", 50 }, { "diamond_debug", 0 } } } };
-                    break;
+                    {
+                        var paid = HandOn("Quest/continue", new Dictionary<string, string> { { "user_id", uid.ToString() } });
+                        if (paid == null) { r = new Hashtable { { "res_status", 1 } }; break; }
+                        u.stamina = 500;
+                        r = new Hashtable { { "stamina", u.stamina }, { "diamond_sub", paid["diamond_sub"] } };
+                        break;
+                    }
                 case 106: r = new Hashtable { { "item_list", Items(u) }, { "stamina", u.stamina }, { "contribution", u.contribution } }; break;
                 case 110: case 111: case 112: case 113: r = Attack(sender, uid, u, q, out then); break;
                 case 114:
@@ -250,9 +257,13 @@ public static class RoomServer
                         var got = (q["item_list"] as Hashtable)?.Values.OfType<Hashtable>() ?? List(q, "item_list");
                         foreach (var i in got) Give(u, Int(i["item_id"]), Int(i["amount"]));
                         r = new Hashtable { { "obj_id", q["obj_id"] }, { "item_list", got.Select(Copy).ToArray() } };
+                        Found(r, u, got.Select(i => Pair(Int(i["item_id"]), Int(i["amount"]))));
                         break;
                     }
-                case 130: r = PickUp(uid, u, q); break;
+                case 130:
+                    r = PickUp(uid, u, q);
+                    Found(r, u, new[] { Pair(Int(r["item_id"]), Int(r["amount"])) });
+                    break;
                 case 140:
                     {
                         Give(u, item, -amount);
@@ -272,7 +283,7 @@ public static class RoomServer
                         break;
                     }
                 case 143:
-                    u.items.Remove(item);
+                    Give(u, item, -amount);
                     r = new Hashtable { { "item_id", item } };
                     break;
                 case 144:
@@ -280,6 +291,7 @@ public static class RoomServer
                         var to = U(Int(q["to_user_id"]));
                         int add = ItemStamina(item) * amount;
                         Stamina(to, add);
+                        Raise(to, ItemTension(item) * amount);
                         if (!max) Give(u, item, -amount);
                         u.help++;
                         r = new Hashtable { { "from_user_id", uid }, { "to_user_id", q["to_user_id"] }, { "item_id", item }, { "amount", amount }, { "stamina_add", add }, { "tension_data", Tension(to) } };
@@ -289,13 +301,14 @@ public static class RoomServer
                     {
                         int add = ItemStamina(item) * amount;
                         Stamina(u, add);
+                        Raise(u, ItemTension(item) * amount);
                         if (!max) Give(u, item, -amount);
                         r = new Hashtable { { "item_id", item }, { "amount", amount }, { "stamina_add", add }, { "tension_data", Tension(u) } };
                         break;
                     }
                 case 150: CheckClear(true); return true;
                 case 160:
-                    u.tension = Math.Min(1000, u.tension + Setting("tension_joint", 100));
+                    Raise(u, Setting("tension_joint", 100));
                     r = new Hashtable { { "joint_emotion_id", q["joint_emotion_id"] }, { "to_user_id", q["to_user_id"] }, { "tension_data", Tension(u) } };
                     break;
                 case 180: u.stamina = 0; return true;
@@ -368,19 +381,23 @@ public static class RoomServer
             if (!reached || cleared) return;
             cleared = true;
             foreach (var p in room.players.ToList())
-                Send(room, p.ID, 102, Result(U(UserId(p)), true), new RaiseEventOptions { TargetActors = new[] { p.ID } });
+                Send(room, p.ID, 102, Result(UserId(p), U(UserId(p)), true), new RaiseEventOptions { TargetActors = new[] { p.ID } });
         }
 
-        Hashtable Result(User u, bool clear)
+        // What the user takes home, handed on to the game server (which keeps it and, on a clear, what the mission and its
+        // sub-missions were before and are now).
+        Hashtable Result(int uid, User u, bool clear)
         {
             int coin = clear ? Setting("coin", 100) : 0;
             var h = new Hashtable { { "get_item_list", Items(u) }, { "coin_total", coin }, { "exp_total", u.exp + (clear ? Setting("exp", 50) : 0) } };
-            if (!clear) return h;
-            h["mission_clear_data"] = new Hashtable
+            var home = HandOn("Quest/result", new Dictionary<string, string>
             {
-                { "mission_clear_before", 0 }, { "mission_clear_after", 1 }, { "sub_mission_clear_before", new object[0] },
-                { "sub_mission_clear_after", new object[0] }, { "mission_coin", coin }, { "mission_diamond", 0 },
-            };
+                { "user_id", uid.ToString() }, { "mission_id", Int(room.customProperties["mission_id"]).ToString() }, { "clear", clear ? "1" : "0" },
+                { "coin", coin.ToString() }, { "exp", h["exp_total"].ToString() }, { "sub_mission_list", string.Join(",", u.subMissions) },
+                { "item_list", new JsonArray(u.items.Where(kv => kv.Value > 0).Select(kv => (JsonNode)new JsonObject { ["item_id"] = kv.Key, ["amount"] = kv.Value }).ToArray()).ToJsonString() },
+            });
+            if (!clear) return h;
+            if (home != null) h["mission_clear_data"] = home["mission_clear_data"];
             h["user_list"] = room.players.Select(p =>
             {
                 var x = U(UserId(p));
@@ -393,6 +410,17 @@ public static class RoomServer
         static object[] Items(User u) { return u.items.Where(kv => kv.Value > 0).Select(kv => (object)Pair(kv.Key, kv.Value)).ToArray(); }
         static void Give(User u, int item, int amount) { int n; u.items.TryGetValue(item, out n); u.items[item] = Math.Max(0, n + amount); }
         static void Stamina(User u, int delta) { u.stamina = Math.Max(0, Math.Min(500, u.stamina + delta)); }
+        static void Raise(User u, int tension) { u.tension = Math.Min(1000, u.tension + tension); }
+
+        // The user's own finds: the sub-missions (gather target_id clear_value times) they achieve now go with the reply, once each.
+        void Found(Hashtable r, User u, IEnumerable<Hashtable> pairs)
+        {
+            foreach (var p in pairs) u.found[Int(p["item_id"])] = u.found.GetValueOrDefault(Int(p["item_id"])) + Int(p["amount"]);
+            var done = List(stage, "m_mission_sub").Where(m => Int(m["target_cd"]) == 1 && !u.subMissions.Contains(Int(m["sub_mission_id"]))
+                && u.found.GetValueOrDefault(Int(m["target_id"])) >= Int(m["clear_value"])).Select(m => Int(m["sub_mission_id"])).ToList();
+            u.subMissions.AddRange(done);
+            if (done.Count > 0) r["clear_sub_mission"] = done.Cast<object>().ToArray();
+        }
 
         static Hashtable Tension(User u)
         {
@@ -451,10 +479,12 @@ public class RemotePlayer
 
     public void SetCustomProperties(Hashtable propertiesToSet) { Player.SetCustomProperties(propertiesToSet); }
 
-    // Its PhotonNetwork.Instantiate as the local client sees it: a copy owned by this player.
+    // Its PhotonNetwork.Instantiate, kept by the room; as the local client sees it: a copy owned by this player.
     public GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation)
     {
-        return PhotonNetwork.room == Player.room && Player.room != null ? PhotonNetwork.Spawn(prefabName, position, rotation, Player.ID) : null;
+        if (Player.room == null) return null;
+        Player.room.instantiations.Add(new RoomServer.Instantiation { owner = Player.ID, prefab = prefabName, position = position, rotation = rotation });
+        return PhotonNetwork.room == Player.room ? PhotonNetwork.Spawn(prefabName, position, rotation, Player.ID) : null;
     }
 
     // Its side of a view's serialization: the local copy reads data in OnPhotonSerializeView on the next frame.

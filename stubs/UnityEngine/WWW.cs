@@ -64,7 +64,7 @@ namespace UnityEngine
         }
         internal static void Reset() => inFlight.Clear();
 
-        static HttpClient Client()
+        internal static HttpClient Client()
         {
             var proxy = Environment.GetEnvironmentVariable("http_proxy") ?? Environment.GetEnvironmentVariable("HTTP_PROXY") ?? "";
             lock (clients)

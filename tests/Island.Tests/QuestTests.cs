@@ -106,14 +106,15 @@ public class QuestTests : IDisposable
     }
 
     [Fact]
-    public void Q2_Walk_with_the_stick_and_move_to_the_next_tile_through_a_gateway()
+    public void Q2_Walk_with_the_stick_and_move_to_the_next_tile_through_a_gateway_and_back()
     {
         Fresh();
         var quest = EnterQuest();
         var me = QuestPlayer.LocalPlayer;
         var from = me.Position;
-        Stick(new Vector2(320, 300), new Vector2(320, 700), 30);
-        Assert.True((me.Position - from).magnitude > 1f);
+        var right = TrackingCamera.Instance.Transform.right;
+        Stick(new Vector2(320, 300), new Vector2(120, 300), 30);               // to the left on the screen
+        Assert.True(Vector3.Dot(me.Position - from, right) < -1f);            // walks to the camera's left
 
         // The player reaches the gateway toward x+1 (the physics stand-in has no triggers: the host reports the entry).
         var gate = quest.MapManager.GetQuestMap(me.CurrentTile).Gateways[2];
@@ -124,6 +125,11 @@ public class QuestTests : IDisposable
         Assert.Equal(QuestMapTile.GatewayState.Activated, me.CurrentTile.GatewayStates[4].Value);   // the way back is open
         Assert.Equal(1, ReConnectionInfo.Get().LastTileX);
         Assert.True(Vector3.Distance(me.Position, quest.MapManager.GetQuestMap(me.CurrentTile).Gateways[4].Transform.position) < 3f);
+
+        Through(quest, 4);                                                      // back to the start tile, laid out again
+        Assert.True(Until(() => me.CurrentTile.start_flag == 1, 300));
+        EngineLoop.Run(30);
+        Assert.True(Find<Island.Quest.Tree>() != null && Find<QuestItem>() != null);
     }
 
     // Another player of the room, as the matching room lets one in; with spawn, its client puts its player in.
@@ -140,20 +146,21 @@ public class QuestTests : IDisposable
     static string Notice => Find<MessageNotice>().GetComponentInChildren<UILabel>().text;
 
     [Fact]
-    public void Q5_A_sub_mission_achieved_in_the_room_is_announced()
+    public void Q5_A_sub_mission_achieved_by_the_player_s_finds_is_announced()
     {
         Fresh();
         EnterQuest();
-        var friend = Friend();
-        friend.RaiseEvent(CustomEventCode.SetContributionCount, new Hashtable { { "user_id", 8 }, { "count", 1 }, { "clear_sub_mission", new object[] { 1101 } } });
-        EngineLoop.Run(3);
-        Assert.Equal("木の枝を3つ集めるを達成！", Notice);
+        PickUp(1030299);
+        PickUp(1030299);
+        Assert.NotEqual("木の枝を3つ集めるを達成！", Notice);
+        PickUp(1030299);                                                        // the third branch
+        Assert.True(Until(() => Notice == "木の枝を3つ集めるを達成！", 30));
     }
 
     // A tap on an object, as the touch screen reports it: EasyTouch picks what the main camera sees there.
     static void Tap(Component target)
     {
-        var screen = Camera.main.WorldToScreenPoint(target.GetComponent<Collider>().bounds.center);
+        var screen = Camera.main.WorldToScreenPoint(target.GetComponentInChildren<Collider>().bounds.center);
         Input.SetMouse(screen, true);
         EngineLoop.Run(1);
         Input.SetMouse(screen, false);
@@ -162,11 +169,25 @@ public class QuestTests : IDisposable
 
     static FanIcon[] Icons() => UnityEngine.Object.FindObjectsOfType<FanIcon>().Where(i => i.gameObject.activeInHierarchy && i.Model != null).ToArray();
 
+    // A field item of the player's tile picked up as a player does: a few steps away, in sight, a tap on it.
+    static QuestItem PickUp(int item_id)
+    {
+        var item = UnityEngine.Object.FindObjectsOfType<QuestItem>().Single(i => i.Model.item_id == item_id);
+        int had = GlobalObject.Instance.UserRucksack.GetItemAmount(item_id);
+        QuestPlayer.LocalPlayer.MoveToImmediate(item.transform.position + new Vector3(0, 0, 4));
+        EngineLoop.Run(30);
+        Tap(item);
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(item_id) == had + 1, 300));
+        EngineLoop.Run(2);
+        return item;
+    }
+
     [Fact]
     public void Q8_Targeting_a_tree_locks_on_and_opens_the_tool_menu()
     {
-        Fresh(new ItemPair(1030299, 3));
+        Fresh();
         var quest = EnterQuest();
+        PickUp(1030299);                                                        // a branch found on the start tile
         var tree = Find<Island.Quest.Tree>();
         QuestPlayer.LocalPlayer.MoveToImmediate(tree.transform.position + new Vector3(0, 0, -2));
         EngineLoop.Run(5);
@@ -188,10 +209,11 @@ public class QuestTests : IDisposable
     static FanIcon Icon(int item_id) => Icons().Single(i => i.Model.Item != null && i.Model.Item.item_id == item_id);
 
     [Fact]
-    public void Q16_Chopping_a_tree_with_a_branch_fells_it_and_drops_its_items()
+    public void Q16_Chopping_a_tree_with_a_branch_fells_it_and_drops_its_items_which_are_picked_up()
     {
-        Fresh(new ItemPair(1030299, 3));
+        Fresh();
         EnterQuest();
+        PickUp(1030299);
         var tree = Find<Island.Quest.Tree>();
         int stamina = User.Instance.Stamina.Value;
         QuestPlayer.LocalPlayer.MoveToImmediate(tree.transform.position + new Vector3(0, 0, -2));
@@ -206,6 +228,13 @@ public class QuestTests : IDisposable
         Assert.Equal(new[] { 1030299, 1032151 }, Find<DropItem>().Model.ItemPairs.Select(p => p.item_id).OrderBy(i => i).ToArray());
         Assert.True(Until(() => tree.transform.Find("Model/Tree_CutDown").gameObject.activeSelf, 200));
         Assert.False(tree.Target());                                                 // a felled tree can't be targeted
+        Tap(Find<DropItem>());                                                       // the drop where the tree stood
+        var picker = GameObject.Find("UI Root/Camera/ItemPicker");
+        Assert.True(Until(() => picker.activeSelf, 30));
+        EngineLoop.Run(30);
+        UICamera.SimulateClick(picker.transform.Find("Button").gameObject);
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1032151) == 1, 120));
+        Assert.Equal(2, GlobalObject.Instance.UserRucksack.GetItemAmount(1030299));
     }
 
     [Fact]
@@ -214,16 +243,11 @@ public class QuestTests : IDisposable
         Fresh();
         EnterQuest();
         int stamina = User.Instance.Stamina.Value;
-        var item = Find<QuestItem>();
-        var spot = item.transform.position;
-        QuestPlayer.LocalPlayer.MoveToImmediate(spot + new Vector3(0, 0, 4));     // a few steps away, the item in sight
-        EngineLoop.Run(30);
-        Tap(item);
-        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1030299) == 1, 300));
+        var spot = PickUp(1030299).transform.position;
         Assert.True(Vector3.Distance(QuestPlayer.LocalPlayer.Position, spot) < 1f);    // it walked to the item
         Assert.Equal(stamina - 1, User.Instance.Stamina.Value);
         EngineLoop.Run(10);
-        Assert.Single(QuestPlayer.LocalPlayer.CurrentTile.drop_item_list);             // the server puts one back
+        Assert.Equal(2, QuestPlayer.LocalPlayer.CurrentTile.drop_item_list.Count);     // the server puts one back
     }
 
     static void Click(FanIcon icon) => UICamera.SimulateClick(icon.transform.Find("Container").gameObject);
@@ -264,29 +288,38 @@ public class QuestTests : IDisposable
     }
 
     [Fact]
-    public void Q11_Eating_a_sweet_potato_from_the_rucksack_restores_stamina()
+    public void Q11_Eating_a_baked_potato_from_the_rucksack_restores_stamina_and_tension()
     {
-        Fresh(new ItemPair(1050195, 2));
+        Fresh();
         EnterQuest();
-        var me = QuestPlayer.LocalPlayer;
-        int stamina = User.Instance.Stamina.Value;
-        Tap(me);
+        PickUp(5012145);
+        int stamina = User.Instance.Stamina.Value, tension = User.Instance.Tension.Value;
+        Eat(5012145);
+        Assert.True(Until(() => User.Instance.Stamina.Value == stamina + 100, 120));
+        Assert.True(Until(() => User.Instance.Tension.Value == tension + 100, 30));
+        Assert.Equal(0, GlobalObject.Instance.UserRucksack.GetItemAmount(5012145));
+        Assert.Equal("おいしかったのでいっぱい回復！", Notice);
+    }
+
+    // Something of the rucksack eaten from the player's own menu.
+    static void Eat(int item_id)
+    {
+        Tap(QuestPlayer.LocalPlayer);
         EngineLoop.Run(30);
         Click(Entry("つかう"));
         EngineLoop.Run(30);
         Click(Entry("リュック", "つかう"));
         EngineLoop.Run(30);
-        Click(Icon(1050195));
-        Assert.True(Until(() => User.Instance.Stamina.Value == stamina + 20, 120));
-        Assert.Equal(1, GlobalObject.Instance.UserRucksack.GetItemAmount(1050195));
-        Assert.Equal("おいしかったのでいっぱい回復！", Notice);
+        Click(Icon(item_id));
     }
 
     [Fact]
     public void Q13_Discarding_an_item_asks_first_then_throws_one_away()
     {
-        Fresh(new ItemPair(1030299, 2));
-        EnterQuest();
+        Fresh();
+        var quest = EnterQuest();
+        PickUp(1030299);
+        PickUp(1030299);                                                        // the server put one back
         Tap(QuestPlayer.LocalPlayer);
         EngineLoop.Run(30);
         Click(Entry("リュック"));
@@ -296,6 +329,10 @@ public class QuestTests : IDisposable
         Assert.Equal("木の枝を捨てますか？", ask.transform.Find("Label").GetComponent<UILabel>().text);
         UICamera.SimulateClick(ask.popup.positiveButton.gameObject);
         Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1030299) == 1, 120));
+        Through(quest, 1);                                                      // home through the start gate: the other one goes
+        UICamera.SimulateClick(Shown<TextPopup>().popup.positiveButton.gameObject);
+        Assert.True(Until(() => Scene == "QuestResult", 300));
+        Assert.Equal(1, GlobalObject.Instance.ClearedQuestData.get_item_list.Single(p => p.item_id == 1030299).amount);
     }
 
     [Fact]
@@ -350,15 +387,22 @@ public class QuestTests : IDisposable
         User.Instance.AddStamina(-(User.Instance.Stamina.Value - 90));                   // under a fifth of 500
         EngineLoop.Run(2);
         Assert.True(ui.Find("CrisisScreen").gameObject.activeSelf);
-        var full = DateTime.Now.AddMinutes(5).ToString("yyyy-MM-dd HH:mm:ss");
-        User.Instance.ImportTensionData(new TensionData(new Hashtable { { "tension", 1000 }, { "tension_max_end_date", full }, { "tension_cool_end_date", full } }));
-        EngineLoop.Run(2);
+        for (int tension = 600; tension <= 1000; tension += 100)                          // five baked potatoes found and eaten
+        {
+            PickUp(5012145);
+            Eat(5012145);
+            Assert.True(Until(() => User.Instance.Tension.Value == tension, 120));
+            Tap(QuestPlayer.LocalPlayer);                                                 // a second tap lets go
+        }
         Assert.True(ui.Find("FeverTimeText").gameObject.activeSelf);
         Assert.True(QuestManager.Instance.SameTileWithTensionMax.Value);
         Assert.True(ui.Find("FeverTimeScreen").gameObject.activeSelf);
-        Friend(spawn: true);
+        var friend = Friend(spawn: true);
         EngineLoop.Run(5);
         Assert.Contains(Find<Timeline>().Logs, l => l.transform.Find("Container/Message/Label").GetComponent<UILabel>().text.Contains("ともだちが参加しました"));
+        friend.RaiseEvent(CustomEventCode.SetContributionCount, new Hashtable { { "user_id", 8 }, { "count", 1 } });   // the friend hands in the coconut
+        EngineLoop.Run(2);
+        Assert.StartsWith("ともだち 100%", Find<ContributionRateList>().Text);
     }
 
     [Fact]
@@ -385,10 +429,11 @@ public class QuestTests : IDisposable
     [Fact]
     public void Q6_Out_of_stamina_the_player_goes_down_then_continues_for_diamonds()
     {
-        Fresh();
+        var server = Fresh();
         EnterQuest();
         var me = QuestPlayer.LocalPlayer;
-        User.Instance.AddDiamond(40);                                                        // 70
+        server.State.Me.diamond_free += 40;                                                  // a player who has 70
+        User.Instance.AddDiamond(40);
         User.Instance.AddStamina(-User.Instance.Stamina.Value);
         Assert.True(Until(() => me.Animation.PlayingName == "101034_Orz", 60));             // sinks to the ground
         Assert.Equal("9", me.PlayerBillboard.transform.Find("Container/RemainingTime").GetComponent<UILabel>().text);
@@ -398,6 +443,7 @@ public class QuestTests : IDisposable
         UICamera.SimulateClick(ask.popup.positiveButton.gameObject);
         Assert.True(Until(() => User.Instance.Stamina.Value == 500, 120));
         Assert.Equal(20, User.Instance.Diamond.Value);
+        Assert.Equal(20, server.State.Me.diamond_total);                                     // spent on the game server
         Assert.True(Until(() => !me.IsDead.Value && me.Animation.PlayingName == CharacterAnimation.Stand, 200));   // up again
     }
 
@@ -436,8 +482,9 @@ public class QuestTests : IDisposable
     [Fact]
     public void Q12_Feeding_a_friend_from_the_rucksack_gives_the_friend_stamina()
     {
-        Fresh(new ItemPair(1050195, 2));
+        Fresh();
         EnterQuest();
+        PickUp(5012145);
         var friend = Friend(spawn: true);
         var me = QuestPlayer.LocalPlayer;
         var other = QuestPlayer.Players.Values.Single(p => p != me);
@@ -451,12 +498,12 @@ public class QuestTests : IDisposable
         EngineLoop.Run(30);
         Click(Entry("リュック", "つかう"));
         EngineLoop.Run(30);
-        Click(Icon(1050195));
+        Click(Icon(5012145));
         Assert.True(Until(() => friend.Received.Any(e => e.code == CustomEventCode.UseItemForFriend), 300));
         var used = friend.Received.First(e => e.code == CustomEventCode.UseItemForFriend).Hash;
         Assert.Equal(8, Convert.ToInt32(used["to_user_id"]));
-        Assert.Equal(20, (int)used["stamina_add"]);
-        Assert.Equal(1, GlobalObject.Instance.UserRucksack.GetItemAmount(1050195));
+        Assert.Equal(100, (int)used["stamina_add"]);
+        Assert.Equal(0, GlobalObject.Instance.UserRucksack.GetItemAmount(5012145));
     }
 
     [Fact]
@@ -465,11 +512,7 @@ public class QuestTests : IDisposable
         Fresh();
         EnterQuest();
         var me = QuestPlayer.LocalPlayer;
-        var item = Find<QuestItem>();                                          // something found in this quest to give
-        me.MoveToImmediate(item.transform.position + new Vector3(0, 0, 4));
-        EngineLoop.Run(30);
-        Tap(item);
-        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1030299) == 1, 300));
+        PickUp(1030299);                                                       // something found in this quest to give
         var friend = Friend(spawn: true);
         Tap(QuestPlayer.Players.Values.Single(p => p != me));
         EngineLoop.Run(30);
@@ -494,6 +537,7 @@ public class QuestTests : IDisposable
     {
         var server = Fresh();
         EnterQuest();
+        Friend(spawn: true);
         var room = PhotonNetwork.room.name;
         var panel = GameObject.Find("UI Root/Camera").transform.Find("QuestDisconnected").gameObject;
         Assert.False(panel.activeSelf);
@@ -504,22 +548,20 @@ public class QuestTests : IDisposable
         Assert.True(Until(() => !panel.activeSelf, 600));
         Assert.Equal(room, PhotonNetwork.room.name);
         Assert.True(Until(() => QuestPlayer.LocalPlayer != null, 60));                  // the player is back in the room
+        Assert.True(Until(() => QuestPlayer.Players.Count == 2, 60));                   // and sees the friend's again
         Assert.Contains(server.Received, r => r.Path == "Quest/isClear");
     }
 
     static string Scene => Application.loadedLevelName;
 
     [Fact]
-    public void Q3_The_start_gate_asks_then_takes_the_found_items_home()
+    public void Q3_The_start_gate_asks_then_takes_the_found_items_home_to_the_camp()
     {
-        Fresh();
+        var server = Fresh();
+        int had = server.State.Amount(1030299);
         var quest = EnterQuest();
         var me = QuestPlayer.LocalPlayer;
-        var item = Find<QuestItem>();                                          // a branch found on the way
-        me.MoveToImmediate(item.transform.position + new Vector3(0, 0, 4));
-        EngineLoop.Run(30);
-        Tap(item);
-        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1030299) == 1, 300));
+        PickUp(1030299);                                                       // a branch found on the way
 
         var goalTile = quest.MapManager.Tiles.Single(t => t.goal_flag == 1);   // the gates off the map: goal there, start here
         Assert.Equal(QuestMapTile.GatewayState.Goal, goalTile.GatewayStates.Values.Single(g => g.Value == QuestMapTile.GatewayState.Goal).Value);
@@ -532,12 +574,17 @@ public class QuestTests : IDisposable
         Assert.True(Until(() => Scene == "QuestResult", 300));
         Assert.Contains(GlobalObject.Instance.ClearedQuestData.get_item_list, p => p.item_id == 1030299 && p.amount == 1);
         Assert.Null(GlobalObject.Instance.ClearedQuestData.user_list);         // going home is no clear
+        Assert.True(Until(() => Scene == "Base", 300));                         // then the camp, which has it
+        Assert.Equal(had + 1, server.State.Amount(1030299));
+        Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299) == had + 1, 300));
+        EngineLoop.Run(300);                                                     // the camp settles in
     }
 
     [Fact]
     public void Q4_When_the_room_has_the_dream_s_items_the_quest_clears_into_the_result()
     {
-        Fresh();
+        var server = Fresh();
+        int coin = server.State.Me.coin;
         var quest = EnterQuest();
         var friend = Friend(spawn: true);
         friend.RaiseEvent(CustomEventCode.SetContributionCount, new Hashtable { { "user_id", 8 }, { "count", 1 } });   // the friend hands in the coconut
@@ -568,6 +615,8 @@ public class QuestTests : IDisposable
         UICamera.SimulateClick(guide.transform.Find("Overlay").gameObject);
         Assert.True(Until(() => Scene == "Base", 300));
         Assert.Equal("1,", GameManager.fGuideScenario);                         // read: not shown again
+        Assert.Equal(coin + 100, server.State.Me.coin);                          // the clear is the game server's too
+        Assert.True(Until(() => GlobalObject.Instance.UserMissions.Single(m => m.mission_id == 11).Cleared && User.Instance.Coin.Value == coin + 100, 300));
         EngineLoop.Run(300);                                                     // the camp settles in
     }
 
@@ -674,29 +723,34 @@ public class QuestTests : IDisposable
     }
 
     [Fact]
-    public void Q17_A_wolf_on_the_tile_wanders_is_synced_to_the_others_and_attacks_a_player_it_sees()
+    public void Q17_The_boar_of_the_goal_tile_wanders_is_synced_attacks_a_player_it_sees_and_is_speared()
     {
         Fresh();
-        RoomServer.StageData = id =>                                            // this stage has a wolf on the start tile
-        {
-            var stage = Island.Player.Host.MasterStage(id);
-            var start = ((object[])stage["tile_list"]).Cast<Hashtable>().Single(t => (int)t["start_flag"] == 1);
-            start["gather_object_list"] = ((object[])start["gather_object_list"]).Concat(new object[] { new Hashtable {
-                { "obj_id", 50L }, { "place", 1 }, { "x", start["x"] }, { "y", start["y"] }, { "rank", 1 }, { "max_hp", 10 }, { "hp", 10 }, { "combo", 0 },
-                { "animal_id", 100101 }, { "attack", 1 }, { "guard_gateway", 0 }, { "gather_type", (int)GatherType.Hunting } } }).ToArray();
-            stage["m_gather_object"] = ((object[])stage["m_gather_object"]).Concat(new object[] { new Hashtable {
-                { "gather_type", (int)GatherType.Hunting }, { "animal_id", 100101 }, { "prefab_name", "Wolf" } } }).ToArray();
-            return stage;
-        };
-        EnterQuest();
+        var quest = EnterQuest();
         var friend = Friend();
-        var wolf = Find<Island.Quest.Enemy>();
-        Assert.NotNull(wolf);
-        var from = wolf.Position;
-        Assert.True(Until(() => (wolf.Position - from).magnitude > 0.5f, 900)); // it wanders
-        Assert.Contains(friend.Received, e => e.code == 4 && (int)e.Hash["view_id"] == wolf.GetComponent<PhotonView>().viewID);   // the leader's moves go out
+        var me = QuestPlayer.LocalPlayer;
+        Through(quest, 2);                                                      // the next tile, where a spear lies
+        Assert.True(Until(() => me.CurrentTile.x == 2 && me.CurrentTile.y == 1, 300));
+        EngineLoop.Run(30);
+        PickUp(1030601);
+        Through(quest, 3);                                                      // then the boar's
+        Assert.True(Until(() => me.CurrentTile.goal_flag == 1, 300));
+        Island.Quest.Enemy boar = null;
+        Assert.True(Until(() => (boar = Find<Island.Quest.Enemy>()) != null, 60));
+        var from = boar.Position;
+        Assert.True(Until(() => (boar.Position - from).magnitude > 0.5f, 900)); // it wanders
+        Assert.Contains(friend.Received, e => e.code == 4 && (int)e.Hash["view_id"] == boar.GetComponent<PhotonView>().viewID);   // the leader's moves go out
+        Tap(boar);                                                              // targeted, the rucksack's spear at hand
+        Assert.True(boar.IsTarget);
+        EngineLoop.Run(30);
+        Click(Icons()[0]);
+        EngineLoop.Run(30);
         int stamina = User.Instance.Stamina.Value;
-        QuestPlayer.LocalPlayer.MoveToImmediate(wolf.Position + wolf.MeshTransform.forward * 2f);
+        me.MoveToImmediate(boar.Position + boar.MeshTransform.forward * 2f);
         Assert.True(Until(() => User.Instance.Stamina.Value < stamina, 900));  // it notices, comes and hits
+        me.MoveToImmediate(me.Position + (me.Position - boar.Position).normalized * 5f);   // steps back out of its reach
+        Assert.True(Until(() => me.Animation.PlayingName == CharacterAnimation.Stand, 300));
+        Click(Icon(1030601));
+        Assert.True(Until(() => boar.Model.hp.Value == 0, 300));               // speared
     }
 }

@@ -34,7 +34,10 @@ INSERT INTO m_item VALUES
  (1071003,'ジーンズ','丈夫なズボン','ボトムス',4,1,2,9,0,0,0,0,0,306000001,0,5,200,0),
  (1071004,'貝のネックレス','海の飾り','アクセサリー',4,1,2,9,0,0,0,0,0,304000001,0,5,200,0),
  (1071005,'長ぐつ','雨の日の靴','くつ',4,1,2,9,0,0,0,0,0,308000002,0,5,200,0),
- (1071006,'麦わら帽子の型紙','仕立て台で帽子を作る','型紙',1,2,2,9,0,0,0,0,0,0,5,5,0,0);
+ (1071006,'麦わら帽子の型紙','仕立て台で帽子を作る','型紙',1,2,2,9,0,0,0,0,0,0,5,5,0,0),
+ (1030600,'つり糸','魚をつる糸','道具',1,1,1,999,0,0,0,0,3,0,0,1,10,0),
+ (1030601,'木のやり','動物をかるやり','道具',1,1,1,999,0,0,0,0,4,0,0,1,10,0),
+ (1050300,'魚','とれたての魚','食べ物',2,1,1,999,30,30,30,20,0,0,0,1,20,0);
 
 CREATE TABLE m_avatar (avatar_id INTEGER PRIMARY KEY, avatar_type INTEGER, sex INTEGER);
 INSERT INTO m_avatar VALUES (105000001,5,1),(106000001,6,1),(207000001,7,2),(308000001,8,3),(301000001,1,3),(305000001,5,3),
@@ -118,11 +121,17 @@ INSERT INTO m_stage VALUES (1,1,'はじまりの森',50,1,600,0,1032151,1);
 CREATE TABLE m_stage_tile (tile_set_id INTEGER, x INTEGER, y INTEGER, tile_code TEXT, start_flag INTEGER, goal_flag INTEGER, rotation INTEGER);
 INSERT INTO m_stage_tile VALUES (1,1,1,'forest_01',1,0,0),(1,2,1,'forest_02',0,0,90),(1,2,2,'forest_03',0,1,0);
 
-CREATE TABLE m_gather_object (gather_object_id INTEGER PRIMARY KEY, stage_id INTEGER, gather_type INTEGER, animal_id INTEGER, prefab_name TEXT, hp INTEGER);
-INSERT INTO m_gather_object VALUES (1,1,1,0,'Tree01',3),(2,1,2,0,'Rock01',5),(3,1,4,1,'Boar',10);
+-- each gather object stands on the tile (x, y) at its kind's placeholder place (an animal: its nav point)
+CREATE TABLE m_gather_object (gather_object_id INTEGER PRIMARY KEY, stage_id INTEGER, gather_type INTEGER, animal_id INTEGER, prefab_name TEXT, hp INTEGER,
+  x INTEGER, y INTEGER, place INTEGER);
+INSERT INTO m_gather_object VALUES (1,1,1,0,'Tree01',3,1,1,1),(2,1,2,0,'Rock01',5,1,1,1),(3,1,4,100101,'Boar',10,2,2,1),(4,1,3,0,'Fish01',3,2,1,1);
 
 CREATE TABLE m_gather_item (gather_object_id INTEGER, item_id INTEGER, amount INTEGER, rate INTEGER);
-INSERT INTO m_gather_item VALUES (1,1030299,1,100),(1,1032151,1,30),(2,1030577,1,100),(3,1010068,1,50);
+INSERT INTO m_gather_item VALUES (1,1030299,1,100),(1,1032151,1,30),(2,1030577,1,100),(3,1010068,1,50),(4,1050300,1,100);
+
+-- the field items lying on the tile (x, y), one an area, at (item_x, item_y) on the tile
+CREATE TABLE m_stage_item (tile_set_id INTEGER, x INTEGER, y INTEGER, area_index INTEGER, item_id INTEGER, amount INTEGER, item_x REAL, item_y REAL);
+INSERT INTO m_stage_item VALUES (1,1,1,0,1030299,1,2,2),(1,1,1,1,5012145,1,-2,2),(1,2,1,0,1030600,1,2,2),(1,2,1,1,1030601,1,-2,2);
 
 CREATE TABLE m_npc (npc_id INTEGER PRIMARY KEY, name TEXT, sex INTEGER, hair INTEGER, eyebrow INTEGER, eye INTEGER, mouth INTEGER, hair_color INTEGER,
   eye_color INTEGER, skin_color INTEGER, ava_hat INTEGER, ava_face INTEGER, ava_full_face INTEGER, ava_tops INTEGER, ava_bottoms INTEGER,

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UniRx;
 using UnityEngine;
 
@@ -30,6 +31,7 @@ namespace Island.UI
 
 		UILabel label;
 		IDisposable hiding;
+		readonly Queue<string> waiting = new Queue<string>();
 
 		void Awake()
 		{
@@ -38,16 +40,19 @@ namespace Island.UI
 		}
 
 		/// <summary>
-		/// Shows text, replacing any message still on screen, and hides it after a while.
+		/// Shows text for a while, after the messages still waiting to be read.
 		/// </summary>
 		public void Show(string text)
 		{
 			Debug.Log("MessageNotice: " + text);
+			if (hiding != null) { waiting.Enqueue(text); return; }
 			if (label != null) label.text = text;
 			gameObject.SetActive(true);
-			if (hiding != null) hiding.Dispose();
 			hiding = Observable.Timer(TimeSpan.FromSeconds(ShowSeconds)).Subscribe(_ => {
-				if (this != null) gameObject.SetActive(false);
+				hiding = null;
+				if (this == null) return;
+				gameObject.SetActive(false);
+				if (waiting.Count > 0) Show(waiting.Dequeue());
 			});
 		}
 

@@ -23,8 +23,10 @@ namespace Island.UI.Quest
             this.stageStart = stageStart;
             var child = transform.Find("Label");
             label = child != null ? child.GetComponent<UILabel>() : null;
+            // Each player's own count, which takes the room's event after the total does.
             Player.OnPlayerCreate.Merge(Player.OnPlayerDestroy).Select(_ => Unit.Default)
                 .Merge(totalContribution.Select(_ => Unit.Default))
+                .Merge(Player.OnPlayerCreate.SelectMany(p => p.Contribution.Count).Select(_ => Unit.Default))
                 .Subscribe(_ => Render())
                 .AddTo(disposables);
         }
