@@ -147,7 +147,7 @@ namespace Island.Player {
 			}).ToArray();
 			int clearType = (int)stage["clear_type"] != 0 ? (int)stage["clear_type"] : (int)stage["clear_item_id"] != 0 ? (int)QuestMissionType.GatherItem : (int)QuestMissionType.GoalGate;
 			return new Hashtable {
-				{ "mission_id", mission_id }, { "clear_type", clearType }, { "tile_set_id", stage["tile_set_id"] }, { "mission_time", 12 }, { "mission_time_fixed", 0 },
+				{ "mission_id", mission_id }, { "clear_type", clearType }, { "tile_set_id", stage["tile_set_id"] }, { "mission_time", stage["mission_time"] }, { "mission_time_fixed", 0 },
 				{ "stage_first_flag", 0 }, { "tile_list", tiles },
 				{ "clear_item", new Hashtable { { "item_id", stage["clear_item_id"] }, { "amount", stage["clear_item_amount"] } } },
 				{ "m_gather_object", objects.Select(o => (object)new Hashtable { { "gather_type", o["gather_type"] }, { "animal_id", o["animal_id"] }, { "prefab_name", o["prefab_name"] } }).ToArray() },
