@@ -558,8 +558,8 @@ public class QuestTests : IDisposable
     public void Q3_The_start_gate_asks_then_takes_the_found_items_home_to_the_camp()
     {
         var server = Fresh();
-        int had = server.State.Amount(1030299);
         var quest = EnterQuest();
+        int had = server.State.Amount(1030299);
         var me = QuestPlayer.LocalPlayer;
         PickUp(1030299);                                                       // a branch found on the way
 
@@ -584,8 +584,8 @@ public class QuestTests : IDisposable
     public void Q4_When_the_room_has_the_dream_s_items_the_quest_clears_into_the_result()
     {
         var server = Fresh();
-        int coin = server.State.Me.coin;
         var quest = EnterQuest();
+        int coin = server.State.Me.coin;
         var friend = Friend(spawn: true);
         friend.RaiseEvent(CustomEventCode.SetContributionCount, new Hashtable { { "user_id", 8 }, { "count", 1 } });   // the friend hands in the coconut
         Assert.True(Until(() => quest.Cleared, 60));
