@@ -375,7 +375,7 @@ public class EffectsTests
         var start = gate.transform.Find("Fx_Gateway_start");
         Near(gate.transform.position, start.position);
         gate.ChangeState(Island.Quest.QuestMapTile.GatewayState.Locked);   // the old gateway animates out, the new one in
-        Assert.True(start.GetComponent<nk_MeshAnime>().enabled);
+        Assert.True(start.GetComponents<nk_MeshAnime>().Last().enabled);
         Assert.True(gate.transform.Find("Fx_Gateway_exclamation").GetComponent<nk_MeshAnime>().enabled);
         Assert.Null(gate.transform.Find("Fx_GateChange(Clone)"));
         gate.ChangeState(Island.Quest.QuestMapTile.GatewayState.Unactivated);   // leaving the "!" gateway plays the change effect
