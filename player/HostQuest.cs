@@ -189,7 +189,8 @@ namespace Island.Player {
 
 		/// <summary>What the Quest scene holds, and what the stage's bundles hold.</summary>
 		static void QuestScene() {
-			StageAssets(GlobalObject.Instance.NextQuestData);
+			foreach (var mission in DB.Query("select mission_id from m_mission where stage_id<>0"))
+				StageAssets(new Island.Model.Quest.StageStart(RoomServer.StageData((int)mission["mission_id"])));
 			var cameraRoot = new GameObject("TrackingCamera");
 			var camera = Child(cameraRoot, "GameObject/Camera", typeof(Camera));
 			camera.tag = "MainCamera";
