@@ -441,12 +441,15 @@ namespace Island.Player {
 			Add<MatchingRoomMembers>(t, "Members");
 		}
 
-		/// <summary>The matching room for a multiplayer quest: its message, members, remaining time and the create, exit and start buttons.</summary>
+		/// <summary>The matching room for a multiplayer quest (closed until opened): its message, members, remaining time, the create, exit and
+		/// start buttons and the list of the mission's rooms; the mission page's quest button that leads there.</summary>
 		static void MatchingRoomAt(Transform blocks) {
 			var t = Node(blocks, "MatchingRoom").transform;
 			Labels(t, "Title/Label", "RemainingTime/Value"); MembersAt(t);
-			Buttons(t, "ExitHost", "ExitMember", "Start", "Create"); Node(t, "TextNotSelectRoom");
+			Buttons(t, "ExitHost", "ExitMember", "Start", "Create"); Node(t, "TextNotSelectRoom"); Node(t, "Rooms");
 			t.gameObject.AddComponent<MatchingRoom>();
+			t.gameObject.SetActive(false);
+			Buttons(blocks, "MissionBlock/Quest/Button");
 		}
 }
 }

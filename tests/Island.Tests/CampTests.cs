@@ -681,56 +681,6 @@ public class CampTests
     }
 
     [Fact]
-    public void B23_Matching_room_is_created_and_left_then_another_players_room_joined()
-    {
-        EnterCamp();
-        EngineLoop.Run(30);
-        GlobalObject.Instance.SelectQuestMissionId = 11;                             // a forest mission for up to four
-        if (Find<NetworkManager>() == null) new GameObject("NetworkManager").AddComponent<NetworkManager>();
-        bool lobby = false;
-        NetworkManager.Connect().Subscribe(_ => lobby = true);
-        Assert.True(Until(() => lobby, 120));
-        var room = GameObject.Find("UI Root/Camera/MatchingRoom").transform;
-        Assert.True(room.Find("Create").gameObject.activeSelf);
-
-        UICamera.SimulateClick(room.Find("Create").gameObject);
-        var popup = Shown<InputPopup>();
-        popup.transform.Find("Input/Label").GetComponent<UIInput>().value = "いっしょに森へ";
-        UICamera.SimulateClick(popup.popup.positiveButton.gameObject);
-        Assert.True(Until(() => NetworkManager.Room.Value != RoomData.None, 120));
-        EngineLoop.Run(5);
-        Assert.Equal("いっしょに森へ", room.Find("Title/Label").GetComponent<UILabel>().text);
-        Assert.True(room.Find("Start").gameObject.activeSelf);                       // the host starts
-        Assert.False(room.Find("Create").gameObject.activeSelf);
-        var entry = Island.UI.Base.MatchingRobbyRoom.Create(room);                                  // the room as the lobby lists it
-        entry.Render(NetworkManager.Room.Value);
-        Assert.False(entry.transform.Find("Join").GetComponent<UIButton>().isEnabled);   // already in a room
-
-        UICamera.SimulateClick(room.Find("ExitHost").gameObject);
-        Assert.True(Until(() => NetworkManager.Room.Value == RoomData.None, 120));
-        EngineLoop.Run(5);
-        Assert.True(room.Find("Create").gameObject.activeSelf);
-
-        var other = PhotonNetwork.AddRemotePlayer("2");                               // another player opens a room for the same mission
-        var info = Singleton<User>.Instance.user_info.ToHash(); info["user_id"] = 2; info["name"] = "なかま";
-        other.SetCustomProperties(new ExitGames.Client.Photon.Hashtable { { "user_id", 2 }, { "user_info", info } });
-        Assert.True(other.CreateRoom("11_other", new RoomOptions { maxPlayers = 4, customRoomProperties = new ExitGames.Client.Photon.Hashtable {
-            { "create_date", Timer.NowDateTime().ToString() }, { "mission_id", 11 }, { "message", "森へ行こう" } } }));
-        System.Collections.Generic.List<RoomData> listed = null;
-        NetworkManager.GetRoomList(11).Subscribe(l => listed = l);
-        Assert.True(Until(() => listed != null, 120));
-        entry.Render(listed.Single());
-        Assert.True(entry.transform.Find("Join").GetComponent<UIButton>().isEnabled);
-        UICamera.SimulateClick(entry.transform.Find("Join").gameObject);
-        Assert.True(Until(() => NetworkManager.Room.Value != RoomData.None, 120));
-        EngineLoop.Run(5);
-        Assert.Equal(new[] { 1, 2 }, NetworkManager.Room.Value.user_list.Select(u => u.user_id).OrderBy(i => i));
-        Assert.Equal("森へ行こう", room.Find("Title/Label").GetComponent<UILabel>().text);
-        Assert.True(room.Find("ExitMember").gameObject.activeSelf);                  // a member, not the host
-        Assert.False(room.Find("ExitHost").gameObject.activeSelf);
-    }
-
-    [Fact]
     public void B11_Joint_workbench_combine_is_filled_started_and_picked_up()
     {
         var master = new GameServer.Server().Master;

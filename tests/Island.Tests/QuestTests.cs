@@ -28,45 +28,37 @@ public class QuestTests : IDisposable
     static bool Until(Func<bool> cond, int frames = 900) => EngineLoop.RunUntil(cond, frames);
     static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
-    // A user signed in with the master data, as the camp has them before a quest.
-    static GameServer.Server Fresh(params ItemPair[] rucksack)
+    // A returning player (who has heard every guide explanation) launches the game, taps the title and is in the camp
+    // (where the rucksack is emptied) once its first sight hands over the input.
+    static GameServer.Server Fresh()
     {
         World.Reset();
-        UITouchGuard.EnableTouch();                                      // touch on, as a new start of the app has it
-        EasyTouch.SetEnabled(true);
         var s = World.Server();
-        GameManager.TutorialStateNo = TutorialState.None;
-        Fragments.ClearStack();
-        if (Island.Master.DB.Version == 0)                                // the master data, once for all tests
-            World.Download();
-        Func<string, LitJson.JsonData> post = path => LitJson.JsonMapper.ToObject(
-            new System.Net.Http.HttpClient().PostAsync("http://127.0.0.1:" + s.Port + "/" + path, null).Result.Content.ReadAsStringAsync().Result);
-        Util.ImportTopData(post("Top/index"));
-        GlobalObject.Instance.UserRucksack.Add(rucksack);
-        DreamNote.ImportAllMissionData(post("Mission/index"));
-        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(NetworkManager).TypeHandle);
-        if (Find<NetworkManager>() == null) new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        foreach (Island.Tutorial.Setsumei e in Enum.GetValues(typeof(Island.Tutorial.Setsumei))) Island.Tutorial.Kinou.DoneDone(e);
+        World.ThroughTitle("Base");
+        float progress = 0;
+        Find<Island.Base.BaseEntryPoint>().LoadProgress.Subscribe(p => progress = p.Item1);
+        Assert.True(Until(() => progress >= 1f), "progress " + progress);
+        var input = Find<Island.Base.InputManager>();
+        var delegated = typeof(Island.Base.AbstractInputManager).GetField("delegated", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Assert.True(Until(() => (bool)delegated.GetValue(input), 600));
         return s;
     }
 
-    // What the matching room leaves behind (a room of the mission, the stage started), then the Quest scene
-    // until the intro is over and the player can move.
+    // From the camp by taps: the world map's first stage, its dream page with the mission, the page's quest button; a
+    // mission for more than one goes through the matching room. Then the Quest scene until the intro is over and the
+    // player can move.
     static QuestManager EnterQuest(int mission = 11)
     {
-        GlobalObject.Instance.SelectQuestMissionId = mission;
-        RoomData room = null;
-        NetworkManager.Connect().SelectMany(_ => NetworkManager.JoinRoom(mission, null, false)).Subscribe(r => room = r);
-        Assert.True(Until(() => room != null, 120));
-        Hashtable stage = null;
-        NetworkManager.OnEventCall.Where(e => e.eventCode == CustomEventCode.PreloadStage).Take(1).Subscribe(e => stage = e.GetHash());
-        NetworkManager.PreloadStage();
-        bool started = false;
-        NetworkManager.StageStart(mission, room.room_name).Subscribe(_ => started = true);
-        Assert.True(Until(() => stage != null && started, 120));
-        GlobalObject.Instance.NextQuestData = new StageStart(stage);
-        GlobalObject.Instance.CurrentRoomData = NetworkManager.Room.Value;
-        SceneManager.Instance.ChangeToQuestScene();
-        Assert.True(Until(() => QuestManager.Instance != null, 60));
+        var page = MissionPage(mission);
+        UICamera.SimulateClick(page.transform.Find("Quest/Button").gameObject);
+        if (Island.Master.Mission.Get(mission).max_player > 1) StartRoom(page.transform.parent.Find("MatchingRoom"));
+        return Loaded();
+    }
+
+    static QuestManager Loaded()
+    {
+        Assert.True(Until(() => QuestManager.Instance != null, 120));
         bool loaded = false;
         QuestManager.Instance.LoadProgress.Subscribe(_ => { }, () => loaded = true);
         Assert.True(Until(() => loaded, 1200));
@@ -77,12 +69,42 @@ public class QuestTests : IDisposable
         return QuestManager.Instance;
     }
 
+    // In the opened matching room, once connected: a room made with the message asked for, then (the others in) started.
+    static void StartRoom(Transform room, string message = "", Action others = null)
+    {
+        Assert.True(Until(() => PhotonNetwork.connectionStateDetailed == PeerState.JoinedLobby, 120));
+        UICamera.SimulateClick(room.Find("Create").gameObject);
+        var popup = Shown<InputPopup>();
+        popup.transform.Find("Input/Label").GetComponent<UIInput>().value = message;
+        UICamera.SimulateClick(popup.popup.positiveButton.gameObject);
+        Assert.True(Until(() => room.Find("Start").gameObject.activeSelf, 120));
+        if (others != null) others();
+        EngineLoop.Run(60);                                                 // the members' pictures are drawn
+        UICamera.SimulateClick(room.Find("Start").gameObject);
+    }
+
+    // The camp's world map, its first stage and the dream page it opens, with the mission picked there.
+    static Island.UI.Base.MissionBlock MissionPage(int mission)
+    {
+        UICamera.SimulateClick(GameObject.Find("UI Root/Camera/BaseUI/PinterestMenu/Buttons/WorldMap/Button"));
+        var map = GameObject.Find("UI Root/Camera").transform.Find("WorldMap");
+        Assert.True(Until(() => map.gameObject.activeInHierarchy && Island.UI.Base.WorldMapManager.disp, 120));
+        EngineLoop.Run(10);
+        UICamera.SimulateClick(map.GetComponentsInChildren<Island.UI.Base.WorldMapPointView>()[0].m_btnPointer.gameObject);
+        UICamera.SimulateClick(Shown<Island.UI.Base.WorldMapMessage>().m_objOk);
+        var page = GameObject.Find("UI Root/Camera").transform.Find("MissionBlock").GetComponent<Island.UI.Base.MissionBlock>();
+        Assert.True(Until(() => page.IsShow, 60));
+        Assert.True(Until(() => page.gameObject.activeInHierarchy, 600));
+        page.SetInitSelectedMission(GlobalObject.Instance.UserMissions.Single(m => m.mission_id == mission));
+        return page;
+    }
+
     [Fact]
     public void Q1_Enter_a_quest_joins_the_room_and_spawns_the_player()
     {
         Fresh();
         int stamina = User.Instance.Stamina.Value;
-        var quest = EnterQuest();
+        var quest = EnterQuest(13);                                       // a quest for one: from the mission page straight in
         var me = QuestPlayer.LocalPlayer;
         Assert.True(quest.MapManager.Ready.Value);
         Assert.Equal(3, quest.MapManager.Tiles.Count);
@@ -92,6 +114,52 @@ public class QuestTests : IDisposable
         Assert.NotNull(ReConnectionInfo.Get());                           // a cut-off quest can be joined again
         Assert.True(Find<Island.Quest.Tree>() != null);                   // the start tile's objects are out
         Assert.Equal(me.CurrentTile.X, ReConnectionInfo.Get().LastTileX);
+    }
+
+    [Fact]
+    public void B23_The_matching_room_lists_the_mission_s_rooms_and_one_made_there_starts_the_quest_for_its_members()
+    {
+        Fresh();
+        var other = PhotonNetwork.AddRemotePlayer("2");                               // another player has a room for the mission
+        var info = User.Instance.user_info.ToHash(); info["user_id"] = 2; info["name"] = "なかま";
+        other.SetCustomProperties(new Hashtable { { "user_id", 2 }, { "user_info", info } });
+        Assert.True(other.CreateRoom("11_other", new RoomOptions { maxPlayers = 4, customRoomProperties = new Hashtable {
+            { "create_date", Timer.NowDateTime().ToString() }, { "mission_id", 11 }, { "message", "森へ行こう" } } }));
+        var page = MissionPage(11);
+        var room = page.transform.parent.Find("MatchingRoom");
+        RoomServer.RefuseConnections = true;
+        UICamera.SimulateClick(page.transform.Find("Quest/Button").gameObject);
+        Assert.True(room.gameObject.activeSelf);
+        UICamera.SimulateClick(room.Find("Create").gameObject);
+        var input = Shown<InputPopup>();
+        UICamera.SimulateClick(input.popup.positiveButton.gameObject);
+        Assert.Equal("今はできません", Text(Shown<TextPopup>()));                       // not connected: making a room says so
+        UICamera.SimulateClick(Find<TextPopup>().popup.positiveButton.gameObject);
+        UICamera.SimulateClick(input.popup.negativeButton.gameObject);
+
+        RoomServer.RefuseConnections = false;                                         // opened again, it connects and lists
+        UICamera.SimulateClick(page.transform.Find("Quest/Button").gameObject);
+        Island.UI.Base.MatchingRobbyRoom row = null;
+        Assert.True(Until(() => (row = room.GetComponentInChildren<Island.UI.Base.MatchingRobbyRoom>()) != null, 120));
+        Assert.Equal("森へ行こう", row.transform.Find("Title/Label").GetComponent<UILabel>().text);
+        UICamera.SimulateClick(row.transform.Find("Join").gameObject);
+        Assert.True(Until(() => room.Find("ExitMember").gameObject.activeSelf, 120));  // a member, not the host
+        Assert.Equal("森へ行こう", room.Find("Title/Label").GetComponent<UILabel>().text);
+        UICamera.SimulateClick(room.Find("ExitMember").gameObject);
+        Assert.True(Until(() => room.Find("Create").gameObject.activeSelf, 120));
+
+        RemotePlayer friend = null;
+        StartRoom(room, "いっしょに森へ", () =>
+        {
+            Assert.Equal("いっしょに森へ", room.Find("Title/Label").GetComponent<UILabel>().text);
+            Assert.False(row.transform.Find("Join").GetComponent<UIButton>().isEnabled);   // already in a room
+            friend = Friend();
+        });
+        Loaded();
+        Assert.Equal(new[] { 1, 8 }, GlobalObject.Instance.CurrentRoomData.user_list.Select(u => u.user_id).OrderBy(i => i));
+        Assert.Equal(PhotonNetwork.room.name, GlobalObject.Instance.CurrentRoomData.room_name);
+        Assert.Contains(friend.Received, e => e.code == CustomEventCode.StageStart);   // the friend's client starts it too
+        Assert.Contains(friend.Received, e => e.code == CustomEventCode.PreloadStage);
     }
 
     // The stick: a touch that starts and drags up the screen, held for some frames, then let go.
@@ -160,13 +228,36 @@ public class QuestTests : IDisposable
         EngineLoop.Run(2);
     }
 
+    // A field item of the player's tile picked up as a player does: a few steps away, in sight, a tap on it.
+    static QuestItem PickUp(int item_id)
+    {
+        var item = UnityEngine.Object.FindObjectsOfType<QuestItem>().Single(i => i.Model.item_id == item_id);
+        int had = GlobalObject.Instance.UserRucksack.GetItemAmount(item_id);
+        QuestPlayer.LocalPlayer.MoveToImmediate(item.transform.position + new Vector3(0, 0, 4));
+        EngineLoop.Run(30);
+        Tap(item);
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(item_id) == had + 1, 300));
+        EngineLoop.Run(2);
+        return item;
+    }
+
+    // The stage's start tile has the item lying there too (the room server's stage data, as for the wolf of Q17).
+    static void Lay(int item_id) => RoomServer.StageData = id =>
+    {
+        var stage = Island.Player.Host.MasterStage(id);
+        var start = ((object[])stage["tile_list"]).Cast<Hashtable>().Single(t => (int)t["start_flag"] == 1);
+        start["drop_item_list"] = ((object[])start["drop_item_list"]).Append(new Hashtable { { "item_id", item_id }, { "amount", 1 }, { "area_index", 1 }, { "x", -2.0 }, { "y", 2.0 } }).ToArray();
+        return stage;
+    };
+
     static FanIcon[] Icons() => UnityEngine.Object.FindObjectsOfType<FanIcon>().Where(i => i.gameObject.activeInHierarchy && i.Model != null).ToArray();
 
     [Fact]
     public void Q8_Targeting_a_tree_locks_on_and_opens_the_tool_menu()
     {
-        Fresh(new ItemPair(1030299, 3));
+        Fresh();
         var quest = EnterQuest();
+        PickUp(1030299);                                                        // a branch found on the start tile
         var tree = Find<Island.Quest.Tree>();
         QuestPlayer.LocalPlayer.MoveToImmediate(tree.transform.position + new Vector3(0, 0, -2));
         EngineLoop.Run(5);
@@ -190,8 +281,9 @@ public class QuestTests : IDisposable
     [Fact]
     public void Q16_Chopping_a_tree_with_a_branch_fells_it_and_drops_its_items()
     {
-        Fresh(new ItemPair(1030299, 3));
+        Fresh();
         EnterQuest();
+        PickUp(1030299);
         var tree = Find<Island.Quest.Tree>();
         int stamina = User.Instance.Stamina.Value;
         QuestPlayer.LocalPlayer.MoveToImmediate(tree.transform.position + new Vector3(0, 0, -2));
@@ -266,8 +358,10 @@ public class QuestTests : IDisposable
     [Fact]
     public void Q11_Eating_a_sweet_potato_from_the_rucksack_restores_stamina()
     {
-        Fresh(new ItemPair(1050195, 2));
+        Fresh();
+        Lay(1050195);
         EnterQuest();
+        PickUp(1050195);
         var me = QuestPlayer.LocalPlayer;
         int stamina = User.Instance.Stamina.Value;
         Tap(me);
@@ -278,15 +372,17 @@ public class QuestTests : IDisposable
         EngineLoop.Run(30);
         Click(Icon(1050195));
         Assert.True(Until(() => User.Instance.Stamina.Value == stamina + 20, 120));
-        Assert.Equal(1, GlobalObject.Instance.UserRucksack.GetItemAmount(1050195));
+        Assert.Equal(0, GlobalObject.Instance.UserRucksack.GetItemAmount(1050195));
         Assert.Equal("おいしかったのでいっぱい回復！", Notice);
     }
 
     [Fact]
     public void Q13_Discarding_an_item_asks_first_then_throws_one_away()
     {
-        Fresh(new ItemPair(1030299, 2));
+        Fresh();
         EnterQuest();
+        PickUp(1030299);
+        PickUp(1030299);
         Tap(QuestPlayer.LocalPlayer);
         EngineLoop.Run(30);
         Click(Entry("リュック"));
@@ -436,8 +532,10 @@ public class QuestTests : IDisposable
     [Fact]
     public void Q12_Feeding_a_friend_from_the_rucksack_gives_the_friend_stamina()
     {
-        Fresh(new ItemPair(1050195, 2));
+        Fresh();
+        Lay(1050195);
         EnterQuest();
+        PickUp(1050195);
         var friend = Friend(spawn: true);
         var me = QuestPlayer.LocalPlayer;
         var other = QuestPlayer.Players.Values.Single(p => p != me);
@@ -456,7 +554,7 @@ public class QuestTests : IDisposable
         var used = friend.Received.First(e => e.code == CustomEventCode.UseItemForFriend).Hash;
         Assert.Equal(8, Convert.ToInt32(used["to_user_id"]));
         Assert.Equal(20, (int)used["stamina_add"]);
-        Assert.Equal(1, GlobalObject.Instance.UserRucksack.GetItemAmount(1050195));
+        Assert.Equal(0, GlobalObject.Instance.UserRucksack.GetItemAmount(1050195));
     }
 
     [Fact]

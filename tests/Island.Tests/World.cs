@@ -33,8 +33,8 @@ namespace Island.Tests {
 		}
 
 		// NetworkManager's static state outlives the engine's reset: the connection state it follows frame by frame stops,
-		// and objects the reset dropped without OnDestroy still listen to the room's events. Both are made new, as a new
-		// start of the app would have them.
+		// objects the reset dropped without OnDestroy still listen to the room's events, and its object is gone. All are
+		// made new, as a new start of the app would have them.
 		static void FreshNetworkManager() {
 			var statics = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
 			typeof(NetworkManager).GetField("detailedState", statics).SetValue(null, ToReactivePropertyExtention.ToReactiveProperty(
@@ -42,6 +42,7 @@ namespace Island.Tests {
 			var events = new UniRx.Subject<ReceiveRaiseEventParam>();
 			typeof(NetworkManager).GetField("onEventCall", statics).SetValue(null, events);
 			typeof(NetworkManager).GetProperty("OnEventCall").SetValue(null, UniRx.Observable.AsObservable(events));
+			if (UnityEngine.Object.FindObjectOfType<NetworkManager>() == null) new GameObject("NetworkManager").AddComponent<NetworkManager>();
 			if (PhotonNetwork.OnEventCall != null)
 				PhotonNetwork.OnEventCall = (EventCallback)Delegate.Combine(Array.FindAll(PhotonNetwork.OnEventCall.GetInvocationList(),
 					d => !(d.Target is UnityEngine.Object) || (UnityEngine.Object)d.Target != null));

@@ -19,6 +19,7 @@ namespace Island.Quest
         public void Delegates()
         {
             DelegatesExceptTap();
+            UITouchGuard.EnableTouch();
             if (tapDelegated) return;
             EasyTouch.On_SimpleTap += OnTap;
             tapDelegated = true;

@@ -192,5 +192,47 @@ namespace Island.UI.Base
 			ClearMission = mission;
 			SelectedMission = mission;
 		}
+
+		/// <summary>
+		/// The quest button goes on with the selected mission; when a matching room's stage starts, every member takes the
+		/// stage and the room into the quest.
+		/// </summary>
+		protected override void Start()
+		{
+			base.Start();
+			EventDelegate.Add(myTransform.Find("Quest/Button").GetComponent<UIButton>().onClick, OnClickQuest);
+			NetworkManager.OnEventCall.Where(e => e.eventCode == CustomEventCode.StageStart)
+				.Do(_ => { if (PhotonNetwork.isMasterClient) NetworkManager.PreloadStage(); })
+				.SelectMany(_ => NetworkManager.OnEventCall.Where(e => e.eventCode == CustomEventCode.PreloadStage).Take(1))
+				.Subscribe(e => {
+					GlobalObject.Instance.NextQuestData = new Island.Model.Quest.StageStart(e.GetHash());
+					GlobalObject.Instance.CurrentRoomData = NetworkManager.Room.Value;
+					SceneManager.Instance.ChangeToQuestScene();
+				}).AddTo(disposables);
+		}
+
+		/// <summary>
+		/// A quest for one starts at once; one for more opens the matching room, which connects and lists the mission's rooms.
+		/// </summary>
+		void OnClickQuest()
+		{
+			var mission = SelectedMission.Master;
+			if (mission.stage_id == 0) return;
+			GlobalObject.Instance.SelectQuestMissionId = mission.mission_id;
+			if (mission.max_player == 1) {
+				SceneManager.Instance.ChangeToQuestScene();
+				return;
+			}
+			var rooms = myTransform.parent.Find("MatchingRoom/Rooms");
+			rooms.parent.gameObject.SetActive(true);
+			foreach (Transform row in rooms) Destroy(row.gameObject);
+			NetworkManager.Connect().SelectMany(_ => NetworkManager.GetRoomList(mission.mission_id)).Subscribe(list => {
+				foreach (var room in list) {
+					var row = MatchingRobbyRoom.Create(rooms);
+					row.Render(room);
+					row.Show();
+				}
+			});
+		}
 	}
 }

@@ -156,7 +156,7 @@ namespace Island.UI.Base
 						.Subscribe(room =>
 						{
 							Fragments.Pop(1);
-						});
+						}, e => TextPopup.Create().SetTitle("しばらくお待ちください").SetText(e.Message).SetPositive("確認", () => Fragments.Pop(1)).PushTo(true));
 				})
 				.SetNegative("やっぱりやめる", () => { Fragments.Pop(1); })
 				.SetOnHide(() => { disconnection.Dispose(); })
