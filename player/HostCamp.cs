@@ -185,6 +185,7 @@ namespace Island.Player {
 				page.AddComponent<UIPanel>(); page.AddComponent<TweenAlpha>();
 				if (name == "MissionBlock") {
 					Labels(page.transform, "Category", "Mission/Name", "Mission/Description"); Node(page.transform, "Missions"); Node(page.transform, "Mission/SubMissions");
+					Buttons(page.transform, "Quest/Button");            // on to the selected mission's quest
 					page.AddComponent<MissionBlock>();
 				} else { Node(page.transform, "Categories"); page.AddComponent<MissionCategoryBlock>(); }
 			}
@@ -484,12 +485,14 @@ namespace Island.Player {
 			Add<MatchingRoomMembers>(t, "Members");
 		}
 
-		/// <summary>The matching room for a multiplayer quest: its message, members, remaining time and the create, exit and start buttons.</summary>
+		/// <summary>The matching room for a multiplayer quest (closed until opened): its message, members, remaining time, the create, exit and
+		/// start buttons and the list of the mission's rooms.</summary>
 		static void MatchingRoomAt(Transform blocks) {
 			var t = Node(blocks, "MatchingRoom").transform;
 			Labels(t, "Title/Label", "RemainingTime/Value"); MembersAt(t);
-			Buttons(t, "ExitHost", "ExitMember", "Start", "Create"); Node(t, "TextNotSelectRoom");
+			Buttons(t, "ExitHost", "ExitMember", "Start", "Create"); Node(t, "TextNotSelectRoom"); Node(t, "Rooms");
 			t.gameObject.AddComponent<MatchingRoom>();
+			t.gameObject.SetActive(false);
 		}
 }
 }

@@ -28,45 +28,37 @@ public class QuestTests : IDisposable
     static bool Until(Func<bool> cond, int frames = 900) => EngineLoop.RunUntil(cond, frames);
     static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
 
-    // A user signed in with the master data, as the camp has them before a quest.
-    static GameServer.Server Fresh(params ItemPair[] rucksack)
+    // A returning player (who has heard every guide explanation) launches the game, taps the title and is in the camp
+    // (where the rucksack is emptied) once its first sight hands over the input.
+    static GameServer.Server Fresh()
     {
         World.Reset();
-        UITouchGuard.EnableTouch();                                      // touch on, as a new start of the app has it
-        EasyTouch.SetEnabled(true);
         var s = World.Server();
-        GameManager.TutorialStateNo = TutorialState.None;
-        Fragments.ClearStack();
-        if (Island.Master.DB.Version == 0)                                // the master data, once for all tests
-            World.Download();
-        Func<string, LitJson.JsonData> post = path => LitJson.JsonMapper.ToObject(
-            new System.Net.Http.HttpClient().PostAsync("http://127.0.0.1:" + s.Port + "/" + path, null).Result.Content.ReadAsStringAsync().Result);
-        Util.ImportTopData(post("Top/index"));
-        GlobalObject.Instance.UserRucksack.Add(rucksack);
-        DreamNote.ImportAllMissionData(post("Mission/index"));
-        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(NetworkManager).TypeHandle);
-        if (Find<NetworkManager>() == null) new GameObject("NetworkManager").AddComponent<NetworkManager>();
+        foreach (Island.Tutorial.Setsumei e in Enum.GetValues(typeof(Island.Tutorial.Setsumei))) Island.Tutorial.Kinou.DoneDone(e);
+        World.ThroughTitle("Base");
+        float progress = 0;
+        Find<Island.Base.BaseEntryPoint>().LoadProgress.Subscribe(p => progress = p.Item1);
+        Assert.True(Until(() => progress >= 1f), "progress " + progress);
+        var input = Find<Island.Base.InputManager>();
+        var delegated = typeof(Island.Base.AbstractInputManager).GetField("delegated", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Assert.True(Until(() => (bool)delegated.GetValue(input), 600));
         return s;
     }
 
-    // What the matching room leaves behind (a room of the mission, the stage started), then the Quest scene
-    // until the intro is over and the player can move.
+    // From the camp by taps: the world map's first stage, its dream page with the mission, the page's quest button; a
+    // mission for more than one goes through the matching room. Then the Quest scene until the intro is over and the
+    // player can move.
     static QuestManager EnterQuest(int mission = 11)
     {
-        GlobalObject.Instance.SelectQuestMissionId = mission;
-        RoomData room = null;
-        NetworkManager.Connect().SelectMany(_ => NetworkManager.JoinRoom(mission, null, false)).Subscribe(r => room = r);
-        Assert.True(Until(() => room != null, 120));
-        Hashtable stage = null;
-        NetworkManager.OnEventCall.Where(e => e.eventCode == CustomEventCode.PreloadStage).Take(1).Subscribe(e => stage = e.GetHash());
-        NetworkManager.PreloadStage();
-        bool started = false;
-        NetworkManager.StageStart(mission, room.room_name).Subscribe(_ => started = true);
-        Assert.True(Until(() => stage != null && started, 120));
-        GlobalObject.Instance.NextQuestData = new StageStart(stage);
-        GlobalObject.Instance.CurrentRoomData = NetworkManager.Room.Value;
-        SceneManager.Instance.ChangeToQuestScene();
-        Assert.True(Until(() => QuestManager.Instance != null, 60));
+        var page = MissionPage(mission);
+        UICamera.SimulateClick(page.transform.Find("Quest/Button").gameObject);
+        if (Island.Master.Mission.Get(mission).max_player > 1) StartRoom(page.transform.parent.Find("MatchingRoom"));
+        return Loaded();
+    }
+
+    static QuestManager Loaded()
+    {
+        Assert.True(Until(() => QuestManager.Instance != null, 120));
         bool loaded = false;
         QuestManager.Instance.LoadProgress.Subscribe(_ => { }, () => loaded = true);
         Assert.True(Until(() => loaded, 1200));
@@ -77,12 +69,47 @@ public class QuestTests : IDisposable
         return QuestManager.Instance;
     }
 
+    // In the opened matching room, once connected: a room made with the message asked for, then (the others in) started.
+    static void StartRoom(Transform room, string message = "", Action others = null)
+    {
+        Assert.True(Until(() => PhotonNetwork.connectionStateDetailed == PeerState.JoinedLobby, 120));
+        UICamera.SimulateClick(room.Find("Create").gameObject);
+        var popup = Shown<InputPopup>();
+        popup.transform.Find("Input/Label").GetComponent<UIInput>().value = message;
+        UICamera.SimulateClick(popup.popup.positiveButton.gameObject);
+        Assert.True(Until(() => room.Find("Start").gameObject.activeSelf, 120));
+        if (others != null) others();
+        EngineLoop.Run(60);                                                 // the members' pictures are drawn
+        UICamera.SimulateClick(room.Find("Start").gameObject);
+    }
+
+    // The camp's dream note, the mission's category, then the mission's row on its page.
+    static Island.UI.Base.MissionBlock MissionPage(int mission)
+    {
+        var ui = GameObject.Find("UI Root/Camera").transform;
+        var master = Island.Master.Mission.Get(mission);
+        UICamera.SimulateClick(ui.Find("BaseUI/DreamNote/Button").gameObject);
+        Assert.True(Until(() => ui.Find("DreamNoteBlock/Frame/Container/CurrentMission").gameObject.activeInHierarchy, 120));
+        UICamera.SimulateClick(ui.Find("DreamNoteBlock/Frame/CoverDummy/OpenButton").gameObject);
+        var categories = ui.Find("MissionCategoryBlock/Categories");
+        var category = Island.Master.MissionCategory.Get(master.category_id).name;
+        Assert.True(Until(() => categories.gameObject.activeInHierarchy && categories.Find(category) != null, 120));
+        EngineLoop.Run(20);
+        UICamera.SimulateClick(categories.Find(category).gameObject);
+        var page = ui.Find("MissionBlock");
+        Assert.True(Until(() => page.gameObject.activeInHierarchy && page.Find("Missions/" + master.name) != null, 120));
+        EngineLoop.Run(20);
+        UICamera.SimulateClick(page.Find("Missions/" + master.name).gameObject);
+        EngineLoop.Run(2);
+        return page.GetComponent<Island.UI.Base.MissionBlock>();
+    }
+
     [Fact]
     public void Q1_Enter_a_quest_joins_the_room_and_spawns_the_player()
     {
         Fresh();
         int stamina = User.Instance.Stamina.Value;
-        var quest = EnterQuest();
+        var quest = EnterQuest(13);                                       // a quest for one: from the mission page straight in
         var me = QuestPlayer.LocalPlayer;
         Assert.True(quest.MapManager.Ready.Value);
         Assert.Equal(3, quest.MapManager.Tiles.Count);
@@ -92,6 +119,52 @@ public class QuestTests : IDisposable
         Assert.NotNull(ReConnectionInfo.Get());                           // a cut-off quest can be joined again
         Assert.True(Find<Island.Quest.Tree>() != null);                   // the start tile's objects are out
         Assert.Equal(me.CurrentTile.X, ReConnectionInfo.Get().LastTileX);
+    }
+
+    [Fact]
+    public void B23_The_matching_room_lists_the_mission_s_rooms_and_one_made_there_starts_the_quest_for_its_members()
+    {
+        Fresh();
+        var other = PhotonNetwork.AddRemotePlayer("2");                               // another player has a room for the mission
+        var info = User.Instance.user_info.ToHash(); info["user_id"] = 2; info["name"] = "なかま";
+        other.SetCustomProperties(new Hashtable { { "user_id", 2 }, { "user_info", info } });
+        Assert.True(other.CreateRoom("11_other", new RoomOptions { maxPlayers = 4, customRoomProperties = new Hashtable {
+            { "create_date", Timer.NowDateTime().ToString() }, { "mission_id", 11 }, { "message", "森へ行こう" } } }));
+        var page = MissionPage(11);
+        var room = page.transform.parent.Find("MatchingRoom");
+        RoomServer.RefuseConnections = true;
+        UICamera.SimulateClick(page.transform.Find("Quest/Button").gameObject);
+        Assert.True(room.gameObject.activeSelf);
+        UICamera.SimulateClick(room.Find("Create").gameObject);
+        var input = Shown<InputPopup>();
+        UICamera.SimulateClick(input.popup.positiveButton.gameObject);
+        Assert.Equal("今はできません", Text(Shown<TextPopup>()));                       // not connected: making a room says so
+        UICamera.SimulateClick(Find<TextPopup>().popup.positiveButton.gameObject);
+        UICamera.SimulateClick(input.popup.negativeButton.gameObject);
+
+        RoomServer.RefuseConnections = false;                                         // opened again, it connects and lists
+        UICamera.SimulateClick(page.transform.Find("Quest/Button").gameObject);
+        Island.UI.Base.MatchingRobbyRoom row = null;
+        Assert.True(Until(() => (row = room.GetComponentInChildren<Island.UI.Base.MatchingRobbyRoom>()) != null, 120));
+        Assert.Equal("森へ行こう", row.transform.Find("Title/Label").GetComponent<UILabel>().text);
+        UICamera.SimulateClick(row.transform.Find("Join").gameObject);
+        Assert.True(Until(() => room.Find("ExitMember").gameObject.activeSelf, 120));  // a member, not the host
+        Assert.Equal("森へ行こう", room.Find("Title/Label").GetComponent<UILabel>().text);
+        UICamera.SimulateClick(room.Find("ExitMember").gameObject);
+        Assert.True(Until(() => room.Find("Create").gameObject.activeSelf, 120));
+
+        RemotePlayer friend = null;
+        StartRoom(room, "いっしょに森へ", () =>
+        {
+            Assert.Equal("いっしょに森へ", room.Find("Title/Label").GetComponent<UILabel>().text);
+            Assert.False(row.transform.Find("Join").GetComponent<UIButton>().isEnabled);   // already in a room
+            friend = Friend();
+        });
+        Loaded();
+        Assert.Equal(new[] { 1, 8 }, GlobalObject.Instance.CurrentRoomData.user_list.Select(u => u.user_id).OrderBy(i => i));
+        Assert.Equal(PhotonNetwork.room.name, GlobalObject.Instance.CurrentRoomData.room_name);
+        Assert.Contains(friend.Received, e => e.code == CustomEventCode.StageStart);   // the friend's client starts it too
+        Assert.Contains(friend.Received, e => e.code == CustomEventCode.PreloadStage);
     }
 
     // The stick: a touch that starts and drags up the screen, held for some frames, then let go.

@@ -32,8 +32,8 @@ namespace Island.Tests {
 		}
 
 		// NetworkManager's static state outlives the engine's reset: the connection state it follows frame by frame stops,
-		// and objects the reset dropped without OnDestroy still listen to the room's events. Both are made new, as a new
-		// start of the app would have them.
+		// objects the reset dropped without OnDestroy still listen to the room's events, and its object is gone. All are
+		// made new, as a new start of the app would have them.
 		static void FreshNetworkManager() {
 			var statics = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
 			typeof(NetworkManager).GetField("detailedState", statics).SetValue(null, ToReactivePropertyExtention.ToReactiveProperty(
@@ -41,12 +41,14 @@ namespace Island.Tests {
 			var events = new UniRx.Subject<ReceiveRaiseEventParam>();
 			typeof(NetworkManager).GetField("onEventCall", statics).SetValue(null, events);
 			typeof(NetworkManager).GetProperty("OnEventCall").SetValue(null, UniRx.Observable.AsObservable(events));
+			if (UnityEngine.Object.FindObjectOfType<NetworkManager>() == null) new GameObject("NetworkManager").AddComponent<NetworkManager>();
 			if (PhotonNetwork.OnEventCall != null)
 				PhotonNetwork.OnEventCall = (EventCallback)Delegate.Combine(Array.FindAll(PhotonNetwork.OnEventCall.GetInvocationList(),
 					d => !(d.Target is UnityEngine.Object) || (UnityEngine.Object)d.Target != null));
 			// The screen stack is static too: a transition cut off by the reset never finishes, so a new start has none.
 			Island.UI.Fragments.ClearStack();
 			((global::ReactiveProperty<bool>)typeof(Island.UI.Fragments).GetField("isRunning", statics).GetValue(null)).Value = false;
+			Island.UI.Base.WorldMapManager.swWorldMap = false;              // nor is the world map open
 			// Nor does it have touch listeners: those of the objects torn down go.
 			foreach (var f in typeof(EasyTouch).GetFields(statics))
 				if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
