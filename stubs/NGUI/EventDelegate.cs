@@ -12,8 +12,6 @@ public class EventDelegate
     public EventDelegate() { }
     public EventDelegate(Callback call) { mCallback = call; }
 
-    public bool isValid { get { return mCallback != null; } }
-
     public bool Execute()
     {
         if (mCallback == null) return false;
@@ -96,7 +94,7 @@ public class UIEventListener : MonoBehaviour
 
 namespace AnimationOrTween
 {
-    public enum Direction { Reverse = -1, Toggle = 0, Forward = 1 }
+    public enum Direction { Reverse = -1, Forward = 1 }
 }
 
 public static class RealTime

@@ -5,7 +5,7 @@ using UnityEngine;
 public class UIGrid : MonoBehaviour
 {
     public delegate void OnReposition();
-    public enum Arrangement { Horizontal, Vertical }
+    public enum Arrangement { Horizontal }
 
     public Arrangement arrangement = Arrangement.Horizontal;
     public int maxPerLine;
@@ -120,7 +120,6 @@ public class UIScrollView : MonoBehaviour
 
 public class UIDragScrollView : MonoBehaviour
 {
-    public UIScrollView scrollView;
 }
 
 public class UICenterOnChild : MonoBehaviour

@@ -49,7 +49,7 @@ public class UITexture : UIBasicSprite
 
 public class UILabel : UIWidget
 {
-    public enum Overflow { ShrinkContent, ClampContent, ResizeFreely, ResizeHeight }
+    public enum Overflow { ShrinkContent, ResizeFreely }
 
     string mText = "";
     public string text { get { return mText; } set { mText = value ?? ""; } }
@@ -97,7 +97,7 @@ public class UIAnchor : MonoBehaviour
 
 public class UIStretch : MonoBehaviour
 {
-    public enum Style { None, Horizontal, Vertical, Both, BasedOnHeight, FillKeepingRatio, FitInternalKeepingRatio }
+    public enum Style { Horizontal }
     public Style style;
     public GameObject container;
 }

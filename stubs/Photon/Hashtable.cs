@@ -8,7 +8,6 @@ namespace ExitGames.Client.Photon
     public class Hashtable : Dictionary<object, object>
     {
         public Hashtable() { }
-        public Hashtable(IDictionary<object, object> d) : base(d) { }
 
         public new object this[object key]
         {
@@ -31,5 +30,5 @@ namespace ExitGames.Client.Photon
 namespace ExitGames.Client.Photon.Lite
 {
     public enum ReceiverGroup : byte { Others = 0, All = 1, MasterClient = 2 }
-    public enum EventCaching : byte { DoNotCache = 0, AddToRoomCache = 4, AddToRoomCacheGlobal = 5 }
+    public enum EventCaching : byte { DoNotCache = 0, AddToRoomCacheGlobal = 5 }
 }

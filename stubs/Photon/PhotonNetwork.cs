@@ -7,7 +7,7 @@ using UnityEngine;
 using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.Lite;
 
-public enum PeerState { Uninitialized, PeerCreated, Connecting, Connected, Queued, Authenticated, JoinedLobby, DisconnectingFromMasterserver, ConnectingToGameserver, ConnectedToGameserver, Joining, Joined, Leaving, DisconnectingFromGameserver, ConnectingToMasterserver, QueuedComingFromGameserver, Disconnecting, Disconnected, ConnectedToMaster }
+public enum PeerState { Uninitialized, PeerCreated, Connecting, Connected, JoinedLobby, Joining, Joined, Leaving, ConnectingToMasterserver, Disconnecting, Disconnected, ConnectedToMaster }
 
 public delegate void EventCallback(byte eventCode, object content, int senderId);
 
@@ -138,9 +138,7 @@ public static class PhotonNetwork
     }
 
     public static bool isMasterClient { get { return player.isMasterClient; } }
-    public static PhotonPlayer masterClient { get { return offline ? player : room == null ? null : room.master; } }
     public static PhotonPlayer[] playerList { get { return room == null ? new[] { player } : room.players.OrderBy(p => p.ID).ToArray(); } }
-    public static PhotonPlayer[] otherPlayers { get { return playerList.Where(p => p != player).ToArray(); } }
     public static int GetPing() { return 0; }
 
     // Host: another player; it joins the local client's room if there is one (RoomServer.AddRemotePlayer).

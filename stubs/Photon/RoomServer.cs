@@ -448,23 +448,12 @@ public class RemotePlayer
 
     internal RemotePlayer(string name) { Player = new PhotonPlayer(-1, name) { remote = this }; }
 
-    public Room Room { get { return Player.room; } }
-
     public bool CreateRoom(string name, RoomOptions options)
     {
         if (Player.room != null) return false;
         var r = RoomServer.Create(name, options ?? new RoomOptions(), false);
         if (r == null) return false;
         RoomServer.Add(r, Player);
-        return true;
-    }
-
-    public bool JoinRoom(string name)
-    {
-        var r = RoomServer.Find(name);
-        if (Player.room != null || r == null || !RoomServer.CanJoin(r)) return false;
-        RoomServer.Add(r, Player);
-        RoomServer.ReplayCache(r, Player);
         return true;
     }
 

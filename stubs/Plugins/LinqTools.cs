@@ -21,7 +21,6 @@ namespace LinqTools
         public static T[] ToArray<T>(this IEnumerable<T> source, Unused _ = null) { return L.ToArray(source); }
         public static List<T> ToList<T>(this IEnumerable<T> source, Unused _ = null) { return L.ToList(source); }
         public static Dictionary<K, E> ToDictionary<T, K, E>(this IEnumerable<T> source, Func<T, K> keySelector, Func<T, E> elementSelector, Unused _ = null) { return L.ToDictionary(source, keySelector, elementSelector); }
-        public static ILookup<K, E> ToLookup<T, K, E>(this IEnumerable<T> source, Func<T, K> keySelector, Func<T, E> elementSelector, Unused _ = null) { return L.ToLookup(source, keySelector, elementSelector); }
         public static T First<T>(this IEnumerable<T> source, Unused _ = null) { return L.First(source); }
         public static T First<T>(this IEnumerable<T> source, Func<T, bool> predicate, Unused _ = null) { return L.First(source, predicate); }
         public static T FirstOrDefault<T>(this IEnumerable<T> source, Unused _ = null) { return L.FirstOrDefault(source); }
@@ -33,7 +32,6 @@ namespace LinqTools
         public static T SingleOrDefault<T>(this IEnumerable<T> source, Unused _ = null) { return L.SingleOrDefault(source); }
         public static T SingleOrDefault<T>(this IEnumerable<T> source, Func<T, bool> predicate, Unused _ = null) { return L.SingleOrDefault(source, predicate); }
         public static T ElementAtOrDefault<T>(this IEnumerable<T> source, int index, Unused _ = null) { return L.ElementAtOrDefault(source, index); }
-        public static bool Any<T>(this IEnumerable<T> source, Unused _ = null) { return L.Any(source); }
         public static bool Any<T>(this IEnumerable<T> source, Func<T, bool> predicate, Unused _ = null) { return L.Any(source, predicate); }
         public static bool All<T>(this IEnumerable<T> source, Func<T, bool> predicate, Unused _ = null) { return L.All(source, predicate); }
         public static bool Contains<T>(this IEnumerable<T> source, T value, Unused _ = null) { return L.Contains(source, value); }

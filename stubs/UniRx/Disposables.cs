@@ -13,8 +13,6 @@ namespace UniRx
         public override bool Equals(object obj) { return obj is Unit; }
         public override int GetHashCode() { return 0; }
         public override string ToString() { return "()"; }
-        public static bool operator ==(Unit a, Unit b) { return true; }
-        public static bool operator !=(Unit a, Unit b) { return false; }
     }
 
     public interface ICancelable : IDisposable
@@ -46,7 +44,6 @@ namespace UniRx
     {
         readonly RxD.CompositeDisposable inner;
         public CompositeDisposable() { inner = new RxD.CompositeDisposable(); }
-        public CompositeDisposable(params IDisposable[] disposables) { inner = new RxD.CompositeDisposable(disposables); }
         public int Count { get { return inner.Count; } }
         public bool IsReadOnly { get { return false; } }
         public void Add(IDisposable item) { inner.Add(item); }

@@ -26,9 +26,6 @@ namespace UniRx
         public static IObservable<TR> Select<T, TR>(this IObservable<T> source, Func<T, TR> selector) => R.Select(source, selector);
         public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, Func<T, IObservable<TR>> selector) => R.SelectMany(source, selector);
         public static IObservable<TR> SelectMany<T, TR>(this IObservable<T> source, Func<T, IEnumerable<TR>> selector) => R.SelectMany(source, selector);
-        public static IObservable<TOther> SelectMany<T, TOther>(this IObservable<T> source, IObservable<TOther> other) => R.SelectMany(source, other);
-        public static IObservable<Unit> SelectMany<T>(this IObservable<T> source, Func<T, IEnumerator> selector)
-            => R.SelectMany(source, x => FromCoroutine<Unit>((o, c) => RunThenUnit(selector(x), o, c)));
         public static IObservable<T> AsObservable<T>(this IObservable<T> source) => R.AsObservable(source);
         public static IObservable<T> Take<T>(this IObservable<T> source, int count) => R.Take(source, count);
         public static IObservable<T> TakeWhile<T>(this IObservable<T> source, Func<T, bool> predicate) => R.TakeWhile(source, predicate);
@@ -43,7 +40,6 @@ namespace UniRx
 
         // Side effects and errors
         public static IObservable<T> Do<T>(this IObservable<T> source, Action<T> onNext) => R.Do(source, onNext);
-        public static IObservable<T> Do<T>(this IObservable<T> source, IObserver<T> observer) => R.Do(source, observer);
         public static IObservable<T> Finally<T>(this IObservable<T> source, Action finallyAction) => R.Finally(source, finallyAction);
         public static IObservable<T> Catch<T, TException>(this IObservable<T> source, Func<TException, IObservable<T>> errorHandler) where TException : Exception
             => R.Catch(source, errorHandler);
@@ -64,9 +60,7 @@ namespace UniRx
 
         // Combining
         public static IObservable<T> Merge<T>(this IEnumerable<IObservable<T>> sources) => R.Merge(sources, Scheduler.Immediate);
-        public static IObservable<T> Merge<T>(params IObservable<T>[] sources) => R.Merge(Scheduler.Immediate, sources);
         public static IObservable<T> Merge<T>(this IObservable<T> first, params IObservable<T>[] seconds) => R.Merge(Scheduler.Immediate, new[] { first }.Concat(seconds).ToArray());
-        public static IObservable<T> Concat<T>(params IObservable<T>[] sources) => R.Concat(sources);
         public static IObservable<T> Concat<T>(this IEnumerable<IObservable<T>> sources) => R.Concat(sources);
         public static IObservable<IList<T>> Zip<T>(this IEnumerable<IObservable<T>> sources) => R.Zip(sources);
         public static IObservable<IList<T>> Zip<T>(params IObservable<T>[] sources) => R.Zip(sources);
@@ -124,15 +118,6 @@ namespace UniRx
                 if (!hasNext) yield break;
                 yield return inner.Current;
             }
-        }
-
-        static IEnumerator RunThenUnit(IEnumerator inner, IObserver<Unit> observer, CancellationToken cancel)
-        {
-            var run = Cancellable(inner, observer, cancel);
-            while (run.MoveNext()) yield return run.Current;
-            if (cancel.IsCancellationRequested) yield break;
-            observer.OnNext(Unit.Default);
-            observer.OnCompleted();
         }
     }
 }

@@ -8,11 +8,6 @@ namespace UniRx
 {
     public static class ObservableWWW
     {
-        public static IObservable<string> Post(string url, byte[] postData, Dictionary<string, string> headers, IProgress<float> progress = null)
-        {
-            return PostWWW(url, postData, headers, progress).Select(www => { using (www) return www.text; });
-        }
-
         /// <summary>The finished WWW itself, left undisposed for the caller, as UniRx hands it on.</summary>
         public static IObservable<WWW> PostWWW(string url, byte[] postData, Dictionary<string, string> headers, IProgress<float> progress = null)
         {

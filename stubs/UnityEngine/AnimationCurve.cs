@@ -3,14 +3,13 @@ using System;
 using System.Collections.Generic;
 namespace UnityEngine
 {
-    public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+    public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
 
     public struct Keyframe
     {
         public float time, value, inTangent, outTangent;
         public int tangentMode;
         public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0f; outTangent = 0f; tangentMode = 0; }
-        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; tangentMode = 0; }
     }
 
     [Serializable]
@@ -21,23 +20,6 @@ namespace UnityEngine
         public AnimationCurve(params Keyframe[] keys) { if (keys != null) { k.AddRange(keys); Sort(); } }
         public AnimationCurve() { }
         void Sort() => k.Sort((a, b) => a.time.CompareTo(b.time));
-        public Keyframe[] keys { get { return k.ToArray(); } set { k = new List<Keyframe>(value ?? new Keyframe[0]); Sort(); } }
-        public int length => k.Count;
-        public Keyframe this[int i] => k[i];
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            for (int i = 0; i < k.Count; i++) if (k[i].time == key.time) return -1;
-            k.Add(key); Sort(); return k.IndexOf(key);
-        }
-        public int MoveKey(int index, Keyframe key) { k.RemoveAt(index); k.Add(key); Sort(); return k.IndexOf(key); }
-        public void RemoveKey(int index) => k.RemoveAt(index);
-        public static AnimationCurve Linear(float t0, float v0, float t1, float v1)
-        {
-            float s = (v1 - v0) / (t1 - t0);
-            return new AnimationCurve(new Keyframe(t0, v0, 0f, s), new Keyframe(t1, v1, s, 0f));
-        }
-        public static AnimationCurve EaseInOut(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
 
         static float WrapTime(float t, float a, float b, WrapMode m)
         {

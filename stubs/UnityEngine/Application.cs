@@ -7,10 +7,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum LogType { Error, Assert, Warning, Log, Exception }
-    public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
+    public enum LogType { Error, Warning, Log, Exception }
+    public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight }
 
     public static class Application
     {
@@ -20,9 +19,6 @@ namespace UnityEngine
         public static string loadedLevelName { get; internal set; } = "";
         public static int loadedLevel { get; internal set; }
         public static void LoadLevel(string name) => EngineLoop.LoadLevel(name, false);
-        public static void LoadLevel(int index) => EngineLoop.LoadLevel(EngineLoop.SceneName(index), false);
-        public static AsyncOperation LoadLevelAsync(string name) => EngineLoop.LoadLevel(name, false);
-        public static void LoadLevelAdditive(string name) => EngineLoop.LoadLevel(name, true);
 
         public static string persistentDataPath
         {
@@ -35,12 +31,7 @@ namespace UnityEngine
             }
         }
         public static string dataPath => Path.Combine(Path.GetTempPath(), "island-app", "Assets");
-        public static RuntimePlatform platform => RuntimePlatform.Android;
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static string version => "1.0";
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static void Quit() => EngineLoop.Quit();
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
@@ -52,11 +43,7 @@ namespace UnityEngine
     {
         public static float time => (float)EngineLoop.time;
         public static float deltaTime => EngineLoop.frameCount == 0 ? 0f : EngineLoop.FixedDeltaTime * timeScale;
-        public static float unscaledDeltaTime => EngineLoop.frameCount == 0 ? 0f : EngineLoop.FixedDeltaTime;
-        public static float smoothDeltaTime => deltaTime;
-        public static float fixedDeltaTime { get => EngineLoop.FixedDeltaTime; set => EngineLoop.FixedDeltaTime = value; }
         public static float realtimeSinceStartup => (float)EngineLoop.unscaledTime;
-        public static float unscaledTime => (float)EngineLoop.unscaledTime;
         public static float timeSinceLevelLoad => (float)(EngineLoop.time - EngineLoop.levelLoadTime);
         public static int frameCount => EngineLoop.frameCount;
         public static float timeScale { get; set; } = 1f;
@@ -75,7 +62,6 @@ namespace UnityEngine
         public static int height { get; set; } = 1136;
         public static float dpi { get; set; } = 326f;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
-        public static int sleepTimeout { get; set; } = -2;
         public static bool fullScreen { get; set; } = true;
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
@@ -85,9 +71,7 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static string graphicsDeviceName => "Stand-in GPU";
-        public static string deviceModel => "Stand-in";
         public static string deviceUniqueIdentifier => "00000000-0000-0000-0000-000000000000";
-        public static string operatingSystem => "Android OS (stand-in)";
     }
 
     public static class QualitySettings { public static float shadowDistance { get; set; } = 150f; }
@@ -96,13 +80,11 @@ namespace UnityEngine
     {
         public static bool enabled { get; set; } = true;
         public static bool ready => true;
-        public static bool CleanCache() => true;
     }
 
     public static class Resources
     {
         public static Object Load(string path) => EngineLoop.LoadResource(path);
-        public static Object Load(string path, Type systemTypeInstance) { var o = Load(path); return systemTypeInstance.IsInstanceOfType(o) ? o : null; }
         public static T Load<T>(string path) where T : Object => Load(path) as T;
         public static Object[] LoadAll(string path) => EngineLoop.ResourcePaths(path).Select(Load).Where(o => o != null).ToArray();
         public static Object[] LoadAll(string path, Type systemTypeInstance) => LoadAll(path).Where(systemTypeInstance.IsInstanceOfType).ToArray();
@@ -146,21 +128,16 @@ namespace UnityEngine
             var d = Prefs.ToDictionary(kv => kv.Key, kv => new[] { kv.Value is int ? "i" : kv.Value is float ? "f" : "s", Convert.ToString(kv.Value, CultureInfo.InvariantCulture) });
             File.WriteAllText(FilePath, System.Text.Json.JsonSerializer.Serialize(d));
         }
-        public static void DeleteAll() => Prefs.Clear();
         public static void DeleteKey(string key) => Prefs.Remove(key);
         public static bool HasKey(string key) => Prefs.ContainsKey(key);
         public static void SetInt(string key, int value) => Prefs[key] = value;
-        public static void SetFloat(string key, float value) => Prefs[key] = value;
         public static void SetString(string key, string value) => Prefs[key] = value ?? "";
         public static int GetInt(string key, int defaultValue = 0) => Prefs.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Prefs.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Prefs.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
     }
 
     public static class Debug
     {
-        public static bool isDebugBuild => true;
-
         static void Write(string text, LogType type)
         {
             string prefix = type == LogType.Log ? "" : type == LogType.Warning ? "Warning: " : "Error: ";
@@ -171,24 +148,13 @@ namespace UnityEngine
         static string Text(object message) => message == null ? "Null" : message.ToString();
 
         public static void Log(object message) => Write(Text(message), LogType.Log);
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write(Text(message), LogType.Warning);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Write(Text(message), LogType.Error);
-        public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception exception) => LogException(exception, null);
         public static void LogException(Exception exception, Object context)
         {
             var frames = (exception.StackTrace ?? "").Split('\n').Select(s => s.Trim()).Where(s => s != "" && !s.StartsWith("at System.Reflection.")).Take(3);
             Write(exception.GetType().FullName + ": " + exception.Message + (frames.Any() ? " | " + string.Join(" | ", frames) : ""), LogType.Exception);
         }
-        public static void Assert(bool condition) { if (!condition) Write("Assertion failed", LogType.Assert); }
-        public static void Assert(bool condition, object message) { if (!condition) Write("Assertion failed: " + Text(message), LogType.Assert); }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f, bool depthTest = true) { }
-        public static void Break() { }
     }
 }

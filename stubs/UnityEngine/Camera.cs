@@ -3,8 +3,8 @@ using System;
 using System.Collections.Generic;
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-    [Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
+    [Flags] public enum DepthTextureMode { None = 0, Depth = 1 }
 
     public class Camera : Behaviour
     {
@@ -21,10 +21,8 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
         public DepthTextureMode depthTextureMode { get; set; }
         public bool hdr { get; set; }
-        public bool useOcclusionCulling { get; set; } = true;
         float? _aspect;
         public float aspect { get { return _aspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); } set { _aspect = value; } }
-        public void ResetAspect() { _aspect = null; }
         float TargetW => targetTexture != null ? targetTexture.width : Screen.width;
         float TargetH => targetTexture != null ? targetTexture.height : Screen.height;
         public Rect pixelRect
@@ -43,15 +41,11 @@ namespace UnityEngine
             return l;
         }
         public static Camera main { get { foreach (var c in Enabled()) if (c.gameObject.tag == "MainCamera") return c; return null; } }
-        public static Camera[] allCameras => Enabled().ToArray();
-        public static int allCamerasCount => Enabled().Count;
-        public static Camera current { get; internal set; }
 
         public void Render() { }
         public void RenderWithShader(Shader shader, string replacementTag) { }
         public Shader replacementShader { get; private set; }
         public void SetReplacementShader(Shader shader, string replacementTag) { replacementShader = shader; }
-        public void ResetReplacementShader() { replacementShader = null; }
         public void CopyFrom(Camera other)
         {
             if (other == null) return;
@@ -98,9 +92,5 @@ namespace UnityEngine
             return new Ray(near, dir);
         }
         public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
-        public Matrix4x4 worldToCameraMatrix => Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
-        public Matrix4x4 projectionMatrix => orthographic
-            ? Matrix4x4.Ortho(-orthographicSize * aspect, orthographicSize * aspect, -orthographicSize, orthographicSize, nearClipPlane, farClipPlane)
-            : Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
     }
 }

@@ -368,7 +368,6 @@ namespace UnityEngine
             else pendingLoad = (name, additive, op);
             return op;
         }
-        internal static string SceneName(int index) => index >= 0 && index < sceneNames.Count ? sceneNames[index] : "#" + index;
 
         static void DoLoad(string name, bool additive)
         {

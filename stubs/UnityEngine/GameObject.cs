@@ -29,7 +29,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public bool CompareTag(string tag) => this.tag == tag;
         public bool activeSelf => m_active;
         public bool activeInHierarchy => !m_destroyed && m_active && (m_transform.m_parent == null || m_transform.m_parent.gameObject.activeInHierarchy);
         public bool active { get => activeInHierarchy; set => SetActive(value); }
@@ -52,16 +51,13 @@ namespace UnityEngine
         public Component GetComponent(Type type) => m_components.FirstOrDefault(c => !c.m_destroyed && type.IsInstanceOfType(c));
         public Component GetComponent(string type) => m_components.FirstOrDefault(c => !c.m_destroyed && (c.GetType().Name == type || c.GetType().FullName == type));
         public T[] GetComponents<T>() => Comps(typeof(T)).Cast<T>().ToArray();
-        public Component[] GetComponents(Type type) => Comps(type).ToArray();
         IEnumerable<Component> Comps(Type t) => m_components.Where(c => !c.m_destroyed && t.IsInstanceOfType(c)).ToList();
 
         public T GetComponentInChildren<T>() => (T)(object)GetComponentInChildren(typeof(T));
         public Component GetComponentInChildren(Type t) => Tree(false).SelectMany(g => g.Comps(t)).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(g => g.Comps(typeof(T))).Cast<T>().ToArray();
-        public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.Comps(t)).ToArray();
         public T GetComponentInParent<T>() => (T)(object)Up().SelectMany(g => g.Comps(typeof(T))).FirstOrDefault();
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => Up().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.Comps(typeof(T))).Cast<T>().ToArray();
 
         internal IEnumerable<GameObject> Tree(bool includeInactive)
         {
@@ -95,14 +91,8 @@ namespace UnityEngine
             if (c is MonoBehaviour mb && !m_asset) { EngineLoop.behaviours.Add(mb); EngineLoop.Wake(mb); }
             return c;
         }
-
-        // ---- messages ----
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
         public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value, SendMessageOptions options) => Deliver(new[] { this }, methodName, value, options);
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => Deliver(Up().ToList(), methodName, value, options);
         public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
         public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => Deliver(Tree(false).ToList(), methodName, parameter, options);
 
@@ -133,8 +123,5 @@ namespace UnityEngine
             return null;
         }
         internal static IEnumerable<GameObject> Roots() => EngineLoop.objects.Where(g => !g.m_destroyed && g.m_transform.m_parent == null).ToList();
-        public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => EngineLoop.objects.Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
     }
 }

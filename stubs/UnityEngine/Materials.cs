@@ -6,8 +6,6 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
         internal static readonly Dictionary<string, object> globals = new Dictionary<string, object>();
-        public bool isSupported => true;
-        public int maximumLOD { get; set; } = -1;
         public static Shader Find(string name)
         {
             if (name == null) return null;
@@ -16,9 +14,6 @@ namespace UnityEngine
             return s;
         }
         public static void SetGlobalVector(string name, Vector4 value) { globals[name] = value; }
-        public static void SetGlobalFloat(string name, float value) { globals[name] = value; }
-        public static void SetGlobalColor(string name, Color value) { globals[name] = value; }
-        public static void SetGlobalTexture(string name, Texture value) { globals[name] = value; }
     }
 
     public class Material : Object
@@ -37,50 +32,29 @@ namespace UnityEngine
         }
         public void CopyPropertiesFromMaterial(Material mat) { foreach (var kv in mat.props) props[kv.Key] = kv.Value; }
         T Get<T>(string n, T def) { object o; return props.TryGetValue(n, out o) && o is T ? (T)o : def; }
-        public bool HasProperty(string n) => props.ContainsKey(n) || n == "_Color" || n == "_MainTex";
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
         public void SetColor(string n, Color v) { props[n] = v; }
         public Color GetColor(string n) => Get(n, n == "_Color" ? Color.white : default(Color));
         public void SetFloat(string n, float v) { props[n] = v; }
         public float GetFloat(string n) => Get(n, 0f);
         public void SetInt(string n, int v) { props[n] = (float)v; }
-        public int GetInt(string n) => (int)GetFloat(n);
         public void SetVector(string n, Vector4 v) { props[n] = v; }
         public Vector4 GetVector(string n) { object o; if (props.TryGetValue(n, out o) && o is Color c) return c; return Get(n, default(Vector4)); }
         public void SetTexture(string n, Texture t) { props[n] = t; }
         public Texture GetTexture(string n) => Get<Texture>(n, null);
-        public void SetTextureOffset(string n, Vector2 v) { props[n + "_ST.offset"] = v; }
-        public Vector2 GetTextureOffset(string n) => Get(n + "_ST.offset", Vector2.zero);
         public void SetTextureScale(string n, Vector2 v) { props[n + "_ST.scale"] = v; }
-        public Vector2 GetTextureScale(string n) => Get(n + "_ST.scale", Vector2.one);
-        public void EnableKeyword(string k) { var l = new List<string>(shaderKeywords); if (!l.Contains(k)) l.Add(k); shaderKeywords = l.ToArray(); }
-        public void DisableKeyword(string k) { var l = new List<string>(shaderKeywords); l.Remove(k); shaderKeywords = l.ToArray(); }
     }
 
     public static class Graphics
     {
         public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) { }
-        public static void Blit(Texture source, Material mat, int pass = -1) { }
         public static void BlitMultiTap(Texture source, RenderTexture dest, Material mat, params Vector2[] offsets) { }
-        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
-        public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
     }
-
-    public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
 
     public static class RenderSettings
     {
-        public static bool fog { get; set; }
-        public static Color fogColor { get; set; } = Color.gray;
-        public static float fogDensity { get; set; } = 0.01f;
-        public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
-        public static float fogStartDistance { get; set; }
-        public static float fogEndDistance { get; set; } = 300f;
         public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
-        public static Material skybox { get; set; }
     }
 }

@@ -5,8 +5,6 @@ namespace UnityEngine
 {
     public struct BoneWeight
     {
-        public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
-        public float weight0, weight1, weight2, weight3;
     }
 
     public struct CombineInstance
@@ -29,29 +27,16 @@ namespace UnityEngine
         public Vector3[] vertices { get { return C(v); } set { v = C(value); RecalculateBounds(); } }
         public Vector3[] normals { get { return C(n); } set { n = C(value); } }
         public Vector2[] uv { get { return C(uv1); } set { uv1 = C(value); } }
-        public Vector2[] uv2 { get { return C(uv_2); } set { uv_2 = C(value); } }
         public Color[] colors { get { return C(col); } set { col = C(value); } }
-        public Color32[] colors32 { get { return Array.ConvertAll(col, c => (Color32)c); } set { col = value == null ? new Color[0] : Array.ConvertAll(value, c => (Color)c); } }
-        public Vector4[] tangents { get { return C(tan); } set { tan = C(value); } }
         public BoneWeight[] boneWeights { get { return C(bw); } set { bw = C(value); } }
         public Matrix4x4[] bindposes { get { return C(bp); } set { bp = C(value); } }
-        public int vertexCount => v.Length;
         public Bounds bounds { get; set; }
-        public int subMeshCount
-        {
-            get { return subs.Count; }
-            set { while (subs.Count < value) subs.Add(new int[0]); if (value > 0 && subs.Count > value) subs.RemoveRange(value, subs.Count - value); }
-        }
         public int[] triangles
         {
             get { var l = new List<int>(); foreach (var s in subs) l.AddRange(s); return l.ToArray(); }
             set { subs = new List<int[]> { C(value) }; }
         }
-        public int[] GetTriangles(int submesh) => C(subs[submesh]);
-        public void SetTriangles(int[] tris, int submesh) { subMeshCount = Math.Max(subMeshCount, submesh + 1); subs[submesh] = C(tris); }
-        public int[] GetIndices(int submesh) => GetTriangles(submesh);
         public void MarkDynamic() { }
-        public void Optimize() { }
         public void Clear() { Clear(true); }
         public void Clear(bool keepVertexLayout)
         {

@@ -17,17 +17,10 @@ namespace UnityEngine
     {
         internal readonly Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
     }
-
-    public sealed class GUILayer : Behaviour { }
-    public sealed class FlareLayer : Behaviour { }
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
     }
 
     public class TextAsset : Object
@@ -36,7 +29,6 @@ namespace UnityEngine
         public TextAsset() : this(new byte[0]) { }
         public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text ?? "")) { }
         public TextAsset(byte[] bytes) { m_bytes = bytes ?? new byte[0]; }
-        public string text => Encoding.UTF8.GetString(m_bytes);
         public byte[] bytes => m_bytes;
     }
 
@@ -45,11 +37,9 @@ namespace UnityEngine
         public AndroidJavaObject(string className, params object[] args) { }
         public void Call(string methodName, params object[] args) { }
         public T Call<T>(string methodName, params object[] args) => default;
-        public void CallStatic(string methodName, params object[] args) { }
         public T CallStatic<T>(string methodName, params object[] args) => default;
         public T Get<T>(string fieldName) => default;
         public T GetStatic<T>(string fieldName) => default;
-        public void Set<T>(string fieldName, T value) { }
         public void Dispose() { }
     }
 
@@ -72,7 +62,6 @@ namespace UnityEngine
             clicked = null;
             return true;
         }
-        public static void Label(string text, params GUILayoutOption[] options) { }
         public static GUILayoutOption Width(float width) => new GUILayoutOption();
         public static GUILayoutOption Height(float height) => new GUILayoutOption();
         public static void BeginArea(Rect screenRect) { }
@@ -88,6 +77,5 @@ namespace UnityEngine
     {
         public static Color color { get; set; }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawLine(Vector3 from, Vector3 to) { }
     }
 }

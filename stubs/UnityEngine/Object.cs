@@ -41,14 +41,12 @@ namespace UnityEngine
         }
 
         public static Object Instantiate(Object original) => Clone(original, false, default, default);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, true, position, rotation);
         public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, false, default, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, true, position, rotation);
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static Object FindObjectOfType(Type type) => Live(type).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Live(typeof(T)).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => Live(type).ToArray();
 
         static IEnumerable<Object> Live(Type t)
         {

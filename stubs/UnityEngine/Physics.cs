@@ -15,18 +15,12 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        int m;
-        public int value { get { return m; } set { m = value; } }
-        public static implicit operator int(LayerMask l) => l.m;
-        public static implicit operator LayerMask(int v) => new LayerMask { m = v };
         static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null,
             null, "Selection", "FX", null, "skyDome", "SunAndMoon", "OffScreenPt" };
         public static int NameToLayer(string name) => string.IsNullOrEmpty(name) ? -1 : Array.IndexOf(names, name);
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] ?? "" : "";
-        public static int GetMask(params string[] layerNames) { int r = 0; foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) r |= 1 << l; } return r; }
     }
 
-    [Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
+    [Flags] public enum CollisionFlags { Below = 4 }
 
     public class Collider : Component
     {
@@ -34,17 +28,6 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         // Local-space box (center, size) the ray test uses; spheres override Hit.
         internal virtual Bounds LocalBox => new Bounds(Vector3.zero, Vector3.zero);
-        public Bounds bounds
-        {
-            get
-            {
-                Bounds lb = LocalBox; Matrix4x4 m = transform.localToWorldMatrix;
-                var b = new Bounds(m.MultiplyPoint3x4(lb.center), Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                    b.Encapsulate(m.MultiplyPoint3x4(lb.center + Vector3.Scale(lb.extents, new Vector3((i & 1) != 0 ? 1 : -1, (i & 2) != 0 ? 1 : -1, (i & 4) != 0 ? 1 : -1))));
-                return b;
-            }
-        }
         internal virtual bool Hit(Ray ray, out RaycastHit hit)
         {
             hit = default(RaycastHit);
@@ -103,7 +86,6 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
         public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
-        public bool convex { get; set; }
         internal override Bounds LocalBox => sharedMesh != null ? sharedMesh.bounds : base.LocalBox;
     }
 
@@ -112,11 +94,7 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public float slopeLimit { get; set; } = 45f;
-        public float stepOffset { get; set; } = 0.3f;
         public Vector3 velocity { get; private set; }
-        public bool isGrounded => true;
-        public CollisionFlags collisionFlags => CollisionFlags.Below;
         internal override Bounds LocalBox => new Bounds(center, new Vector3(radius * 2f, Math.Max(height, radius * 2f), radius * 2f));
         public CollisionFlags Move(Vector3 motion)
         {
@@ -124,13 +102,11 @@ namespace UnityEngine
             float dt = Time.deltaTime; velocity = dt > 0f ? motion / dt : Vector3.zero;
             return CollisionFlags.Below;
         }
-        public bool SimpleMove(Vector3 speed) { speed.y = 0f; Move(speed * Time.deltaTime); return true; }
     }
 
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4, DefaultRaycastLayers = ~4, AllLayers = -1;
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public const int DefaultRaycastLayers = ~4;
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
@@ -144,18 +120,13 @@ namespace UnityEngine
             hits.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hits.ToArray();
         }
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-            => RaycastAll(new Ray(origin, direction), maxDistance, layerMask);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
             var all = RaycastAll(ray, maxDistance, layerMask);
             hitInfo = all.Length > 0 ? all[0] : default(RaycastHit);
             return all.Length > 0;
         }
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => RaycastAll(ray, maxDistance, layerMask).Length > 0;
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
             => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-            => Raycast(new Ray(origin, direction), maxDistance, layerMask);
     }
 }

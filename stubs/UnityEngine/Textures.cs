@@ -5,10 +5,10 @@ using System.IO;
 using System.IO.Compression;
 namespace UnityEngine
 {
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, PVRTC_RGB2 = 30, PVRTC_RGBA2 = 31, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33, ETC_RGB4 = 34 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, DefaultHDR = 9, RFloat = 14, RHalf = 15, R8 = 16 }
+    public enum FilterMode { Point = 0, Bilinear = 1 }
+    public enum TextureWrapMode { Repeat = 0 }
+    public enum TextureFormat { RGB24 = 3, ARGB32 = 5 }
+    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
 
     public class Texture : Object
     {
@@ -17,8 +17,6 @@ namespace UnityEngine
         public virtual int height { get { return h; } set { h = value; } }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
     }
 
     public class Texture2D : Texture
@@ -34,30 +32,6 @@ namespace UnityEngine
         }
         public override int width { get { return w; } set { } }
         public override int height { get { return h; } set { } }
-        public Color GetPixel(int x, int y)
-        {
-            if (w == 0 || h == 0) return default(Color);
-            if (wrapMode == TextureWrapMode.Repeat) { x = ((x % w) + w) % w; y = ((y % h) + h) % h; }
-            else { x = Mathf.Clamp(x, 0, w - 1); y = Mathf.Clamp(y, 0, h - 1); }
-            return px[y * w + x];
-        }
-        public Color GetPixelBilinear(float u, float v) => GetPixel(Mathf.FloorToInt(u * w), Mathf.FloorToInt(v * h));
-        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < w && y < h) px[y * w + x] = c; }
-        public Color[] GetPixels() => (Color[])px.Clone();
-        public Color[] GetPixels(int x, int y, int bw, int bh)
-        {
-            var r = new Color[bw * bh];
-            for (int j = 0; j < bh; j++) for (int i = 0; i < bw; i++) r[j * bw + i] = px[(y + j) * w + x + i];
-            return r;
-        }
-        public void SetPixels(Color[] colors) { if (colors != null) Array.Copy(colors, px, Math.Min(colors.Length, px.Length)); }
-        public void SetPixels(int x, int y, int bw, int bh, Color[] colors)
-        {
-            for (int j = 0; j < bh; j++) for (int i = 0; i < bw; i++) SetPixel(x + i, y + j, colors[j * bw + i]);
-        }
-        public Color32[] GetPixels32() => Array.ConvertAll(px, c => (Color32)c);
-        public void SetPixels32(Color32[] colors) => SetPixels(Array.ConvertAll(colors, c => (Color)c));
-        public bool Resize(int width, int height) { w = width; h = height; px = new Color[w * h]; return true; }
         public void Apply() { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
         public void Compress(bool highQuality) { }
@@ -108,16 +82,12 @@ namespace UnityEngine
         public RenderTextureFormat format { get; set; }
         public bool useMipMap { get; set; }
         public bool enableRandomWrite { get; set; }
-        public int antiAliasing { get; set; } = 1;
-        public bool isPowerOfTwo { get; set; }
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default) { }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { w = width; h = height; this.depth = depth; this.format = format; }
         public bool Create() { created = true; return true; }
         public void Release() { created = false; }
-        public bool IsCreated() => created;
         public void DiscardContents() { }
         public void DiscardContents(bool discardColor, bool discardDepth) { }
-        public void MarkRestoreExpected() { }
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
         {
             foreach (var t in pool)

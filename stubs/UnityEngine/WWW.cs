@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public enum ThreadPriority { Low, BelowNormal, Normal, High }
+    public enum ThreadPriority { Normal }
 
     public class WWW : IDisposable
     {
@@ -21,8 +21,6 @@ namespace UnityEngine
         Result result;
 
         public WWW(string url) : this(url, (byte[])null, null) { }
-        public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
@@ -36,12 +34,9 @@ namespace UnityEngine
         public string url { get; }
         public bool isDone => result != null;
         public float progress => isDone ? 1f : 0f;
-        public float uploadProgress => isDone ? 1f : 0f;
         public string error => result?.error;
         public byte[] bytes => result?.bytes ?? new byte[0];
         public string text => Encoding.UTF8.GetString(bytes).TrimStart('\uFEFF');
-        public Dictionary<string, string> responseHeaders => result?.headers ?? new Dictionary<string, string>();
-        public Texture2D texture => new Texture2D(2, 2);
         // A bundle file of the game-server stand-in holds the folder the bundle was built from.
         public AssetBundle assetBundle => isDone && error == null ? new AssetBundle { name = url, m_folder = text.Trim() } : null;
         public ThreadPriority threadPriority { get; set; } = ThreadPriority.Normal;
@@ -49,8 +44,6 @@ namespace UnityEngine
 
         public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url);
         public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) => new WWW(url);
-        public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
-        public static string UnEscapeURL(string s) => WebUtility.UrlDecode(s);
 
         // Requests finish at the start of the frame after they were made, so runs repeat exactly.
         internal static void CompletePending()
@@ -113,7 +106,6 @@ namespace UnityEngine
         readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
         public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
         public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
-        public Dictionary<string, string> headers => new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
         public byte[] data => Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => WebUtility.UrlEncode(f.Key) + "=" + WebUtility.UrlEncode(f.Value))));
     }
 

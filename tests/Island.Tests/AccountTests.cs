@@ -289,7 +289,7 @@ public class AccountTests
         Assert.Equal(new[] { "105000001", "106000001", "308000001", "301000000", "302000000", "304000000", "109000001" },
             new[] { combine.topID, combine.bottomID, combine.shoesID, combine.headItemID, combine.faceItemID, combine.handsID, combine.hairID });
         Assert.Equal(new[] { "1030001", "2010003", "3030001" }, new[] { combine.faceEyebrowsID, combine.faceEyesID, combine.faceMouthID });
-        Assert.Equal(21, combine.GetComponent<SkinnedMeshRenderer>().sharedMesh.vertexCount);   // seven parts of three
+        Assert.Equal(21, combine.GetComponent<SkinnedMeshRenderer>().sharedMesh.vertices.Length);   // seven parts of three
         Assert.Equal(Island.Master.LooksColor.Get(34).color, combine.skinColor);
         avatar.Equip(1071001);                                                                  // a straw hat
         Assert.True(Until(() => combine.headItemID == "301000001", 60));
@@ -316,7 +316,7 @@ public class AccountTests
         Assert.Same(icon, again);                                                                // cached by id
         looks.HairColor = Island.Master.LooksColor.Get(2);
         looks.EyeColor = Island.Master.LooksColor.Get(18);
-        Assert.True(Until(() => face.GetColor("_EyeColor") == Island.Master.LooksColor.Get(18).color, 60));
+        Assert.True(Until(() => face.GetColor("_EyeColor").Equals(Island.Master.LooksColor.Get(18).color), 60));
         Assert.Equal(Island.Master.LooksColor.Get(2).color, face.GetColor("_HairColor"));
     }
 

@@ -29,10 +29,12 @@ static class Fx
         return m;
     }
     public static Mesh MeshOf(params Vector3[] v) => new Mesh { vertices = v };
+    public static void Near(Vector3 expected, Vector3 actual, float tol = 1e-3f) =>
+        Near(new Vector4(expected.x, expected.y, expected.z, 0), new Vector4(actual.x, actual.y, actual.z, 0), tol);
     public static void Near(Vector4 expected, Vector4 actual, float tol = 1e-3f)
     {
-        Vector4 d = expected - actual;
-        Assert.True(d.x * d.x + d.y * d.y + d.z * d.z + d.w * d.w < tol * tol, $"expected {expected}, got {actual}");
+        float x = expected.x - actual.x, y = expected.y - actual.y, z = expected.z - actual.z, w = expected.w - actual.w;
+        Assert.True(x * x + y * y + z * z + w * w < tol * tol, $"expected {expected}, got {actual}");
     }
 }
 
@@ -40,6 +42,7 @@ public class EffectsTests
 {
     static GameObject Obj(string name, params Type[] comps) => Fx.Obj(name, comps);
     static void Near(Vector4 e, Vector4 a, float tol = 1e-3f) => Fx.Near(e, a, tol);
+    static void Near(Vector3 e, Vector3 a, float tol = 1e-3f) => Fx.Near(e, a, tol);
 
     [Fact]
     public void E1_Spin_and_random_rotation_turn_the_object()
@@ -65,7 +68,7 @@ public class EffectsTests
     public void E2_Curve_animations_drive_pose_colour_and_visibility()
     {
         EngineLoop.Reset();
-        var fade = AnimationCurve.Linear(0, 1, 1, 0);
+        var fade = new AnimationCurve(new Keyframe(0, 1) { outTangent = -1 }, new Keyframe(1, 0) { inTangent = -1 });
         var target = Obj("target", typeof(ParticleSystem));
         target.GetComponent<ParticleSystem>().emissionRate = 7;
         var targetAnime = target.AddComponent<nk_MeshAnime>();
@@ -76,7 +79,7 @@ public class EffectsTests
         Assert.True(targetAnime.animation); Assert.Equal(7f, target.GetComponent<ParticleSystem>().emissionRate);
 
         var mesh = Obj("mesh").At(new Vector3(2, 0, 0)).AddComponent<nk_MeshAnime>();
-        mesh.pos = true; mesh.PosX = AnimationCurve.Linear(0, 0.5f, 1, 1.5f);
+        mesh.pos = true; mesh.PosX = new AnimationCurve(new Keyframe(0, 0.5f) { outTangent = 1 }, new Keyframe(1, 1.5f) { inTangent = 1 });
         var mat = Obj("mat", typeof(MeshRenderer)).AddComponent<nk_MaterialAnime>();
         mat.A = fade; mat.EndMode = nk_MaterialAnime.Mode.Kill;
         var line = Obj("line", typeof(LineRenderer)).AddComponent<nk_LineRenderColorChange>();
@@ -170,7 +173,7 @@ public class EffectsTests
         Obj("event").Add<nk_Island_EventCamAnime>(s => { s.SkyAndLight = rig2; s.animationClip = new AnimationClip { name = "fly" }; s.time = 7; s.rainDrops = 3; s.LandMarkPos = new Vector3(0, 0, 50); });
         Assert.Equal(7f, skyTime.time); Assert.Equal(3, skyTime.rainDrops);
         Near(new Vector3(0, 0, 50), landMark.transform.position);
-        Assert.True(eventCam.animation.IsPlaying("fly"));
+        Assert.True(eventCam.GetComponent<Animation>().IsPlaying("fly"));
     }
 
     [Fact]
@@ -267,7 +270,7 @@ public class EffectsTests
         Near(new Vector3(1, 2, 2), part.GetComponent<MeshFilter>().mesh.vertices[0]);
         Near(Vector3.zero, part.transform.position);
         var combined = group.GetComponent<MeshFilter>().mesh;
-        Assert.Equal(4, combined.vertexCount); Near(new Vector3(5, 0, 0), combined.vertices[2]);
+        Assert.Equal(4, combined.vertices.Length); Near(new Vector3(5, 0, 0), combined.vertices[2]);
         Assert.Equal(0, group.transform.childCount);
         Assert.Null(river.GetComponent<SkinnedMeshRenderer>());
         Assert.Equal(-0.25f, river.GetComponent<MeshFilter>().mesh.uv[0].x);
@@ -391,7 +394,7 @@ public class EffectsTests
         var playerFx = Obj("motionFx").At(Vector3.zero, player.transform);
         var motion = player.AddComponent<nk_Island_Motion_test>();
         var actor = Obj("actor", typeof(Animation));
-        var anim = actor.animation;
+        var anim = actor.GetComponent<Animation>();
         anim.AddClip(new AnimationClip { name = "1003_wave", length = 1 }, "1003_wave");
         anim.AddClip(new AnimationClip { name = "Stand" }, "Stand");
         var motionFx = Obj("motionFx").At(Vector3.zero, actor.transform);
@@ -399,19 +402,19 @@ public class EffectsTests
         emotion.number = "1003"; emotion.go = true;
         var changer = Obj("changer", typeof(Animation)).Add<nk_Island_MotionChanger>(s => { s.clip = new AnimationClip { name = "Run" }; s.startTime = 0.5f; });
         EngineLoop.Step();
-        Assert.True(player.animation.IsPlaying("200112_Stand"));                 // the stand clip of the project's motions
+        Assert.True(player.GetComponent<Animation>().IsPlaying("200112_Stand"));                 // the stand clip of the project's motions
         motion.number = "1003"; motion.go = true;
         EngineLoop.Step();
         Assert.True(anim.IsPlaying("1003_wave"));
         Assert.Equal(1, motionFx.transform.childCount);   // the matching effect
-        Assert.True(player.animation.IsPlaying("100331_Handwave"));
+        Assert.True(player.GetComponent<Animation>().IsPlaying("100331_Handwave"));
         Assert.Equal(1, playerFx.transform.childCount);
-        Assert.False(changer.animation.IsPlaying("Run"));
+        Assert.False(changer.GetComponent<Animation>().IsPlaying("Run"));
         EngineLoop.Run(50);
         Assert.True(anim.IsPlaying("Stand")); Assert.False(anim.IsPlaying("1003_wave"));
-        Assert.True(changer.animation.IsPlaying("Run"));
-        Assert.True(player.animation.IsPlaying("200112_Stand"));
-        Assert.Equal(1, player.animation.GetClipCount());                        // back to the stand clip alone
+        Assert.True(changer.GetComponent<Animation>().IsPlaying("Run"));
+        Assert.True(player.GetComponent<Animation>().IsPlaying("200112_Stand"));
+        Assert.Equal(1, player.GetComponent<Animation>().GetClipCount());                        // back to the stand clip alone
     }
 
     [Fact]
@@ -425,7 +428,7 @@ public class EffectsTests
         sheep.AddComponent<tkEnemy>().targetObj = player;
         EngineLoop.Run(31);   // farther than 5: walks at 3 a second toward the target (from the second frame)
         Near(new Vector3(0, 0.01f, 3), sheep.transform.position);
-        Assert.True(sheep.animation.IsPlaying("0121_sheepWalk"));
+        Assert.True(sheep.GetComponent<Animation>().IsPlaying("0121_sheepWalk"));
         var actor = Obj("actor", typeof(CharacterController), typeof(Animation)).At(new Vector3(0, 0, -2));
         Obj("AtkPoint").At(new Vector3(0, 1, -1), actor.transform);
         actor.AddComponent<tkActCharacter>();
@@ -436,13 +439,13 @@ public class EffectsTests
         var bullet = actor.transform.Find("AtkBullet(Clone)");
         Near(new Vector3(0, 1, -1), bullet.position);   // shot from the attack point
         EngineLoop.Step();
-        Assert.True(actor.animation.IsPlaying("PickUp"));
+        Assert.True(actor.GetComponent<Animation>().IsPlaying("PickUp"));
         EngineLoop.Run(5);
         Near(new Vector3(0, 1, 1), bullet.position);    // 10 a second along its facing
         bullet.SendMessage("OnTriggerEnter", sheep.GetComponent<CharacterController>());
         EngineLoop.Step();
         Assert.True(bullet == null);
-        Assert.True(sheep.animation.IsPlaying("Crouch"));
+        Assert.True(sheep.GetComponent<Animation>().IsPlaying("Crouch"));
     }
 
     [Fact]

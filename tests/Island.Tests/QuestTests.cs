@@ -185,7 +185,7 @@ public class QuestTests : IDisposable
         var quest = EnterQuest();
         var me = QuestPlayer.LocalPlayer;
         var from = me.Position;
-        var right = TrackingCamera.Instance.Transform.right;
+        var right = TrackingCamera.Instance.Transform.rotation * Vector3.right;
         Stick(new Vector2(320, 300), new Vector2(120, 300), 30);               // to the left on the screen
         Assert.True(Vector3.Dot(me.Position - from, right) < -1f);            // walks to the camera's left
 
@@ -233,7 +233,7 @@ public class QuestTests : IDisposable
     // A tap on an object, as the touch screen reports it: EasyTouch picks what the main camera sees there.
     static void Tap(Component target)
     {
-        var screen = Camera.main.WorldToScreenPoint(target.GetComponentInChildren<Collider>().bounds.center);
+        var screen = Camera.main.WorldToScreenPoint(target.GetComponentInChildren<Collider>().transform.position);
         Input.SetMouse(screen, true);
         EngineLoop.Run(1);
         Input.SetMouse(screen, false);
@@ -442,12 +442,13 @@ public class QuestTests : IDisposable
         UICamera.SimulateDrag(slider, new Vector2(300, 0));
         EngineLoop.Run(6);
         UICamera.SimulatePress(slider, false);
-        float turned = Mathf.DeltaAngle(before, rig.eulerAngles.y);
+        Func<float> Turned = () => (rig.eulerAngles.y - before + 540f) % 360f - 180f;
+        float turned = Turned();
         Assert.True(Mathf.Abs(turned) > 20f);
         EngineLoop.Run(30);
-        Assert.Equal(turned, Mathf.DeltaAngle(before, rig.eulerAngles.y), 1);      // it stays where it was turned
+        Assert.Equal(turned, Turned(), 1);      // it stays where it was turned
         UICamera.SimulateClick(slider);
-        Assert.True(Until(() => Mathf.Abs(Mathf.DeltaAngle(before, rig.eulerAngles.y)) < 1f, 120));
+        Assert.True(Until(() => Mathf.Abs(Turned()) < 1f, 120));
     }
 
     [Fact]

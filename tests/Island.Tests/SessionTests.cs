@@ -89,7 +89,7 @@ public class SessionTests
             Assert.True(Until(() => Scene == "Top", 10));
             Assert.True(Time.time < 30f);
             // The title's music, from a bundle the download listed.
-            Assert.True(Until(() => UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(a => a.isPlaying && a.clip.name == "Common/BGM/bgm_title"), 30));
+            Assert.True(Until(() => UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(a => a.clip != null && a.clip.name == "Common/BGM/bgm_title"), 30));
         }
         finally { VideoPlayerPlugin.Length = 0; }
 

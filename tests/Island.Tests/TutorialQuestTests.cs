@@ -14,7 +14,7 @@ public partial class TutorialTests
 {
     static void Tap(Component target)
     {
-        var screen = Camera.main.WorldToScreenPoint(target.GetComponent<Collider>().bounds.center);
+        var screen = Camera.main.WorldToScreenPoint(target.GetComponent<Collider>().transform.position);
         Input.SetMouse(screen, true);
         EngineLoop.Run(1);
         Input.SetMouse(screen, false);
