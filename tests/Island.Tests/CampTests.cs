@@ -116,7 +116,7 @@ public class CampTests
         var npc = Find<CampDeliveryNPC>();
         Assert.True(Until(() => npc.Model.Step.Value == DeliveryNpc.Steps.Stay));
         int coin = User.Instance.Coin.Value;
-        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(npc.transform.position));
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(npc.transform.position), npc);
         var popup = Shown<Island.UI.Base.DeliveryNpcPopup>();
         UICamera.SimulateClick(popup.popup.positiveButton.gameObject);
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299) == 7));
@@ -134,7 +134,7 @@ public class CampTests
         var npc = Find<CampBaitenDeliveryNPC>();
         Assert.True(Until(() => npc.Model.Step.Value == DeliveryNpcBase.Steps.Stay));
         int coin = User.Instance.Coin.Value;
-        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(npc.transform.position));
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(npc.transform.position), npc);
         var popup = Shown<Island.UI.Base.BaitenDeliveryNpcPopup>();
         UICamera.SimulateClick(popup.transform.Find("Item0").gameObject);          // 5012145, three in stock
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(5012145) == 3));
@@ -193,11 +193,17 @@ public class CampTests
         Assert.Equal(new[] { "walk", "stop walk", "return", "stop return", "rest" }, log);
     }
 
-    static void Tap(Vector3 screen)
+    static void Tap(Vector3 screen, Component aim = null)
     {
+        Clear(screen, aim);
         Input.SetMouse(screen, true); EngineLoop.Step();
         Input.SetMouse(screen, false); EngineLoop.Run(2);
     }
+
+    // A player taps once no camp character walks in front of what they aim at.
+    static void Clear(Vector3 screen, Component aim = null) =>
+        Assert.True(Until(() => Physics.RaycastAll(BaseCamera.Instance.Camera.ScreenPointToRay(screen))
+            .All(h => h.collider.tag != "Character" || (aim != null && h.collider.gameObject == aim.gameObject)), 600));
 
     [Fact]
     public void B4_Tap_selects_a_facility_and_the_camera_glides_to_it()
@@ -550,6 +556,7 @@ public class CampTests
         Tap(at);
         EngineLoop.Run(40);                                                                  // the camera glides to the tree
         at = BaseCamera.Instance.Camera.WorldToScreenPoint(tree.Transform.position);
+        Clear(at);
         Input.SetMouse(at + new Vector3(3, 0, 0), true); EngineLoop.Step();                  // the tool dragged in
         Input.SetMouse(at, true); EngineLoop.Step();                                         // onto the tree
         Input.SetMouse(at, false); EngineLoop.Step();
