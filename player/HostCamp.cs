@@ -86,8 +86,12 @@ namespace Island.Player {
 			});
 			foreach (var path in new[] { "FX/801901_building_sparks", "FX/802001_build_complete", "FX/802101_build_upgraded", "FX/802901_object_remove",
 				"FX/803001_GomiCleaning02", "FX/803801_gomi_item", "FX/Fx_Harvest", "FX/Fx_Harvest02", "Prefabs/UI/GomiMotion",
-				"Prefabs/Effects/ActiveEffect_musicalnotes", "Prefabs/Effects/ActiveEffect_scissors", "Prefabs/Effects/Cloud_Enter", "prefabs/NewUI/Base/harvest01", "Prefabs/NewUI/Base/GomiCleaning01", "Prefabs/Effects/CompleteCombineItem" })
+				"Prefabs/Effects/ActiveEffect_musicalnotes", "Prefabs/Effects/ActiveEffect_scissors", "Prefabs/Effects/Cloud_Enter", "prefabs/NewUI/Base/harvest01", "Prefabs/NewUI/Base/GomiCleaning01", "Prefabs/Effects/CompleteCombineItemBg" })
 				Prefab(path, t => { if (path.Contains("ActiveEffect_")) Node(t, "total_group"); });
+			Prefab("Prefabs/Effects/CompleteCombineItem", t => {              // a finished combine's products over its facility
+				Node(t, "ItemContainer"); Node(t, "ItemTapFlash").SetActive(false);
+				t.gameObject.AddComponent<CompleteCombineItem>();
+			});
 			Prefab("Prefabs/UI/FarmPopup", t => {
 				Node(t, "Items"); Node(t, "DraggingPanel");
 				t.gameObject.AddComponent<TweenAlpha>(); t.gameObject.AddComponent<TweenScale>(); t.gameObject.AddComponent<FarmPopup>();

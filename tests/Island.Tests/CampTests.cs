@@ -674,6 +674,15 @@ public class CampTests
         Assert.True(Until(() => server.State.Recipes.Any(r => r.user_obj_id == stove.Model.id && r.combine_id == 1), 150));
         Assert.Equal(8, server.State.Amount(1030299));
         Assert.Equal(8, GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299));
+
+        Assert.True(Until(() => GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == stove.Model.id && r.status == 2), 2000));   // a minute on
+        EngineLoop.Run(30);
+        var shown = stove.Transform.GetComponentInChildren<Island.UI.Base.CompleteCombineItem>().transform.Find("ItemContainer");
+        Assert.Equal(1, shown.childCount);                                                      // the log over the stove
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(stove.Transform.position));          // is picked up
+        Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1010068) == 4, 90));
+        Assert.Equal(4, server.State.Amount(1010068));
+        Assert.Equal(0, shown.childCount);
     }
 
     [Fact]
