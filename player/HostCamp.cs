@@ -346,6 +346,9 @@ namespace Island.Player {
 			var paging = Add<UIGridPaging>(p, "Frame/ScrollViewItemOrigin/UnderGrid");
 			paging.maxPerLine = 4; paging.maxPerColumn = 2;                   // a page of eight materials
 			Add<UIGrid>(p, "Frame/UpperGrid"); Add<UIGrid>(p, "Frame/FaceGrid");
+			var pot = Add<BoxCollider>(p, "Frame/OnCombineArea");             // the pot the materials are dragged up to, in front of the UI camera
+			pot.size = new Vector3(400, 300, 1);
+			pot.transform.localPosition = new Vector3(0, 200, 5);
 			p.gameObject.AddComponent<Popup_g_combine>();
 			Buttons(p = Popup(blocks, "Popup_g_combine_irai"), "Frame/btn_tofriend", "Frame/btn_togeneral");
 			p.gameObject.AddComponent<Popup_g_combine_irai>();

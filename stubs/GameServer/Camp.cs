@@ -30,17 +30,27 @@ namespace GameServer
 			return sub;
 		}
 
-		/// <summary>Items and coins for a build or upgrade; missing items cost diamond_cnt x 4 each, as Inventory.ConsumeItemWithDiamond(pairs, 4).</summary>
+		List<Pair> Lack(List<Pair> pairs) { return pairs.Select(p => new Pair(p.item_id, Math.Max(0, p.amount - State.Amount(p.item_id)))).Where(p => p.amount > 0).ToList(); }
+
+		/// <summary>Diamonds for the items short: diamond_cnt x rate each, as Inventory.NeedDiamondToConsume.</summary>
+		int LackDiamond(List<Pair> pairs, int rate) { return Lack(pairs).Sum(p => p.amount * (int)Master.Item(p.item_id)["diamond_cnt"] * rate); }
+
+		/// <summary>Takes the items, buying those short with diamonds first, as Inventory.ConsumeItemWithDiamond(pairs, rate).</summary>
+		void PayItems(List<Pair> pairs, int rate)
+		{
+			var lack = Lack(pairs);
+			SpendDiamond(LackDiamond(pairs, rate));
+			foreach (var p in lack) State.Add(p.item_id, p.amount);
+			State.Consume(pairs);
+		}
+
+		/// <summary>Items and coins for a build or upgrade; missing items cost diamond_cnt x 4 each.</summary>
 		void PayBuild(JsonObject f)
 		{
 			var pairs = MasterData.Pairs(f["item_pairs"]);
-			var lack = pairs.Select(p => new Pair(p.item_id, Math.Max(0, p.amount - State.Amount(p.item_id)))).Where(p => p.amount > 0).ToList();
-			int dia = lack.Sum(p => p.amount * (int)Master.Item(p.item_id)["diamond_cnt"] * 4);
 			int coinDia = (int)f["need_coin"] <= Me.coin ? 0 : ((int)f["need_coin"] - Me.coin + 499) / 500;
-			if (dia + coinDia > Me.diamond_total) throw new Refused(3);
-			SpendDiamond(dia);
-			foreach (var p in lack) State.Add(p.item_id, p.amount);
-			State.Consume(pairs);
+			if (LackDiamond(pairs, 4) + coinDia > Me.diamond_total) throw new Refused(3);
+			PayItems(pairs, 4);
 			PayCoin((int)f["need_coin"]);
 		}
 
@@ -266,10 +276,12 @@ namespace GameServer
 			return new JsonObject { ["input_recipe_cnt"] = o.input_recipe_cnt };
 		}
 
+		/// <summary>An animal comes for the pen's animal_make_item, diamonds covering those short (GridContentFence.Select).</summary>
 		JsonObject MakeAnimal(Request r)
 		{
 			var o = Obj(r);
 			if (o.animal_cnt >= (int)Fac(o)["animal_cnt_max"]) throw new Refused(3);
+			PayItems(MasterData.Pairs(Fac(o)["animal_make_item"]), 1);
 			o.animal_cnt++;
 			return new JsonObject { ["animal_cnt"] = o.animal_cnt };
 		}
@@ -315,12 +327,13 @@ namespace GameServer
 
 		JsonObject AskRelief(Request r) { Co(r).relief_flag = r.Int("send_type"); return null; }
 
-		/// <summary>Starts the joint combine on the player's facility with the facility's first recipe; the result waits in combine_item_list.</summary>
+		/// <summary>Starts the joint combine on the player's facility with its first recipe that the items in the pot cover; the result waits in combine_item_list.</summary>
 		JsonObject StartCoCombine(Request r)
 		{
 			var o = Obj(r);
 			var co = Co(r);
-			var m = Master.Row("select * from m_recipe where obj_id=$1 order by combine_id", o.obj_id);
+			var m = Master.Rows("select * from m_recipe where obj_id=$1 order by combine_id", o.obj_id).OfType<JsonObject>().FirstOrDefault(x =>
+				MasterData.Pairs(x["in_item_pairs"]).All(p => co.item_list.Where(e => e.item_id == p.item_id).Sum(e => e.amount) >= p.amount));
 			if (m == null || co.status != 1 || co.user_id != Me.user_id) throw new Refused(3);
 			var recipe = new Recipe { id = State.NewId(), combine_id = (int)m["combine_id"], user_obj_id = o.id, combine_amount = 1,
 				complete_date = State.DateIn((int)m["need_time"]), item_list = MasterData.Pairs(m["out_item_pairs"]) };

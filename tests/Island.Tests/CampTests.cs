@@ -442,6 +442,7 @@ public class CampTests
         Assert.True(Until(() => pen.animal_cnt == 1, 60));
         Assert.Equal(1, fence.Model.animal_cnt);
         Assert.Equal(1, GlobalObject.Instance.UserWarehouse.GetItemAmount(1070001));
+        Assert.Equal(1, server.State.Amount(1070001));
         var sheep = fence.Transform.GetComponentsInChildren<DomesticAnimal>();                // in the pen, hungry
         Assert.Single(sheep);
         Assert.True(Until(() => sheep[0].transform.Find("Container/ani_3060001_mod(Clone)/mesh/ani_01011") is Transform t && t.gameObject.activeSelf, 30));
@@ -452,6 +453,15 @@ public class CampTests
         Assert.True(Until(() => server.State.Recipes.Any(r => r.user_obj_id == fence.Model.id && r.combine_id == 4), 150));
         Assert.Equal(4, server.State.Amount(1030327));
         Assert.True(Until(() => sheep[0].transform.Find("Container/ani_3060001_mod(Clone)/mesh/ani_01012").gameObject.activeSelf, 30));   // eating, moving
+
+        Assert.True(Until(() => GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == fence.Model.id && r.status == 2), 9100));   // five minutes on
+        EngineLoop.Run(30);
+        var shown = fence.Transform.GetComponentInChildren<Island.UI.Base.CompleteCombineItem>().transform.Find("ItemContainer");
+        Assert.Equal(1, shown.childCount);                                                   // the wool over the pen
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(fence.Transform.position));           // is picked up
+        Assert.True(Until(() => server.State.Amount(1070001) == 2, 90));
+        Assert.Equal(2, GlobalObject.Instance.UserWarehouse.GetItemAmount(1070001));
+        Assert.Equal(0, shown.childCount);
     }
 
     [Fact]
@@ -782,16 +792,20 @@ public class CampTests
         Assert.True(Until(() => panel.IsShow && panel.gameObject.activeInHierarchy, 60));
         EngineLoop.Run(20);
 
-        panel.Content.PutItemDropPanel(new ItemPair(1030299, 10));                  // a material dropped on the pot
+        var log = panel.GetComponentsInChildren<ItemIconDraggable>().Single(i => i.Item.item_id == 1010068).gameObject;
+        var pot = GameObject.Find("UI Root/Camera").GetComponent<Camera>().WorldToScreenPoint(panel.transform.Find("Frame/OnCombineArea").position);
+        UICamera.SimulatePress(log, true); Input.SetMouse(pot, true);              // logs dragged up to the pot
+        UICamera.SimulateDrag(log, new Vector2(0, 300)); EngineLoop.Step();
+        UICamera.SimulatePress(log, false); Input.SetMouse(pot, false);
         var put = GameObject.Find("UI Root/Camera").transform.Find("CombineInputPopup").GetComponent<Island.UI.Base.CombineInputPopup>();
         Assert.True(Until(() => put.IsShow && put.gameObject.activeInHierarchy, 60)); EngineLoop.Run(20);
-        put.transform.Find("Frame/Reel1").GetComponent<Island.UI.Base.Reel>().SetNumber(3);
-        Assert.True(Until(() => put.Value == 3, 120)); EngineLoop.Run(2);
+        put.transform.Find("Frame/Reel1").GetComponent<Island.UI.Base.Reel>().SetNumber(2);
+        Assert.True(Until(() => put.Value == 2, 120)); EngineLoop.Run(2);
         UICamera.SimulateClick(put.transform.Find("Frame/BtnOk").gameObject);
         Assert.True(Until(() => server.Received.Any(r => r.Path == "CampObj/inputCoCombine"), 60));
-        Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299) == 7, 60));
-        var co = server.State.CoCombines.Single();                                  // another player puts two in
-        co.item_list.Add(new GameServer.CoCombineEntry { co_combine_id = co.co_combine_id, user_id = 999, user_name = "なかま", item_id = 1030327, amount = 2, index = 1, status = 1 });
+        Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1010068) == 1, 60));
+        var co = server.State.CoCombines.Single();                                  // another player puts the third in
+        co.item_list.Add(new GameServer.CoCombineEntry { co_combine_id = co.co_combine_id, user_id = 999, user_name = "なかま", item_id = 1010068, amount = 1, index = 1, status = 1 });
 
         Assert.True(Until(() => panel.IsShow, 60)); EngineLoop.Run(20);              // closed and opened again to see them
         UICamera.SimulateClick(panel.transform.Find("Frame/Close").gameObject); EngineLoop.Run(20);
@@ -805,13 +819,16 @@ public class CampTests
         Assert.True(Until(() => GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == bench.Model.id && r.status == 1), 60));
         Assert.Equal(2, co.status);
 
-        server.State.ClockOffset += 700;                                            // past its ten minutes
-        bool synced = false; Util.UpdateTopData().Subscribe(_ => synced = true);
-        Assert.True(Until(() => synced && !GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == bench.Model.id && r.status == 1), 120));
-        EngineLoop.Run(20);
+
+        server.State.ClockOffset += 700;                                            // past its ten minutes the game is started again
+        EnterCamp(server.State);
+        EngineLoop.Run(90);
+        bench = Find<Grid>().Contents.Values.Single(c => c.Model.obj_id == 3090001);
+        int exp = User.Instance.Exp.Value;
         Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(bench.Transform.position));   // the host picks the result up
         Assert.True(Until(() => server.Received.Any(r => r.Path == "CampObj/combineComplete"), 120));
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1010106) == 1, 60));
+        Assert.Equal(exp + Island.Master.Recipe.Get(6).exp, User.Instance.Exp.Value);
         Assert.True(Until(() => !GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == bench.Model.id), 60));
     }
 }

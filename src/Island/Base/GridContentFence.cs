@@ -86,7 +86,7 @@ namespace Island.Base {
 					// もし動物を足せるなら
 					if (this.Model.animal_cnt < this.Model.Master.animal_cnt_max) {
 						// A new list, shared by the popup's item display and the consume call.
-						var needItems = this.Model.Master.animal_make_item.Select(id => new ItemPair(id, 1)).ToList();
+						var needItems = this.Model.Master.animal_make_item.ToArray().ToList();
 						ItemOrDiamondPopup.Create().SetTitle(this.Model.DomesticAnimalName + "を呼ぶ")
 							.SetTextGetter(diamondCount => {
 							if (diamondCount > 0) {

@@ -321,7 +321,7 @@ namespace Island.Base
 				recipe.CombineComplete();
 				/* Add Exp */
 				Singleton<Island.Model.User>.Instance.AddExp(
-					recipe.Master == null ? 0 : recipe.Master.exp, 
+					recipe.Master.exp, 
 					this.myTransform.position
 				);
 				GlobalObject.Instance.UserRecipeModel.Remove(recipe);

@@ -23,7 +23,7 @@ namespace Island.Master
 		public int combine_stock_cnt_init;
 		public int combine_stock_cnt_max;
 		public int animal_cnt_max;
-		public List<int> animal_make_item;
+		public List<ItemPair> animal_make_item;
 		public int width;
 		public int height;
 		public double tall;
