@@ -116,7 +116,9 @@ public class CampTests
     [Fact]
     public void B16_Kiosk_NPC_sells_for_coins_and_a_rare_kiosk_comes_at_max_tension()
     {
-        var (server, _) = EnterCamp();
+        var state = new GameServer.State(new GameServer.Server().Master);
+        state.Me.tension = 900;
+        var (server, _) = EnterCamp(state);
         EngineLoop.Run(90);
         var npc = Find<CampBaitenDeliveryNPC>();
         Assert.True(Until(() => npc.Model.Step.Value == DeliveryNpcBase.Steps.Stay));
@@ -128,8 +130,8 @@ public class CampTests
         Assert.Equal(coin - Island.Master.Item.Get(5012145).kiosk_price, User.Instance.Coin.Value);
         Assert.Equal(2, server.State.Kiosks.Single().sell_item[0].amount);
 
-        server.State.Me.tension = 1000;
-        User.Instance.Tension.Value = 1000;
+        EngineLoop.Run(30);
+        Eat(5012145);                                                               // the potato bought: tension to the top
         Assert.True(Until(() => UnityEngine.Object.FindObjectsOfType<CampBaitenDeliveryNPC>().Length == 2));
         Assert.Equal(1, GlobalObject.Instance.UserBaitenDeliveryNpcs.Last().rare_flag);
     }
@@ -353,18 +355,24 @@ public class CampTests
         UnityEngine.Object.FindObjectsOfType<Island.UI.Quest.FanIcon>().Where(i => i.gameObject.activeInHierarchy && i.Model != null).ToArray();
     static void Click(Island.UI.Quest.FanIcon icon) => UICamera.SimulateClick(icon.transform.Find("Container").gameObject);
 
-    [Fact]
-    public void B17_Eat_from_the_home_menu()
+    /// <summary>Taps the home and eats the item from its menu.</summary>
+    static void Eat(int item_id)
     {
-        var (server, _) = EnterCamp();
-        EngineLoop.Run(90);
         var home = Find<Grid>().Contents.Values.Single(c => c.Model.obj_id == 1010001);
         Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(home.Transform.position));
         Assert.True(Until(() => Island.UI.Quest.FanMenu.Instance.IsShow, 30));
         EngineLoop.Run(20);
         Click(Icons().Single(i => i.Model.Children != null && i.Model.Children.AdapterName == "食べる"));
         EngineLoop.Run(20);
-        Click(Icons().Single(i => i.Model.Item != null && i.Model.Item.item_id == 5012145));   // a baked potato: +100 each
+        Click(Icons().Single(i => i.Model.Item != null && i.Model.Item.item_id == item_id));
+    }
+
+    [Fact]
+    public void B17_Eat_from_the_home_menu()
+    {
+        var (server, _) = EnterCamp();
+        EngineLoop.Run(90);
+        Eat(5012145);                                                               // a baked potato: +100 each
         Assert.True(Until(() => User.Instance.Stamina.Value == 500, 60));
         Assert.Equal(600, User.Instance.Tension.Value);
         Assert.Equal(1, GlobalObject.Instance.UserWarehouse.GetItemAmount(5012145));
