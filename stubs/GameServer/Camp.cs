@@ -307,7 +307,7 @@ namespace GameServer
 			if (co == null)
 				State.CoCombines.Add(co = new CoCombine { co_combine_id = State.NewId(), user_id = Me.user_id, user_name = Me.name, input_end_date = State.DateIn(86400) });
 			var e = new CoCombineEntry { co_combine_id = co.co_combine_id, user_id = Me.user_id, user_name = Me.name, item_id = id, amount = amount,
-				index = co.item_list.Count, supply_state_flag = 1, status = 1, tension = Me.tension };
+				index = co.item_list.Count, supply_state_flag = 1, status = 1, tension = Me.tension, user_looks = Me.looks, user_avatar = Me.avatar };
 			co.item_list.Add(e);
 			co.amount += amount;
 			return new JsonObject { ["item"] = N(e), ["co_combine"] = new JsonObject { ["co_combine_id"] = co.co_combine_id, ["input_end_date"] = co.input_end_date, ["status"] = co.status } };

@@ -73,7 +73,7 @@ namespace GameServer
 		public AccidentResult result = new AccidentResult { exp = 10, coin = 100, item_list = { new Pair(1030299, 2) } };
 	}
 
-	public class CoCombineEntry { public int co_combine_id, user_combine_id, user_id, supply_state_flag, amount, rejected_flag, status, token_num_flg, item_id, index, tension; public string user_name; }
+	public class CoCombineEntry { public int co_combine_id, user_combine_id, user_id, supply_state_flag, amount, rejected_flag, status, token_num_flg, item_id, index, tension; public string user_name; public Looks user_looks; public Avatar user_avatar; }
 	public class CoCombine
 	{
 		public int co_combine_id, user_id, combine_status, relief_flag, kick_cnt, rejected_flag, user_combine_id, amount, status = 1;

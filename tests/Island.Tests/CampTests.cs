@@ -812,8 +812,10 @@ public class CampTests
         UICamera.SimulateClick(put.transform.Find("Frame/BtnOk").gameObject);
         Assert.True(Until(() => server.Received.Any(r => r.Path == "CampObj/inputCoCombine"), 60));
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1010068) == 1, 60));
-        var co = server.State.CoCombines.Single();                                  // another player puts the third in
-        co.item_list.Add(new GameServer.CoCombineEntry { co_combine_id = co.co_combine_id, user_id = 999, user_name = "なかま", item_id = 1010068, amount = 1, index = 1, status = 1 });
+        var co = server.State.CoCombines.Single();                                  // a friend puts the third in
+        var friend = server.State.Friends[0];
+        co.item_list.Add(new GameServer.CoCombineEntry { co_combine_id = co.co_combine_id, user_id = friend.user_id, user_name = friend.name, item_id = 1010068, amount = 1, index = 1, status = 1,
+            user_looks = friend.looks, user_avatar = friend.avatar });
 
         Assert.True(Until(() => panel.IsShow, 60)); EngineLoop.Run(20);              // closed and opened again to see them
         UICamera.SimulateClick(panel.transform.Find("Frame/Close").gameObject); EngineLoop.Run(20);
@@ -823,6 +825,8 @@ public class CampTests
         row = lists.GetComponentsInChildren<Island.UI.Base.GroupCombineList>().Single(r => r.co_combine_id == co.co_combine_id);
         UICamera.SimulatePress(row.gameObject, true); UICamera.SimulatePress(row.gameObject, false);
         Assert.True(Until(() => panel.IsShow && panel.transform.Find("Frame/btn_start").gameObject.activeInHierarchy, 60));
+        Assert.Equal(new[] { server.State.Me.name, friend.name }, panel.transform.Find("Frame/FaceGrid").GetComponentsInChildren<Island.UI.Base.FaceIconCoCombine>()
+            .Select(f => f.transform.Find("Name").GetComponent<UILabel>().text));                    // the faces of those who put in
         UICamera.SimulateClick(panel.transform.Find("Frame/btn_start").gameObject);
         Assert.True(Until(() => GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == bench.Model.id && r.status == 1), 60));
         Assert.Equal(2, co.status);
