@@ -52,7 +52,8 @@ namespace Island.Player {
 			Prefab("Prefabs/Base/Character", t => {
 				t.gameObject.tag = "Character";                    // what a tap on the camp looks for first
 				Node(t, "MeshParent");
-				t.gameObject.AddComponent<CapsuleCollider>();
+				var figure = t.gameObject.AddComponent<CapsuleCollider>();     // the figure standing on its cell
+				figure.radius = 0.2f; figure.height = 0.8f; figure.center = new Vector3(0, 0.4f, 0);
 				t.gameObject.AddComponent<AvatarLoader>();
 			});
 			Prefab("Models/Chr/player", t => { t.gameObject.AddComponent<nk_Island_AvatarCombine>(); t.gameObject.AddComponent<Island.Quest.CharacterAnimation>(); });

@@ -103,7 +103,7 @@ public class CampTests
         var npc = Find<CampDeliveryNPC>();
         Assert.True(Until(() => npc.Model.Step.Value == DeliveryNpc.Steps.Stay));
         int coin = User.Instance.Coin.Value;
-        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(npc.transform.position));
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(npc.transform.position + new Vector3(0, 0.4f, 0)), npc.gameObject);
         var popup = Shown<Island.UI.Base.DeliveryNpcPopup>();
         UICamera.SimulateClick(popup.popup.positiveButton.gameObject);
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299) == 7));
@@ -123,7 +123,7 @@ public class CampTests
         var npc = Find<CampBaitenDeliveryNPC>();
         Assert.True(Until(() => npc.Model.Step.Value == DeliveryNpcBase.Steps.Stay));
         int coin = User.Instance.Coin.Value;
-        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(npc.transform.position));
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(npc.transform.position + new Vector3(0, 0.4f, 0)), npc.gameObject);
         var popup = Shown<Island.UI.Base.BaitenDeliveryNpcPopup>();
         UICamera.SimulateClick(popup.transform.Find("Item0").gameObject);          // 5012145, three in stock
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(5012145) == 3));
@@ -182,8 +182,10 @@ public class CampTests
         Assert.Equal(new[] { "walk", "stop walk", "return", "stop return", "rest" }, log);
     }
 
-    static void Tap(Vector3 screen)
+    /// <summary>A tap at the screen point once the camp character first under it, if any, is the one meant: a tap on a character selects it.</summary>
+    static void Tap(Vector3 screen, GameObject character = null)
     {
+        Assert.True(Until(() => BaseCamera.Instance.RaycastThrough("Character", screen, out RaycastHit hit) ? hit.collider.gameObject == character : character == null, 300));
         Input.SetMouse(screen, true); EngineLoop.Step();
         Input.SetMouse(screen, false); EngineLoop.Run(2);
     }

@@ -205,6 +205,8 @@ public class TutorialTests : IDisposable
             // Tapped, the mat gives its experience: level 3; closed, the guide shows level and experience, then reports.
             EngineLoop.Run(30);
             var screen = Island.Base.BaseCamera.Instance.Camera.WorldToScreenPoint(mat.Transform.position);
+            // A tap on the player, when he walks in front of the mat, would select him instead.
+            Assert.True(Until(() => !Island.Base.BaseCamera.Instance.RaycastThrough("Character", screen, out RaycastHit _), 300));
             Input.SetMouse(screen, true); EngineLoop.Step();
             Input.SetMouse(screen, false); EngineLoop.Run(2);
             Assert.True(Until(() => Island.Model.User.Instance.user_info.lv == 3, 300), mat.Model.State + string.Join("\n", errors));
