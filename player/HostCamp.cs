@@ -52,7 +52,8 @@ namespace Island.Player {
 			Prefab("Prefabs/Base/Character", t => {
 				t.gameObject.tag = "Character";                    // what a tap on the camp looks for first
 				Node(t, "MeshParent");
-				t.gameObject.AddComponent<CapsuleCollider>();
+				var figure = t.gameObject.AddComponent<CapsuleCollider>();     // the figure standing on its cell
+				figure.radius = 0.2f; figure.height = 0.8f; figure.center = new Vector3(0, 0.4f, 0);
 				t.gameObject.AddComponent<AvatarLoader>();
 			});
 			Prefab("Models/Chr/player", t => { t.gameObject.AddComponent<nk_Island_AvatarCombine>(); t.gameObject.AddComponent<Island.Quest.CharacterAnimation>(); });
@@ -86,8 +87,12 @@ namespace Island.Player {
 			});
 			foreach (var path in new[] { "FX/801901_building_sparks", "FX/802001_build_complete", "FX/802101_build_upgraded", "FX/802901_object_remove",
 				"FX/803001_GomiCleaning02", "FX/803801_gomi_item", "FX/Fx_Harvest", "FX/Fx_Harvest02", "Prefabs/UI/GomiMotion",
-				"Prefabs/Effects/ActiveEffect_musicalnotes", "Prefabs/Effects/ActiveEffect_scissors", "Prefabs/Effects/Cloud_Enter", "prefabs/NewUI/Base/harvest01", "Prefabs/NewUI/Base/GomiCleaning01", "Prefabs/Effects/CompleteCombineItem" })
+				"Prefabs/Effects/ActiveEffect_musicalnotes", "Prefabs/Effects/ActiveEffect_scissors", "Prefabs/Effects/Cloud_Enter", "prefabs/NewUI/Base/harvest01", "Prefabs/NewUI/Base/GomiCleaning01", "Prefabs/Effects/CompleteCombineItemBg" })
 				Prefab(path, t => { if (path.Contains("ActiveEffect_")) Node(t, "total_group"); });
+			Prefab("Prefabs/Effects/CompleteCombineItem", t => {              // a finished combine's products over its facility
+				Node(t, "ItemContainer"); Node(t, "ItemTapFlash").SetActive(false);
+				t.gameObject.AddComponent<CompleteCombineItem>();
+			});
 			Prefab("Prefabs/UI/FarmPopup", t => {
 				Node(t, "Items"); Node(t, "DraggingPanel");
 				t.gameObject.AddComponent<TweenAlpha>(); t.gameObject.AddComponent<TweenScale>(); t.gameObject.AddComponent<FarmPopup>();
@@ -372,6 +377,9 @@ namespace Island.Player {
 			var paging = Add<UIGridPaging>(p, "Frame/ScrollViewItemOrigin/UnderGrid");
 			paging.maxPerLine = 4; paging.maxPerColumn = 2;                   // a page of eight materials
 			Add<UIGrid>(p, "Frame/UpperGrid"); Add<UIGrid>(p, "Frame/FaceGrid");
+			var pot = Add<BoxCollider>(p, "Frame/OnCombineArea");             // the pot the materials are dragged up to, in front of the UI camera
+			pot.size = new Vector3(400, 300, 1);
+			pot.transform.localPosition = new Vector3(0, 200, 5);
 			p.gameObject.AddComponent<Popup_g_combine>();
 			Buttons(p = Popup(blocks, "Popup_g_combine_irai"), "Frame/btn_tofriend", "Frame/btn_togeneral");
 			p.gameObject.AddComponent<Popup_g_combine_irai>();

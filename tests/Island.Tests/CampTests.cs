@@ -116,7 +116,7 @@ public class CampTests
         var npc = Find<CampDeliveryNPC>();
         Assert.True(Until(() => npc.Model.Step.Value == DeliveryNpc.Steps.Stay));
         int coin = User.Instance.Coin.Value;
-        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(npc.transform.position), npc);
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(npc.transform.position + new Vector3(0, 0.4f, 0)), npc.gameObject);
         var popup = Shown<Island.UI.Base.DeliveryNpcPopup>();
         UICamera.SimulateClick(popup.popup.positiveButton.gameObject);
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299) == 7));
@@ -129,20 +129,22 @@ public class CampTests
     [Fact]
     public void B16_Kiosk_NPC_sells_for_coins_and_a_rare_kiosk_comes_at_max_tension()
     {
-        var (server, _) = EnterCamp();
+        var state = new GameServer.State(new GameServer.Server().Master);
+        state.Me.tension = 900;
+        var (server, _) = EnterCamp(state);
         EngineLoop.Run(90);
         var npc = Find<CampBaitenDeliveryNPC>();
         Assert.True(Until(() => npc.Model.Step.Value == DeliveryNpcBase.Steps.Stay));
         int coin = User.Instance.Coin.Value;
-        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(npc.transform.position), npc);
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(npc.transform.position + new Vector3(0, 0.4f, 0)), npc.gameObject);
         var popup = Shown<Island.UI.Base.BaitenDeliveryNpcPopup>();
         UICamera.SimulateClick(popup.transform.Find("Item0").gameObject);          // 5012145, three in stock
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(5012145) == 3));
         Assert.Equal(coin - Island.Master.Item.Get(5012145).kiosk_price, User.Instance.Coin.Value);
         Assert.Equal(2, server.State.Kiosks.Single().sell_item[0].amount);
 
-        server.State.Me.tension = 1000;
-        User.Instance.Tension.Value = 1000;
+        EngineLoop.Run(30);
+        Eat(5012145);                                                               // the potato bought: tension to the top
         Assert.True(Until(() => UnityEngine.Object.FindObjectsOfType<CampBaitenDeliveryNPC>().Length == 2));
         Assert.Equal(1, GlobalObject.Instance.UserBaitenDeliveryNpcs.Last().rare_flag);
     }
@@ -193,17 +195,13 @@ public class CampTests
         Assert.Equal(new[] { "walk", "stop walk", "return", "stop return", "rest" }, log);
     }
 
-    static void Tap(Vector3 screen, Component aim = null)
+    /// <summary>A tap at the screen point once the camp character first under it, if any, is the one meant: a tap on a character selects it.</summary>
+    static void Tap(Vector3 screen, GameObject character = null)
     {
-        Clear(screen, aim);
+        Assert.True(Until(() => BaseCamera.Instance.RaycastThrough("Character", screen, out RaycastHit hit) ? hit.collider.gameObject == character : character == null, 300));
         Input.SetMouse(screen, true); EngineLoop.Step();
         Input.SetMouse(screen, false); EngineLoop.Run(2);
     }
-
-    // A player taps once no camp character walks in front of what they aim at.
-    static void Clear(Vector3 screen, Component aim = null) =>
-        Assert.True(Until(() => Physics.RaycastAll(BaseCamera.Instance.Camera.ScreenPointToRay(screen))
-            .All(h => h.collider.tag != "Character" || (aim != null && h.collider.gameObject == aim.gameObject)), 600));
 
     [Fact]
     public void B4_Tap_selects_a_facility_and_the_camera_glides_to_it()
@@ -372,18 +370,24 @@ public class CampTests
         UnityEngine.Object.FindObjectsOfType<Island.UI.Quest.FanIcon>().Where(i => i.gameObject.activeInHierarchy && i.Model != null).ToArray();
     static void Click(Island.UI.Quest.FanIcon icon) => UICamera.SimulateClick(icon.transform.Find("Container").gameObject);
 
-    [Fact]
-    public void B17_Eat_from_the_home_menu()
+    /// <summary>Taps the home and eats the item from its menu.</summary>
+    static void Eat(int item_id)
     {
-        var (server, _) = EnterCamp();
-        EngineLoop.Run(90);
         var home = Find<Grid>().Contents.Values.Single(c => c.Model.obj_id == 1010001);
         Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(home.Transform.position));
         Assert.True(Until(() => Island.UI.Quest.FanMenu.Instance.IsShow, 30));
         EngineLoop.Run(20);
         Click(Icons().Single(i => i.Model.Children != null && i.Model.Children.AdapterName == "食べる"));
         EngineLoop.Run(20);
-        Click(Icons().Single(i => i.Model.Item != null && i.Model.Item.item_id == 5012145));   // a baked potato: +100 each
+        Click(Icons().Single(i => i.Model.Item != null && i.Model.Item.item_id == item_id));
+    }
+
+    [Fact]
+    public void B17_Eat_from_the_home_menu()
+    {
+        var (server, _) = EnterCamp();
+        EngineLoop.Run(90);
+        Eat(5012145);                                                               // a baked potato: +100 each
         Assert.True(Until(() => User.Instance.Stamina.Value == 500, 60));
         Assert.Equal(600, User.Instance.Tension.Value);
         Assert.Equal(1, GlobalObject.Instance.UserWarehouse.GetItemAmount(5012145));
@@ -534,6 +538,7 @@ public class CampTests
         Assert.True(Until(() => pen.animal_cnt == 1, 60));
         Assert.Equal(1, fence.Model.animal_cnt);
         Assert.Equal(1, GlobalObject.Instance.UserWarehouse.GetItemAmount(1070001));
+        Assert.Equal(1, server.State.Amount(1070001));
         var sheep = fence.Transform.GetComponentsInChildren<DomesticAnimal>();                // in the pen, hungry
         Assert.Single(sheep);
         Assert.True(Until(() => sheep[0].transform.Find("Container/ani_3060001_mod(Clone)/mesh/ani_01011") is Transform t && t.gameObject.activeSelf, 30));
@@ -544,6 +549,15 @@ public class CampTests
         Assert.True(Until(() => server.State.Recipes.Any(r => r.user_obj_id == fence.Model.id && r.combine_id == 4), 150));
         Assert.Equal(4, server.State.Amount(1030327));
         Assert.True(Until(() => sheep[0].transform.Find("Container/ani_3060001_mod(Clone)/mesh/ani_01012").gameObject.activeSelf, 30));   // eating, moving
+
+        Assert.True(Until(() => GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == fence.Model.id && r.status == 2), 9100));   // five minutes on
+        EngineLoop.Run(30);
+        var shown = fence.Transform.GetComponentInChildren<Island.UI.Base.CompleteCombineItem>().transform.Find("ItemContainer");
+        Assert.Equal(1, shown.childCount);                                                   // the wool over the pen
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(fence.Transform.position));           // is picked up
+        Assert.True(Until(() => server.State.Amount(1070001) == 2, 90));
+        Assert.Equal(2, GlobalObject.Instance.UserWarehouse.GetItemAmount(1070001));
+        Assert.Equal(0, shown.childCount);
     }
 
     [Fact]
@@ -556,7 +570,7 @@ public class CampTests
         Tap(at);
         EngineLoop.Run(40);                                                                  // the camera glides to the tree
         at = BaseCamera.Instance.Camera.WorldToScreenPoint(tree.Transform.position);
-        Clear(at);
+        Assert.True(Until(() => !BaseCamera.Instance.RaycastThrough("Character", at, out RaycastHit _), 300));
         Input.SetMouse(at + new Vector3(3, 0, 0), true); EngineLoop.Step();                  // the tool dragged in
         Input.SetMouse(at, true); EngineLoop.Step();                                         // onto the tree
         Input.SetMouse(at, false); EngineLoop.Step();
@@ -767,6 +781,15 @@ public class CampTests
         Assert.True(Until(() => server.State.Recipes.Any(r => r.user_obj_id == stove.Model.id && r.combine_id == 1), 150));
         Assert.Equal(8, server.State.Amount(1030299));
         Assert.Equal(8, GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299));
+
+        Assert.True(Until(() => GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == stove.Model.id && r.status == 2), 2000));   // a minute on
+        EngineLoop.Run(30);
+        var shown = stove.Transform.GetComponentInChildren<Island.UI.Base.CompleteCombineItem>().transform.Find("ItemContainer");
+        Assert.Equal(1, shown.childCount);                                                      // the log over the stove
+        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(stove.Transform.position));          // is picked up
+        Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1010068) == 4, 90));
+        Assert.Equal(4, server.State.Amount(1010068));
+        Assert.Equal(0, shown.childCount);
     }
 
     [Fact]
@@ -816,16 +839,22 @@ public class CampTests
         Assert.True(Until(() => panel.IsShow && panel.gameObject.activeInHierarchy, 60));
         EngineLoop.Run(20);
 
-        panel.Content.PutItemDropPanel(new ItemPair(1030299, 10));                  // a material dropped on the pot
+        var log = panel.GetComponentsInChildren<ItemIconDraggable>().Single(i => i.Item.item_id == 1010068).gameObject;
+        var pot = GameObject.Find("UI Root/Camera").GetComponent<Camera>().WorldToScreenPoint(panel.transform.Find("Frame/OnCombineArea").position);
+        UICamera.SimulatePress(log, true); Input.SetMouse(pot, true);              // logs dragged up to the pot
+        UICamera.SimulateDrag(log, new Vector2(0, 300)); EngineLoop.Step();
+        UICamera.SimulatePress(log, false); Input.SetMouse(pot, false);
         var put = GameObject.Find("UI Root/Camera").transform.Find("CombineInputPopup").GetComponent<Island.UI.Base.CombineInputPopup>();
         Assert.True(Until(() => put.IsShow && put.gameObject.activeInHierarchy, 60)); EngineLoop.Run(20);
-        put.transform.Find("Frame/Reel1").GetComponent<Island.UI.Base.Reel>().SetNumber(3);
-        Assert.True(Until(() => put.Value == 3, 120)); EngineLoop.Run(2);
+        put.transform.Find("Frame/Reel1").GetComponent<Island.UI.Base.Reel>().SetNumber(2);
+        Assert.True(Until(() => put.Value == 2, 120)); EngineLoop.Run(2);
         UICamera.SimulateClick(put.transform.Find("Frame/BtnOk").gameObject);
         Assert.True(Until(() => server.Received.Any(r => r.Path == "CampObj/inputCoCombine"), 60));
-        Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299) == 7, 60));
-        var co = server.State.CoCombines.Single();                                  // another player puts two in
-        co.item_list.Add(new GameServer.CoCombineEntry { co_combine_id = co.co_combine_id, user_id = 999, user_name = "なかま", item_id = 1030327, amount = 2, index = 1, status = 1 });
+        Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1010068) == 1, 60));
+        var co = server.State.CoCombines.Single();                                  // a friend puts the third in
+        var friend = server.State.Friends[0];
+        co.item_list.Add(new GameServer.CoCombineEntry { co_combine_id = co.co_combine_id, user_id = friend.user_id, user_name = friend.name, item_id = 1010068, amount = 1, index = 1, status = 1,
+            user_looks = friend.looks, user_avatar = friend.avatar });
 
         Assert.True(Until(() => panel.IsShow, 60)); EngineLoop.Run(20);              // closed and opened again to see them
         UICamera.SimulateClick(panel.transform.Find("Frame/Close").gameObject); EngineLoop.Run(20);
@@ -835,17 +864,22 @@ public class CampTests
         row = lists.GetComponentsInChildren<Island.UI.Base.GroupCombineList>().Single(r => r.co_combine_id == co.co_combine_id);
         UICamera.SimulatePress(row.gameObject, true); UICamera.SimulatePress(row.gameObject, false);
         Assert.True(Until(() => panel.IsShow && panel.transform.Find("Frame/btn_start").gameObject.activeInHierarchy, 60));
+        Assert.Equal(new[] { server.State.Me.name, friend.name }, panel.transform.Find("Frame/FaceGrid").GetComponentsInChildren<Island.UI.Base.FaceIconCoCombine>()
+            .Select(f => f.transform.Find("Name").GetComponent<UILabel>().text));                    // the faces of those who put in
         UICamera.SimulateClick(panel.transform.Find("Frame/btn_start").gameObject);
         Assert.True(Until(() => GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == bench.Model.id && r.status == 1), 60));
         Assert.Equal(2, co.status);
 
-        server.State.ClockOffset += 700;                                            // past its ten minutes
-        bool synced = false; Util.UpdateTopData().Subscribe(_ => synced = true);
-        Assert.True(Until(() => synced && !GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == bench.Model.id && r.status == 1), 120));
-        EngineLoop.Run(20);
+
+        server.State.ClockOffset += 700;                                            // past its ten minutes the game is started again
+        EnterCamp(server.State);
+        EngineLoop.Run(90);
+        bench = Find<Grid>().Contents.Values.Single(c => c.Model.obj_id == 3090001);
+        int exp = User.Instance.Exp.Value;
         Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(bench.Transform.position));   // the host picks the result up
         Assert.True(Until(() => server.Received.Any(r => r.Path == "CampObj/combineComplete"), 120));
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1010106) == 1, 60));
+        Assert.Equal(exp + Island.Master.Recipe.Get(6).exp, User.Instance.Exp.Value);
         Assert.True(Until(() => !GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == bench.Model.id), 60));
     }
 }

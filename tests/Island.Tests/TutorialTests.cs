@@ -315,6 +315,8 @@ public partial class TutorialTests : IDisposable
     static void TapAt(Camera camera, Vector3 world)
     {
         var screen = camera.WorldToScreenPoint(world);
+        // In the camp, a tap on the player walking in front would select him instead.
+        Assert.True(Until(() => Island.Base.BaseCamera.Instance == null || !Island.Base.BaseCamera.Instance.RaycastThrough("Character", screen, out RaycastHit _), 300));
         Input.SetMouse(screen, true); EngineLoop.Step();
         Input.SetMouse(screen, false); EngineLoop.Run(2);
     }
