@@ -30,10 +30,10 @@ public class QuestTests : IDisposable
 
     // A returning player (who has heard every guide explanation) launches the game, taps the title and is in the camp
     // (where the rucksack is emptied) once its first sight hands over the input.
-    static GameServer.Server Fresh()
+    static GameServer.Server Fresh(GameServer.State state = null)
     {
         World.Reset();
-        var s = World.Server();
+        var s = World.Server(state);
         foreach (Island.Tutorial.Setsumei e in Enum.GetValues(typeof(Island.Tutorial.Setsumei))) Island.Tutorial.Kinou.DoneDone(e);
         World.ThroughTitle("Base");
         float progress = 0;
@@ -168,6 +168,13 @@ public class QuestTests : IDisposable
     }
 
     // The stick: a touch that starts and drags up the screen, held for some frames, then let go.
+    // To and fro with the stick, as long as it takes.
+    static void WalkUntil(Func<bool> done)
+    {
+        for (int i = 0; i < 100 && !done(); i++) Stick(new Vector2(320, 300), new Vector2(i % 2 == 0 ? 120 : 520, 300), 30);
+        Assert.True(done());
+    }
+
     static void Stick(Vector2 from, Vector2 to, int frames)
     {
         Input.SetTouches(new Touch(0, from, TouchPhase.Began));
@@ -458,8 +465,7 @@ public class QuestTests : IDisposable
         EnterQuest();
         var ui = GameObject.Find("UI Root/Camera").transform;
         Assert.False(ui.Find("CrisisScreen").gameObject.activeSelf);
-        User.Instance.AddStamina(-(User.Instance.Stamina.Value - 90));                   // under a fifth of 500
-        EngineLoop.Run(2);
+        WalkUntil(() => User.Instance.Stamina.Value < 100);                              // walked down under a fifth of 500
         Assert.True(ui.Find("CrisisScreen").gameObject.activeSelf);
         for (int tension = 600; tension <= 1000; tension += 100)                          // five baked potatoes found and eaten
         {
@@ -503,12 +509,12 @@ public class QuestTests : IDisposable
     [Fact]
     public void Q6_Out_of_stamina_the_player_goes_down_then_continues_for_diamonds()
     {
-        var server = Fresh();
+        var state = new GameServer.State(new GameServer.Server().Master);
+        state.Me.diamond_free += 40;                                                        // a player who has 70
+        var server = Fresh(state);
         EnterQuest();
         var me = QuestPlayer.LocalPlayer;
-        server.State.Me.diamond_free += 40;                                                  // a player who has 70
-        User.Instance.AddDiamond(40);
-        User.Instance.AddStamina(-User.Instance.Stamina.Value);
+        WalkUntil(() => User.Instance.Stamina.Value == 0);                                  // walked out of stamina
         Assert.True(Until(() => me.Animation.PlayingName == "101034_Orz", 60));             // sinks to the ground
         Assert.Equal("9", me.PlayerBillboard.transform.Find("Container/RemainingTime").GetComponent<UILabel>().text);
         Assert.True(Until(() => me.IsDead.Value, 400));                                     // ten seconds later: down

@@ -116,9 +116,9 @@ CREATE TABLE m_map (map_id INTEGER PRIMARY KEY, name TEXT);
 INSERT INTO m_map VALUES (1,'ヤシの実島');
 
 CREATE TABLE m_stage (stage_id INTEGER PRIMARY KEY, map_id INTEGER, name TEXT, stamina_enter INTEGER, tile_set_id INTEGER, mission_time INTEGER,
-  clear_type INTEGER, clear_item_id INTEGER, clear_item_amount INTEGER);
--- mission_time: the hour of the day the quest begins at
-INSERT INTO m_stage VALUES (1,1,'はじまりの森',50,1,12,0,1032151,1);
+  clear_type INTEGER, clear_item_id INTEGER, clear_item_amount INTEGER, stamina_move INTEGER);
+-- mission_time: the hour of the day the quest begins at; stamina_move: what two seconds of walking cost
+INSERT INTO m_stage VALUES (1,1,'はじまりの森',50,1,12,0,1032151,1,20);
 
 CREATE TABLE m_stage_tile (tile_set_id INTEGER, x INTEGER, y INTEGER, tile_code TEXT, start_flag INTEGER, goal_flag INTEGER, rotation INTEGER);
 INSERT INTO m_stage_tile VALUES (1,1,1,'forest_01',1,0,0),(1,2,1,'forest_02',0,0,90),(1,2,2,'forest_03',0,1,0);
