@@ -311,7 +311,7 @@ namespace Island.Player {
 				m.m_objOk = Add<Island.UIButton>(t, "Frame/Ok").gameObject; m.m_objNg = Add<Island.UIButton>(t, "Frame/Ng").gameObject;
 				m.m_objNext = Add<Island.UIButton>(t, "Frame/Next").gameObject; m.m_objLock = Node(t, "Frame/Lock"); m.m_objGuide = Node(t, "Frame/Guide");
 			});
-			Prefab("Prefabs/UI/ReelNumber", t => t.gameObject.AddComponent<UILabel>());
+			Prefab("Prefabs/UI/ReelNumber", t => { t.gameObject.AddComponent<UILabel>(); t.gameObject.AddComponent<UIDragScrollView>(); });
 			EngineLoop.RegisterResource("Prefabs/NewUI/Base/CombineSlotLine", () => EngineLoop.Prefab(() => {   // built on load: it holds the common icon
 				var t = new GameObject("CombineSlotLine").transform;
 				t.gameObject.AddComponent<UIWidget>();

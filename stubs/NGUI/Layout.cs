@@ -109,6 +109,16 @@ public class UIScrollView : MonoBehaviour
         MoveRelative(mStartPos - transform.localPosition);
     }
 
+    // A drag moves the view along the axes it may move on; on release a centring child snaps it to the nearest child.
+    internal void Drag(Vector2 delta) => MoveRelative(new Vector3(canMoveHorizontally ? delta.x : 0f, canMoveVertically ? delta.y : 0f, 0f));
+
+    internal void Press(bool pressed)
+    {
+        if (pressed) return;
+        UICenterOnChild center = GetComponentInChildren<UICenterOnChild>();
+        if (center != null) center.Recenter();
+    }
+
     // Moves the panel and shifts its clip offset the other way, so the visible region stays put.
     internal void MoveRelative(Vector3 relative)
     {
@@ -118,8 +128,11 @@ public class UIScrollView : MonoBehaviour
     }
 }
 
+// Hands presses and drags on a child of a scroll view on to that view.
 public class UIDragScrollView : MonoBehaviour
 {
+    void OnPress(bool pressed) { UIScrollView sv = NGUITools.FindInParents<UIScrollView>(gameObject); if (sv != null) sv.Press(pressed); }
+    void OnDrag(Vector2 delta) { UIScrollView sv = NGUITools.FindInParents<UIScrollView>(gameObject); if (sv != null) sv.Drag(delta); }
 }
 
 public class UICenterOnChild : MonoBehaviour

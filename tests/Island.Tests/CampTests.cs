@@ -846,7 +846,8 @@ public class CampTests
         UICamera.SimulatePress(log, false); Input.SetMouse(pot, false);
         var put = GameObject.Find("UI Root/Camera").transform.Find("CombineInputPopup").GetComponent<Island.UI.Base.CombineInputPopup>();
         Assert.True(Until(() => put.IsShow && put.gameObject.activeInHierarchy, 60)); EngineLoop.Run(20);
-        put.transform.Find("Frame/Reel1").GetComponent<Island.UI.Base.Reel>().SetNumber(2);
+        var digit = put.transform.Find("Frame/Reel1/Scroll/Grid").GetChild(0).gameObject;    // the ones reel turned up two digits
+        UICamera.SimulatePress(digit, true); UICamera.SimulateDrag(digit, new Vector2(0, 2 * 200)); UICamera.SimulatePress(digit, false);
         Assert.True(Until(() => put.Value == 2, 120)); EngineLoop.Run(2);
         UICamera.SimulateClick(put.transform.Find("Frame/BtnOk").gameObject);
         Assert.True(Until(() => server.Received.Any(r => r.Path == "CampObj/inputCoCombine"), 60));
