@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
     public enum LogType { Error, Warning, Log, Exception }
-    public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight }
+    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown, LandscapeLeft, LandscapeRight }
 
     public static class Application
     {
@@ -61,11 +61,10 @@ namespace UnityEngine
         public static int width { get; set; } = 640;
         public static int height { get; set; } = 1136;
         public static float dpi { get; set; } = 326f;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
         public static bool fullScreen { get; set; } = true;
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
-        internal static void Reset() { width = 640; height = 1136; dpi = 326f; orientation = ScreenOrientation.Portrait; }
+        internal static void Reset() { width = 640; height = 1136; dpi = 326f; }
     }
 
     public static class SystemInfo

@@ -15,12 +15,11 @@ namespace UnityEngine
     {
         public Touch(int fingerId, Vector2 position, TouchPhase phase) : this()
         {
-            this.fingerId = fingerId; this.position = position; this.phase = phase; tapCount = 1;
+            this.fingerId = fingerId; this.position = position; this.phase = phase;
         }
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
-        public int tapCount { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -43,7 +42,6 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => button == 0 && up;
         public static int touchCount => current.Length;
         public static Touch[] touches => (Touch[])current.Clone();
-        public static Vector3 acceleration { get; set; }
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
         public static bool GetButton(string buttonName) => buttons.Contains(buttonName);
 
@@ -66,7 +64,6 @@ namespace UnityEngine
         {
             mouse = Vector3.zero; held = prevHeld = down = up = false;
             keys.Clear(); buttons.Clear(); prevKeys.Clear(); keysDown.Clear(); keysUp.Clear(); current = new Touch[0];
-            acceleration = Vector3.zero;
         }
     }
 }

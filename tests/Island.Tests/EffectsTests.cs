@@ -473,7 +473,7 @@ public class EffectsTests
         effect.transform.localEulerAngles = new Vector3(0, 0, 45);
         EngineLoop.Step();   // subscribes and gets the current orientation
         Assert.Equal(0f, effect.transform.localEulerAngles.z, 0.01f);
-        var seen = ScreenOrientation.Unknown;
+        ScreenOrientation? seen = null;
         OrientationObserver.OnOrientationChangeHandler handler = (before, now) => seen = before;
         OrientationObserver.OnOrientationChange += handler;
         OrientationObserver.Orientation = ScreenOrientation.LandscapeLeft;
