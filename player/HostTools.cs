@@ -1,6 +1,6 @@
 // The host's part for the scenes the game itself never loads: the clear movie with its sets and stage tiles (PrefabsQuest),
-// the editor tools (AvatarCapture, BaseInit, MapCapture) and the project folder they read, the developer test scenes; and the
-// debug popup, gateway, bullet and motion effect prefabs.
+// the editor tools (AvatarCapture, BaseInit, MapCapture) and the project folder they read, the developer test scenes (named
+// after their scripts); and the debug popup, gateway, bullet and motion effect prefabs.
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -94,6 +94,39 @@ namespace Island.Player {
 				UIScene();
 				new GameObject("Kinou", typeof(Kinou));
 				new GameObject("kinoutest", typeof(kinoutest));
+			});
+			// The motion test players: one playing the project's motions by number, one the emotion named in its inspector, and
+			// one switching to its run clip after half a second.
+			EngineLoop.RegisterScene("nk_Island_Motion_test", () => {
+				var player = new GameObject("player", typeof(UnityEngine.Animation));
+				Child(player, "motionFx");
+				player.AddComponent<nk_Island_Motion_test>();
+				var actor = new GameObject("actor", typeof(UnityEngine.Animation));
+				actor.GetComponent<UnityEngine.Animation>().AddClip(new AnimationClip { name = "1003_wave", length = 1 }, "1003_wave");
+				actor.GetComponent<UnityEngine.Animation>().AddClip(new AnimationClip { name = "Stand" }, "Stand");
+				Child(actor, "motionFx");
+				var emotion = actor.AddComponent<nk_Island_emotion_test>();
+				emotion.number = "1003"; emotion.go = true;
+				var changer = new GameObject("changer", typeof(UnityEngine.Animation));
+				changer.SetActive(false);
+				var change = changer.AddComponent<nk_Island_MotionChanger>();
+				change.clip = new AnimationClip { name = "Run" }; change.startTime = 0.5f;
+				changer.SetActive(true);
+			});
+			// The enemy test: a sheep on the ground that walks to the player, and a shooter with its attack point behind it.
+			EngineLoop.RegisterScene("tkEnemy", () => {
+				var ground = new GameObject("ground", typeof(BoxCollider));
+				ground.transform.position = new Vector3(0, -0.5f, 0); ground.GetComponent<BoxCollider>().size = new Vector3(100, 1, 100);
+				var player = new GameObject("player");
+				player.transform.position = new Vector3(0, 0.01f, 10);
+				var sheep = new GameObject("sheep", typeof(CharacterController), typeof(UnityEngine.Animation));
+				sheep.transform.position = new Vector3(0, 0.01f, 0);
+				sheep.tag = "Object";
+				sheep.AddComponent<tkEnemy>().targetObj = player;
+				var actor = new GameObject("actor", typeof(CharacterController), typeof(UnityEngine.Animation));
+				actor.transform.position = new Vector3(0, 0, -2);
+				Child(actor, "AtkPoint").transform.position = new Vector3(0, 1, -1);
+				actor.AddComponent<tkActCharacter>();
 			});
 			Prefab("Prefabs/Debug/DebugPopup", () => {
 				var g = new GameObject("DebugPopup", typeof(TweenAlpha), typeof(TweenScale));

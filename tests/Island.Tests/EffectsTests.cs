@@ -390,25 +390,19 @@ public class EffectsTests
     public void E13_Motion_test_players_play_the_numbered_clip_and_return_to_stand()
     {
         Island.Tests.World.Reset();
-        var player = Obj("player", typeof(Animation));
-        var playerFx = Obj("motionFx").At(Vector3.zero, player.transform);
-        var motion = player.AddComponent<nk_Island_Motion_test>();
-        var actor = Obj("actor", typeof(Animation));
+        Application.LoadLevel("nk_Island_Motion_test");
+        GameObject player = GameObject.Find("player"), actor = GameObject.Find("actor"), changer = GameObject.Find("changer");
+        var motion = player.GetComponent<nk_Island_Motion_test>();
+        Transform playerFx = player.transform.Find("motionFx"), motionFx = actor.transform.Find("motionFx");
         var anim = actor.GetComponent<Animation>();
-        anim.AddClip(new AnimationClip { name = "1003_wave", length = 1 }, "1003_wave");
-        anim.AddClip(new AnimationClip { name = "Stand" }, "Stand");
-        var motionFx = Obj("motionFx").At(Vector3.zero, actor.transform);
-        var emotion = actor.AddComponent<nk_Island_emotion_test>();
-        emotion.number = "1003"; emotion.go = true;
-        var changer = Obj("changer", typeof(Animation)).Add<nk_Island_MotionChanger>(s => { s.clip = new AnimationClip { name = "Run" }; s.startTime = 0.5f; });
         EngineLoop.Step();
         Assert.True(player.GetComponent<Animation>().IsPlaying("200112_Stand"));                 // the stand clip of the project's motions
         motion.number = "1003"; motion.go = true;
         EngineLoop.Step();
         Assert.True(anim.IsPlaying("1003_wave"));
-        Assert.Equal(1, motionFx.transform.childCount);   // the matching effect
+        Assert.Equal(1, motionFx.childCount);             // the matching effect
         Assert.True(player.GetComponent<Animation>().IsPlaying("100331_Handwave"));
-        Assert.Equal(1, playerFx.transform.childCount);
+        Assert.Equal(1, playerFx.childCount);
         Assert.False(changer.GetComponent<Animation>().IsPlaying("Run"));
         EngineLoop.Run(50);
         Assert.True(anim.IsPlaying("Stand")); Assert.False(anim.IsPlaying("1003_wave"));
@@ -421,17 +415,11 @@ public class EffectsTests
     public void E14_Enemy_approaches_and_crouches_when_a_bullet_hits()
     {
         Island.Tests.World.Reset();
-        Obj("ground", typeof(BoxCollider)).At(new Vector3(0, -0.5f, 0)).GetComponent<BoxCollider>().size = new Vector3(100, 1, 100);
-        var player = Obj("player").At(new Vector3(0, 0.01f, 10));
-        var sheep = Obj("sheep", typeof(CharacterController), typeof(Animation)).At(new Vector3(0, 0.01f, 0));
-        sheep.tag = "Object";
-        sheep.AddComponent<tkEnemy>().targetObj = player;
+        Application.LoadLevel("tkEnemy");
+        GameObject sheep = GameObject.Find("sheep"), actor = GameObject.Find("actor");
         EngineLoop.Run(31);   // farther than 5: walks at 3 a second toward the target (from the second frame)
         Near(new Vector3(0, 0.01f, 3), sheep.transform.position);
         Assert.True(sheep.GetComponent<Animation>().IsPlaying("0121_sheepWalk"));
-        var actor = Obj("actor", typeof(CharacterController), typeof(Animation)).At(new Vector3(0, 0, -2));
-        Obj("AtkPoint").At(new Vector3(0, 1, -1), actor.transform);
-        actor.AddComponent<tkActCharacter>();
         EngineLoop.Step();
         Input.SetButton("Fire1", true);
         EngineLoop.Step();
