@@ -128,6 +128,25 @@ namespace Island.Player {
 				Child(actor, "AtkPoint").transform.position = new Vector3(0, 1, -1);
 				actor.AddComponent<tkActCharacter>();
 			});
+			// The render test: a camera lowering its resolution, with the sun and moon and the selection outline; a test camera
+			// compositing its particles; and a camera with the render options.
+			EngineLoop.RegisterScene("TestMainCamera", () => {
+				var main = new GameObject("main", typeof(Camera));
+				main.AddComponent<nk_LowerResolution>();
+				main.AddComponent<nk_LowerResolution4>();
+				main.AddComponent<nk_PostFX_SunAndMoon>();
+				main.AddComponent<nk_PostFX_selection>().lineSize = 0.7f;
+				var test = new GameObject("test", typeof(Camera)).AddComponent<TestMainCamera>();
+				test.HiddenReplaceShader = Shader.Find("replace"); test.CompositeShader = Shader.Find("composite");
+				test.blendMaterial = new Material(Shader.Find("blend"));
+				new GameObject("hdr", typeof(Camera), typeof(nk_PostFX_FakeHDR)).AddComponent<nk_test_RenderOption>();
+			});
+			// The debug observer's scene: the UI, the stage camera and sky that the debug popup hides, and the observer.
+			EngineLoop.RegisterScene("DebugObserver", () => {
+				UIScene();
+				new GameObject("CameraAndSky");
+				new GameObject("DebugObserver", typeof(DebugObserver));
+			});
 			Prefab("Prefabs/Debug/DebugPopup", () => {
 				var g = new GameObject("DebugPopup", typeof(TweenAlpha), typeof(TweenScale));
 				foreach (var b in new[] { "MenuContents/StatusButton", "MenuContents/ItemButton", "MenuContents/SnsButton", "StatusContents/BackButton",

@@ -323,6 +323,28 @@ public class EffectsTests
         Assert.Equal(1f, hdr.material.GetFloat("_Tone"));
         Assert.NotNull(hdr.material.GetTexture("_SkyDome"));
         Assert.Equal(CameraClearFlags.SolidColor, hdr.lowerResolutionCamera.camera.clearFlags);
+
+        // The render test scene: the lowered resolution, the effects' cameras and materials, the render options.
+        Island.Tests.World.Reset();
+        Application.LoadLevel("TestMainCamera");
+        GameObject main = GameObject.Find("main");
+        var test = GameObject.Find("test").GetComponent<TestMainCamera>();
+        EngineLoop.Run(20);
+        Assert.Equal(4.1f, main.GetComponent<nk_LowerResolution4>().factor, 1e-4f);   // 30 fps is under 50: the factor rises every half second
+        Assert.Equal(0, main.camera.cullingMask);
+        Assert.Equal(DepthTextureMode.Depth, main.camera.depthTextureMode);
+        var sunCam = main.transform.Find("ShaderCamera(SunAndMoon)").camera;
+        Assert.Equal(CameraClearFlags.SolidColor, sunCam.clearFlags); Near(Color.black, sunCam.backgroundColor);
+        Assert.Equal(0.7f, main.GetComponent<nk_PostFX_selection>().blendMaterial.GetFloat("_LineSize"));
+        Assert.Equal(Screen.width / 2, test.particlesRT.width);
+        Assert.Same(test.CompositeShader, test.blendMaterial.shader);
+        Assert.Equal(DepthTextureMode.None, test.cam.depthTextureMode);
+        var option = GameObject.Find("hdr").GetComponent<nk_test_RenderOption>();
+        hdr = option.GetComponent<nk_PostFX_FakeHDR>();
+        option.Shadow(); option.Depth();
+        Assert.False(hdr.hardShadow); Assert.False(hdr.cameraDepth);
+        option.Shadow();
+        Assert.True(hdr.hardShadow);
     }
 
     // The map capture tool's scene, run in the project folder as the editor runs it, until it shows its first tile.

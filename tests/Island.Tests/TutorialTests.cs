@@ -509,9 +509,8 @@ public partial class TutorialTests : IDisposable
     {
         World.Reset();
         var server = World.Server();
-        Island.Player.Host.UIScene();
-        new GameObject("DebugObserver").AddComponent<DebugObserver>();
-        var sky = new GameObject("CameraAndSky");
+        Application.LoadLevel("DebugObserver");
+        var sky = GameObject.Find("CameraAndSky");
         var popup = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefabs/Debug/DebugPopup"))).GetComponent<DebugPopup>();
         EngineLoop.Step();
         Assert.True(GameObject.Find("DebugObserver") == null);
