@@ -57,14 +57,40 @@ public partial class TutorialTests : IDisposable
         return server;
     }
 
-    [Fact]
-    public void T1_A_new_user_taps_from_the_title_through_every_step_to_the_camp()
+    // A new install launched and its title tapped: the tutorial's first step.
+    static GameServer.Server NewInstall()
     {
         World.Reset();
         var server = World.Server();
         server.State = GameServer.State.NewInstall(server.Master);
         FirstRun();
         World.ThroughTitle("TutorialQuestion");
+        return server;
+    }
+
+    // Each step starts from what the steps before it leave, played by taps from the title.
+    [Fact]
+    public void T2_Question_step_flies_over_the_island_then_the_guide_greets_and_ends() { NewInstall(); Question(); }
+
+    [Fact]
+    public void T7_Register_step_guide_greets_the_name_then_ends_on_register_done() { var s = NewInstall(); Question(); Register(s); }
+
+    [Fact]
+    public void T3_First_quest_step_gathers_and_goes_home() { var s = NewInstall(); Question(); Register(s); Quest1(s); }
+
+    [Fact]
+    public void T4_Koya1_step_builds_the_mat_and_buys_coins() { var s = NewInstall(); Question(); Register(s); Quest1(s); Koya1(s); }
+
+    [Fact]
+    public void T5_Yashinomi_step_finds_and_eats_the_coconut()
+    {
+        var s = NewInstall(); Question(); Register(s); Quest1(s); Koya1(s); Yashinomi(s);
+    }
+
+    [Fact]
+    public void T1_T6_A_new_user_taps_from_the_title_through_every_step_the_last_Koya3_to_the_camp()
+    {
+        var server = NewInstall();
         Question();
         Register(server);
         Quest1(server);
