@@ -7,8 +7,8 @@ public class MegaPageFlip : MonoBehaviour { public float turn; }
 
 public class Reporter : MonoBehaviour
 {
-    public readonly List<string> logs = new List<string>();
-    public int shownLines;
+    readonly List<string> logs = new List<string>();
+    int shownLines;
     void Awake() { EngineLoop.Logged += OnLog; }
     void OnDestroy() { EngineLoop.Logged -= OnLog; }
     void OnLog(string message, LogType type) { logs.Add(message); }
