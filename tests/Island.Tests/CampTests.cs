@@ -373,10 +373,7 @@ public class CampTests
     /// <summary>Taps the home and eats the item from its menu.</summary>
     static void Eat(int item_id)
     {
-        var home = Find<Grid>().Contents.Values.Single(c => c.Model.obj_id == 1010001);
-        Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(home.Transform.position));
-        Assert.True(Until(() => Island.UI.Quest.FanMenu.Instance.IsShow, 30));
-        EngineLoop.Run(20);
+        OpenHomeMenu();
         Click(Icons().Single(i => i.Model.Children != null && i.Model.Children.AdapterName == "食べる"));
         EngineLoop.Run(20);
         Click(Icons().Single(i => i.Model.Item != null && i.Model.Item.item_id == item_id));
@@ -627,11 +624,17 @@ public class CampTests
 
     static void OpenHomeEntry(string name)
     {
+        OpenHomeMenu();
+        Click(Icons().Single(i => i.Model.Single != null && i.Model.Single.name == name));
+    }
+
+    /// <summary>Taps the home: its menu fans out.</summary>
+    static void OpenHomeMenu()
+    {
         var home = Find<Grid>().Contents.Values.Single(c => c.Model.obj_id == 1010001);
         Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(home.Transform.position));
         Assert.True(Until(() => Island.UI.Quest.FanMenu.Instance.IsShow, 30));
         EngineLoop.Run(20);
-        Click(Icons().Single(i => i.Model.Single != null && i.Model.Single.name == name));
     }
 
     [Fact]

@@ -238,7 +238,7 @@ public class QuestTests : IDisposable
     }
 
     // A tap on an object, as the touch screen reports it: EasyTouch picks what the main camera sees there.
-    static void Tap(Component target)
+    internal static void Tap(Component target)
     {
         var screen = Camera.main.WorldToScreenPoint(target.GetComponentInChildren<Collider>().transform.position);
         Input.SetMouse(screen, true);

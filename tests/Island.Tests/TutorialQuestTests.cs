@@ -12,14 +12,7 @@ using Xunit;
 // The tutorial's quest steps, walked by T1.
 public partial class TutorialTests
 {
-    static void Tap(Component target)
-    {
-        var screen = Camera.main.WorldToScreenPoint(target.GetComponent<Collider>().transform.position);
-        Input.SetMouse(screen, true);
-        EngineLoop.Run(1);
-        Input.SetMouse(screen, false);
-        EngineLoop.Run(2);
-    }
+    static void Tap(Component target) => QuestTests.Tap(target);
 
     static FanIcon[] Icons() => UnityEngine.Object.FindObjectsOfType<FanIcon>().Where(i => i.gameObject.activeInHierarchy && i.Model != null).ToArray();
     static FanIcon Icon(int item_id) => Icons().Single(i => i.Model.Item != null && i.Model.Item.item_id == item_id);
