@@ -470,6 +470,9 @@ namespace Island.Player {
 			w.m_objMapScreen = Node(map.transform, "Screen"); w.m_objMapScale = Node(map.transform, "Screen/Scale");
 			w.m_objScrollView = Node(map.transform, "Screen/Scale/ScrollView");
 			w.m_objScrollView.AddComponent<UIPanel>(); w.m_uiScrollView = w.m_objScrollView.AddComponent<UIScrollView>();
+			var press = Add<checkPress>(w.m_objScrollView.transform, "Map");              // the map's background
+			(press.m_uiBoxCollider = w.m_uiBoxCollider = press.gameObject.AddComponent<BoxCollider>()).size = new Vector3(2048, 2048, 0);
+			press.m_uiDragScrollView = press.gameObject.AddComponent<UIDragScrollView>(); press.m_parent = w;
 			for (int i = 0; i < w.m_objPointerHook.Length; i++) {
 				var hook = w.m_objPointerHook[i] = Node(w.m_objScrollView.transform, "Map/Point" + i);
 				var v = Add<WorldMapPointView>(hook.transform, "Pointer");

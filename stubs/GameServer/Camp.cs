@@ -219,14 +219,17 @@ namespace GameServer
 			return new JsonObject { ["manured_value"] = o.manured_value };
 		}
 
-		/// <summary>Takes amount x the inputs; output is amount x the outputs, times twice the manure's value when manured.</summary>
+		/// <summary>Takes amount x the inputs (diamonds for those short, as Recipes.Create); output is amount x the outputs, times twice the
+		/// manure's value when manured.</summary>
 		JsonObject CombineStart(Request r)
 		{
 			var o = Obj(r);
 			int amount = Math.Max(1, r.Int("combine_amount"));
 			var m = Master.Recipe(r.Int("combine_id"));
 			if (m == null || (int)m["obj_id"] != o.obj_id || o.status != 1 || State.Recipes.Count(x => x.user_obj_id == o.id) >= Math.Max(1, o.combine_stock_max)) throw new Refused(3);
-			if (!State.Consume(MasterData.Pairs(m["in_item_pairs"]).Select(p => new Pair(p.item_id, p.amount * amount)).ToList())) throw new Refused(3);
+			var inputs = MasterData.Pairs(m["in_item_pairs"]).Select(p => new Pair(p.item_id, p.amount * amount)).ToList();
+			if (LackDiamond(inputs, 1) > Me.diamond_total) throw new Refused(3);
+			PayItems(inputs, 1);
 			int factor = Math.Max(1, o.manured_value * 2);              // as GridContentFarm's drop reckons it
 			o.manured_value = 0;
 			var recipe = new Recipe { id = State.NewId(), combine_id = (int)m["combine_id"], user_obj_id = o.id, combine_amount = amount,
@@ -342,7 +345,8 @@ namespace GameServer
 			co.user_combine_id = recipe.id;
 			co.combine_complete_date = recipe.complete_date;
 			co.combine_item_list = recipe.item_list;
-			return new JsonObject { ["user_combine_id"] = recipe.id, ["complete_date"] = recipe.complete_date, ["out_item_pairs"] = Arr(recipe.item_list) };
+			return new JsonObject { ["user_combine_id"] = recipe.id, ["combine_id"] = recipe.combine_id, ["complete_date"] = recipe.complete_date,
+				["out_item_pairs"] = Arr(recipe.item_list) };
 		}
 
 		JsonObject GetItemCoCombine(Request r)

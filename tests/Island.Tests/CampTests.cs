@@ -118,6 +118,7 @@ public class CampTests
         int coin = User.Instance.Coin.Value;
         Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(npc.transform.position + new Vector3(0, 0.4f, 0)), npc.gameObject);
         var popup = Shown<Island.UI.Base.DeliveryNpcPopup>();
+        Assert.Equal("木の枝 x3", popup.transform.Find("Label").GetComponent<UILabel>().text);
         UICamera.SimulateClick(popup.popup.positiveButton.gameObject);
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299) == 7));
         Assert.Equal("1", server.Received.Last(r => r.Path == "DeliveryDealer/deliver").Form["delivery_no"]);
@@ -494,6 +495,19 @@ public class CampTests
         Assert.Equal("肥料を3コ受け取りました", paid.transform.Find("Frame/Label").GetComponent<UILabel>().text);
         Assert.Equal("達成済み", Label(reached, "Label_btn"));
         Assert.Equal(had + 3, server.State.Amount(1040001));
+
+        int diamonds = User.Instance.Diamond.Value, coins = User.Instance.Coin.Value;
+        foreach (var goal in goals.Where(g => Label(g, "Label_btn") == "受け取る").ToList()) {            // five diamonds and 500 coins
+            UICamera.SimulateClick(NGUITools.FindInParents<ContainerPopup>(paid.gameObject).transform.Find("Frame/Close").gameObject);
+            EngineLoop.Run(20);
+            UICamera.SimulateClick(ui.Find("ItemBook/Frame/Page/HideTabAchieve").gameObject);       // the book opens again on its first tab
+            Assert.True(Until(() => goal.gameObject.activeInHierarchy, 60));
+            UICamera.SimulateClick(goal.transform.Find("Frame/Button").gameObject);
+            paid = Shown<IconPopup>();
+            Assert.True(Until(() => Label(goal, "Label_btn") == "達成済み", 60));
+        }
+        Assert.Equal((diamonds + 5, coins + 500), (User.Instance.Diamond.Value, User.Instance.Coin.Value));
+        Assert.Equal((server.State.Me.diamond_total, server.State.Me.coin), (User.Instance.Diamond.Value, User.Instance.Coin.Value));
     }
 
     [Fact]
@@ -689,7 +703,9 @@ public class CampTests
     [Fact]
     public void B8_Manure_plant_and_harvest_a_crop()
     {
-        var (server, _) = EnterCamp();
+        var state = new GameServer.State(new GameServer.Server().Master);
+        state.Warehouse.Single(i => i.item_id == 1050001).amount = 0;                 // no seedling: one bought with a diamond
+        var (server, _) = EnterCamp(state);
         EngineLoop.Run(90);
         var farm = Find<Grid>().Contents.Values.OfType<GridContentFarm>().Single();
         var onServer = server.State.Camp.Single(c => c.id == farm.Model.id);
@@ -699,8 +715,11 @@ public class CampTests
         DropOn(farm, "肥料", 1040001);                                               // rarity 2: four times the crop
         Assert.True(Until(() => onServer.manured_value == 2, 60));
         DropOn(farm, "苗", 1050001);
+        UICamera.SimulateClick(Shown<SubstitutePopup>().popup.positiveButton.gameObject);
         Assert.True(Until(() => server.State.Recipes.Any(r => r.user_obj_id == farm.Model.id && r.combine_id == 7), 60));
-        Assert.Equal(2, GlobalObject.Instance.UserWarehouse.GetItemAmount(1050001));
+        Assert.Equal(0, GlobalObject.Instance.UserWarehouse.GetItemAmount(1050001));
+        Assert.Equal(29, server.State.Me.diamond_total);
+        Assert.Equal(29, User.Instance.Diamond.Value);
 
         EngineLoop.Run(30);
         Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(farm.Transform.position));        // the time left
@@ -715,7 +734,7 @@ public class CampTests
         Input.SetMouse(at, false);
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1050195) == 12, 90));
         Assert.Equal(12, server.State.Amount(1050195));
-        Assert.Equal(6, server.State.Amount(1050001));
+        Assert.Equal(4, server.State.Amount(1050001));
     }
 
     [Fact]
@@ -774,16 +793,21 @@ public class CampTests
     [Fact]
     public void B9_Combine_by_dragging_a_recipe_into_the_slots()
     {
-        var (server, _) = EnterCamp();
+        var state = new GameServer.State(new GameServer.Server().Master);
+        state.Warehouse.Single(i => i.item_id == 1030299).amount = 1;                 // one twig short: a diamond for it
+        var (server, _) = EnterCamp(state);
         EngineLoop.Run(90);
         var stove = Find<Grid>().Contents.Values.Single(c => c.Model.obj_id == 3040001);
         Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(stove.Transform.position));
         Assert.True(Until(() => Island.UI.Quest.FanMenu.Instance.IsShow, 30));
         EngineLoop.Run(40);
         DragRecipe(1);                                                              // two twigs: a log
+        UICamera.SimulateClick(Shown<SubstitutePopup>().popup.positiveButton.gameObject);
         Assert.True(Until(() => server.State.Recipes.Any(r => r.user_obj_id == stove.Model.id && r.combine_id == 1), 150));
-        Assert.Equal(8, server.State.Amount(1030299));
-        Assert.Equal(8, GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299));
+        Assert.Equal(0, server.State.Amount(1030299));
+        Assert.Equal(0, GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299));
+        Assert.Equal(29, server.State.Me.diamond_total);
+        Assert.Equal(29, User.Instance.Diamond.Value);
 
         Assert.True(Until(() => GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == stove.Model.id && r.status == 2), 2000));   // a minute on
         EngineLoop.Run(30);
@@ -813,12 +837,25 @@ public class CampTests
         UICamera.SimulateClick(points[0].m_btnPointer.gameObject);
         var message = Shown<Island.UI.Base.WorldMapMessage>();
         Assert.Equal("はじまりの森", message.m_lblName.text);
-        Assert.True(message.m_objOk.activeSelf);
-        Assert.Equal(1, Island.UI.Base.WorldMapManager.selStageId);
+        Assert.True(message.m_objOk.activeSelf && points[0].m_twnPointer.enabled);
+        UICamera.SimulateClick(message.m_objNg);
+        EngineLoop.Run(10);
+        UICamera.SimulatePress(map.Find("Screen/Scale/ScrollView/Map").gameObject, true);    // a press on the map stills the pointers
+        Assert.False(points[0].m_twnPointer.enabled);
+        UICamera.SimulatePress(map.Find("Screen/Scale/ScrollView/Map").gameObject, false);
+
+        UICamera.SimulateClick(points[0].m_btnPointer.gameObject);
+        message = Shown<Island.UI.Base.WorldMapMessage>();
         UICamera.SimulateClick(message.m_objOk);                                    // to the dream note of that stage
-        var note = GameObject.Find("UI Root/Camera").transform.Find("MissionBlock").GetComponent<Island.UI.Base.MissionBlock>();
-        Assert.True(Until(() => note.IsShow, 60));
-        Assert.True(Island.UI.Base.WorldMapManager.swWorldMap);
+        var note = GameObject.Find("UI Root/Camera").transform.Find("MissionBlock");
+        Assert.True(Until(() => note.gameObject.activeInHierarchy, 60));
+        EngineLoop.Run(20);
+        var rows = note.Find("Missions").Cast<Transform>().Select(t => t.name);
+        Assert.Equal(new[] { "ヤシの実を集めよう", "木の枝を集めよう" }, rows);             // the stage's missions, of any category
+        UICamera.SimulateClick(note.Find("Missions/木の枝を集めよう").gameObject);
+        EngineLoop.Run(2);
+        UICamera.SimulateClick(note.Find("Quest/Button").gameObject);
+        Assert.True(Until(() => Application.loadedLevelName == "Quest", 120));
     }
 
     [Fact]
@@ -874,11 +911,8 @@ public class CampTests
         Assert.True(Until(() => GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == bench.Model.id && r.status == 1), 60));
         Assert.Equal(2, co.status);
 
-
-        server.State.ClockOffset += 700;                                            // past its ten minutes the game is started again
-        EnterCamp(server.State);
-        EngineLoop.Run(90);
-        bench = Find<Grid>().Contents.Values.Single(c => c.Model.obj_id == 3090001);
+        Assert.True(Until(() => GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == bench.Model.id && r.status == 2), 19000));  // ten minutes on
+        EngineLoop.Run(30);
         int exp = User.Instance.Exp.Value;
         Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(bench.Transform.position));   // the host picks the result up
         Assert.True(Until(() => server.Received.Any(r => r.Path == "CampObj/combineComplete"), 120));

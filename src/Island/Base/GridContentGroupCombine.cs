@@ -360,6 +360,7 @@ namespace Island.Base
 			List<ItemPair> item_lists = JsonMapper.ToObject<List<ItemPair>>(json ["out_item_pairs"].ToJson());
 			Recipe recipe = new Recipe();
 			recipe.id = (int)json ["user_combine_id"];
+			recipe.combine_id = (int)json ["combine_id"];
 			recipe.user_obj_id = this.Model.id;
 			recipe.complete_date = (string)json ["complete_date"];
 			recipe.item_list  = item_lists;

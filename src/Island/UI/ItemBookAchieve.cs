@@ -121,10 +121,12 @@ namespace Island.UI
 						switch (resourcePair.resource_type) {
 						case ResourceType.Diamond: 
 							SoundManager.Instance.PlaySE ("Sounds/Common/SE/26");
+							Singleton<Island.Model.User>.Instance.AddDiamond(resourcePair.amount);
 							resourceName = "ダイヤ"; 
 							break;
 						case ResourceType.Coin: 
 							SoundManager.Instance.PlaySE ("Sounds/Common/SE/24");
+							Singleton<Island.Model.User>.Instance.AddCoin(resourcePair.amount);
 							resourceName = "コイン"; 
 							break;
 						case ResourceType.Facility: 

@@ -26,7 +26,7 @@ namespace Island.UI.Base
 			var model = npc.Model;
 			var label = myTransform.Find("Label");
 			if (label != null) {
-				label.GetComponent<UILabel>().text = string.Join("\n", model.request_item.Select(p => string.Format("{0} x{1}", p.item_id, p.amount)).ToArray());
+				label.GetComponent<UILabel>().text = string.Join("\n", model.request_item.Select(p => string.Format("{0} x{1}", Island.Master.Item.Get(p.item_id).name, p.amount)).ToArray());
 			}
 			SetTitle("おとどけ");
 			SetPositive("わたす", Accept);
@@ -188,7 +188,8 @@ namespace Island.UI.Base
 	}
 
 	/// <summary>
-	/// The dream note's page of one category's missions, with one mission selected (or just cleared).
+	/// The dream note's page of one category's missions (of the stage chosen, when the world map pushed it), with one mission
+	/// selected (or just cleared).
 	/// </summary>
 	public class MissionBlock : AbstractDreamNoteBlock
 	{
@@ -215,7 +216,9 @@ namespace Island.UI.Base
 			myTransform.Find("Category").GetComponent<UILabel>().text = Category != null ? Category.Master.name : "";
 			myTransform.Find("Mission/Name").GetComponent<UILabel>().text = selected != null ? selected.name : "";
 			myTransform.Find("Mission/Description").GetComponent<UILabel>().text = selected != null ? selected.description : "";
-			foreach (var mission in Category != null ? Category.Missions : Enumerable.Empty<Mission>()) {
+			var list = WorldMapManager.swWorldMap ? GlobalObject.Instance.UserMissions.Where(m => m.Master.stage_id == WorldMapManager.selStageId)
+				: Category != null ? Category.Missions : Enumerable.Empty<Mission>();
+			foreach (var mission in list) {
 				var m = mission;
 				Rows.Add(missions, m.Master.name, () => { SelectedMission = m; Render(); });
 			}
