@@ -214,6 +214,7 @@ namespace Island.Player {
 			new GameObject("EnemyPositionHolder", typeof(EnemyPositionHolder));
 			new GameObject("MapManager", typeof(MapManager));
 			new GameObject("InputManager", typeof(Island.Quest.InputManager));
+			new GameObject("EasyTouch", typeof(EasyTouch));
 			new GameObject("WeatherManager", typeof(WeatherManager));
 			new GameObject("LeaderManager", typeof(LeaderManager));
 			new GameObject("EffectManager", typeof(EffectManager));

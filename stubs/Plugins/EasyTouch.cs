@@ -25,7 +25,8 @@ public class EasyTouch : MonoBehaviour
     class Finger { public int id; public Vector2 start, pos, prev; public float startTime; public bool moved, longTap; public GameObject pick; }
 
     static readonly List<Finger> fingers = new List<Finger>();
-    static bool enable = true, pinching;
+    static bool pinching;
+    bool enable = true;                 // this scene's object's on/off state
     static int lastFrame = -1;
 
     static EasyTouch() { EngineLoop.BeforeUpdate += Tick; }
@@ -33,7 +34,7 @@ public class EasyTouch : MonoBehaviour
     void Awake() { instance = this; }
     void OnDestroy() { if (instance == this) instance = null; }
 
-    public static void SetEnabled(bool enable) { EasyTouch.enable = enable; }
+    public static void SetEnabled(bool enable) { if (instance != null) instance.enable = enable; }
 
     public static int GetTouchCount() { return fingers.Count; }
 
@@ -52,9 +53,9 @@ public class EasyTouch : MonoBehaviour
 
     static void Tick()
     {
-        if (Time.frameCount < lastFrame) { fingers.Clear(); enable = true; pinching = false; } // the engine was reset
+        if (Time.frameCount < lastFrame) { fingers.Clear(); pinching = false; } // the engine was reset
         lastFrame = Time.frameCount;
-        if (!enable) { fingers.Clear(); pinching = false; return; }
+        if (instance != null && !instance.enable) { fingers.Clear(); pinching = false; return; }
 
         var down = new List<KeyValuePair<int, Vector2>>();
         foreach (var t in Input.touches)

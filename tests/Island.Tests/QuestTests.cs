@@ -48,9 +48,9 @@ public class QuestTests : IDisposable
     // From the camp by taps: the world map's first stage, its dream page with the mission, the page's quest button; a
     // mission for more than one goes through the matching room. Then the Quest scene until the intro is over and the
     // player can move.
-    static QuestManager EnterQuest(int mission = 11)
+    static QuestManager EnterQuest(int mission = 11, bool atOnce = false)
     {
-        var page = MissionPage(mission);
+        var page = MissionPage(mission, atOnce);
         UICamera.SimulateClick(page.transform.Find("Quest/Button").gameObject);
         if (Island.Master.Mission.Get(mission).max_player > 1) StartRoom(page.transform.parent.Find("MatchingRoom"));
         return Loaded();
@@ -83,8 +83,8 @@ public class QuestTests : IDisposable
         UICamera.SimulateClick(room.Find("Start").gameObject);
     }
 
-    // The camp's dream note, the mission's category, then the mission's row on its page.
-    static Island.UI.Base.MissionBlock MissionPage(int mission)
+    // The camp's dream note, the mission's category, then the mission's row on its page (at once: while the page still opens).
+    static Island.UI.Base.MissionBlock MissionPage(int mission, bool atOnce = false)
     {
         var ui = GameObject.Find("UI Root/Camera").transform;
         var master = Island.Master.Mission.Get(mission);
@@ -98,9 +98,9 @@ public class QuestTests : IDisposable
         UICamera.SimulateClick(categories.Find(category).gameObject);
         var page = ui.Find("MissionBlock");
         Assert.True(Until(() => page.gameObject.activeInHierarchy && page.Find("Missions/" + master.name) != null, 120));
-        EngineLoop.Run(20);
+        if (!atOnce) EngineLoop.Run(20);
         UICamera.SimulateClick(page.Find("Missions/" + master.name).gameObject);
-        EngineLoop.Run(2);
+        if (!atOnce) EngineLoop.Run(2);
         return page.GetComponent<Island.UI.Base.MissionBlock>();
     }
 
@@ -109,7 +109,7 @@ public class QuestTests : IDisposable
     {
         Fresh();
         int stamina = User.Instance.Stamina.Value;
-        var quest = EnterQuest(13);                                       // a quest for one: from the mission page straight in
+        var quest = EnterQuest(13, atOnce: true);                         // a quest for one: from the mission page straight in
         var me = QuestPlayer.LocalPlayer;
         Assert.True(quest.MapManager.Ready.Value);
         Assert.Equal(3, quest.MapManager.Tiles.Count);
@@ -119,6 +119,7 @@ public class QuestTests : IDisposable
         Assert.NotNull(ReConnectionInfo.Get());                           // a cut-off quest can be joined again
         Assert.True(Find<Island.Quest.Tree>() != null);                   // the start tile's objects are out
         Assert.Equal(me.CurrentTile.X, ReConnectionInfo.Get().LastTileX);
+        PickUp(1030299);                                                  // a tap in the quest answers
     }
 
     [Fact]
@@ -528,14 +529,15 @@ public class QuestTests : IDisposable
     }
 
     // The friend's client answers a request its player gets from ours (NetworkObject's request/response events).
-    static void Answer(RemotePlayer friend, string method, object response)
+    static void Answer(RemotePlayer friend, string method, params object[] responses)
     {
+        int asked = 0;
         friend.OnEvent += (code, content, sender) =>
         {
             var h = content as Hashtable;
             if (code != CustomEventCode.NetworkObjectRequest || (string)h["method"] != method) return;
             friend.RaiseEvent(CustomEventCode.NetworkObjectResponse, new Hashtable { { "owner_id", h["owner_id"] }, { "view_id", h["view_id"] },
-                { "request_id", h["request_id"] }, { "response", response } }, new RaiseEventOptions { TargetActors = new[] { sender } });
+                { "request_id", h["request_id"] }, { "response", responses[asked++] } }, new RaiseEventOptions { TargetActors = new[] { sender } });
         };
     }
 
@@ -545,15 +547,20 @@ public class QuestTests : IDisposable
         Fresh();
         EnterQuest();
         var friend = Friend(spawn: true);
-        Answer(friend, "ReceiveJointEmotionRequest", true);
+        Answer(friend, "ReceiveJointEmotionRequest", false, true);                    // refused once, then accepted
         var me = QuestPlayer.LocalPlayer;
         var other = QuestPlayer.Players.Values.Single(p => p != me);
         int tension = User.Instance.Tension.Value;
-        Tap(other);
-        EngineLoop.Run(30);
-        Click(Entry("エモーション"));
-        EngineLoop.Run(30);
-        Click(Icons().Single(i => i.Model.Emotion == Emotion.JointHandshake));
+        for (int i = 0; i < 2; i++) {
+            Tap(other);
+            EngineLoop.Run(30);
+            Click(Entry("エモーション"));
+            EngineLoop.Run(30);
+            Click(Icons().Single(icon => icon.Model.Emotion == Emotion.JointHandshake));
+            if (i > 0) break;
+            Assert.False(Until(() => me.Animation.PlayingName == CharacterAnimation.JointHandshake, 120));
+            Tap(other);                                                                 // the friend untargeted: the menu closes
+        }
         Assert.True(Until(() => me.Animation.PlayingName == CharacterAnimation.JointHandshake, 120));
         Assert.Equal(CharacterAnimation.JointHandshake, other.Animation.PlayingName);       // the friend's player shakes too
         Assert.True(Until(() => User.Instance.Tension.Value > tension, 120));

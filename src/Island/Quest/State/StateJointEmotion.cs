@@ -57,8 +57,8 @@ namespace Island.Quest.State
                 target.GetJointEmotionAccept(player.PhotonPlayer.ID, emotion, closingRadius)
                 .SelectMany(accepted =>
                 {
-                    var controller = target.RemoteControllManager.GetController();
-                    if (!accepted || controller == null)
+                    var controller = accepted ? target.RemoteControllManager.GetController() : null;
+                    if (controller == null)
                     {
                         return Observable.Throw<Tuple<ReceiveRaiseEventParam, RemoteControllManager.Controller>>(new System.Exception());
                     }
