@@ -45,6 +45,7 @@ namespace GameServer
 				["Billing/index"] = BillingIndex, ["Billing/confirmAndroid"] = BillingConfirm, ["Billing/purchaseAndroid"] = BillingPurchase,
 				["ShopCoin/index"] = ShopCoinIndex, ["ShopCoin/purchase"] = ShopCoinPurchase,
 				["Quest/isClear"] = r => new JsonObject { ["clear_flag"] = 0, ["close_flag"] = 0 }, ["Quest/result"] = QuestResult, ["Quest/continue"] = QuestContinue,
+				["Quest/user"] = QuestUser, ["Quest/useItem"] = QuestUseItem,
 				["Tutorial/index"] = Tutorial, ["Option/push"] = r => { State.Me.push_flag = r.Int("on"); return null; },
 				["DebugUnity/updateUserStatus"] = DebugStatus, ["DebugUnity/updateUserItem"] = DebugItem,
 			};
@@ -256,6 +257,20 @@ namespace GameServer
 		{
 			if (r.Int("user_id") != Me.user_id) throw new Refused(3);
 			return new JsonObject { ["diamond_sub"] = SpendDiamond(50) };
+		}
+
+		/// <summary>The stamina and tension a user brings into a quest room, asked by the room server.</summary>
+		JsonObject QuestUser(Request r)
+		{
+			if (r.Int("user_id") != Me.user_id) throw new Refused(3);
+			return new JsonObject { ["stamina"] = Me.stamina, ["tension"] = Me.tension };
+		}
+
+		/// <summary>An item of the warehouse used in a quest, handed on by the room server.</summary>
+		JsonObject QuestUseItem(Request r)
+		{
+			if (r.Int("user_id") != Me.user_id || !State.Consume(new[] { new Pair(r.Int("item_id"), r.Int("amount")) })) throw new Refused(3);
+			return null;
 		}
 
 		/// <summary>Eating in the camp: stamina and tension rise by the item's values, capped at 500 and 1000.</summary>

@@ -205,7 +205,24 @@ public static class RoomServer
 
         static int Int(object o, int d = 0) { return o == null ? d : Convert.ToInt32(o); }
         static int UserId(PhotonPlayer p) { return p.customProperties["user_id"] == null ? p.ID : Convert.ToInt32(p.customProperties["user_id"]); }
-        User U(int id) { User u; if (!users.TryGetValue(id, out u)) users[id] = u = new User(); return u; }
+        User U(int id) { User u; if (!users.TryGetValue(id, out u)) users[id] = u = Joined(id); return u; }
+
+        // A user new to the room starts with the stamina and tension the game server has for them (one it doesn't know: 500 each).
+        static User Joined(int id)
+        {
+            var u = new User();
+            var s = HandOn("Quest/user", new Dictionary<string, string> { { "user_id", id.ToString() } });
+            if (s != null) { u.stamina = Int(s["stamina"]); u.tension = Int(s["tension"]); }
+            return u;
+        }
+
+        // An item used from the warehouse (storage_type 1) is taken there by the game server, else from the quest's finds;
+        // false when the game server refuses.
+        static bool Take(int uid, User u, Hashtable q, int item, int amount)
+        {
+            if (Int(q["storage_type"]) != 1) { Give(u, item, -amount); return true; }
+            return HandOn("Quest/useItem", new Dictionary<string, string> { { "user_id", uid.ToString() }, { "item_id", item.ToString() }, { "amount", amount.ToString() } }) != null;
+        }
         int Setting(string key, int d) { return stage == null ? d : Int(stage[key], d); }
         IEnumerable<Hashtable> List(Hashtable h, string key) { var a = h == null ? null : h[key] as object[]; return a == null ? new Hashtable[0] : a.OfType<Hashtable>(); }
 
@@ -289,20 +306,20 @@ public static class RoomServer
                 case 144:
                     {
                         var to = U(Int(q["to_user_id"]));
+                        if (!max && !Take(uid, u, q, item, amount)) { r = new Hashtable { { "res_status", 1 } }; break; }
                         int add = ItemStamina(item) * amount;
                         Stamina(to, add);
                         Raise(to, ItemTension(item) * amount);
-                        if (!max) Give(u, item, -amount);
                         u.help++;
                         r = new Hashtable { { "from_user_id", uid }, { "to_user_id", q["to_user_id"] }, { "item_id", item }, { "amount", amount }, { "stamina_add", add }, { "tension_data", Tension(to) } };
                         break;
                     }
                 case 145:
                     {
+                        if (!max && !Take(uid, u, q, item, amount)) { r = new Hashtable { { "res_status", 1 } }; break; }
                         int add = ItemStamina(item) * amount;
                         Stamina(u, add);
                         Raise(u, ItemTension(item) * amount);
-                        if (!max) Give(u, item, -amount);
                         r = new Hashtable { { "item_id", item }, { "amount", amount }, { "stamina_add", add }, { "tension_data", Tension(u) } };
                         break;
                     }

@@ -369,27 +369,27 @@ public class QuestTests : IDisposable
     }
 
     [Fact]
-    public void Q11_Eating_a_baked_potato_from_the_rucksack_restores_stamina_and_tension()
+    public void Q11_Eating_a_baked_potato_from_the_warehouse_restores_stamina_and_tension_and_takes_it_there()
     {
-        Fresh();
+        var server = Fresh();
         EnterQuest();
-        PickUp(5012145);
         int stamina = User.Instance.Stamina.Value, tension = User.Instance.Tension.Value;
-        Eat(5012145);
+        Eat(5012145, "倉庫");                                                       // one of the camp's two
         Assert.True(Until(() => User.Instance.Stamina.Value == stamina + 100, 120));
         Assert.True(Until(() => User.Instance.Tension.Value == tension + 100, 30));
-        Assert.Equal(0, GlobalObject.Instance.UserRucksack.GetItemAmount(5012145));
+        Assert.Equal(1, GlobalObject.Instance.UserWarehouse.GetItemAmount(5012145));
+        Assert.Equal(1, server.State.Amount(5012145));
         Assert.Equal("おいしかったのでいっぱい回復！", Notice);
     }
 
-    // Something of the rucksack eaten from the player's own menu.
-    static void Eat(int item_id)
+    // Something of the rucksack (or the warehouse) eaten from the player's own menu.
+    static void Eat(int item_id, string from = "リュック")
     {
         Tap(QuestPlayer.LocalPlayer);
         EngineLoop.Run(30);
         Click(Entry("つかう"));
         EngineLoop.Run(30);
-        Click(Entry("リュック", "つかう"));
+        Click(Entry(from, "つかう"));
         EngineLoop.Run(30);
         Click(Icon(item_id));
     }
@@ -462,13 +462,15 @@ public class QuestTests : IDisposable
     [Fact]
     public void Q20_Low_stamina_shows_the_crisis_a_full_tension_gauge_the_fever_and_joins_are_logged()
     {
-        Fresh();
+        var state = new GameServer.State(new GameServer.Server().Master);
+        state.Me.tension = 600;                                                           // the tension the player brings
+        Fresh(state);
         EnterQuest();
         var ui = GameObject.Find("UI Root/Camera").transform;
         Assert.False(ui.Find("CrisisScreen").gameObject.activeSelf);
         WalkUntil(() => User.Instance.Stamina.Value < 100);                              // walked down under a fifth of 500
         Assert.True(ui.Find("CrisisScreen").gameObject.activeSelf);
-        for (int tension = 600; tension <= 1000; tension += 100)                          // five baked potatoes found and eaten
+        for (int tension = 700; tension <= 1000; tension += 100)                          // four baked potatoes found and eaten
         {
             PickUp(5012145);
             Eat(5012145);
@@ -567,11 +569,10 @@ public class QuestTests : IDisposable
     }
 
     [Fact]
-    public void Q12_Feeding_a_friend_from_the_rucksack_gives_the_friend_stamina()
+    public void Q12_Feeding_a_friend_from_the_warehouse_gives_the_friend_stamina()
     {
-        Fresh();
+        var server = Fresh();
         EnterQuest();
-        PickUp(5012145);
         var friend = Friend(spawn: true);
         var me = QuestPlayer.LocalPlayer;
         var other = QuestPlayer.Players.Values.Single(p => p != me);
@@ -583,14 +584,15 @@ public class QuestTests : IDisposable
         EngineLoop.Run(30);
         Click(Entry("つかう"));
         EngineLoop.Run(30);
-        Click(Entry("リュック", "つかう"));
+        Click(Entry("倉庫", "つかう"));
         EngineLoop.Run(30);
         Click(Icon(5012145));
         Assert.True(Until(() => friend.Received.Any(e => e.code == CustomEventCode.UseItemForFriend), 300));
         var used = friend.Received.First(e => e.code == CustomEventCode.UseItemForFriend).Hash;
         Assert.Equal(8, Convert.ToInt32(used["to_user_id"]));
         Assert.Equal(100, (int)used["stamina_add"]);
-        Assert.Equal(0, GlobalObject.Instance.UserRucksack.GetItemAmount(5012145));
+        Assert.Equal(1, GlobalObject.Instance.UserWarehouse.GetItemAmount(5012145));
+        Assert.Equal(1, server.State.Amount(5012145));                              // taken from the camp's warehouse
     }
 
     [Fact]
