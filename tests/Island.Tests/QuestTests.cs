@@ -812,7 +812,7 @@ public class QuestTests : IDisposable
     }
 
     [Fact]
-    public void Q17_The_boar_of_the_goal_tile_wanders_is_synced_attacks_a_player_it_sees_and_is_speared()
+    public void Q17_A_deer_flees_and_the_boar_of_the_goal_tile_wanders_is_synced_attacks_a_player_it_sees_and_is_speared()
     {
         Fresh();
         var quest = EnterQuest();
@@ -822,6 +822,9 @@ public class QuestTests : IDisposable
         Assert.True(Until(() => me.CurrentTile.x == 2 && me.CurrentTile.y == 1, 300));
         EngineLoop.Run(30);
         PickUp(1030601);
+        var deer = UnityEngine.Object.FindObjectsOfType<Island.Quest.Enemy>().Single(e => e.Model.animal_id == 100801);
+        me.MoveToImmediate(deer.Position + deer.MeshTransform.forward * 2f);   // the deer of this tile hears the player near and runs
+        Assert.True(Until(() => deer.Speed == 4f && (deer.Position - me.Position).magnitude > 4f, 300));
         Through(quest, 3);                                                      // then the boar's
         Assert.True(Until(() => me.CurrentTile.goal_flag == 1, 300));
         Island.Quest.Enemy boar = null;

@@ -126,7 +126,8 @@ INSERT INTO m_stage_tile VALUES (1,1,1,'forest_01',1,0,0),(1,2,1,'forest_02',0,0
 -- each gather object stands on the tile (x, y) at its kind's placeholder place (an animal: its nav point)
 CREATE TABLE m_gather_object (gather_object_id INTEGER PRIMARY KEY, stage_id INTEGER, gather_type INTEGER, animal_id INTEGER, prefab_name TEXT, hp INTEGER,
   x INTEGER, y INTEGER, place INTEGER);
-INSERT INTO m_gather_object VALUES (1,1,1,0,'Tree01',3,1,1,1),(2,1,2,0,'Rock01',5,1,1,1),(3,1,4,100101,'Boar',10,2,2,1),(4,1,3,0,'Fish01',3,2,1,1);
+INSERT INTO m_gather_object VALUES (1,1,1,0,'Tree01',3,1,1,1),(2,1,2,0,'Rock01',5,1,1,1),(3,1,4,100101,'Boar',10,2,2,1),(4,1,3,0,'Fish01',3,2,1,1),
+ (5,1,4,100801,'Deer',5,2,1,2);
 
 CREATE TABLE m_gather_item (gather_object_id INTEGER, item_id INTEGER, amount INTEGER, rate INTEGER);
 INSERT INTO m_gather_item VALUES (1,1030299,1,100),(1,1032151,1,30),(2,1030577,1,100),(3,1010068,1,50),(4,1050300,1,100);
