@@ -69,7 +69,7 @@ namespace Island.Player {
 				Prefab(path, t => { }, true);
 			foreach (var path in new[] { "Prefabs/Base/Facilities/prefab_construction_2x2", "Prefabs/Base/Facilities/prefab_construction_3x3" })
 				Prefab(path, t => { }, true);
-			foreach (var id in new[] { 1010001, 3040001, 3050001, 3060001, 3070001, 3090001, 4010001, 4010005, 6010001, 8010001 })
+			foreach (var id in new[] { 1010001, 3040001, 3050001, 3060001, 3070001, 3090001, 4010001, 4010002, 4010003, 4010004, 4010005, 4010006, 4010007, 4010008, 4010009, 6010001, 8010001 })
 				for (int lv = 1; lv <= 2; lv++) Prefab("Prefabs/Base/Facilities/prefab_" + id + "_" + lv, t => { }, true);
 			Prefab("Prefabs/NewUI/Base/FacilityBuildDetailRestorePlate", t => {
 				Node(t, "Container/ResourceIconContainer");

@@ -482,17 +482,23 @@ public partial class TutorialTests : IDisposable
             Assert.True(Until(() => server.Received.Any(r => r.Path == "Top/index")));
             EngineLoop.Run(10);
 
-            UICamera.SimulateClick(GameObject.Find("Facility4010001"));
-            var building = UnityEngine.Object.FindObjectOfType<Island.UI.Base.GridContentBuildingMenu>();
-            Assert.NotNull(building);
-            UICamera.SimulateClick(building.transform.Find("Yes/Button").gameObject);
-            EngineLoop.Run(5);
+            // Every facility the tool offers comes up to be built; the last one is built, the others taken back.
+            for (int id = 4010001; id <= 4010009; id++)
+            {
+                UICamera.SimulateClick(GameObject.Find("Facility" + id));
+                var content = UnityEngine.Object.FindObjectOfType<Island.Base.GridContent>();
+                Assert.Equal(id, content.Model.obj_id);
+                Assert.True(Until(() => content.transform.Find("Model").childCount == 1, 30));   // its model loaded
+                var building = UnityEngine.Object.FindObjectOfType<Island.UI.Base.GridContentBuildingMenu>();
+                UICamera.SimulateClick(building.transform.Find(id < 4010009 ? "No/Button" : "Yes/Button").gameObject);
+                EngineLoop.Run(5);
+            }
             var placed = Assert.Single(UnityEngine.Object.FindObjectOfType<Island.Base.Grid>().Contents.Values);
-            Assert.Equal(4010001, placed.Model.obj_id);
+            Assert.Equal(4010009, placed.Model.obj_id);
 
             UICamera.SimulateClick(GameObject.Find("OutputButton"));
             var lines = File.ReadAllLines(Path.Combine(root, "Capture/output.txt"));
-            Assert.Equal(new[] { placed.Model.x_1 + "\t" + placed.Model.y_1 + "\t4010001\t1" }, lines);
+            Assert.Equal(new[] { placed.Model.x_1 + "\t" + placed.Model.y_1 + "\t4010009\t1" }, lines);
         }
         finally { Directory.SetCurrentDirectory(cwd); }
     }
