@@ -53,7 +53,7 @@ namespace Island.Player {
 				new GameObject("Camera", typeof(Camera));
 				new GameObject("Directional light", typeof(Light));
 				var ui = UIScene();
-				foreach (var b in new[] { "AvatarAll", "AvatarDiff" }) Child(ui, "Camera/Grid/" + b, typeof(Island.UIButton), typeof(BoxCollider));
+				foreach (var b in new[] { "AvatarAll", "AvatarDiff" }) Child(ui, "Camera/Grid/" + b, typeof(Island.UIButton), typeof(BoxCollider)).GetComponent<Island.UIButton>().se = Island.UIButton.SE.None;
 				new GameObject("AvatarCapture", typeof(Island.Tool.AvatarCapture));
 			});
 			EngineLoop.RegisterScene("BaseInit", () => {
@@ -65,8 +65,8 @@ namespace Island.Player {
 				Get<nk_PostFX_FakeHDR>(eye, "GameObject/Camera").shader = Shader.Find(FakeHDRShader);
 				eye.AddComponent<Island.Base.BaseCamera>();
 				Child(new GameObject("ObjList"), "ScrollPanel/Grid");
-				new GameObject("OutputButton", typeof(Island.UIButton), typeof(BoxCollider));
-				for (int id = 4010001; id <= 4010009; id++) new GameObject("Facility" + id, typeof(Island.UIButton), typeof(BoxCollider));
+				new GameObject("OutputButton", typeof(Island.UIButton), typeof(BoxCollider)).GetComponent<Island.UIButton>().se = Island.UIButton.SE.None;
+				for (int id = 4010001; id <= 4010009; id++) new GameObject("Facility" + id, typeof(Island.UIButton), typeof(BoxCollider)).GetComponent<Island.UIButton>().se = Island.UIButton.SE.None;
 				new GameObject("BaseInit", typeof(Island.Tool.BaseInit));
 			});
 			EngineLoop.RegisterScene("MapCapture", () => {

@@ -595,6 +595,9 @@ public partial class TutorialTests : IDisposable
             Assert.Contains("NaviCharaL", made);
             Assert.Contains("AvatarGetFx", made);
             Assert.Contains("TutorialGetDiaOrCoin", made);
+            Assert.False(AvatarGetFx.Instance.gameObject.activeSelf);
+            Press("test");
+            Assert.True(AvatarGetFx.Instance.gameObject.activeSelf);              // the scroll opens, with no avatar
             Press("brushfx");
             var label = GameObject.Find("UI Root/Camera/BrushFx/Label").GetComponent<UILabel>();
             Assert.Equal("サンプルスタジオ", label.text);
