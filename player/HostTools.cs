@@ -139,7 +139,9 @@ namespace Island.Player {
 				var test = new GameObject("test", typeof(Camera)).AddComponent<TestMainCamera>();
 				test.HiddenReplaceShader = Shader.Find("replace"); test.CompositeShader = Shader.Find("composite");
 				test.blendMaterial = new Material(Shader.Find("blend"));
-				new GameObject("hdr", typeof(Camera), typeof(nk_PostFX_FakeHDR)).AddComponent<nk_test_RenderOption>();
+				var hdr = new GameObject("hdr", typeof(Camera), typeof(nk_PostFX_FakeHDR));
+				hdr.GetComponent<nk_PostFX_FakeHDR>().shader = Shader.Find(FakeHDRShader);
+				hdr.AddComponent<nk_test_RenderOption>();
 			});
 			// The debug observer's scene: the UI, the stage camera and sky that the debug popup hides, and the observer.
 			EngineLoop.RegisterScene("DebugObserver", () => {

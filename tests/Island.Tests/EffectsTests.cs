@@ -341,6 +341,7 @@ public class EffectsTests
         Assert.Equal(DepthTextureMode.None, test.cam.depthTextureMode);
         var option = GameObject.Find("hdr").GetComponent<nk_test_RenderOption>();
         hdr = option.GetComponent<nk_PostFX_FakeHDR>();
+        Assert.Equal(hdr.threshhold / hdr.fakeHDRstrength, hdr.material.GetVector("_Parameter").z);   // its camera's image
         option.Shadow(); option.Depth();
         Assert.False(hdr.hardShadow); Assert.False(hdr.cameraDepth);
         option.Shadow();
