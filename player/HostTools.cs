@@ -1,6 +1,6 @@
-// The host's part for the scenes the game itself never loads: the clear movie with its sets and stage tiles (PrefabsQuest),
-// the editor tools (AvatarCapture, BaseInit, MapCapture) and the project folder they read, the developer test scenes (named
-// after their scripts); and the debug popup, gateway, bullet and motion effect prefabs.
+// The host's part for the clear movie that a quest's first clear leads to, with its sets and stage tiles (PrefabsQuest); for
+// the scenes the game itself never loads: the editor tools (AvatarCapture, BaseInit, MapCapture) and the project folder they
+// read, the developer test scenes (named after their scripts); and the debug popup, gateway, bullet and motion effect prefabs.
 using System.IO;
 using System.Linq;
 using UnityEngine;

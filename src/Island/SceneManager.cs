@@ -56,6 +56,7 @@ namespace Island
 		public void ChangeToQuestResultScene() { ChangeTo("QuestResult"); }
 		public void ChangeToTutorialQuestionScene() { ChangeTo("TutorialQuestion"); }
 		public void ChangeToTutorialQuestScene() { ChangeTo("TutorialQuest"); }
+		public void ChangeToClearMovieScene() { ChangeTo("ClearMovie"); }
 
 		public void ChangeToBaseScene() { ChangeTo("Base"); }
 

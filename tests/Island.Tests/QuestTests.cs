@@ -30,7 +30,7 @@ public class QuestTests : IDisposable
 
     // A returning player (who has heard every guide explanation) launches the game, taps the title and is in the camp
     // (where the rucksack is emptied) once its first sight hands over the input.
-    static GameServer.Server Fresh(GameServer.State state = null)
+    internal static GameServer.Server Fresh(GameServer.State state = null)
     {
         World.Reset();
         var s = World.Server(state);
@@ -48,7 +48,7 @@ public class QuestTests : IDisposable
     // From the camp by taps: the world map's first stage, its dream page with the mission, the page's quest button; a
     // mission for more than one goes through the matching room. Then the Quest scene until the intro is over and the
     // player can move.
-    static QuestManager EnterQuest(int mission = 11)
+    internal static QuestManager EnterQuest(int mission = 11)
     {
         var page = MissionPage(mission);
         UICamera.SimulateClick(page.transform.Find("Quest/Button").gameObject);
@@ -359,7 +359,7 @@ public class QuestTests : IDisposable
     }
 
     // A popup that has shown and whose buttons are wired (the show tween has finished).
-    static T Shown<T>() where T : MonoBehaviour, IFragment
+    internal static T Shown<T>() where T : MonoBehaviour, IFragment
     {
         T p = null;
         Assert.True(Until(() => (p = Find<T>()) != null && p.IsShow, 120));
@@ -757,7 +757,7 @@ public class QuestTests : IDisposable
     }
 
     // Walks out through a gateway of the current tile (the physics stand-in has no triggers: the host reports the entry).
-    static void Through(QuestManager quest, int gateway)
+    internal static void Through(QuestManager quest, int gateway)
     {
         var me = QuestPlayer.LocalPlayer;
         var from = me.CurrentTile;

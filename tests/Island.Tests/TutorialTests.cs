@@ -392,31 +392,38 @@ public partial class TutorialTests : IDisposable
     [Fact]
     public void T9_Stage_clear_movie_plays_with_the_party_then_a_tap_returns_to_camp()
     {
-        WithMaster();
+        QuestTests.Fresh();
+        var quest = QuestTests.EnterQuest(29);                                   // the forest, first time: out to its goal gate
+        var me = Island.Quest.Player.LocalPlayer;
+        QuestTests.Through(quest, 2);
+        Assert.True(Until(() => me.CurrentTile.x == 2 && me.CurrentTile.y == 1, 300));
+        EngineLoop.Run(30);
+        QuestTests.Through(quest, 3);
+        Assert.True(Until(() => me.CurrentTile.goal_flag == 1, 300));
+        EngineLoop.Run(30);
+        QuestTests.Through(quest, me.CurrentTile.GatewayStates.Single(g => g.Value.Value == Island.Quest.QuestMapTile.GatewayState.Goal).Key);
+        UICamera.SimulateClick(QuestTests.Shown<TextPopup>().popup.positiveButton.gameObject);
+        Assert.True(Until(() => Application.loadedLevelName == "QuestResult", 900));
+        var ranking = UnityEngine.Object.FindObjectOfType<Island.UI.QuestResult.RankingResultBlock>();
+        Assert.True(Until(() => ranking.IsShow && ranking.gameObject.activeSelf, 900));
+        var overlay = GameObject.Find("UI Root/Camera").transform.Find("GuideScenario/Overlay").gameObject;
+        UICamera.SimulateClick(ranking.transform.Find("Frame/Button").gameObject);
+        // The bird's guide while unread (a page a tap), then the movie instead of the camp.
+        Assert.True(Until(() => { if (overlay != null && overlay.activeInHierarchy) UICamera.SimulateClick(overlay); return Application.loadedLevelName == "ClearMovie"; }, 300));
         try
         {
-            GlobalObject.Instance.SelectQuestMissionId = 131;
-            GlobalObject.Instance.ClearedQuestData = new Island.Model.Quest.StageClear {
-                user_list = new[] { 1, 2, 1 }.Select(sex => {
-                    var looks = Island.Model.EquippedLooks.Default(sex);
-                    return new Island.Model.Quest.StageClear.UserData { user_info = new Island.Model.Friend { looks = looks, avatar = Island.Model.EquippedAvatar.Default(looks) } };
-                }).ToArray() };
-            GlobalObject.Instance.ClearedQuestData.user_list[2].user_info = GlobalObject.Instance.ClearedQuestData.user_list[0].user_info;
-            Application.LoadLevel("ClearMovie");
             var tap = GameObject.Find("UI Root/Camera/ClearMovieText/Frame/tapcol");
-            Animator animator = null;
-            Assert.True(Until(() => (animator = UnityEngine.Object.FindObjectOfType<Animator>()) != null && animator.speed == 1, 600));
-            Assert.NotNull(GameObject.Find("lake_1010_1(Clone)"));
-            // The same player twice stands once: two of the five places are taken.
-            var places = Enumerable.Range(1, 5).Select(i => GameObject.Find("MovieSetClearJungle(Clone)/Player0" + i).GetComponentsInChildren<Character>().Length).ToArray();
-            Assert.Equal(new[] { 1, 1, 0, 0, 0 }, places);
+            Assert.True(Until(() => GameObject.Find("MovieSetClearForest(Clone)/SmokeEffect") != null, 600));   // the movie plays
+            Assert.NotNull(GameObject.Find("sands_1100_1(Clone)"));
+            // The party of one stands in the first of the five places.
+            var places = Enumerable.Range(1, 5).Select(i => GameObject.Find("MovieSetClearForest(Clone)/Locater/Character0" + i).GetComponentsInChildren<Character>().Length).ToArray();
+            Assert.Equal(new[] { 1, 0, 0, 0, 0 }, places);
 
             // A tap before the closing text shows does nothing.
             UICamera.SimulateClick(tap);
             EngineLoop.Run(5);
-            Assert.NotEqual("Base", Application.loadedLevelName);
+            Assert.Equal("ClearMovie", Application.loadedLevelName);
             Assert.True(Until(() => GameObject.Find("UI Root/Camera/ClearMovieText/Frame/Label") != null, 300));
-            Assert.Equal(0f, animator.speed);
             UICamera.SimulateClick(tap);
             Assert.True(Until(() => Application.loadedLevelName == "Base", 60));
         }

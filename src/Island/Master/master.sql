@@ -110,12 +110,13 @@ CREATE TABLE m_mission (mission_id INTEGER PRIMARY KEY, category_id INTEGER, nam
   target_cd INTEGER, target_id INTEGER, clear_value INTEGER, stage_id INTEGER, max_player INTEGER, achievement_id TEXT, reward_diamond INTEGER,
   open_flag INTEGER, lock_flag INTEGER, next_open_missions TEXT, next_open_mission_categories TEXT, next_unlock_missions TEXT,
   next_unlock_mission_categories TEXT);
--- mission_type: 1 quest, 2 camp. target_cd: 1 gather target_id in stage_id (quest), 2 build obj target_id, 3 make item target_id
+-- mission_type: 1 quest, 2 camp. target_cd: 0 none (goal gate), 1 gather target_id in stage_id (quest), 2 build obj target_id, 3 make item target_id
 INSERT INTO m_mission VALUES
  (1,1,'かまどを作ろう','かまどを1つ建てる','かまどは料理に使う',2,2,3040001,1,0,1,'',3,1,0,'[2]','[]','[]','[]'),
  (2,1,'丸太を作ろう','かまどで丸太を2本作る','木の枝から作れる',2,3,1010068,2,0,1,'',3,0,0,'[]','[]','[]','[2]'),
  (11,2,'ヤシの実を集めよう','森で特大ヤシの実を1つ集める','みんなで行こう',1,1,1032151,1,1,4,'',5,1,0,'[]','[]','[]','[]'),
- (13,2,'木の枝を集めよう','森で木の枝を3つ集める','ひとりで行こう',1,1,1030299,3,1,1,'',5,1,0,'[]','[]','[]','[]');
+ (13,2,'木の枝を集めよう','森で木の枝を3つ集める','ひとりで行こう',1,1,1030299,3,1,1,'',5,1,0,'[]','[]','[]','[]'),
+ (29,2,'森の奥へ行こう','森のゴールゲートをくぐる','ひとりで行こう',1,0,0,1,2,1,'',5,1,0,'[]','[]','[]','[]');
 
 CREATE TABLE m_mission_sub (sub_mission_id INTEGER PRIMARY KEY, mission_id INTEGER, name TEXT, target_cd INTEGER, target_id INTEGER, clear_value INTEGER);
 INSERT INTO m_mission_sub VALUES (1101,11,'木の枝を3つ集める',1,1030299,3),(1102,11,'1人でクリアする',4,0,1);
@@ -126,7 +127,7 @@ INSERT INTO m_map VALUES (1,'ヤシの実島');
 CREATE TABLE m_stage (stage_id INTEGER PRIMARY KEY, map_id INTEGER, name TEXT, stamina_enter INTEGER, tile_set_id INTEGER, mission_time INTEGER,
   clear_type INTEGER, clear_item_id INTEGER, clear_item_amount INTEGER, stamina_move INTEGER);
 -- mission_time: the hour of the day the quest begins at; stamina_move: what two seconds of walking cost
-INSERT INTO m_stage VALUES (1,1,'はじまりの森',50,1,12,0,1032151,1,20);
+INSERT INTO m_stage VALUES (1,1,'はじまりの森',50,1,12,0,1032151,1,20),(2,1,'森の奥',50,1,12,2,0,0,20);
 
 CREATE TABLE m_stage_tile (tile_set_id INTEGER, x INTEGER, y INTEGER, tile_code TEXT, start_flag INTEGER, goal_flag INTEGER, rotation INTEGER);
 INSERT INTO m_stage_tile VALUES (1,1,1,'forest_01',1,0,0),(1,2,1,'forest_02',0,0,90),(1,2,2,'forest_03',0,1,0);
