@@ -1,6 +1,6 @@
-// The host's part for the scenes the game itself never loads: the clear movie with its sets and stage tiles (PrefabsQuest),
-// the editor tools (AvatarCapture, BaseInit, MapCapture) and the project folder they read, the developer test scenes (named
-// after their scripts); and the debug popup, gateway, bullet and motion effect prefabs.
+// The host's part for the clear movie that a quest's first clear leads to, with its sets and stage tiles (PrefabsQuest); for
+// the scenes the game itself never loads: the editor tools (AvatarCapture, BaseInit, MapCapture) and the project folder they
+// read, the developer test scenes (named after their scripts); and the debug popup, gateway, bullet and motion effect prefabs.
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -53,7 +53,7 @@ namespace Island.Player {
 				new GameObject("Camera", typeof(Camera));
 				new GameObject("Directional light", typeof(Light));
 				var ui = UIScene();
-				foreach (var b in new[] { "AvatarAll", "AvatarDiff" }) Child(ui, "Camera/Grid/" + b, typeof(Island.UIButton), typeof(BoxCollider));
+				foreach (var b in new[] { "AvatarAll", "AvatarDiff" }) Child(ui, "Camera/Grid/" + b, typeof(Island.UIButton), typeof(BoxCollider)).GetComponent<Island.UIButton>().se = Island.UIButton.SE.None;
 				new GameObject("AvatarCapture", typeof(Island.Tool.AvatarCapture));
 			});
 			EngineLoop.RegisterScene("BaseInit", () => {
@@ -65,8 +65,8 @@ namespace Island.Player {
 				Get<nk_PostFX_FakeHDR>(eye, "GameObject/Camera").shader = Shader.Find(FakeHDRShader);
 				eye.AddComponent<Island.Base.BaseCamera>();
 				Child(new GameObject("ObjList"), "ScrollPanel/Grid");
-				new GameObject("OutputButton", typeof(Island.UIButton), typeof(BoxCollider));
-				for (int id = 4010001; id <= 4010009; id++) new GameObject("Facility" + id, typeof(Island.UIButton), typeof(BoxCollider));
+				new GameObject("OutputButton", typeof(Island.UIButton), typeof(BoxCollider)).GetComponent<Island.UIButton>().se = Island.UIButton.SE.None;
+				for (int id = 4010001; id <= 4010009; id++) new GameObject("Facility" + id, typeof(Island.UIButton), typeof(BoxCollider)).GetComponent<Island.UIButton>().se = Island.UIButton.SE.None;
 				new GameObject("BaseInit", typeof(Island.Tool.BaseInit));
 			});
 			EngineLoop.RegisterScene("MapCapture", () => {
@@ -139,7 +139,9 @@ namespace Island.Player {
 				var test = new GameObject("test", typeof(Camera)).AddComponent<TestMainCamera>();
 				test.HiddenReplaceShader = Shader.Find("replace"); test.CompositeShader = Shader.Find("composite");
 				test.blendMaterial = new Material(Shader.Find("blend"));
-				new GameObject("hdr", typeof(Camera), typeof(nk_PostFX_FakeHDR)).AddComponent<nk_test_RenderOption>();
+				var hdr = new GameObject("hdr", typeof(Camera), typeof(nk_PostFX_FakeHDR));
+				hdr.GetComponent<nk_PostFX_FakeHDR>().shader = Shader.Find(FakeHDRShader);
+				hdr.AddComponent<nk_test_RenderOption>();
 			});
 			// The debug observer's scene: the UI, the stage camera and sky that the debug popup hides, and the observer.
 			EngineLoop.RegisterScene("DebugObserver", () => {

@@ -851,7 +851,7 @@ public class CampTests
         Assert.True(Until(() => note.gameObject.activeInHierarchy, 60));
         EngineLoop.Run(20);
         var rows = note.Find("Missions").Cast<Transform>().Select(t => t.name);
-        Assert.Equal(new[] { "ヤシの実を集めよう", "木の枝を集めよう" }, rows);             // the stage's missions, of any category
+        Assert.Equal(new[] { "ヤシの実を集めよう", "木の枝を集めよう", "森の奥へ行こう" }, rows);   // the stage's missions, of any category
         UICamera.SimulateClick(note.Find("Missions/木の枝を集めよう").gameObject);
         EngineLoop.Run(2);
         UICamera.SimulateClick(note.Find("Quest/Button").gameObject);

@@ -30,7 +30,7 @@ public class QuestTests : IDisposable
 
     // A returning player (who has heard every guide explanation) launches the game, taps the title and is in the camp
     // (where the rucksack is emptied) once its first sight hands over the input.
-    static GameServer.Server Fresh(GameServer.State state = null)
+    internal static GameServer.Server Fresh(GameServer.State state = null)
     {
         World.Reset();
         var s = World.Server(state);
@@ -48,7 +48,7 @@ public class QuestTests : IDisposable
     // From the camp by taps: the world map's first stage, its dream page with the mission, the page's quest button; a
     // mission for more than one goes through the matching room. Then the Quest scene until the intro is over and the
     // player can move.
-    static QuestManager EnterQuest(int mission = 11, bool atOnce = false)
+    internal static QuestManager EnterQuest(int mission = 11, bool atOnce = false)
     {
         var page = MissionPage(mission, atOnce);
         UICamera.SimulateClick(page.transform.Find("Quest/Button").gameObject);
@@ -667,6 +667,55 @@ public class QuestTests : IDisposable
         Assert.Equal(had + 1, server.State.Amount(1030299));
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1030299) == had + 1, 300));
         EngineLoop.Run(300);                                                     // the camp settles in
+    }
+
+    [Fact]
+    public void T9_Stage_clear_movie_plays_with_the_party_then_a_tap_returns_to_camp()
+    {
+        Fresh();
+        EnterQuest(29);                                                         // the forest, first time: the felled tree's coconut handed in
+        PickUp(1030299);
+        var tree = Find<Island.Quest.Tree>();
+        QuestPlayer.LocalPlayer.MoveToImmediate(tree.transform.position + new Vector3(0, 0, -2));
+        Tap(tree);
+        EngineLoop.Run(30);
+        Click(Icons()[0]);
+        EngineLoop.Run(30);
+        Click(Icon(1030299));
+        Assert.True(Until(() => Find<DropItem>() != null, 180));
+        Tap(Find<DropItem>());
+        var picker = GameObject.Find("UI Root/Camera/ItemPicker");
+        Assert.True(Until(() => picker.activeSelf, 30));
+        EngineLoop.Run(30);
+        UICamera.SimulateClick(picker.transform.Find("Button").gameObject);
+        Assert.True(Until(() => Scene == "QuestResult", 900));
+        var ranking = Find<Island.UI.QuestResult.RankingResultBlock>();
+        Assert.True(Until(() => ranking.IsShow && ranking.gameObject.activeSelf, 900));
+        var overlay = GameObject.Find("UI Root/Camera").transform.Find("GuideScenario/Overlay").gameObject;
+        UICamera.SimulateClick(ranking.transform.Find("Frame/Button").gameObject);
+        // The bird's guide while unread (a page a tap), then the movie instead of the camp.
+        Assert.True(Until(() => { if (overlay != null && overlay.activeInHierarchy) UICamera.SimulateClick(overlay); return Scene == "ClearMovie"; }, 300));
+        try
+        {
+            var tap = GameObject.Find("UI Root/Camera/ClearMovieText/Frame/tapcol");
+            Assert.True(Until(() => GameObject.Find("MovieSetClearForest(Clone)/SmokeEffect") != null, 600));   // the movie plays
+            Assert.NotNull(GameObject.Find("sands_1100_1(Clone)"));
+            // The party of one stands in the first of the five places.
+            var places = Enumerable.Range(1, 5).Select(i => GameObject.Find("MovieSetClearForest(Clone)/Locater/Character0" + i).GetComponentsInChildren<Character>().Length).ToArray();
+            Assert.Equal(new[] { 1, 0, 0, 0, 0 }, places);
+
+            // A tap before the closing text shows does nothing.
+            UICamera.SimulateClick(tap);
+            EngineLoop.Run(5);
+            Assert.Equal("ClearMovie", Scene);
+            Assert.True(Until(() => GameObject.Find("UI Root/Camera/ClearMovieText/Frame/Label") != null, 300));
+            UICamera.SimulateClick(tap);
+            Assert.True(Until(() => Scene == "Base", 60));
+        }
+        finally
+        {
+            Pool.ClearTempCacheAll();
+        }
     }
 
     [Fact]

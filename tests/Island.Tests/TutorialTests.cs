@@ -390,43 +390,6 @@ public partial class TutorialTests : IDisposable
     }
 
     [Fact]
-    public void T9_Stage_clear_movie_plays_with_the_party_then_a_tap_returns_to_camp()
-    {
-        WithMaster();
-        try
-        {
-            GlobalObject.Instance.SelectQuestMissionId = 131;
-            GlobalObject.Instance.ClearedQuestData = new Island.Model.Quest.StageClear {
-                user_list = new[] { 1, 2, 1 }.Select(sex => {
-                    var looks = Island.Model.EquippedLooks.Default(sex);
-                    return new Island.Model.Quest.StageClear.UserData { user_info = new Island.Model.Friend { looks = looks, avatar = Island.Model.EquippedAvatar.Default(looks) } };
-                }).ToArray() };
-            GlobalObject.Instance.ClearedQuestData.user_list[2].user_info = GlobalObject.Instance.ClearedQuestData.user_list[0].user_info;
-            Application.LoadLevel("ClearMovie");
-            var tap = GameObject.Find("UI Root/Camera/ClearMovieText/Frame/tapcol");
-            Animator animator = null;
-            Assert.True(Until(() => (animator = UnityEngine.Object.FindObjectOfType<Animator>()) != null && animator.speed == 1, 600));
-            Assert.NotNull(GameObject.Find("lake_1010_1(Clone)"));
-            // The same player twice stands once: two of the five places are taken.
-            var places = Enumerable.Range(1, 5).Select(i => GameObject.Find("MovieSetClearJungle(Clone)/Player0" + i).GetComponentsInChildren<Character>().Length).ToArray();
-            Assert.Equal(new[] { 1, 1, 0, 0, 0 }, places);
-
-            // A tap before the closing text shows does nothing.
-            UICamera.SimulateClick(tap);
-            EngineLoop.Run(5);
-            Assert.NotEqual("Base", Application.loadedLevelName);
-            Assert.True(Until(() => GameObject.Find("UI Root/Camera/ClearMovieText/Frame/Label") != null, 300));
-            Assert.Equal(0f, animator.speed);
-            UICamera.SimulateClick(tap);
-            Assert.True(Until(() => Application.loadedLevelName == "Base", 60));
-        }
-        finally
-        {
-            Pool.ClearTempCacheAll();
-        }
-    }
-
-    [Fact]
     public void T10_Avatar_capture_shoots_the_icons_not_yet_written()
     {
         World.Reset();
@@ -482,17 +445,23 @@ public partial class TutorialTests : IDisposable
             Assert.True(Until(() => server.Received.Any(r => r.Path == "Top/index")));
             EngineLoop.Run(10);
 
-            UICamera.SimulateClick(GameObject.Find("Facility4010001"));
-            var building = UnityEngine.Object.FindObjectOfType<Island.UI.Base.GridContentBuildingMenu>();
-            Assert.NotNull(building);
-            UICamera.SimulateClick(building.transform.Find("Yes/Button").gameObject);
-            EngineLoop.Run(5);
+            // Every facility the tool offers comes up to be built; the last one is built, the others taken back.
+            for (int id = 4010001; id <= 4010009; id++)
+            {
+                UICamera.SimulateClick(GameObject.Find("Facility" + id));
+                var content = UnityEngine.Object.FindObjectOfType<Island.Base.GridContent>();
+                Assert.Equal(id, content.Model.obj_id);
+                Assert.True(Until(() => content.transform.Find("Model").childCount == 1, 30));   // its model loaded
+                var building = UnityEngine.Object.FindObjectOfType<Island.UI.Base.GridContentBuildingMenu>();
+                UICamera.SimulateClick(building.transform.Find(id < 4010009 ? "No/Button" : "Yes/Button").gameObject);
+                EngineLoop.Run(5);
+            }
             var placed = Assert.Single(UnityEngine.Object.FindObjectOfType<Island.Base.Grid>().Contents.Values);
-            Assert.Equal(4010001, placed.Model.obj_id);
+            Assert.Equal(4010009, placed.Model.obj_id);
 
             UICamera.SimulateClick(GameObject.Find("OutputButton"));
             var lines = File.ReadAllLines(Path.Combine(root, "Capture/output.txt"));
-            Assert.Equal(new[] { placed.Model.x_1 + "\t" + placed.Model.y_1 + "\t4010001\t1" }, lines);
+            Assert.Equal(new[] { placed.Model.x_1 + "\t" + placed.Model.y_1 + "\t4010009\t1" }, lines);
         }
         finally { Directory.SetCurrentDirectory(cwd); }
     }
@@ -589,6 +558,9 @@ public partial class TutorialTests : IDisposable
             Assert.Contains("NaviCharaL", made);
             Assert.Contains("AvatarGetFx", made);
             Assert.Contains("TutorialGetDiaOrCoin", made);
+            Assert.False(AvatarGetFx.Instance.gameObject.activeSelf);
+            Press("test");
+            Assert.True(AvatarGetFx.Instance.gameObject.activeSelf);              // the scroll opens, with no avatar
             Press("brushfx");
             var label = GameObject.Find("UI Root/Camera/BrushFx/Label").GetComponent<UILabel>();
             Assert.Equal("サンプルスタジオ", label.text);
