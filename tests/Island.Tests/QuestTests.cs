@@ -30,7 +30,7 @@ public class QuestTests : IDisposable
 
     // A returning player (who has heard every guide explanation) launches the game, taps the title and is in the camp
     // (where the rucksack is emptied) once its first sight hands over the input.
-    internal static GameServer.Server Fresh(GameServer.State state = null)
+    static GameServer.Server Fresh(GameServer.State state = null)
     {
         World.Reset();
         var s = World.Server(state);
@@ -48,7 +48,7 @@ public class QuestTests : IDisposable
     // From the camp by taps: the world map's first stage, its dream page with the mission, the page's quest button; a
     // mission for more than one goes through the matching room. Then the Quest scene until the intro is over and the
     // player can move.
-    internal static QuestManager EnterQuest(int mission = 11, bool atOnce = false)
+    static QuestManager EnterQuest(int mission = 11, bool atOnce = false)
     {
         var page = MissionPage(mission, atOnce);
         UICamera.SimulateClick(page.transform.Find("Quest/Button").gameObject);
@@ -297,25 +297,38 @@ public class QuestTests : IDisposable
         PickUp(1030299);
         var tree = Find<Island.Quest.Tree>();
         int stamina = User.Instance.Stamina.Value;
-        QuestPlayer.LocalPlayer.MoveToImmediate(tree.transform.position + new Vector3(0, 0, -2));
-        Tap(tree);
-        EngineLoop.Run(30);
-        UICamera.SimulateClick(Icons()[0].transform.Find("Container").gameObject);
-        EngineLoop.Run(30);
-        UICamera.SimulateClick(Icon(1030299).transform.Find("Container").gameObject);
+        Chop(tree);
         Assert.True(Until(() => tree.Model.hp.Value == 0, 120));                     // 3 hp, felled in one blow
         Assert.Equal(stamina - 2, User.Instance.Stamina.Value);
         Assert.True(Until(() => Find<DropItem>() != null, 60));
         Assert.Equal(new[] { 1030299, 1032151 }, Find<DropItem>().Model.ItemPairs.Select(p => p.item_id).OrderBy(i => i).ToArray());
         Assert.True(Until(() => tree.transform.Find("Model/Tree_CutDown").gameObject.activeSelf, 200));
         Assert.False(tree.Target());                                                 // a felled tree can't be targeted
-        Tap(Find<DropItem>());                                                       // the drop where the tree stood
+        PickDrop();
+        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1032151) == 1, 120));
+        Assert.Equal(2, GlobalObject.Instance.UserRucksack.GetItemAmount(1030299));
+    }
+
+    // The tree struck with the rucksack's branch from its tool menu, a step before it.
+    static void Chop(Island.Quest.Tree tree)
+    {
+        QuestPlayer.LocalPlayer.MoveToImmediate(tree.transform.position + new Vector3(0, 0, -2));
+        Tap(tree);
+        EngineLoop.Run(30);
+        Click(Icons()[0]);
+        EngineLoop.Run(30);
+        Click(Icon(1030299));
+    }
+
+    // The drop where the felled tree stood, tapped and taken from the item picker.
+    static void PickDrop()
+    {
+        Assert.True(Until(() => Find<DropItem>() != null, 180));
+        Tap(Find<DropItem>());
         var picker = GameObject.Find("UI Root/Camera/ItemPicker");
         Assert.True(Until(() => picker.activeSelf, 30));
         EngineLoop.Run(30);
         UICamera.SimulateClick(picker.transform.Find("Button").gameObject);
-        Assert.True(Until(() => GlobalObject.Instance.UserRucksack.GetItemAmount(1032151) == 1, 120));
-        Assert.Equal(2, GlobalObject.Instance.UserRucksack.GetItemAmount(1030299));
     }
 
     [Fact]
@@ -675,19 +688,8 @@ public class QuestTests : IDisposable
         Fresh();
         EnterQuest(29);                                                         // the forest, first time: the felled tree's coconut handed in
         PickUp(1030299);
-        var tree = Find<Island.Quest.Tree>();
-        QuestPlayer.LocalPlayer.MoveToImmediate(tree.transform.position + new Vector3(0, 0, -2));
-        Tap(tree);
-        EngineLoop.Run(30);
-        Click(Icons()[0]);
-        EngineLoop.Run(30);
-        Click(Icon(1030299));
-        Assert.True(Until(() => Find<DropItem>() != null, 180));
-        Tap(Find<DropItem>());
-        var picker = GameObject.Find("UI Root/Camera/ItemPicker");
-        Assert.True(Until(() => picker.activeSelf, 30));
-        EngineLoop.Run(30);
-        UICamera.SimulateClick(picker.transform.Find("Button").gameObject);
+        Chop(Find<Island.Quest.Tree>());
+        PickDrop();
         Assert.True(Until(() => Scene == "QuestResult", 900));
         var ranking = Find<Island.UI.QuestResult.RankingResultBlock>();
         Assert.True(Until(() => ranking.IsShow && ranking.gameObject.activeSelf, 900));
