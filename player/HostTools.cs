@@ -62,6 +62,7 @@ namespace Island.Player {
 				Child(grid, "GridContents");
 				grid.AddComponent<Island.Base.Grid>();
 				var eye = new GameObject("BaseCamera");
+				Get<Camera>(eye, "GameObject/Camera").transform.localRotation = Quaternion.Euler(90, 0, 0);    // looks down on the ground, as the camp's
 				Get<nk_PostFX_FakeHDR>(eye, "GameObject/Camera").shader = Shader.Find(FakeHDRShader);
 				eye.AddComponent<Island.Base.BaseCamera>();
 				Child(new GameObject("ObjList"), "ScrollPanel/Grid");

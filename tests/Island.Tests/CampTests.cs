@@ -852,10 +852,33 @@ public class CampTests
         EngineLoop.Run(20);
         var rows = note.Find("Missions").Cast<Transform>().Select(t => t.name);
         Assert.Equal(new[] { "ヤシの実を集めよう", "木の枝を集めよう", "森の奥へ行こう" }, rows);   // the stage's missions, of any category
+        UICamera.SimulateClick(note.Find("Missions/森の奥へ行こう").gameObject);
+        EngineLoop.Run(2);
+        UICamera.SimulateClick(Find<Island.UI.TitlePlate>().transform.Find("Container/BackButton").gameObject);   // back to the map
+        Assert.True(Until(() => !note.gameObject.activeInHierarchy && map.gameObject.activeInHierarchy, 60));
+        EngineLoop.Run(10);
+        UICamera.SimulateClick(points[1].m_btnPointer.gameObject);
+        UICamera.SimulateClick(Shown<Island.UI.Base.WorldMapMessage>().m_objOk);    // stage 2 holds none of them
+        Assert.True(Until(() => note.gameObject.activeInHierarchy, 60));
+        EngineLoop.Run(20);
+        Assert.Equal(0, note.Find("Missions").childCount);
+        Assert.Equal("", note.Find("Mission/Name").GetComponent<UILabel>().text);
+        UICamera.SimulateClick(note.Find("Quest/Button").gameObject);               // nothing selected: nothing starts
+        EngineLoop.Run(30);
+        Assert.Equal("Base", Application.loadedLevelName);
+
+        UICamera.SimulateClick(Find<Island.UI.TitlePlate>().transform.Find("Container/BackButton").gameObject);
+        Assert.True(Until(() => !note.gameObject.activeInHierarchy && map.gameObject.activeInHierarchy, 60));
+        EngineLoop.Run(10);
+        UICamera.SimulateClick(points[0].m_btnPointer.gameObject);
+        UICamera.SimulateClick(Shown<Island.UI.Base.WorldMapMessage>().m_objOk);
+        Assert.True(Until(() => note.gameObject.activeInHierarchy, 60));
+        EngineLoop.Run(20);
         UICamera.SimulateClick(note.Find("Missions/木の枝を集めよう").gameObject);
         EngineLoop.Run(2);
         UICamera.SimulateClick(note.Find("Quest/Button").gameObject);
         Assert.True(Until(() => Application.loadedLevelName == "Quest", 120));
+        Assert.Equal(13, GlobalObject.Instance.SelectQuestMissionId);
     }
 
     [Fact]

@@ -392,8 +392,7 @@ public partial class TutorialTests : IDisposable
     [Fact]
     public void T10_Avatar_capture_shoots_the_icons_not_yet_written()
     {
-        World.Reset();
-        var server = World.Server();
+        var server = WithMaster();
         var root = Path.Combine(Path.GetTempPath(), "island-avatarcapture-" + Guid.NewGuid().ToString("N"));
         var cwd = Directory.GetCurrentDirectory();
         Directory.SetCurrentDirectory(Directory.CreateDirectory(root).FullName);
@@ -456,12 +455,21 @@ public partial class TutorialTests : IDisposable
                 UICamera.SimulateClick(building.transform.Find(id < 4010009 ? "No/Button" : "Yes/Button").gameObject);
                 EngineLoop.Run(5);
             }
-            var placed = Assert.Single(UnityEngine.Object.FindObjectOfType<Island.Base.Grid>().Contents.Values);
-            Assert.Equal(4010009, placed.Model.obj_id);
+            // A drag on the ground moves the camera on: the next facility comes up at the screen's new centre.
+            var centre = new Vector3(Screen.width / 2, Screen.height / 2, 0);
+            for (int i = 0; i <= 10; i++) { Input.SetMouse(centre + new Vector3(30 * i, 0, 0), true); EngineLoop.Step(); }
+            Input.SetMouse(centre + new Vector3(300, 0, 0), false); EngineLoop.Run(2);
+            UICamera.SimulateClick(GameObject.Find("Facility4010005"));
+            var menu = UnityEngine.Object.FindObjectOfType<Island.UI.Base.GridContentBuildingMenu>();
+            UICamera.SimulateClick(menu.transform.Find("Yes/Button").gameObject);
+            EngineLoop.Run(5);
+            var placed = UnityEngine.Object.FindObjectOfType<Island.Base.Grid>().Contents.Values.Select(c => c.Model).ToList();
+            Assert.Equal(new[] { 4010009, 4010005 }, placed.Select(m => m.obj_id));
+            Assert.NotEqual((placed[0].x_1, placed[0].y_1), (placed[1].x_1, placed[1].y_1));
 
             UICamera.SimulateClick(GameObject.Find("OutputButton"));
             var lines = File.ReadAllLines(Path.Combine(root, "Capture/output.txt"));
-            Assert.Equal(new[] { placed.Model.x_1 + "\t" + placed.Model.y_1 + "\t4010009\t1" }, lines);
+            Assert.Equal(placed.Select(m => m.x_1 + "\t" + m.y_1 + "\t" + m.obj_id + "\t1"), lines);
         }
         finally { Directory.SetCurrentDirectory(cwd); }
     }
@@ -535,7 +543,7 @@ public partial class TutorialTests : IDisposable
     [Fact]
     public void T14_Developer_test_scenes_answer_their_buttons()
     {
-        World.Reset();
+        WithMaster();
         var said = new System.Collections.Generic.List<string>();
         Action<string, LogType> log = (m, _) => said.Add(m);
         EngineLoop.Logged += log;

@@ -26,7 +26,9 @@ namespace Island.Tests {
 			Island.API.ClearRequestQueue();
 			EngineLoop.Reset();
 			RoomServer.Reset();
-			Island.Pool.UnloadAllAssetBundles();                           // no bundle download carries over, as at a new start
+			Island.Pool.UnloadAllAssetBundles();                           // no bundle download carries over, as at a new start:
+			Island.Pool.AssetBundles.Clear();                              // nor its list, nor what it cached
+			Island.Pool.commonCache.Clear();
 			FreshNetworkManager();
 			Island.Player.Host.RegisterAll();
 		}

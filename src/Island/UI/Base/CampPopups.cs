@@ -205,19 +205,20 @@ namespace Island.UI.Base
 
 		/// <summary>
 		/// The category's name and missions (a tap selects one), and the selected mission's name, description and
-		/// sub-missions.
+		/// sub-missions; a selection the list does not hold is dropped.
 		/// </summary>
 		void Render()
 		{
 			Transform missions = myTransform.Find("Missions"), subs = myTransform.Find("Mission/SubMissions");
 			Rows.Clear(missions);
 			Rows.Clear(subs);
+			var list = (WorldMapManager.swWorldMap ? GlobalObject.Instance.UserMissions.Where(m => m.Master.stage_id == WorldMapManager.selStageId)
+				: Category != null ? Category.Missions : Enumerable.Empty<Mission>()).ToList();
+			if (SelectedMission != null && !list.Any(m => m.mission_id == SelectedMission.mission_id)) SelectedMission = null;
 			var selected = SelectedMission != null ? SelectedMission.Master : null;
 			myTransform.Find("Category").GetComponent<UILabel>().text = Category != null ? Category.Master.name : "";
 			myTransform.Find("Mission/Name").GetComponent<UILabel>().text = selected != null ? selected.name : "";
 			myTransform.Find("Mission/Description").GetComponent<UILabel>().text = selected != null ? selected.description : "";
-			var list = WorldMapManager.swWorldMap ? GlobalObject.Instance.UserMissions.Where(m => m.Master.stage_id == WorldMapManager.selStageId)
-				: Category != null ? Category.Missions : Enumerable.Empty<Mission>();
 			foreach (var mission in list) {
 				var m = mission;
 				Rows.Add(missions, m.Master.name, () => { SelectedMission = m; Render(); });
@@ -263,10 +264,11 @@ namespace Island.UI.Base
 		}
 
 		/// <summary>
-		/// A quest for one starts at once; one for more opens the matching room, which connects and lists the mission's rooms.
+		/// With nothing selected nothing happens; a quest for one starts at once; one for more opens the matching room, which connects and lists the mission's rooms.
 		/// </summary>
 		void OnClickQuest()
 		{
+			if (SelectedMission == null) return;
 			var mission = SelectedMission.Master;
 			if (mission.stage_id == 0) return;
 			GlobalObject.Instance.SelectQuestMissionId = mission.mission_id;
