@@ -29,9 +29,10 @@ public partial class TutorialTests : IDisposable
 
     static void TapNavi() => UICamera.SimulateClick(NaviCharaL.Instance.gameObject);
 
+    // A bare UI scene, opened after the start has downloaded its data.
     static GameObject Scene()
     {
-        World.Reset();
+        WithMaster();
         return Island.Player.Host.UIScene();
     }
 
