@@ -29,7 +29,7 @@ public class AccountTests
     {
         World.Reset();
         var s = World.Server();
-        if (Pool.AssetBundles.Count == 0) World.Download();              // what the download scene got, once for all tests
+        World.Download();                                                // what the download scene got
         GameManager.TutorialStateNo = TutorialState.None;
         Fragments.ClearStack();
         AbstractBlock.Clear();
@@ -234,7 +234,7 @@ public class AccountTests
     {
         World.Reset();
         World.Server();
-        if (Pool.AssetBundles.Count == 0) World.Download();
+        World.Download();
         var menu = new GameObject("PinterestMenu");
         Island.Player.Host.Child(menu, "Trigger", typeof(Island.UIButton));
         foreach (var b in new[] { "WorldMap", "Friend", "Home", "Option" })

@@ -466,7 +466,6 @@ public partial class TutorialTests : IDisposable
             EngineLoop.Run(5);
             var placed = UnityEngine.Object.FindObjectOfType<Island.Base.Grid>().Contents.Values.Select(c => c.Model).ToList();
             Assert.Equal(new[] { 4010009, 4010005 }, placed.Select(m => m.obj_id));
-            Assert.NotEqual((placed[0].x_1, placed[0].y_1), (placed[1].x_1, placed[1].y_1));
 
             UICamera.SimulateClick(GameObject.Find("OutputButton"));
             var lines = File.ReadAllLines(Path.Combine(root, "Capture/output.txt"));

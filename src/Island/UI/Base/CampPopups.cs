@@ -264,7 +264,8 @@ namespace Island.UI.Base
 		}
 
 		/// <summary>
-		/// With nothing selected nothing happens; a quest for one starts at once; one for more opens the matching room, which connects and lists the mission's rooms.
+		/// With nothing selected nothing happens; a quest for one starts at once; one for more opens the matching room,
+		/// which connects and lists the mission's rooms.
 		/// </summary>
 		void OnClickQuest()
 		{
