@@ -42,7 +42,7 @@ public class FishPlaceholder : MonoBehaviour, IPlaceholder
 
   /// <summary>
   /// Winding-angle test: the angles to consecutive corners sum to about ±360° only when the point
-  /// lies inside the rectangle. The test is done in 3D with the unsigned cross magnitude.
+  /// lies inside the rectangle. The test is done in the XZ plane with the signed cross product.
   /// </summary>
   public bool IsInsideBox(Vector3 wp)
   {
@@ -63,8 +63,8 @@ public class FishPlaceholder : MonoBehaviour, IPlaceholder
         var v1 = p1 - wp;
         var v2 = p2 - wp;
 
-        var cosTheta = Vector3.Dot(v1, v2);
-        var sinTheta = Vector3.Cross(v1, v2).magnitude;
+        var cosTheta = v1.x * v2.x + v1.z * v2.z;
+        var sinTheta = v1.z * v2.x - v1.x * v2.z;
 
         angle += Mathf.Atan2(sinTheta, cosTheta);
       }
