@@ -69,13 +69,22 @@ namespace Island
 				{
 					var old = tasks.First();
 					tasks.Remove(old);
-					yield return StartCoroutine(old);
+					var done = false;
+					var running = StartCoroutine(RunTask(old, () => done = true));
+					while (running != null && !done && !destroyed && gameObject.activeInHierarchy) yield return null;
+					if (destroyed) break;
 					changed.OnNext(Unit.Default);
 				}
 
 				// Checked after each step, so the loop ends soon after OnDestroy.
 				if (destroyed) break;
 			}
+		}
+
+		private IEnumerator RunTask(IEnumerator task, Action onDone)
+		{
+			yield return StartCoroutine(task);
+			onDone();
 		}
 
 		//くっつけるモデルが変わったら変更して下さい
