@@ -61,9 +61,9 @@ public class AvatarLoaderCombineStrategy : IAvatarLoaderStrategy
 			avatarCombine.skinColor = loader.LooksModel.SkinColor.color;
 			avatarCombine.eyeColor = loader.LooksModel.EyeColor.color;
 			avatarCombine.hairColor = loader.LooksModel.HairColor.color;
-			avatarCombine.faceEyesID = loader.LooksModel.eye.ToString();
-			avatarCombine.faceEyebrowsID = loader.LooksModel.eyebrow.ToString();
-			avatarCombine.faceMouthID = loader.LooksModel.mouth.ToString();
+			avatarCombine.faceEyesID = loader.ConvertToLooksId(loader.LooksModel.eye);
+			avatarCombine.faceEyebrowsID = loader.ConvertToLooksId(loader.LooksModel.eyebrow);
+			avatarCombine.faceMouthID = loader.ConvertToLooksId(loader.LooksModel.mouth);
 			yield return SingletonMonobehaviour.Instance.StartCoroutine(avatarCombine.MeshCombine());
 		}
 	}
