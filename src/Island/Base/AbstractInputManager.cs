@@ -86,7 +86,9 @@ namespace Island.Base {
 			}
 
 			easyTouchDisabled = false;
-			DelegateEasyTouch();
+			if (delegated) {
+				DelegateEasyTouch();
+			}
 			return true;
 		}
 
@@ -377,6 +379,7 @@ namespace Island.Base {
 			// EasyTouch events are static, so the handlers must be removed or they keep firing on
 			// a destroyed object.
 			UnDelegates();
+			UnDelegateEasyTouch();
 			disposables.Dispose();
 			easyTouchDisposable.Dispose();
 			onMovingMenuAppear = null;
