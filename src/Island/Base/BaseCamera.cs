@@ -310,7 +310,7 @@ namespace Island.Base {
 				hit = Physics.RaycastAll(ray);
 			}
 			else {
-				hit = Physics.RaycastAll(ray, float.MaxValue, layer);
+				hit = Physics.RaycastAll(ray, float.MaxValue, 1 << layer);
 			}
 			
 			// The tag filter runs after the cast and leaves the order unchanged.
@@ -328,6 +328,7 @@ namespace Island.Base {
 			var ray = cameraComponent.ScreenPointToRay(screenPosition);
 
 			RaycastHit[] result = Physics.RaycastAll(ray);
+			Array.Sort(result, (a, b) => a.distance.CompareTo(b.distance));
 			foreach (var h in result) {
 				if (h.collider.tag == tag) {
 					hit = h;
