@@ -78,7 +78,7 @@ namespace Island.Base {
                     // from.
                     List<GridContent> contents = grid.Contents.Values.ToList();
                     Cell to = comeFrom;
-                    if (0 < contents.Count) {
+                    if (0 < contents.Where(c => c.Model.Type == Content.FacilityType.Home).Count()) {
                         IEnumerable<Cell> shufleCells =
                                 contents
                                         .Where(c => c.Model.Type == Content.FacilityType.Home)
