@@ -169,9 +169,8 @@ namespace Island.Base
 				this.container.localPosition = UnityEngine.Vector3.zero;
 				this.animation.Play("0121_sheepWalk");
 		
-				// Both start at zero so the first frame picks a real target unless the sheep sits
-				// at zero.
-				UnityEngine.Vector3 start, end = start = UnityEngine.Vector3.zero;
+				// Both start at the current position so the first frame picks a real target.
+				UnityEngine.Vector3 start, end = start = myTransform.localPosition;
 				float duration = 0;
 				float elapsed = 0;
 				
