@@ -181,6 +181,9 @@ namespace Island.Base {
                 model.transform.localPosition = Vector3.zero;
                 model.transform.localScale = Vector3.one;
                 model.transform.localRotation = Quaternion.identity;
+                if (this.modelGameObject != null) {
+                    GameObject.Destroy(this.modelGameObject);
+                }
                 this.modelGameObject = model;
                 // Reapplies the current layer so a model loaded while highlighted is highlighted
                 // too.
