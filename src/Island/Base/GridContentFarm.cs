@@ -177,7 +177,7 @@ namespace Island.Base
                         anon.farm.CanStartCombine(master, 1)
                             .Finally(() => dragEnable = true)
                             .Where(canStartCombine => canStartCombine)
-                            .Subscribe(_ => anon.farm.StartCombine(master, 1, Math.Max(1, Model.manured_value * 2)))
+                            .Subscribe(_ => anon.farm.StartCombine(master, 1, Math.Max(1, anon.farm.Model.manured_value * 2)))
                             .AddTo(onHideDisposables);
                     }
                 })
