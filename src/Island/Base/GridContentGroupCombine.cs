@@ -224,7 +224,7 @@ namespace Island.Base
 		public override void ManagedUpdate()
 		{
 			base.ManagedUpdate();
-			if (popupList.IsShow) {
+			if (popupList.IsShow && lists != null && list != null) {
 				UpdateWaitList();
 			}
 			// Finish checks run only while some recipe is running.
@@ -247,14 +247,15 @@ namespace Island.Base
 			// only that unit is fetched.
 			if (iCount > 1) {
 				Debug.Log (" Auto Update - List");
-				// Each refresh adds the handler to the event again, so repeated refreshes can
-				// attach it more than once.
+				// The handler is removed before it is added, so repeated refreshes attach it once.
+				list.OnFinishReceiveGCList -= showPopupList;
 				list.OnFinishReceiveGCList += showPopupList;
 				list.GetGroupCombineList ();
 				return;
 			}
 			if (iCount == 1) {
 				Debug.Log (" Auto Update - Unit");
+				list.OnFinishReceiveGCUnit -= showPopupUnit;
 				list.OnFinishReceiveGCUnit += showPopupUnit;
 				Island.Model.GroupCombine model = lists.Where (r => r.Value.flgWait == true).SingleOrDefault ().Value;
 				list.GetGroupCombineUnit(model.user_id , model.co_combine_id);
