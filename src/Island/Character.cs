@@ -251,7 +251,18 @@ namespace Island
 				});
 			}
 
+			// One run, cancelled by Reset; its end is passed on through a subject, so a Reset from
+			// Idle or from a caller's OnNext does not swallow the completion.
+			var ended = new ReplaySubject<Unit>();
 			requests
+				.Subscribe(_ => { }, Debug.LogError, () =>
+				{
+					ended.OnNext(Unit.Default);
+					ended.OnCompleted();
+				})
+				.AddTo(disposeOnReset);
+
+			ended
 				.Subscribe(_ =>
 				{
 					if (idleWhenAnimationEnd)
@@ -261,7 +272,7 @@ namespace Island
 				})
 				.AddTo(disposeOnReset);
 
-			return requests;
+			return ended.AsObservable();
 		}
 
 		public void LookAt(Vector3 look)
