@@ -409,7 +409,7 @@ namespace Island
 			// "Grid" itself from being destroyed.
 			Transform[] assetTransform = gridItemTransform.gameObject.GetComponentsInChildren<Transform> ();
 			foreach (var item in assetTransform) {
-				if (item.gameObject.name != "Grid") {
+				if (item != null && item.gameObject.name != "Grid") {
 					// DestroyImmediate clears the old icons at once so they are not counted
 					// alongside the new ones.
 					DestroyImmediate (item.gameObject);
