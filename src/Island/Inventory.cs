@@ -74,6 +74,7 @@ namespace Island
 			IsReadOnly = true;
 
 			original.OnAdd.Subscribe(tuple => {
+				maxAmount = Mathf.Max(maxAmount, original.MaxAmount);
 				IsReadOnly = false;
 				// Replays go through this view's own filter and caps, so a source item outside the
 				// filter is skipped.
@@ -236,7 +237,7 @@ namespace Island
 			var lackItems = GetLackItems(consumeItems);
 			var needDiamond = NeedDiamondToConsume(consumeItems, rate);
 			
-			if(User.Instance.ConsumeDiamond(needDiamond)) {
+			if(CanAddItem(lackItems) && User.Instance.ConsumeDiamond(needDiamond)) {
 				// Adds exactly the shortfall, then retries the full consume, which now has enough.
 				Add(lackItems);
 				return ConsumeItem(consumeItems);
@@ -252,7 +253,7 @@ namespace Island
 
 		public IEnumerable<ItemPair> GetLackItems(IEnumerable<ItemPair> items)
 		{
-			return items.Select(item => {
+			return items.GetNormalizedPairs().Select(item => {
 				return new ItemPair(item.item_id, Mathf.Max(item.amount - this.GetItemAmount(item.item_id), 0));
 			}).Where(item => 0 < item.amount);
 		}
