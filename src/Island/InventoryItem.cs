@@ -53,8 +53,12 @@ namespace Island {
 			this.original = original;
 
 			if (original != null) {
+				var weakSelf = new WeakReference (this);
 				original.OnAmountChange.Subscribe (i => {
-					this.amount = i.After;
+					var self = weakSelf.Target as InventoryItem;
+					if (self != null) {
+						self.amount = i.After;
+					}
 				}).AddTo(disposables);
 			}
 				
