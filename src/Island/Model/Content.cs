@@ -449,7 +449,8 @@ namespace Island.Model
 				reason == Reason.CanNotBuildContent.ShortItem || 
 				reason == Reason.CanNotBuildContent.ShortCoin) {
 				
-				if (GlobalObject.Instance.UserWarehouse.ConsumeItemWithDiamond (Master.item_pairs, 4) 
+				if (User.Instance.CanConsumeDiamond (NeedDiamondToBuild ())
+					&& GlobalObject.Instance.UserWarehouse.ConsumeItemWithDiamond (Master.item_pairs, 4) 
 					&& User.Instance.ConsumeCoinWithDiamond (Master.need_coin)) {
 					
 					IsWaiting.Value = true;
@@ -521,7 +522,8 @@ namespace Island.Model
 				reason == Reason.CanNotUpgrade.ShortItem || 
 				reason == Reason.CanNotUpgrade.ShortCoin) {
 				
-				if ((GlobalObject.Instance.UserWarehouse.ConsumeItemWithDiamond (Next.item_pairs, 4) 
+				if ((User.Instance.CanConsumeDiamond (NeedDiamondToUpgrade ())
+					&& GlobalObject.Instance.UserWarehouse.ConsumeItemWithDiamond (Next.item_pairs, 4) 
 					&& User.Instance.ConsumeCoinWithDiamond (Next.need_coin))) {
 					IsWaiting.Value = true;
 					var req = API.UpgradeStart (id);
