@@ -51,6 +51,7 @@ namespace Island.Model
 			{
 				status = newly.status;
 				new_flag = newly.new_flag;
+				clear_flag = newly.clear_flag;
 				activate_rate = newly.activate_rate;
 				challenge_cnt = newly.challenge_cnt;
 				clear_cnt = newly.clear_cnt;
