@@ -30,7 +30,10 @@ namespace Island.Model
 					foreach(var s in map.stage)
 					{
 						var oldStage = oldMap.stage.Where(st => st.stage_id == s.stage_id).SingleOrDefault();
-						oldStage.Update(s);
+						if(oldStage != null)
+						{
+							oldStage.Update(s);
+						}
 					}
 				}
 				else
