@@ -100,8 +100,14 @@ namespace Island.Model
         /// <summary>
         /// 既存データを反映
         /// </summary>
-		public Recipe(int combine_id, int user_obj_id, int useRecipeCount, int tension, int outputFacotr, DateTime startCombineAt) : this(combine_id, user_obj_id, useRecipeCount, tension, outputFacotr)
+		public Recipe(int combine_id, int user_obj_id, int useRecipeCount, int tension, int outputFacotr, DateTime startCombineAt) : this()
 		{
+			this.combine_id = combine_id;
+			this.user_obj_id = user_obj_id;
+			this.useRecipeCount = useRecipeCount;
+			this.status = 1;//-> inprogress
+			this.id = Island.Timer.NowUnixTime();
+			this.item_list = Master.out_item_pairs.Select(item => new ItemPair(item.item_id, item.amount * useRecipeCount * outputFacotr)).ToList();
 			this.complete_date = startCombineAt.AddSeconds(Master.CalculateNeedTime(tension, useRecipeCount)).ToString();
 		}
 
