@@ -31,6 +31,7 @@ namespace UniRx
         public static IObservable<T> TakeWhile<T>(this IObservable<T> source, Func<T, bool> predicate) => R.TakeWhile(source, predicate);
         public static IObservable<T> TakeUntil<T, TOther>(this IObservable<T> source, IObservable<TOther> other) => R.TakeUntil(source, other);
         public static IObservable<T> Skip<T>(this IObservable<T> source, int count) => R.Skip(source, count);
+        public static IObservable<T> First<T>(this IObservable<T> source) => R.FirstAsync(source);
         public static IObservable<T> SkipWhile<T>(this IObservable<T> source, Func<T, bool> predicate) => R.SkipWhile(source, predicate);
         public static IObservable<T> SkipUntil<T, TOther>(this IObservable<T> source, IObservable<TOther> other) => R.SkipUntil(source, other);
         public static IObservable<T> DistinctUntilChanged<T>(this IObservable<T> source) => R.DistinctUntilChanged(source);

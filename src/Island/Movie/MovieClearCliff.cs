@@ -24,8 +24,8 @@ namespace Island.Movie
 		}
 
         /// <summary>
-        /// Loads the set, then the tiles and characters, and plays once the character stream
-        /// reports loaded.
+        /// Loads the set, then the tiles and characters, and plays once the tiles and characters
+        /// report loaded.
         /// </summary>
         protected override void InitAndPlay(){
             Pool.LoadFromBundleAsync<GameObject> ("Prefabs/Quest/Movies/MovieSetClearCliff")
@@ -41,11 +41,13 @@ namespace Island.Movie
 
                 var moveCharacters = CharactersLoad();
                     Observable.Merge (
-                        tile_cliff.Select(t => 0),
-                        tile_jungle.Select(t => 1),
-                        moveCharacters.Select(c => 2)
+                        tile_cliff.Select(t => 1),
+                        tile_jungle.Select(t => 2),
+                        moveCharacters.Select(c => 4)
                     )
-                    .Where (m => m == 2)
+                    .Scan ((a, b) => a | b)
+                    .Where (m => m == 7)
+                    .First ()
                     .Subscribe (m => {
                             var tile_jungle_obj = GameObject.Find("jungle_1000_1(Clone)");
                             // The jungle tile is found by its clone name, so the Find fails if the
