@@ -33,13 +33,12 @@ namespace Island.Movie
 						var tileLoad2 = TileLoad(tileName2);
 						var characterLoad = CharactersLoad();
 
-						// Each source maps to its own index, so only the character load (2)
-						// triggers Play and the tile move.
-						Observable.Merge(
+						// Each source maps to its own index, and Play and the tile move run
+						// only once both tiles and the characters have loaded.
+						Observable.Zip(
 									tileLoad.Select(t => 0),
 									tileLoad2.Select(t => 1),
 									characterLoad.Select(c => 2))
-							.Where(m => m == 2)
 							.Subscribe(m =>
 							{
 								Play();
