@@ -66,6 +66,7 @@ namespace UniRx
         public static IObservable<IList<T>> Zip<T>(this IEnumerable<IObservable<T>> sources) => R.Zip(sources);
         public static IObservable<IList<T>> Zip<T>(params IObservable<T>[] sources) => R.Zip(sources);
         public static IObservable<TResult> Zip<TLeft, TRight, TResult>(this IObservable<TLeft> left, IObservable<TRight> right, Func<TLeft, TRight, TResult> selector) => R.Zip(left, right, selector);
+        public static IObservable<TResult> Zip<T1, T2, T3, TResult>(this IObservable<T1> source1, IObservable<T2> source2, IObservable<T3> source3, Func<T1, T2, T3, TResult> selector) => R.Zip(source1, source2, source3, selector);
         public static IObservable<IList<T>> CombineLatest<T>(this IEnumerable<IObservable<T>> sources) => R.CombineLatest(sources);
         public static IObservable<T> Switch<T>(this IObservable<IObservable<T>> sources) => R.Switch(sources);
         public static IObservable<T> Repeat<T>(this IObservable<T> source) => R.Repeat(source);

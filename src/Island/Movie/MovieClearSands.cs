@@ -28,12 +28,13 @@ namespace Island.Movie
 						var tileLoad2 = TileLoad(tileName2);
 						var characterLoad = CharactersLoad();
 
-						// Only the character load's index 2 passes, so tile values never trigger
-						// Play.
-						Observable.Merge(
+						// Waits for both tiles and the characters, so Play runs only once all
+						// are loaded.
+						Observable.Zip(
 									tileLoad.Select(t => 0),
 									tileLoad2.Select(t => 1),
-									characterLoad.Select(c => 2))
+									characterLoad.Select(c => 2),
+									(a, b, c) => c)
 							.Where(m => m == 2)
 							.Subscribe(m =>
 							{
