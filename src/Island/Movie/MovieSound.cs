@@ -57,8 +57,9 @@ namespace Island.Movie
 					}else if(cnt == startFrame_04){
 						if(crossFade_03_04){
 							SoundManager.Instance.CrossFadeBGM(sound_04, 2);
+						}else{
+							SoundManager.Instance.PlaySE(sound_04, 0, false, false, false);
 						}
-						SoundManager.Instance.PlaySE(sound_04, 0, false, false, false);
 					}
 
 				});
