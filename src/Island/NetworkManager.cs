@@ -186,9 +186,7 @@ namespace Island
 
         private static IObservable<ReceiveRaiseEventParam> CustomEventStream(bool handleException)
         {
-            var subject = new Subject<ReceiveRaiseEventParam>();
-
-            onEventCall.Subscribe(e =>
+            return Observable.Create<ReceiveRaiseEventParam>(subject => onEventCall.Subscribe(e =>
             {
                 // res_status==1 は共通のエラー
                 if (100 <= e.eventCode && e.GetHash().ContainsKey("res_status") && (int) e.GetHash()["res_status"] == 1)
@@ -198,9 +196,7 @@ namespace Island
                 }
                 else
                     subject.OnNext(e);
-            });
-
-            return subject.AsObservable();
+            }));
         }
 
         private void Awake()
