@@ -25,6 +25,7 @@ namespace Island {
 				target = null;
                 rendered = true;
 			}
+			Graphics.Blit(source, destination);
         }
 
         void Blur(RenderTexture source, RenderTexture destination) {
