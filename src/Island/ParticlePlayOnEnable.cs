@@ -45,10 +45,10 @@ namespace Island
 			// Looping systems never finish, so they are left out of the end-time calculation.
 			particles = myGameObject.GetComponentsInChildren<ParticleSystem>().Where (p => !p.loop).ToArray ();
 			// The last element has the largest delay plus duration: delay 0.5 with duration 2
-			// gives 2.5 s, which beats 2.0 s. With no non-looping system, last is null and the
-			// next line throws.
+			// gives 2.5 s, which beats 2.0 s. With no non-looping system, last is null and
+			// lastDuration keeps its default.
 			ParticleSystem last = particles.OrderBy (p => p.startDelay + p.duration).LastOrDefault ();
-			lastDuration = last.duration + last.startDelay;
+			if (last != null) lastDuration = last.duration + last.startDelay;
 		}
 
 		/// <summary>
