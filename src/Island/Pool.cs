@@ -135,10 +135,12 @@ namespace Island {
         observer.OnCompleted();
         yield break;
       } else {
+        loadingAssetBundles.Add(asset);
         // キャッシュがまだ準備できていない
         while(!Caching.ready || !Caching.enabled) {
           yield return null;
           if(cancelToken.IsCancellationRequested) {
+            loadingAssetBundles.Remove(asset);
             yield break;
           }
         }
@@ -147,8 +149,7 @@ namespace Island {
         // download of the same url.
         var www = WWW.LoadFromCacheOrDownload(asset.url, asset.version);
         www.threadPriority = priority;
-        // Added only after Caching is ready, so waiters above block only during the real download.
-        loadingAssetBundles.Add(asset);
+        // Added before waiting for Caching, so waiters above also block while the cache gets ready.
 
         // 回線の接続が切れた場合
         var disconnect = false;
@@ -398,13 +399,17 @@ namespace Island {
 
     private static IEnumerator CreateCacheFromBundleCoroutine(Dictionary<string, UnityEngine.Object> cache, Island.Model.AssetBundle model, params string[] paths) {
       var hasLoadedModel = false;
+      Exception error = null;
       CreateCacheFromBundle(cache, model, paths).Subscribe(
         _ => {},
-        (e) => { throw e; },
+        (e) => { error = e; },
         () => { hasLoadedModel = true; }
       );
-      while(!hasLoadedModel) {
+      while(!hasLoadedModel && error == null) {
         yield return null;
+      }
+      if(error != null) {
+        throw error;
       }
     }
 
