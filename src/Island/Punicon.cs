@@ -198,6 +198,7 @@ namespace Island {
 
 		void TouchStart(Vector2 screenPosition) {
 			if(touchEndDisposable != null) touchEndDisposable.Dispose();
+			go.SetActive(true);
 
 			var screenToP = cam.ScreenToWorldPoint(screenPosition);
 			screenToP.z = 0;
