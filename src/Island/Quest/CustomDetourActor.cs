@@ -69,6 +69,8 @@ namespace Island.Quest {
 
 				agentId = q.Crowd.AddAgent (new float[] { cuy.position.x, cuy.position.y, cuy.position.z }, crowdParams);
 				query = q;
+				// A new agent has no move target yet, so the next Update must request one.
+				targetPos = new Vector3 (float.NaN, float.NaN, float.NaN);
 			} else {
 				Debug.LogError ("Scene does not have a Nav Mesh Query, one must be added.");
 			}
