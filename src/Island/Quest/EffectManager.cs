@@ -20,7 +20,7 @@ namespace Island.Quest {
 
 			NetworkManager.OnEventCall.Where (r => r.eventCode == CustomEventCode.EffectManagerInstantiate)
 				.Select(r => new InstantiateInfo(r.GetHash()))
-				.Subscribe(DoInstantiate);
+				.Subscribe(DoInstantiate).AddTo(this);
 		}
 
 		/// <summary>
