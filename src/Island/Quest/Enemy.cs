@@ -148,10 +148,14 @@ namespace Island.Quest
             .Take(1)
             .SelectMany(__ =>
             {
-              return Observable.Merge(
-                this.StartDeadAnimation(),
+              return Observable.Zip(
+                // A hidden enemy's animation does not run, so being hidden ends the wait for it.
+                this.StartDeadAnimation()
+                .Merge(Observable.EveryUpdate().Where(___ => !isShow).Select(___ => Unit.Default))
+                .Take(1),
                 Observable.Timer(TimeSpan.FromSeconds(1))
-                .Select(___ => Unit.Default)
+                .Select(___ => Unit.Default),
+                (a, b) => Unit.Default
               );
             })
             .SelectMany(__ => Observable.EveryUpdate())
@@ -456,9 +460,9 @@ namespace Island.Quest
     {
       base.Send(stream, info);
 
-      // Animal data is written only once it is initialized and placed on a tile, which must match
+      // Animal data follows whenever the base classes wrote theirs (placed on a tile), which is
       // what Receive expects to read.
-      if (initialized && CurrentTile != null)
+      if (CurrentTile != null)
       {
         this.Animal.OnSend(stream, info);
       }
