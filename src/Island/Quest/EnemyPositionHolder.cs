@@ -36,8 +36,13 @@ namespace Island.Quest
     }
 
     /// <summary>
-    /// The name does not match Unity's OnDestroy message, so Unity never calls it.
+    /// Called from Unity's OnDestroy message to release all holders.
     /// </summary>
+    private void OnDestroy()
+    {
+      OnDestory();
+    }
+
     private void OnDestory()
     {
       foreach (var holder in this.holders)
