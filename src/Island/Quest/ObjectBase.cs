@@ -21,8 +21,9 @@ namespace Island.Quest
         /// </summary>
         public static void InvokeUpdate()
         {
-            foreach (var o in Objects)
+            foreach (var o in Objects.ToArray())
             {
+                if (o == null) continue;
                 o.ManagedUpdate();
             }
         }
