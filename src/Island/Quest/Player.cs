@@ -708,11 +708,10 @@ namespace Island.Quest
 
     protected IObservable<object> ReceiveJointEmotionRequest(int sender_actor_id, int emotion, float distance)
     {
-      // If the sender has no registered Player, 0 is returned instead of a bool, and the caller's
-      // cast to bool would fail on it.
+      // If the sender has no registered Player, the request is declined with false.
       if (!Players.ContainsKey(sender_actor_id))
       {
-        return Observable.Return<object>(0);
+        return Observable.Return<object>(false);
       }
       var reply = new Subject<bool>();
       scheduledState = new Island.Quest.State.Player.StateReceiveJointEmotion(this, Players[sender_actor_id], (Emotion)emotion, distance, () =>
