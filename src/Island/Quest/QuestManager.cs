@@ -423,7 +423,7 @@ namespace Island.Quest
 			// Death is reported only if the player is still dead 2 seconds later, which gives a
 			// revive in that window a chance to cancel it. Any earlier subscription is disposed so
 			// a recreated player is not reported twice.
-			notifyDeadDisposable = Player.LocalPlayer.IsDead.Where(isDead => isDead).Delay(TimeSpan.FromSeconds(2.0)).Where(_ => Player.LocalPlayer != null && Player.LocalPlayer.IsDead.Value).DistinctUntilChanged().Subscribe(__ => NotifyDead());
+			notifyDeadDisposable = Player.LocalPlayer.IsDead.DistinctUntilChanged().Where(isDead => isDead).Delay(TimeSpan.FromSeconds(2.0)).Where(_ => Player.LocalPlayer != null && Player.LocalPlayer.IsDead.Value).Subscribe(__ => NotifyDead());
 			notifyDeadDisposable.AddTo(disposables);
 		}
 
@@ -663,14 +663,15 @@ namespace Island.Quest
 					// change into the result scene.
 					UnityEngine.GameObject.DontDestroyOnLoad(questMap.gameObject);
 					var poolTransform = UnityEngine.GameObject.Find("ObjectPool").transform;
-					// Reparenting inside the loop changes childCount, so this loop depends on
-					// which children are active.
+					// Reparenting inside the loop changes childCount, so the index steps back
+					// after each moved child.
 					for (int i = 0; i < poolTransform.childCount; i++)
 					{
 						var child = poolTransform.GetChild(i);
 						if (child.gameObject.activeSelf)
 						{
 							child.parent = questMap.transform;
+							i--;
 						}
 					}
 					SceneManager.Instance.ChangeToQuestResultScene();
