@@ -127,6 +127,10 @@ namespace Island.Quest
 
         public IDisposable Subscribe(IObserver<ReceiveRaiseEventParam> observer)
         {
+            if (observable == null)
+            {
+                return Observable.Empty<ReceiveRaiseEventParam>().Subscribe(observer);
+            }
             return observable.Subscribe(observer);
         }
 
