@@ -213,7 +213,7 @@ namespace Island {
 				currentSource = null;
 				// Undoes the BGMVolume and base scaling to get the fade-out start factor; with
 				// BGMVolume 0 this divides by zero.
-				var startVolume = previous.volume / BGMVolume.Value * BaseBGMVolume;
+				var startVolume = previous.volume / BGMVolume.Value / BaseBGMVolume;
 
 				Util.ElapsedStream ()
 					.TakeWhile (t => t < duration)
