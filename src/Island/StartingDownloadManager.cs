@@ -13,6 +13,7 @@ namespace Island
 		public GameObject m_objLoadScreen;
 		public UIManager m_uiManager;
 		private VideoPlayerPlugin vp;
+		private bool m_clicked;
 
 		override protected void Awake()
 		{
@@ -58,6 +59,8 @@ namespace Island
 		void OnClick()
 		{
 			Debug.Log("OnClick");
+			if (m_clicked) return;
+			m_clicked = true;
 			EasyTouch.On_TouchUp -= OnSimpleTap;
 
 			vp.Stop();
