@@ -120,7 +120,7 @@ namespace Island.Task {
 		public void RemoveAllTask()
 		{
 			if (running != null) {
-				RemoveTask (running);
+				StopRunningTask (true);
 			}
 			foreach(var t in tasks.ToArray()){
 				RemoveTask (t);
