@@ -161,7 +161,13 @@ namespace Island
 					Texture2D copyTexture = new Texture2D(texture.width, texture.height, TextureFormat.ARGB32, true);
 					// ReadPixels copies from the currently active render target, not from texture
 					// itself.
+					RenderTexture tmpRT = RenderTexture.GetTemporary(texture.width, texture.height, 0, RenderTextureFormat.ARGB32);
+					Graphics.Blit(texture, tmpRT);
+					RenderTexture prevRT = RenderTexture.active;
+					RenderTexture.active = tmpRT;
 					copyTexture.ReadPixels(new Rect(0, 0, texture.width, texture.height), 0, 0);
+					RenderTexture.active = prevRT;
+					RenderTexture.ReleaseTemporary(tmpRT);
 					copyTexture.Apply();
 
 					//2.データ作成
