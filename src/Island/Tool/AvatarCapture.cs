@@ -238,13 +238,16 @@ namespace Island.Tool{
 				
 				RenderTexture.active = rt0;
 				mainCam.Render();
-				// Runs the post-effect shader over the render in place, while rt0 stays the active
-				// target for ReadPixels.
-				Graphics.Blit(rt0,rt0,mat);
+				// Runs the post-effect shader over the render through a temporary copy, while rt0
+				// stays the active target for ReadPixels.
+				var rtTmp = RenderTexture.GetTemporary(width,height,0,RenderTextureFormat.ARGB32);
+				Graphics.Blit(rt0,rtTmp);
+				Graphics.Blit(rtTmp,rt0,mat);
+				RenderTexture.ReleaseTemporary(rtTmp);
+				RenderTexture.active = rt0;
 				
-				// Reads a Screen-sized rect into a width×height texture, which assumes the active
-				// target matches the texture size.
-				tex.ReadPixels(new Rect(0.0f,0.0f,Screen.width,Screen.height),0,0);
+				// Reads a width×height rect from the active target into the texture.
+				tex.ReadPixels(new Rect(0.0f,0.0f,width,height),0,0);
 				tex.Apply();
 				
 				var bytes = tex.EncodeToPNG();
