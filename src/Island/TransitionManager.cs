@@ -43,8 +43,8 @@ namespace Island {
 		}
 
 		/// <summary>
-		/// Starting a fade cancels the previous one; that cancelled fade never emits, so its
-		/// waiters are left waiting.
+		/// Starting a fade cancels the previous one; that cancelled fade completes without
+		/// emitting.
 		/// </summary>
 		IObservable<Unit> CreateFade(float startAlpha, float endAlpha, float duration){
 			Reset ();
@@ -56,17 +56,22 @@ namespace Island {
 			var subject = new Subject<Unit> ();
 			var start = startAlpha;
 			var end = endAlpha;
-			disposable = Util.ElapsedStream()
+			var finished = false;
+			// A fade cancelled before its end completes without emitting; a fade started from a
+			// finished one's OnNext does not complete it early.
+			var cancel = Disposable.Create (() => { if (!finished) subject.OnCompleted (); });
+			disposable = StableCompositeDisposable.Create (cancel, Util.ElapsedStream()
 				.TakeWhile(elapsed => elapsed < duration)
 				.Subscribe(elapsed => {
 					this.SetAlpha(Easing.EaseInOutQuad(elapsed, start, end - start, duration));	
 				}, () => {
+					finished = true;
 					SetAlpha(end);
 					// Emits only after the final alpha is set, so subscribers see the finished
 					// state.
 					subject.OnNext(Unit.Default);
 					subject.OnCompleted();
-				});
+				}));
 			return subject.AsObservable();
 		}
 
@@ -86,15 +91,19 @@ namespace Island {
 			bool complete = true;
             FadeIn(duration).Subscribe(_ => {
 				complete = false;
+            }, () => {
+				complete = false;
             });
 			Debug.Log ("#Hoge2");
-			// The flag is true while waiting and turns false when the fade emits.
+			// The flag is true while waiting and turns false when the fade emits or completes.
 			while (complete) { yield return null; }
         }
 
         public IEnumerator FadeOutAsCoroutine(float duration = DefaultDuration){
 			bool complete = true;
 			FadeOut(duration).Subscribe(_ => {
+				complete = false;
+			}, () => {
 				complete = false;
 			});
 			while (complete) { yield return null; }

@@ -40,6 +40,11 @@ namespace UniRx
         public static IDisposable Create(Action disposeAction) { return RxD.Disposable.Create(disposeAction); }
     }
 
+    public static class StableCompositeDisposable
+    {
+        public static IDisposable Create(IDisposable disposable1, IDisposable disposable2) { return RxD.StableCompositeDisposable.Create(disposable1, disposable2); }
+    }
+
     public sealed class CompositeDisposable : ICollection<IDisposable>, IDisposable
     {
         readonly RxD.CompositeDisposable inner;
