@@ -14,9 +14,9 @@ public class AdjustTips : MonoBehaviour {
 		Transform bg = transform.Find("bg_black");
 		bg.gameObject.SetActive(false);
 		Transform transBg_balloon = transform.Find("bg_balloon");
-		// Adds a new sprite rather than fetching one, so bg_balloon holds a sprite with alpha 0
+		// Fetches the existing sprite, so bg_balloon holds a sprite with alpha 0
 		// from the start.
-		bg_balloon = transBg_balloon.gameObject.AddComponent<UISprite>();
+		bg_balloon = transBg_balloon.GetComponent<UISprite>();
 		bg_balloon.alpha = 0;
 		Transform transBg_tips_right = transform.Find("bg_tips_right");
 		bg_tips_right = transBg_tips_right.GetComponent<UISprite>();
