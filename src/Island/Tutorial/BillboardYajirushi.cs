@@ -14,6 +14,12 @@ public class BillboardYajirushi : MonoBehaviour {
 	protected Tweener tweenUpdown;
 	protected Sequence tweenLongtap;
 	protected Transform transTapNavi;
+	private Vector3 defaultContainerEuler;
+	private Vector3 defaultContainerScale;
+	private Vector3 defaultContainerPosition;
+	private Vector3 defaultLabelEuler;
+	private UILabel.Overflow defaultLabelOverflow;
+	private int defaultLabelFontSize;
 
 	public bool AnimationOn{
 		set{
@@ -98,6 +104,12 @@ public class BillboardYajirushi : MonoBehaviour {
 		tweenLongtap.Pause();
 		tweenUpdown.Pause();
 		transTapNavi.ResetLocally();
+		oContainer.transform.localEulerAngles = defaultContainerEuler;
+		oContainer.transform.localScale = defaultContainerScale;
+		oContainer.transform.localPosition = defaultContainerPosition;
+		label.transform.localEulerAngles = defaultLabelEuler;
+		label.overflowMethod = defaultLabelOverflow;
+		label.fontSize = defaultLabelFontSize;
 		AnimationOn = false;
 		gameObject.SetActive(false);
 	}
@@ -105,6 +117,12 @@ public class BillboardYajirushi : MonoBehaviour {
 	protected virtual void Awake(){
 		label = gameObject.FindDeep("Label", true).GetComponent<UILabel>();
 		oContainer = transform.FindChild("Container").gameObject;
+		defaultContainerEuler = oContainer.transform.localEulerAngles;
+		defaultContainerScale = oContainer.transform.localScale;
+		defaultContainerPosition = oContainer.transform.localPosition;
+		defaultLabelEuler = label.transform.localEulerAngles;
+		defaultLabelOverflow = label.overflowMethod;
+		defaultLabelFontSize = label.fontSize;
 		transTapNavi = gameObject.FindDeep("TapNavi", true).transform;
 		animator = gameObject.FindDeep("tapAnimation_3_0", true).GetComponent<UISpriteAnimation>();
 		AnimationOn = false;
