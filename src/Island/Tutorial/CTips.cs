@@ -57,6 +57,7 @@ public class CTips : Singleton<CTips> {
 	};
 	Dictionary<Tips, GameObject> dicCache = new Dictionary<Tips, GameObject>();
 	GameObject oPrev;
+	int showSerial;
 	public bool IsBusy;
 
 	/// <summary>
@@ -87,7 +88,9 @@ public class CTips : Singleton<CTips> {
 		texballoon.PlayAlphaBackward(adjust);
 		transbg_tips_right.PlayAlphaBackward(adjust);
 		oPrev = ref_tip;
+		int serial = ++showSerial;
 		Island.Util.WaitForAWhile(5f, ()=>{
+			if(serial != showSerial) return;
 			OnShown.Call();
 			IsBusy = false;
 		});
