@@ -55,7 +55,7 @@ namespace Island.Tutorial
 
 			sb = new System.Text.StringBuilder(str);
 
-			var a = NaviCharaL.Instance;
+			navil = NaviCharaL.Instance;
 			avatargetfx = AvatarGetFx.Instance;
 		}
 
