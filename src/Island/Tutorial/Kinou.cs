@@ -134,6 +134,7 @@ namespace Island.Tutorial
 		public static void ResetPlayerPrefs()
 		{
 			PlayerPrefs.DeleteKey(DONEDONEKEY);	
+			donedone = 0;
 		}
 
 
