@@ -115,6 +115,7 @@ namespace Island.Tutorial
 			if (isimmediate) {
 				mainbaseCamera.position = point;
 				mainbaseCamera.LookAt(target);
+				return Observable.Return (Unit.Default);
 			} else {
 				mainbaseCamera.DOLookAt (target.position, 2.0f)
 					.OnComplete (() => {
