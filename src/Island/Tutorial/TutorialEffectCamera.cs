@@ -32,7 +32,7 @@ namespace Island.Tutorial
 					float rz = rand.Next(0,10)*0.1f;
 					
 					kcamera.localPosition = origin + new Vector3 (size * rx, size * ry, size * rz);
-				}).AddTo (disposables);
+				}).AddTo (disposables).AddTo (this);
 		}
 
 		public void Impact (float size = 0.4f)
