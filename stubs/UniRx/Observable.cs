@@ -72,6 +72,7 @@ namespace UniRx
         public static IObservable<T> Repeat<T>(this IObservable<T> source) => R.Repeat(source);
         public static IConnectableObservable<T> Publish<T>(this IObservable<T> source) => new ConnectableObservable<T>(R.Publish(source));
         public static IConnectableObservable<T> Publish<T>(this IObservable<T> source, T initialValue) => new ConnectableObservable<T>(R.Publish(source, initialValue));
+        public static IConnectableObservable<T> PublishLast<T>(this IObservable<T> source) => new ConnectableObservable<T>(R.PublishLast(source));
 
         // Engine time (Time.time, checked each frame)
         public static IObservable<long> Timer(TimeSpan dueTime) => R.Timer(dueTime, Clock);

@@ -553,6 +553,7 @@ public class CampTests
         var sheep = fence.Transform.GetComponentsInChildren<DomesticAnimal>();                // in the pen, hungry
         Assert.Single(sheep);
         Assert.True(Until(() => sheep[0].transform.Find("Container/ani_3060001_mod(Clone)/mesh/ani_01011") is Transform t && t.gameObject.activeSelf, 30));
+        EngineLoop.Run(20);
         Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(sheep[0].transform.position));     // fed from the pen's menu
         Assert.True(Until(() => Island.UI.Quest.FanMenu.Instance.IsShow, 30));
         EngineLoop.Run(40);
@@ -728,6 +729,7 @@ public class CampTests
         UICamera.SimulateClick(crystal);
         UICamera.SimulateClick(Shown<DiamondPopup>().popup.positiveButton.gameObject);
         Assert.True(Until(() => GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == farm.Model.id && r.status == 2), 90));
+        EngineLoop.Run(20);
         var at = BaseCamera.Instance.Camera.WorldToScreenPoint(farm.Transform.position);
         Input.SetMouse(at, true); EngineLoop.Step();                                  // a touch on the ripe farm harvests
         Input.SetMouse(at + new Vector3(4, 0, 0), true); EngineLoop.Step();

@@ -194,10 +194,12 @@ namespace Island.UI
 
             if (DestroyOnHide)
             {
-                // Subscribing here starts the hide; if the caller subscribes to the same
-                // observable as well, the hide work may run twice, and the first completion
-                // destroys the object.
-                observable.Subscribe(_ => GameObject.Destroy(myGameObject));
+                // Connecting here starts the hide once; the caller shares the same run and is
+                // told when it ends, after which the object is destroyed.
+                var shared = observable.PublishLast();
+                shared.Subscribe(_ => GameObject.Destroy(myGameObject));
+                shared.Connect();
+                observable = shared;
             }
 
             return observable;
