@@ -75,6 +75,7 @@ namespace Island.UI
 			}
 
 			detail.SetActive(false);
+			warning.SetActive(false);
 
 			// Keeps the collider blocking input for half a second after hiding.
 			yield return new WaitForSeconds(0.5f);
