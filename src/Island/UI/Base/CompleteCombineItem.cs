@@ -18,7 +18,7 @@ namespace Island.UI.Base
 
 		/// <summary>
 		/// Local offsets for the icons, keyed by how many are shown. Reposition has layouts for one
-		/// to six icons only, so a seventh completed recipe throws.
+		/// to six icons only, so icons beyond the sixth are hidden.
 		/// </summary>
 		protected static readonly Dictionary<int, Vector3[]> vertices = new Dictionary<int, Vector3[]>()
 		{
@@ -143,11 +143,17 @@ namespace Island.UI.Base
 			// Newest completion takes slot 0, the bottom centre; older ones fill the upper slots.
 			Recipe[] recipeArray = objects.Keys.OrderByDescending(r => r.CompleteDate).ToArray();
 			int num = recipeArray.Length;
+			Vector3[] layout = vertices[Mathf.Clamp(num, 1, vertices.Count)];
 
 			for (int i = 0; i < num; ++i)
 			{
 				GameObject icon = objects[recipeArray[i]];
-				icon.transform.localPosition = vertices[num][i];
+				bool shown = i < layout.Length;
+				icon.SetActive(shown);
+				if (shown)
+				{
+					icon.transform.localPosition = layout[i];
+				}
 			}
 		}
 
