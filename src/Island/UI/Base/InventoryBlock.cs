@@ -36,10 +36,10 @@ namespace Island.UI.Base
 			ruckExtendMax = myTransform.Find("Frame/Rucksack/ExtendMaxValue").GetComponent<UILabel>();
 			ruckExtendDiamond = myTransform.Find("Frame/Rucksack/Button/Diamond/Label").GetComponent<UILabel>();
 			ruckExtendButton = button.gameObject;
-			// Renders once on the first open (Take(1) ignores later opens) and again whenever the
+			// Renders on every open and again whenever the
 			// rucksack maximum changes.
 			Observable.Merge(
-				onOpen.AsObservable().Take(1),
+				onOpen.AsObservable(),
 				GlobalObject.Instance.UserRucksack.MaxAmountChanges.Select(_ => Unit.Default)
 			)
 			.Subscribe(_ => {
