@@ -18,6 +18,7 @@ namespace Island.UI.Base
 		protected DeliveryNpcBase model;
 		protected GameObject container;
 		protected Transform itemParent;
+		protected Sequence seq;
 
 		protected override void Awake()
 		{
@@ -103,9 +104,10 @@ namespace Island.UI.Base
 		{
 			container.SetActive(true);
 
-			// Each Show starts another endless pulse tween that is never killed here: three
+			// Each Show replaces the previous endless pulse tween: three
 			// squash-and-return beats of 1 s each, then 5 s of rest.
-			var seq = DOTween.Sequence()
+			seq?.Kill();
+			seq = DOTween.Sequence()
 				.Append(myTransform.DOScale(new Vector3(1.4f, 1.2f, 1f), 0.5f))
 				.Append(myTransform.DOScale(Vector3.one, 0.5f))
 				.Append(myTransform.DOScale(new Vector3(1.4f, 1.2f, 1f), 0.5f))
@@ -124,6 +126,7 @@ namespace Island.UI.Base
 		protected void OnDestroy()
 		{
 			disposables.Dispose();
+			seq?.Kill();
 		}
 	}
 }
