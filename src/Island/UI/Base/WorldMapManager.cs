@@ -91,6 +91,9 @@ namespace Island.UI.Base
 			// The map opens at its largest zoom.
 			m_mapScale = m_mapScaleMax;
 			gameObject.SetActive ( false );
+			if ( UIManager.Instance != null ) {
+				UIManager.Instance.ShowAll ();
+			}
 			Debug.Log ( "uiRoot.manualHeight = " + rs.manualHeight );
 
 		}
