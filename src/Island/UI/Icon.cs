@@ -119,9 +119,9 @@ namespace Island.UI
 
 			lastPath = path;
 
-			// This load keeps no disposable, so DisposeAsyncs cannot cancel it and a later Render
-			// may be overwritten when it completes.
-			Pool.LoadFromBundleAsync<Texture>(path).Subscribe(t => texture.mainTexture = t, e => texture.mainTexture = null);
+			// This load is kept in itemDisposable, so DisposeAsyncs cancels it before a later Render
+			// can be overwritten when it completes.
+			itemDisposable = Pool.LoadFromBundleAsync<Texture>(path).Subscribe(t => texture.mainTexture = t, e => texture.mainTexture = null);
 		}
 
 		public void Render(Island.Master.Item item)
