@@ -123,6 +123,11 @@ namespace Island.UI
 		{
 			disposables.Dispose();
 		}
+
+		private void OnDestroy()
+		{
+			OnDestory();
+		}
 	}
 
 	public class ItemListScrollView : ItemList
