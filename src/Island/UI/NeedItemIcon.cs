@@ -12,7 +12,7 @@ namespace Island.UI
 		{
 			base.Awake();
 
-			// The Label child is optional, but Render writes amount without a check and needs it.
+			// The Label child is optional; Render skips the amount text when it is missing.
 			if (myTransform.Find("Label") != null)
 			{
 				amount = myTransform.Find("Label").GetComponent<UILabel>();
@@ -27,6 +27,10 @@ namespace Island.UI
 		public void Render(ItemPair item, int haveAmount)
 		{
 			base.Render(item);
+			if (amount == null)
+			{
+				return;
+			}
 			
 			// 必要数に満たない場合は赤くする
 			if (item.amount > haveAmount)
