@@ -71,13 +71,15 @@ namespace Island.UI
 		/// <param name="previous">変更前の画面方向</param>
 		/// <param name="current">現在の画面方向</param>
 		protected virtual void OnOrientationChange(ScreenOrientation previous, ScreenOrientation current){
-			// Only LandscapeLeft multiplies and every other change divides: a startSize of 1.0
+			// Entering landscape multiplies and leaving it divides: a startSize of 1.0
 			// becomes 1.7, then returns to 1.0.
-			if(current == ScreenOrientation.LandscapeLeft){
+			bool wasLandscape = previous == ScreenOrientation.LandscapeLeft || previous == ScreenOrientation.LandscapeRight;
+			bool isLandscape = current == ScreenOrientation.LandscapeLeft || current == ScreenOrientation.LandscapeRight;
+			if(isLandscape && !wasLandscape){
 				foreach(var p in particles){
 					p.startSize *= scaleLandscape;
 				}
-			} else {
+			} else if(!isLandscape && wasLandscape){
 				foreach( var p in particles ){
 					p.startSize /= scaleLandscape;
 				}
