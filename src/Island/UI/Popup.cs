@@ -178,8 +178,14 @@ namespace Island.UI
 		/// </summary>
 		protected virtual void OnDestroy ()
 		{
-			if (ShowStack.Contains (this))
+			if (ShowStack.Contains (this)) {
 				ShowStack.Remove (this);
+				var last = ShowStack.LastOrDefault ();
+				if (last != null)
+					last.EnableTouch ();
+				if (ShowStack.Count == 0)
+					BlackBg.Instance.Hide ();
+			}
 		}
 
 		protected virtual void OnClickClose ()
