@@ -243,7 +243,12 @@ namespace Island.UI.Quest
 
 		void RemoveIcon(FanMenuEntity model)
 		{
+			var removed = icons.FindAll(i => i.Model == model);
 			icons.RemoveAll(i => i.Model == model);
+			foreach (var icon in removed)
+			{
+				icon.Release();
+			}
 		}
 
 		void InertialScroll()
@@ -345,6 +350,12 @@ namespace Island.UI.Quest
 			}
 			if (isDown)
 			{
+				if (!isRestrict)
+				{
+					isRestrict = true;
+					OnShown.Call();
+					OnShown = null;
+				}
 				StopAnimation();
 				deltaDegrees.Clear();
 				lastDragTime = null;
