@@ -44,6 +44,8 @@ namespace Island.UI.Quest
 			uiRoot = GameObject.Find("UI Root").GetComponent<UIRoot>();
 			IsShow = false;
 			EventDelegate.Add(alpha.onFinished, OnHide);
+			onHideDisposables.AddTo(disposables);
+			onHideCurrentLineDisposables.AddTo(onHideDisposables);
 		}
 
 		void Update()
