@@ -23,6 +23,7 @@ namespace Island.UI.Quest
         private UILabel categoryType;
 
         private CompositeDisposable disposables = new CompositeDisposable();
+        private IDisposable amountSubscription;
 
         protected override void Awake()
         {
@@ -42,7 +43,8 @@ namespace Island.UI.Quest
             this.trashItem = trashItem;
 
             // Refreshes the name and count whenever the warehouse amount changes.
-            GlobalObject.Instance.UserWarehouse.OnAmountChange.Subscribe(r => Render()).AddTo(disposables);
+            if (amountSubscription != null) amountSubscription.Dispose();
+            amountSubscription = GlobalObject.Instance.UserWarehouse.OnAmountChange.Subscribe(r => Render()).AddTo(this);
 
             Render();
         }
