@@ -702,6 +702,8 @@ namespace Island.UI
                 subComponent.SetActive(true);
 
                 background.SetActive(resourceIcon.backgroundEnabled);
+                subComponent.transform.Find("New").gameObject.SetActive(false);
+                subComponent.transform.Find("SubAmount").GetComponent<UILabel>().text = null;
 
                 // Only the first output item decides the icon. A recipe whose out_item_pairs is
                 // empty throws here.
