@@ -115,7 +115,7 @@ namespace Island.UI
 					float depth = child.localPosition.z;
 					UnityEngine.Vector3 pos = horizontal
 						? new UnityEngine.Vector3(pageWidth * page + cellWidth * x, -cellHeight * y, depth)
-						: new UnityEngine.Vector3(cellWidth * y, -cellHeight * x, depth);
+						: new UnityEngine.Vector3(cellWidth * y, -pageHeight * page - cellHeight * x, depth);
 					if (animateSmoothly && UnityEngine.Application.isPlaying)
 					{
 						AnimateVector3<AnimatePosition>.Instance.Animate(child, pos, true, 0.6f);
