@@ -68,7 +68,7 @@ namespace Island.UI
 					return Observable.Return (false);
 			}).AddTo (onHideDisposables);
 
-			// Tied to eep rather than onHideDisposables, so this subscription outlives hiding.
+			// Tied to onHideDisposables, so this subscription ends when the block is hidden.
 			WebView.Instance.OnOpenLineWithMessage
 				.Subscribe (msg => {
 					if (GameManager.Instance.LinePlugin.IsLineInstalled ()) {
@@ -76,7 +76,7 @@ namespace Island.UI
 					} else {
 						GameManager.Instance.LinePlugin.GoLineInstallPage ();
 					}
-				}).AddTo (eep);
+				}).AddTo (onHideDisposables);
 			return base.PrepareFromBeforeShow ();
 		}
 
