@@ -62,13 +62,13 @@ namespace Island.UI
 		{
 			if (isShow)
 			{
-				if (callbackNo != null)
+				if (this.callbackNo != null)
 				{
-					callbackNo();
+					this.callbackNo();
 				}
-				if (callbackCancel != null)
+				if (this.callbackCancel != null)
 				{
-					callbackCancel();
+					this.callbackCancel();
 				}
 			}
 			label.text = message;
