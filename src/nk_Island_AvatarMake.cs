@@ -377,12 +377,12 @@ public class nk_Island_AvatarMake : nk_Island_Avatar
 		{
 			if(ID_type == 1)
 			{
-				Pool.ClearTempCache("Avatars/Face/" + ID);
+				Pool.ClearTempCache("Avatars/Face/" + lastId);
 			}
 			else
 			{
-				Pool.ClearTempCache("Avatars/Face/" + ID);
-				Pool.ClearTempCache("Avatars/Face/mask/" + ID + "_mask");
+				Pool.ClearTempCache("Avatars/Face/" + lastId);
+				Pool.ClearTempCache("Avatars/Face/mask/" + lastId + "_mask");
 			}
 		}
 		
