@@ -34,7 +34,7 @@ public class nk_Island_MeshCombine : MonoBehaviour {
 			}
 			
 			combine[i].mesh = mesh;	//現在のメッシュ
-            combine[i].transform = meshFilter.transform.localToWorldMatrix;	//matrix メッシュ状態を一時的に記憶、保存、一次ストレージ
+            combine[i].transform = transform.worldToLocalMatrix * meshFilter.transform.localToWorldMatrix;	//matrix メッシュ状態を一時的に記憶、保存、一次ストレージ
 			
 			// Destroy waits until the end of the frame, so GetChild indices stay valid in this
 			// loop.
