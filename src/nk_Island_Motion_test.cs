@@ -98,6 +98,8 @@ public class nk_Island_Motion_test : MonoBehaviour {
                 Destroy(child);
             }            
             
+            animationClipName = null;
+            fx = null;
             for (int i = 0; i < ac_array.Length; i++)
             {
                 print(ac_array[i].name);
