@@ -15,17 +15,18 @@ public class nk_Island_TriPlanarToonTexCombine : MonoBehaviour{
 	public int i = 0;
 
 	/// <summary>
-	/// Shader.Find runs in a field initializer, so it runs whenever Unity constructs this
-	/// component.
+	/// Looked up in Awake where not set, as Shader.Find is not allowed in the constructor.
 	/// </summary>
-	public Shader TriPlanarTexMakeShader = Shader.Find("nk_Shader/nk_TriPlanarTexMake");
-	public Shader TriPlanarToonLodShader = Shader.Find("nk_Shader/nk_TriPlanarToonLod");
+	public Shader TriPlanarTexMakeShader;
+	public Shader TriPlanarToonLodShader;
 
 	/// <summary>
 	/// Blends the layer textures once into a 4096 square texture, then switches the renderer to the
 	/// LOD shader that samples the result.
 	/// </summary>
 	void Awake(){
+		if (TriPlanarTexMakeShader == null) TriPlanarTexMakeShader = Shader.Find("nk_Shader/nk_TriPlanarTexMake");
+		if (TriPlanarToonLodShader == null) TriPlanarToonLodShader = Shader.Find("nk_Shader/nk_TriPlanarToonLod");
 		rt = RenderTexture.GetTemporary(resorution, resorution);
 		CombineTex = new Texture2D(resorution, resorution, TextureFormat.RGB24, true);
 		material = gameObject.renderer.material;
@@ -101,6 +102,9 @@ public class nk_Island_TriPlanarToonTexCombine : MonoBehaviour{
 		Graphics.Blit(null, rt, TriPlanarTexMakeMaterial);
 
 		CombineTex.ReadPixels(new Rect(0, 0, resorution, resorution), 0, 0);
+		RenderTexture.active = null;
+		RenderTexture.ReleaseTemporary(rt);
+		rt = null;
 		// Mipmaps are built before compression so that every level gets compressed.
 		CombineTex.Apply(true);
 		CombineTex.Compress(true);
@@ -115,5 +119,12 @@ public class nk_Island_TriPlanarToonTexCombine : MonoBehaviour{
 		TriPlanarToonLodMaterial.SetColor("_Color", material.GetColor("_Color"));
 
 		gameObject.renderer.material = TriPlanarToonLodMaterial;
+	}
+
+	void OnDestroy(){
+		if (material != null) Destroy(material);
+		if (TriPlanarTexMakeMaterial != null) Destroy(TriPlanarTexMakeMaterial);
+		if (TriPlanarToonLodMaterial != null) Destroy(TriPlanarToonLodMaterial);
+		if (CombineTex != null) Destroy(CombineTex);
 	}
 }
