@@ -15,11 +15,13 @@ public class nk_PostFX_selection : MonoBehaviour {
 	public float lineSize = 0.5f;
 	public Color inColor = new Color(1.0f,0.0f,0.0f,0.5f);
 	[HideInInspector]
-	public Shader Shader1 = Shader.Find("Hidden/nk_PostFX/nk_selection1");
+	public Shader Shader1;
 	[HideInInspector]
-	public Shader Shader2 = Shader.Find("Hidden/nk_PostFX/nk_selection2");
+	public Shader Shader2;
 
 	void Awake () {
+		Shader1 = Shader.Find("Hidden/nk_PostFX/nk_selection1");
+		Shader2 = Shader.Find("Hidden/nk_PostFX/nk_selection2");
 
 	}
 	
