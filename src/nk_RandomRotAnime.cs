@@ -21,6 +21,8 @@ public class nk_RandomRotAnime : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		myTransform=transform;
+		from=myTransform.rotation;
+		to=from;
 
 	}
 	
