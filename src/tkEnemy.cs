@@ -144,7 +144,7 @@ public class tkEnemy : MonoBehaviour {
 		IncrementGravity();
 		
 		// 移動
-		controller.Move(move + GravityVelocity);
+		controller.Move(move + GravityVelocity * Time.deltaTime);
 	}
 
 	private void ChangeStateIdle()
