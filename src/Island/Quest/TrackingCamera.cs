@@ -369,9 +369,8 @@ namespace Island.Quest
 		{
 			var ray = cameraComponent.ScreenPointToRay(screenPosition);
 			var hits = Physics.RaycastAll(ray);
+			System.Array.Sort(hits, (a, b) => a.distance.CompareTo(b.distance));
 
-			// RaycastAll order is not sorted by distance, so the match returned may not be the
-			// nearest.
 			foreach (var h in hits)
 			{
 				if (h.collider.tag == tag)
