@@ -58,13 +58,11 @@ namespace Island.Base
                     Show();
                     PlaceAtImmediate(grid.GetCellByPosition(ComeFrom));
                     Cell dest = current;
-                    // With no contents at all, the NPC stays on the arrival cell.
-                    if (grid.Contents.Values.Count > 0)
+                    // With no Home at all, the NPC stays on the arrival cell.
+                    if (grid.Contents.Values.Any(content => content.Model.Type == Island.Model.Content.FacilityType.Home))
                     {
                         // Gathers cells within range 3 of every Home, removes duplicates and
-                        // shuffles, so each visit picks a random spot. Aggregate throws on an
-                        // empty sequence, so this relies on at least one Home existing whenever
-                        // contents exist.
+                        // shuffles, so each visit picks a random spot.
                         var ca = grid.Contents.Values
                             .Where(content => content.Model.Type == Island.Model.Content.FacilityType.Home)
                             .Select<GridContent, IEnumerable<Cell>>(content => content.GetDelegateCells(3))
