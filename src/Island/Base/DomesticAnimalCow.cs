@@ -172,10 +172,8 @@ namespace Island.Base
 				this.container.localPosition = UnityEngine.Vector3.zero;
 				this.animation.Play("0221_cowWalk");
 		
-				// Both start at zero so, unless the cow stands exactly at zero, the first frame
-				// walks from zero to zero toward nothing; end then equals position and a real
-				// target is picked.
-				UnityEngine.Vector3 start, end = start = UnityEngine.Vector3.zero;
+				// Both start at the current position so the first frame picks a real target.
+				UnityEngine.Vector3 start, end = start = myTransform.localPosition;
 				float duration = 0;
 				float elapsed = 0;
 				
