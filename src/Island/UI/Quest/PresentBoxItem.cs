@@ -51,5 +51,10 @@ namespace Island.UI.Quest
 		protected void OnDestory(){
 			button.onClick.Remove (new EventDelegate (OnClickButton));
 		}
+
+		private void OnDestroy()
+		{
+			OnDestory();
+		}
 	}
 }
