@@ -92,5 +92,10 @@ namespace Island.UI
 			eventListener.onClick -= OnTapPrivate;
 			instance = null;
 		}
+
+		private void OnDestroy()
+		{
+			OnDestory();
+		}
 	}
 }
