@@ -644,9 +644,12 @@ namespace Island
 			{
 				cache.Add(runningQueue.avatar_id, tex);
 			}
-			// The post effect material is blitted from the texture into itself, so the cached
-			// texture holds the processed image.
-			Graphics.Blit(tex, tex, mat);
+			// The post effect material is blitted through a temporary copy back into the texture,
+			// so the cached texture holds the processed image.
+			var tmp = RenderTexture.GetTemporary(tex.width, tex.height, 0, RenderTextureFormat.ARGB32);
+			Graphics.Blit(tex, tmp);
+			Graphics.Blit(tmp, tex, mat);
+			RenderTexture.ReleaseTemporary(tmp);
 
 			cam.targetTexture = null;
 			cam.enabled = false;
