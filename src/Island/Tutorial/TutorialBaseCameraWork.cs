@@ -141,7 +141,6 @@ namespace Island.Tutorial
 
 		public IObservable<Unit> LookCloseAt2(Transform target)
 		{
-			Subject<Unit> result = new Subject<Unit> ();
 			float magni = (target.position - Vector3.zero).magnitude;
 			Vector3 crystalpos;
 			if (magni >= 5) {
@@ -160,8 +159,7 @@ namespace Island.Tutorial
 			mainbaseCamera.LookAt (target);
 			target.SetPosY (0);
 
-			// This subject never emits, so a subscriber waiting on it never completes.
-			return result.AsObservable ();
+			return Observable.Return (Unit.Default);
 		}
 
 		public void RotateAround(Transform target, bool lookupward=false){
