@@ -73,19 +73,25 @@ namespace Island
 			// replayed call, so only source events change the view.
 			IsReadOnly = true;
 
+			// The source holds this view only weakly, so the view and its mirrors can be collected.
+			var weakSelf = new WeakReference(this);
 			original.OnAdd.Subscribe(tuple => {
-				maxAmount = Mathf.Max(maxAmount, original.MaxAmount);
-				IsReadOnly = false;
+				var self = weakSelf.Target as Inventory;
+				if (self == null) return;
+				self.maxAmount = Mathf.Max(self.maxAmount, original.MaxAmount);
+				self.IsReadOnly = false;
 				// Replays go through this view's own filter and caps, so a source item outside the
 				// filter is skipped.
-				Add(tuple.Item1, tuple.Item2);
-				IsReadOnly = true;
+				self.Add(tuple.Item1, tuple.Item2);
+				self.IsReadOnly = true;
 			}).AddTo(disposables);
 
 			original.OnConsume.Subscribe(items => {
-				IsReadOnly = false;
-				ConsumeItem(items);
-				IsReadOnly = true;
+				var self = weakSelf.Target as Inventory;
+				if (self == null) return;
+				self.IsReadOnly = false;
+				self.ConsumeItem(items);
+				self.IsReadOnly = true;
 			}).AddTo(disposables);
 
 		}
