@@ -541,6 +541,9 @@ public class QuestTests : IDisposable
         Assert.Equal(20, User.Instance.Diamond.Value);
         Assert.Equal(20, server.State.Me.diamond_total);                                     // spent on the game server
         Assert.True(Until(() => !me.IsDead.Value && me.Animation.PlayingName == CharacterAnimation.Stand, 200));   // up again
+        WalkUntil(() => User.Instance.Stamina.Value == 0);                                  // down a second time: asked again
+        Assert.True(Until(() => me.IsDead.Value, 400));
+        Assert.Contains("ダイヤ50個でスタミナが全回復します", Text(Shown<TextPopup>()));
     }
 
     // The friend's client answers a request its player gets from ours (NetworkObject's request/response events).
