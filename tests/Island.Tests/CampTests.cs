@@ -630,6 +630,7 @@ public class CampTests
         Input.SetMouse(new Vector3(5, 5, 0), false);
         Assert.True(Until(() => Find<WeatherManager>().RainLevel > 0, 60));
         Assert.Equal(0.3f, Find<WeatherManager>().FogLevel);
+        Assert.False(ui.transform.Find("accident_1").gameObject.activeSelf);          // the warning goes with the detail
 
         server.State.ClockOffset += 400;                                            // past its five minutes
         API.GetUserData();
