@@ -125,6 +125,9 @@ public class CampTests
         Assert.Equal(coin + 200, User.Instance.Coin.Value);
         Assert.Equal(7, server.State.Amount(1030299));
         Assert.Empty(server.State.Deliveries);
+        EngineLoop.Run(10);                                                         // glad for a while, then home and gone
+        Assert.Equal("Joy", npc.GetComponentInChildren<Island.Quest.CharacterAnimation>().PlayingName);
+        Assert.True(Until(() => npc == null, 3000));
     }
 
     [Fact]
