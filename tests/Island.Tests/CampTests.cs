@@ -197,6 +197,9 @@ public class CampTests
         Task("return").SetPriority(Island.Task.Priority.Higher).SetCanInterruptAll(true).AddTo(manager);
         runs["return"].OnCompleted();
         Assert.Equal(new[] { "walk", "stop walk", "return", "stop return", "rest" }, log);
+        Task("walk").AddTo(manager);
+        manager.RemoveAllTask();                                       // the NPC's step changes: nothing queued starts
+        Assert.Equal(new[] { "walk", "stop walk", "return", "stop return", "rest", "stop rest" }, log);
     }
 
     /// <summary>A tap at the screen point once the camp character first under it, if any, is the one meant: a tap on a character selects it.</summary>
