@@ -73,18 +73,25 @@ namespace Island
 			// replayed call, so only source events change the view.
 			IsReadOnly = true;
 
+			// The source holds this view only weakly, so the view and its mirrors can be collected.
+			var weakSelf = new WeakReference(this);
 			original.OnAdd.Subscribe(tuple => {
-				IsReadOnly = false;
+				var self = weakSelf.Target as Inventory;
+				if (self == null) return;
+				self.maxAmount = Mathf.Max(self.maxAmount, original.MaxAmount);
+				self.IsReadOnly = false;
 				// Replays go through this view's own filter and caps, so a source item outside the
 				// filter is skipped.
-				Add(tuple.Item1, tuple.Item2);
-				IsReadOnly = true;
+				self.Add(tuple.Item1, tuple.Item2);
+				self.IsReadOnly = true;
 			}).AddTo(disposables);
 
 			original.OnConsume.Subscribe(items => {
-				IsReadOnly = false;
-				ConsumeItem(items);
-				IsReadOnly = true;
+				var self = weakSelf.Target as Inventory;
+				if (self == null) return;
+				self.IsReadOnly = false;
+				self.ConsumeItem(items);
+				self.IsReadOnly = true;
 			}).AddTo(disposables);
 
 		}
@@ -236,7 +243,7 @@ namespace Island
 			var lackItems = GetLackItems(consumeItems);
 			var needDiamond = NeedDiamondToConsume(consumeItems, rate);
 			
-			if(User.Instance.ConsumeDiamond(needDiamond)) {
+			if(CanAddItem(lackItems) && User.Instance.ConsumeDiamond(needDiamond)) {
 				// Adds exactly the shortfall, then retries the full consume, which now has enough.
 				Add(lackItems);
 				return ConsumeItem(consumeItems);
@@ -252,7 +259,7 @@ namespace Island
 
 		public IEnumerable<ItemPair> GetLackItems(IEnumerable<ItemPair> items)
 		{
-			return items.Select(item => {
+			return items.GetNormalizedPairs().Select(item => {
 				return new ItemPair(item.item_id, Mathf.Max(item.amount - this.GetItemAmount(item.item_id), 0));
 			}).Where(item => 0 < item.amount);
 		}

@@ -31,6 +31,7 @@ namespace UniRx
         public static IObservable<T> TakeWhile<T>(this IObservable<T> source, Func<T, bool> predicate) => R.TakeWhile(source, predicate);
         public static IObservable<T> TakeUntil<T, TOther>(this IObservable<T> source, IObservable<TOther> other) => R.TakeUntil(source, other);
         public static IObservable<T> Skip<T>(this IObservable<T> source, int count) => R.Skip(source, count);
+        public static IObservable<T> First<T>(this IObservable<T> source) => R.FirstAsync(source);
         public static IObservable<T> SkipWhile<T>(this IObservable<T> source, Func<T, bool> predicate) => R.SkipWhile(source, predicate);
         public static IObservable<T> SkipUntil<T, TOther>(this IObservable<T> source, IObservable<TOther> other) => R.SkipUntil(source, other);
         public static IObservable<T> DistinctUntilChanged<T>(this IObservable<T> source) => R.DistinctUntilChanged(source);
@@ -65,11 +66,13 @@ namespace UniRx
         public static IObservable<IList<T>> Zip<T>(this IEnumerable<IObservable<T>> sources) => R.Zip(sources);
         public static IObservable<IList<T>> Zip<T>(params IObservable<T>[] sources) => R.Zip(sources);
         public static IObservable<TResult> Zip<TLeft, TRight, TResult>(this IObservable<TLeft> left, IObservable<TRight> right, Func<TLeft, TRight, TResult> selector) => R.Zip(left, right, selector);
+        public static IObservable<TResult> Zip<T1, T2, T3, TResult>(this IObservable<T1> source1, IObservable<T2> source2, IObservable<T3> source3, Func<T1, T2, T3, TResult> selector) => R.Zip(source1, source2, source3, selector);
         public static IObservable<IList<T>> CombineLatest<T>(this IEnumerable<IObservable<T>> sources) => R.CombineLatest(sources);
         public static IObservable<T> Switch<T>(this IObservable<IObservable<T>> sources) => R.Switch(sources);
         public static IObservable<T> Repeat<T>(this IObservable<T> source) => R.Repeat(source);
         public static IConnectableObservable<T> Publish<T>(this IObservable<T> source) => new ConnectableObservable<T>(R.Publish(source));
         public static IConnectableObservable<T> Publish<T>(this IObservable<T> source, T initialValue) => new ConnectableObservable<T>(R.Publish(source, initialValue));
+        public static IConnectableObservable<T> PublishLast<T>(this IObservable<T> source) => new ConnectableObservable<T>(R.PublishLast(source));
 
         // Engine time (Time.time, checked each frame)
         public static IObservable<long> Timer(TimeSpan dueTime) => R.Timer(dueTime, Clock);

@@ -125,6 +125,9 @@ public class CampTests
         Assert.Equal(coin + 200, User.Instance.Coin.Value);
         Assert.Equal(7, server.State.Amount(1030299));
         Assert.Empty(server.State.Deliveries);
+        EngineLoop.Run(10);                                                         // glad for a while, then home and gone
+        Assert.Equal("Joy", npc.GetComponentInChildren<Island.Quest.CharacterAnimation>().PlayingName);
+        Assert.True(Until(() => npc == null, 3000));
     }
 
     [Fact]
@@ -194,6 +197,9 @@ public class CampTests
         Task("return").SetPriority(Island.Task.Priority.Higher).SetCanInterruptAll(true).AddTo(manager);
         runs["return"].OnCompleted();
         Assert.Equal(new[] { "walk", "stop walk", "return", "stop return", "rest" }, log);
+        Task("walk").AddTo(manager);
+        manager.RemoveAllTask();                                       // the NPC's step changes: nothing queued starts
+        Assert.Equal(new[] { "walk", "stop walk", "return", "stop return", "rest", "stop rest" }, log);
     }
 
     /// <summary>A tap at the screen point once the camp character first under it, if any, is the one meant: a tap on a character selects it.</summary>
@@ -553,6 +559,7 @@ public class CampTests
         var sheep = fence.Transform.GetComponentsInChildren<DomesticAnimal>();                // in the pen, hungry
         Assert.Single(sheep);
         Assert.True(Until(() => sheep[0].transform.Find("Container/ani_3060001_mod(Clone)/mesh/ani_01011") is Transform t && t.gameObject.activeSelf, 30));
+        EngineLoop.Run(20);
         Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(sheep[0].transform.position));     // fed from the pen's menu
         Assert.True(Until(() => Island.UI.Quest.FanMenu.Instance.IsShow, 30));
         EngineLoop.Run(40);
@@ -629,6 +636,7 @@ public class CampTests
         Input.SetMouse(new Vector3(5, 5, 0), false);
         Assert.True(Until(() => Find<WeatherManager>().RainLevel > 0, 60));
         Assert.Equal(0.3f, Find<WeatherManager>().FogLevel);
+        Assert.False(ui.transform.Find("accident_1").gameObject.activeSelf);          // the warning goes with the detail
 
         server.State.ClockOffset += 400;                                            // past its five minutes
         API.GetUserData();
@@ -728,6 +736,7 @@ public class CampTests
         UICamera.SimulateClick(crystal);
         UICamera.SimulateClick(Shown<DiamondPopup>().popup.positiveButton.gameObject);
         Assert.True(Until(() => GlobalObject.Instance.UserRecipeModel.Any(r => r.user_obj_id == farm.Model.id && r.status == 2), 90));
+        EngineLoop.Run(20);
         var at = BaseCamera.Instance.Camera.WorldToScreenPoint(farm.Transform.position);
         Input.SetMouse(at, true); EngineLoop.Step();                                  // a touch on the ripe farm harvests
         Input.SetMouse(at + new Vector3(4, 0, 0), true); EngineLoop.Step();
