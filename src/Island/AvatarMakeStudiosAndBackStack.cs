@@ -273,7 +273,7 @@ namespace Island
 			cam = GetComponent<Camera>();
 			cam.enabled = false;
 
-			container = cuy.Find("AvatarContainer");
+			container = cachedTransform.Find("AvatarContainer");
 
 			GameObject chara = Util.Instantiate("Prefabs/Base/Character");
 			chara.transform.parent = container;
@@ -506,7 +506,7 @@ namespace Island
 			cam = GetComponent<Camera>();
 			cam.aspect = 1f;
 
-			characterContainer = cuy.Find("AvatarContainer");
+			characterContainer = cachedTransform.Find("AvatarContainer");
 		}
 
 		public RenderQueue GetTexture(int avatar_id, Action<Texture> callback)
@@ -769,7 +769,7 @@ namespace Island
 			cam.enabled = false;
 
 			GameObject chara = Util.Instantiate("Prefabs/Base/Character");
-			chara.transform.parent = cuy;
+			chara.transform.parent = cachedTransform;
 			chara.transform.localRotation = Quaternion.Euler(11.58f, 180f, 0f);
 			chara.transform.localPosition = new Vector3(0, -0.53f, 1.3f);
 			player = chara.AddComponent<Character>();

@@ -6,7 +6,6 @@ namespace Island
 	{
 		protected GameObject myGameObject;
 		protected Transform myTransform;
-		protected Transform cuy { get { return myTransform; } }
 		protected Transform cachedTransform { get { return myTransform; } }
 
 		/// <summary>

@@ -61,14 +61,14 @@ namespace Island.Base {
         }
 
         /// <summary>
-        /// Finds an A* path from the cell under cuy.position to the goal. Each step's move starts
+        /// Finds an A* path from the cell under cachedTransform.position to the goal. Each step's move starts
         /// only after the previous one completes; Return(Unit) seeds the chain. A goal outside the
         /// grid gives an error observable.
         /// </summary>
         protected IObservable<Unit> MoveAlongPath(Vector3 to, Func<Vector3, IObservable<Unit>> moveAction) {
             Cell goalCell = grid.GetCellByPosition(to);
             if (goalCell != null) {
-                Cell startCell = grid.GetCellByPosition(cuy.position);
+                Cell startCell = grid.GetCellByPosition(cachedTransform.position);
                 AStar aStar = new AStar(grid, startCell, goalCell);
                 return aStar.Search()
                     .SelectMany(path => {
@@ -100,7 +100,7 @@ namespace Island.Base {
         }
 
         public void PlaceAtImmediate(Cell cell) {
-            cuy.transform.position = cell.GetPosition();
+            cachedTransform.transform.position = cell.GetPosition();
         }
 
         public void LookAtCamera() {

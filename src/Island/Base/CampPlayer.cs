@@ -53,13 +53,13 @@ namespace Island.Base
             var cell = grid.Cells.SelectMany(cells => cells).Where(cell => cell.Content == null).Shuffle().FirstOrDefault();
             if (cell != null)
             {
-                cuy.position = cell.GetPosition();
+                cachedTransform.position = cell.GetPosition();
             }
 
             // This tutorial step forces the player to the origin, overriding the random cell.
             if (GameManager.TutorialStateNo == TutorialState.BaseCampKoya1)
             {
-                cuy.position = new Vector3(0, 0, 0);
+                cachedTransform.position = new Vector3(0, 0, 0);
             }
             WalkAround();
             Rest();
@@ -166,7 +166,7 @@ namespace Island.Base
         
         protected void CelebrateCompletion(GridContent content)
         {
-            Cell cell = grid.GetCellByPosition(cuy.position);
+            Cell cell = grid.GetCellByPosition(cachedTransform.position);
             // Celebrates only when the character is standing next to the finished facility.
             if( content.GetDelegateCells(1).Contains(cell) )
             {

@@ -67,7 +67,7 @@ namespace Island.Quest {
 					SeparationWeight = 2f,
 				};
 
-				agentId = q.Crowd.AddAgent (new float[] { cuy.position.x, cuy.position.y, cuy.position.z }, crowdParams);
+				agentId = q.Crowd.AddAgent (new float[] { cachedTransform.position.x, cachedTransform.position.y, cachedTransform.position.z }, crowdParams);
 				query = q;
 				// A new agent has no move target yet, so the next Update must request one.
 				targetPos = new Vector3 (float.NaN, float.NaN, float.NaN);
@@ -90,7 +90,7 @@ namespace Island.Quest {
 		/// </summary>
 		public Vector3 GetNextPosition() {
 			if (query == null || agentId == -1) {
-				return cuy.position;
+				return cachedTransform.position;
 			}
 
 			var agent = query.Crowd.GetAgent (agentId);

@@ -68,7 +68,7 @@ public class TutorialLongTapNotify : MyMonoBehaviour {
 		// Passing no parent first resets local position, so the world position set next is the one
 		// that holds.
 		this.ShowAt((Transform)null,duration);
-		this.cuy.position = position;
+		this.cachedTransform.position = position;
 		
 		return this;
 	}
@@ -81,9 +81,9 @@ public class TutorialLongTapNotify : MyMonoBehaviour {
 		var subject = new Subject<Unit>();
 		
 		this.sprite.fillAmount = 0f;
-		this.cuy.parent = parent;
-		cuy.ResetLocally();
-		cuy.localScale = this.cachelocalScale;
+		this.cachedTransform.parent = parent;
+		cachedTransform.ResetLocally();
+		cachedTransform.localScale = this.cachelocalScale;
 		
 		// The stream runs half a second past the duration as a margin; the fill reaches 1 on the
 		// first frame where elapsed is at least the duration.

@@ -18,12 +18,12 @@ namespace Island.UI
         protected void Awake()
         {
             base.Awake();
-            textGo = cuy.Find("Frame/Label").gameObject;
+            textGo = cachedTransform.Find("Frame/Label").gameObject;
             label = textGo.GetComponent<UILabel>();
             // Kept hidden until ShowText is called, which also keeps the tap handler inert.
             textGo.SetActive(false);
 
-            tap = cuy.Find("Frame/tapcol").transform;
+            tap = cachedTransform.Find("Frame/tapcol").transform;
             tapEventDelegate = new EventDelegate(OnClick);
             tap.gameObject.GetComponent<UIButton>().onClick.Add(tapEventDelegate);
         }

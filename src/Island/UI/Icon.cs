@@ -25,8 +25,8 @@ namespace Island.UI
 			base.Awake();
 			Widget = GetComponent<UIWidget>();
 			// Expects child objects named "Sprite" and "Texture" under this transform.
-			sprite = cuy.Find("Sprite").GetComponent<UISprite>();
-			texture = cuy.Find("Texture").GetComponent<UITexture>();
+			sprite = cachedTransform.Find("Sprite").GetComponent<UISprite>();
+			texture = cachedTransform.Find("Texture").GetComponent<UITexture>();
 		}
 
 		/// <summary>

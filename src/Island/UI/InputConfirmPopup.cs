@@ -40,11 +40,11 @@ namespace Island.UI
 		protected override void Awake()
 		{
 			base.Awake();
-			errorMessage = cuy.Find("Message").gameObject;
+			errorMessage = cachedTransform.Find("Message").gameObject;
 			errorLabel = errorMessage.GetComponent<UILabel>();
-			topMessage = cuy.Find("TopMessage").GetComponent<UILabel>();
-			bottomMessage = cuy.Find("BottomMessage").GetComponent<UILabel>();
-			input = cuy.Find("Input/Label").GetComponent<UIInput>();
+			topMessage = cachedTransform.Find("TopMessage").GetComponent<UILabel>();
+			bottomMessage = cachedTransform.Find("BottomMessage").GetComponent<UILabel>();
+			input = cachedTransform.Find("Input/Label").GetComponent<UIInput>();
 			errorMessage.SetActive(false);
 		}
 

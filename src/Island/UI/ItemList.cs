@@ -143,9 +143,9 @@ namespace Island.UI
 		protected override void Awake()
 		{
 			base.Awake();
-			escapePanel = cuy.Find("Panel");
-			scrollView = cuy.Find("ScrollView").GetComponent<UIScrollView>();
-			grid = cuy.Find("ScrollView/Grid").GetComponent<UIGrid>();
+			escapePanel = cachedTransform.Find("Panel");
+			scrollView = cachedTransform.Find("ScrollView").GetComponent<UIScrollView>();
+			grid = cachedTransform.Find("ScrollView/Grid").GetComponent<UIGrid>();
 			gridTransform = grid.transform;
 			locker = scrollView.GetComponent<ScrollViewLocker>();
 			grid.animateSmoothly = true;

@@ -35,7 +35,7 @@ namespace Island.UI
 		{
 			base.Awake();
 			inventory = GlobalObject.Instance.UserWarehouse;
-			messageLabel = cuy.Find("Label").GetComponent<UILabel>();
+			messageLabel = cachedTransform.Find("Label").GetComponent<UILabel>();
 		}
 
 		protected override IObservable<Unit> PrepareFromBeforeShow()
@@ -53,14 +53,14 @@ namespace Island.UI
 			if (itemsCount % 2 == 0)
 			{
 				icons = Enumerable.Range(0, Math.Min(itemsCount, 4))
-					.Select(i => cuy.Find("IconsEven/ItemIcon" + i))
+					.Select(i => cachedTransform.Find("IconsEven/ItemIcon" + i))
 					.Select(t => ResourceIcon.Create(t))
 					.ToList();
 			}
 			else
 			{
 				icons = Enumerable.Range(0, Math.Min(itemsCount, 5))
-					.Select(i => cuy.Find("IconsOdd/ItemIcon" + i))
+					.Select(i => cachedTransform.Find("IconsOdd/ItemIcon" + i))
 					.Select(t => ResourceIcon.Create(t))
 					.ToList();
 			}

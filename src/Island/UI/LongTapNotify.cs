@@ -35,7 +35,7 @@ namespace Island.UI
 		{
 			base.Awake();
 			instance = this;
-			sprite = cuy.Find("Sprite").GetComponent<UISprite>();
+			sprite = cachedTransform.Find("Sprite").GetComponent<UISprite>();
 		}
 
 		/// <summary>
@@ -53,7 +53,7 @@ namespace Island.UI
 				.TakeWhile(elapsed => elapsed <= duration)
 				.Subscribe(elapsed => sprite.fillAmount = elapsed / duration);
 
-			cuy.position = position;
+			cachedTransform.position = position;
 		}
 
 		public virtual void Hide()

@@ -70,7 +70,7 @@ namespace Island.UI
             // Enum.Parse throws on any other name.
             tabs = Enumerable
                 .Range(0, 5)
-                .Select((int i) => cuy.Find("Types").GetChild(i))
+                .Select((int i) => cachedTransform.Find("Types").GetChild(i))
                 .Select((Transform t) => {
                     LooksType type = (LooksType)Enum.Parse(typeof(LooksType), t.name);
                     t.gameObject.AddComponent<UIEventListener>().onClick += delegate(GameObject go) {
@@ -85,20 +85,20 @@ namespace Island.UI
 
 			tabLabels = tabs.ToDictionary((kvp) => kvp.Key, (KeyValuePair<LooksType, UISprite> kvp) => kvp.Value.transform.Find("Label").GetComponent<UILabel>());
 
-			list = cuy.Find("List").GetComponent<UISprite>();
-			scrollView = cuy.Find("List/Container/ScrollView").GetComponent<UIScrollView>();
+			list = cachedTransform.Find("List").GetComponent<UISprite>();
+			scrollView = cachedTransform.Find("List/Container/ScrollView").GetComponent<UIScrollView>();
 			grid = scrollView.transform.Find("Grid").GetComponent<UIGrid>();
 
-			colorSelector = cuy.Find("ColorSelector").GetComponent<UISprite>();
-            colorIconsScrollView = cuy.Find("ColorSelector/ScrollView").GetComponent<UIScrollView>();
-			colorIconsGrid = cuy.Find("ColorSelector/ScrollView/Grid").GetComponent<UIGrid>();
+			colorSelector = cachedTransform.Find("ColorSelector").GetComponent<UISprite>();
+            colorIconsScrollView = cachedTransform.Find("ColorSelector/ScrollView").GetComponent<UIScrollView>();
+			colorIconsGrid = cachedTransform.Find("ColorSelector/ScrollView/Grid").GetComponent<UIGrid>();
         }
 
         protected void Start()
         {
             // Starts one screen width to the right, hidden. Show slides it to x = 0 and Hide
             // slides it back.
-            cuy.localPosition = new Vector3(UIManager.Instance.Width, 0, 0);
+            cachedTransform.localPosition = new Vector3(UIManager.Instance.Width, 0, 0);
 			myGameObject.SetActive(false);
 			colorSelector.gameObject.SetActive(false);
 		}
@@ -291,7 +291,7 @@ namespace Island.UI
 			myGameObject.SetActive(true);
 			// The first tab is chosen only after the slide-in ends, with isFirst set so no click
 			// sound plays.
-			cuy.DOLocalMoveX(0, 0.5f).SetEase(Ease.InCubic).OnComplete(() => {
+			cachedTransform.DOLocalMoveX(0, 0.5f).SetEase(Ease.InCubic).OnComplete(() => {
 				SelectType(LooksType.Hair, true);
 			});
 		}
@@ -300,7 +300,7 @@ namespace Island.UI
 		{
 			// Icons are hidden only once the slide-out ends, so they stay visible while moving off
 			// screen.
-			cuy.DOLocalMove(new Vector3(UIManager.Instance.Width, 0, 0), 0.5f).SetEase(Ease.InCubic).OnComplete(() => {
+			cachedTransform.DOLocalMove(new Vector3(UIManager.Instance.Width, 0, 0), 0.5f).SetEase(Ease.InCubic).OnComplete(() => {
 				foreach(LooksSelectorIcon icon in icons) {
 					icon.Hide();
 				}

@@ -43,10 +43,10 @@ namespace Island.UI
 			base.Awake();
 
 			widget = GetComponent<UIWidget>();
-			check = cuy.Find("Check").gameObject;
-			color = cuy.Find("Color").GetComponent<UISprite>();
-			diamond = cuy.Find("Diamond").gameObject;
-			diamondLabel = cuy.Find("Diamond/Label").GetComponent<UILabel>();
+			check = cachedTransform.Find("Check").gameObject;
+			color = cachedTransform.Find("Color").GetComponent<UISprite>();
+			diamond = cachedTransform.Find("Diamond").gameObject;
+			diamondLabel = cachedTransform.Find("Diamond/Label").GetComponent<UILabel>();
         }
 
 		protected void OnClick()

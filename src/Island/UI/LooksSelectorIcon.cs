@@ -37,10 +37,10 @@ namespace Island.UI
 			base.Awake();
 
 			sprite = GetComponent<UISprite>();
-			icon = cuy.Find("Icon").GetComponent<Icon>();
-            check = cuy.Find("Check").gameObject;
+			icon = cachedTransform.Find("Icon").GetComponent<Icon>();
+            check = cachedTransform.Find("Check").gameObject;
 
-			diamond = cuy.Find("Diamond").gameObject;
+			diamond = cachedTransform.Find("Diamond").gameObject;
 			diamondLabel = diamond.transform.Find("Label").GetComponent<UILabel>();
 
 			myGameObject.AddComponent<UIEventListener>().onClick += delegate(GameObject go) {

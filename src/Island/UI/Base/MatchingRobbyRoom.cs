@@ -54,10 +54,10 @@ namespace Island.UI.Base
 		{
 			base.Awake();
 
-			title = cuy.Find("Title/Label").GetComponent<UILabel>();
-			joinButton = cuy.Find("Join").GetComponent<UIButton>();
-			remaining = cuy.Find("RemainingTime/Value").GetComponent<UILabel>();
-			members = cuy.Find("Members").GetComponent<MatchingRoomMembers>();
+			title = cachedTransform.Find("Title/Label").GetComponent<UILabel>();
+			joinButton = cachedTransform.Find("Join").GetComponent<UIButton>();
+			remaining = cachedTransform.Find("RemainingTime/Value").GetComponent<UILabel>();
+			members = cachedTransform.Find("Members").GetComponent<MatchingRoomMembers>();
 
 			// 参加ボタン
             EventDelegate.Add(joinButton.onClick, OnClickJoin);

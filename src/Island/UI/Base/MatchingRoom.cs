@@ -37,23 +37,23 @@ namespace Island.UI.Base
 		{
 			base.Awake();
 
-			titleGo = cuy.Find("Title").gameObject;
-			titleLabel = cuy.Find("Title/Label").GetComponent<UILabel>();
-			members = cuy.Find("Members").GetComponent<MatchingRoomMembers>();
+			titleGo = cachedTransform.Find("Title").gameObject;
+			titleLabel = cachedTransform.Find("Title/Label").GetComponent<UILabel>();
+			members = cachedTransform.Find("Members").GetComponent<MatchingRoomMembers>();
 
-			exitHost = cuy.Find("ExitHost").GetComponent<UIButton>();
-			exitMember = cuy.Find("ExitMember").GetComponent<UIButton>();
-			start = cuy.Find("Start").GetComponent<UIButton>();
-			create = cuy.Find("Create").GetComponent<UIButton>();
+			exitHost = cachedTransform.Find("ExitHost").GetComponent<UIButton>();
+			exitMember = cachedTransform.Find("ExitMember").GetComponent<UIButton>();
+			start = cachedTransform.Find("Start").GetComponent<UIButton>();
+			create = cachedTransform.Find("Create").GetComponent<UIButton>();
 
-			remaining = cuy.Find("RemainingTime/Value").GetComponent<UILabel>();
+			remaining = cachedTransform.Find("RemainingTime/Value").GetComponent<UILabel>();
 
 			exitHostGO = exitHost.gameObject;
 			exitMemberGO = exitMember.gameObject;
 			startGO = start.gameObject;
 			createGO = create.gameObject;
-			textNotSelectRoomGO = cuy.Find("TextNotSelectRoom").gameObject;
-			remainingGO = cuy.Find("RemainingTime").gameObject;
+			textNotSelectRoomGO = cachedTransform.Find("TextNotSelectRoom").gameObject;
+			remainingGO = cachedTransform.Find("RemainingTime").gameObject;
 
 			// ボタン
 			EventDelegate.Add(create.onClick, OnClickCreate);

@@ -20,7 +20,7 @@ namespace Island.UI.Base
 			base.Awake();
 			
 			// ヒエラルキー順に並んでいるのでそのまま順に取得する
-			members = Enumerable.Range(0, 5).Select(i => cuy.Find("player_" + i)).Select(t => t.GetComponent<PlayerAvatar>()).ToArray();
+			members = Enumerable.Range(0, 5).Select(i => cachedTransform.Find("player_" + i)).Select(t => t.GetComponent<PlayerAvatar>()).ToArray();
 		}
 		
 		/// <summary>

@@ -72,45 +72,45 @@ namespace Island.UI.Base
 		protected override void Awake()
 		{
 			base.Awake();
-			SupportButton = cuy.Find("Frame/btn_irai").GetComponent<UIButton>();
+			SupportButton = cachedTransform.Find("Frame/btn_irai").GetComponent<UIButton>();
 			EventDelegate.Add(SupportButton.onClick, () => { CallSupport(); });
 
-			NewCombineButton = cuy.Find("Frame/btn_start").GetComponent<UIButton>();
+			NewCombineButton = cachedTransform.Find("Frame/btn_start").GetComponent<UIButton>();
 			EventDelegate.Add(NewCombineButton.onClick, () => { NewCombine(); });
 
-			CancelButton = cuy.Find("Frame/btn_quit").GetComponent<UIButton>();
+			CancelButton = cachedTransform.Find("Frame/btn_quit").GetComponent<UIButton>();
 			EventDelegate.Add(CancelButton.onClick, () => { CancelCombine(); });
 
-			OwnNumButton = cuy.Find("Frame/btn_blue").GetComponent<UIButton>();
+			OwnNumButton = cachedTransform.Find("Frame/btn_blue").GetComponent<UIButton>();
 			EventDelegate.Add(OwnNumButton.onClick, () => { ViewByOwnNum(); });
 			
-			timeCrystalButton = cuy.Find("Frame/btn_crystal").GetComponent<UIButton>();
+			timeCrystalButton = cachedTransform.Find("Frame/btn_crystal").GetComponent<UIButton>();
 			EventDelegate.Add(timeCrystalButton.onClick, () => { OnClickTimeCrystal(); });
 			
-			crystalLabel = cuy.Find("Frame/btn_crystal/Label").GetComponent<UILabel>();
+			crystalLabel = cachedTransform.Find("Frame/btn_crystal/Label").GetComponent<UILabel>();
 
 			iconPrefabMaterial = Island.Pool.Load<GameObject>("Prefabs/UI/ItemIconDraggable");
 			iconPrefabPut = Island.Pool.Load<GameObject>("Prefabs/UI/GroupCombineListIcon");
 			iconPrefabUser =  Island.Pool.Load<GameObject>("Prefabs/UI/FaceIconCoCombine");
 			
-			locker = cuy.Find("Frame/ScrollViewItemOrigin").GetComponent<ScrollViewLocker>();
-			UnderGrid = cuy.Find("Frame/ScrollViewItemOrigin/UnderGrid").GetComponent<UIGridPaging>();
-			UnderGridTransform = cuy.Find("Frame/ScrollViewItemOrigin/UnderGrid");
+			locker = cachedTransform.Find("Frame/ScrollViewItemOrigin").GetComponent<ScrollViewLocker>();
+			UnderGrid = cachedTransform.Find("Frame/ScrollViewItemOrigin/UnderGrid").GetComponent<UIGridPaging>();
+			UnderGridTransform = cachedTransform.Find("Frame/ScrollViewItemOrigin/UnderGrid");
 			
-			UpperGrid = cuy.Find("Frame/UpperGrid").GetComponent<UIGrid>();
-			UpperGridTransform = cuy.Find("Frame/UpperGrid");
+			UpperGrid = cachedTransform.Find("Frame/UpperGrid").GetComponent<UIGrid>();
+			UpperGridTransform = cachedTransform.Find("Frame/UpperGrid");
 			
-			FaceGrid = cuy.Find("Frame/FaceGrid").GetComponent<UIGrid>();
-			FaceGridTransform = cuy.Find("Frame/FaceGrid");
+			FaceGrid = cachedTransform.Find("Frame/FaceGrid").GetComponent<UIGrid>();
+			FaceGridTransform = cachedTransform.Find("Frame/FaceGrid");
 			
-			timeTypeLabel = cuy.Find("Frame/plate_s_2/Label_time_type").GetComponent<UILabel>();
+			timeTypeLabel = cachedTransform.Find("Frame/plate_s_2/Label_time_type").GetComponent<UILabel>();
 			// Filled in the order hour value, hour text, minute value, minute text, matching the
 			// array index order used by RenderTimeLabel.
 			restTimeLabels = new UILabel[4];
-			restTimeLabels[0] =  cuy.Find("Frame/plate_s_2/Label_time_hour").GetComponent<UILabel>(); // hour
-			restTimeLabels[1] =  cuy.Find("Frame/plate_s_2/Label_tx_hour").GetComponent<UILabel>(); // hour tx
-			restTimeLabels[2] =  cuy.Find("Frame/plate_s_2/Label_time_minute").GetComponent<UILabel>(); // min
-			restTimeLabels[3] =  cuy.Find("Frame/plate_s_2/Label_tx_minute").GetComponent<UILabel>(); // min tx
+			restTimeLabels[0] =  cachedTransform.Find("Frame/plate_s_2/Label_time_hour").GetComponent<UILabel>(); // hour
+			restTimeLabels[1] =  cachedTransform.Find("Frame/plate_s_2/Label_tx_hour").GetComponent<UILabel>(); // hour tx
+			restTimeLabels[2] =  cachedTransform.Find("Frame/plate_s_2/Label_time_minute").GetComponent<UILabel>(); // min
+			restTimeLabels[3] =  cachedTransform.Find("Frame/plate_s_2/Label_tx_minute").GetComponent<UILabel>(); // min tx
 
 			// Static and looked up by scene path, so every instance shares the camera used for
 			// drop raycasts.

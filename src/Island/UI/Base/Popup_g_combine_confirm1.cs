@@ -20,7 +20,7 @@ namespace Island.UI.Base
 		protected override void Awake()
 		{
 			base.Awake();
-			SendButton = cuy.Find("Frame/btn_send").GetComponent<UIButton>();
+			SendButton = cachedTransform.Find("Frame/btn_send").GetComponent<UIButton>();
 			EventDelegate.Add(SendButton.onClick, () => { SendMember(); } );
 		}
 

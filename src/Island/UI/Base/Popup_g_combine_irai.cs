@@ -23,10 +23,10 @@ namespace Island.UI.Base
 		protected override void Awake()
 		{
 			base.Awake();
-			ToFriendButton = cuy.Find("Frame/btn_tofriend").GetComponent<UIButton>();
+			ToFriendButton = cachedTransform.Find("Frame/btn_tofriend").GetComponent<UIButton>();
 			EventDelegate.Add(ToFriendButton.onClick, () => { CallSupportFriend(); } );
 
-			ToGeneralButton = cuy.Find("Frame/btn_togeneral").GetComponent<UIButton>();
+			ToGeneralButton = cachedTransform.Find("Frame/btn_togeneral").GetComponent<UIButton>();
 			EventDelegate.Add(ToGeneralButton.onClick, () => { CallSupportGeneral(); } );
 		}
 

@@ -31,9 +31,9 @@ namespace Island.UI.Base
 		protected override void Awake()
 		{
 			base.Awake();
-			itemNum = cuy.Find("Frame/SelectNum/number").GetComponent<UILabel>();
-			icon = cuy.Find("Frame/ItemIcon").GetComponent<ItemIcon>();
-			getButton = cuy.Find("Frame/btn_itemget").GetComponent<UIButton>();
+			itemNum = cachedTransform.Find("Frame/SelectNum/number").GetComponent<UILabel>();
+			icon = cachedTransform.Find("Frame/ItemIcon").GetComponent<ItemIcon>();
+			getButton = cachedTransform.Find("Frame/btn_itemget").GetComponent<UIButton>();
 			EventDelegate.Add(getButton.onClick, () => { getItems(); } );
 		}
 		

@@ -16,9 +16,9 @@ namespace Island.UI.Base
         {
             base.Awake();
 
-            // Both children must exist under cuy; a missing one throws here.
-            before = cuy.Find("Before").GetComponent<UILabel>();
-            after = cuy.Find("After").GetComponent<UILabel>();
+            // Both children must exist under cachedTransform; a missing one throws here.
+            before = cachedTransform.Find("Before").GetComponent<UILabel>();
+            after = cachedTransform.Find("After").GetComponent<UILabel>();
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace Island.UI.Quest
 		{
 			base.Awake ();
 			
-			container = cuy.Find ("Container");
+			container = cachedTransform.Find ("Container");
 			this.gameObject.SetActive (false);
 		}
 
@@ -44,7 +44,7 @@ namespace Island.UI.Quest
 			// index counts how many newer banners have pushed this one down; a fresh show starts
 			// at the top slot.
 			index = 0;
-			cuy.localPosition = Vector3.zero;
+			cachedTransform.localPosition = Vector3.zero;
 			container.localPosition = Vector3.zero;
 			this.gameObject.SetActive (true);
 
@@ -63,7 +63,7 @@ namespace Island.UI.Quest
 			}
 			// Each step moves one banner height plus margin, so index 2 gives -(70 + 20) * 2 =
 			// -180.
-			yTweener = cuy.DOLocalMoveY (- (Height + Margin) * index, 0.3f);
+			yTweener = cachedTransform.DOLocalMoveY (- (Height + Margin) * index, 0.3f);
 			// A banner pushed down to the MaxShowContent slot is hidden.
 			if (index == Timeline.MaxShowContent) {
 				Hide ();

@@ -16,14 +16,14 @@ namespace Island.UI.Quest
 			base.Awake ();
 			uiRoot = UIRoot.list.First();
 			backgroundSprite = myGameObject.GetComponent<UISprite>();
-			container = cuy.Find ("Container");
+			container = cachedTransform.Find ("Container");
 			category = container.Find ("CategoryType").GetComponent<UILabel> ();
 			coolTimeSprite = container.Find ("CoolTime").GetComponent<UISprite> ();
 			icon = container.Find ("Icon").GetComponent<Icon>();
 			amount = container.Find ("Amount").GetComponent<UILabel> ();
 			amountTrans = amount.transform;
-			arrow = cuy.FindChild ("Arrow").gameObject;
-			cuy.parent = uiRoot.transform;
+			arrow = cachedTransform.FindChild ("Arrow").gameObject;
+			cachedTransform.parent = uiRoot.transform;
 		}
 		
 		public static FanIcon Create()
@@ -163,9 +163,9 @@ namespace Island.UI.Quest
 				.Subscribe(_ => {
 					// Only move back and re-enable when the icon was actually lifted onto the
 					// dragging panel.
-					if (container.parent != cuy)
+					if (container.parent != cachedTransform)
 					{
-						container.parent = cuy;
+						container.parent = cachedTransform;
 						container.BroadcastMessage("OnEnable", SendMessageOptions.DontRequireReceiver);
 					}
 					
@@ -271,9 +271,9 @@ namespace Island.UI.Quest
 			Parent = parent;
 			Model = model;
 			
-			cuy.parent = Parent.transform;
-			cuy.localScale = Vector3.one;
-			cuy.localPosition = Vector3.zero;
+			cachedTransform.parent = Parent.transform;
+			cachedTransform.localScale = Vector3.one;
+			cachedTransform.localPosition = Vector3.zero;
 			switch (model.Type)
 			{
 				case FanMenuEntity.EntityType.Item:
@@ -423,7 +423,7 @@ namespace Island.UI.Quest
 			// centred there.
 			var degree = newIndex * arcLength + 180f;
 			var radian = (baseDegree + degree) * Mathf.Deg2Rad;
-			cuy.localPosition = (Mathf.Cos(radian) * Vector3.right + Mathf.Sin(radian) * Vector3.up) * radius;
+			cachedTransform.localPosition = (Mathf.Cos(radian) * Vector3.right + Mathf.Sin(radian) * Vector3.up) * radius;
 			
 			var currentDegree = radian * Mathf.Rad2Deg;
 			// The compare uses the raw sum of baseDegree and degree with no wrap to 0–360, so an
@@ -436,7 +436,7 @@ namespace Island.UI.Quest
 				// u is 1 at the centre of the window and 0 at its edges, so scale runs from 1.2 in
 				// the middle down to 0.8 at the rim.
 				var u = 1 - Mathf.Abs(zeroDegree) / limitDegree;
-				cuy.localScale = Vector3.one * Mathf.Lerp(0.8f, 1.2f, u);
+				cachedTransform.localScale = Vector3.one * Mathf.Lerp(0.8f, 1.2f, u);
 			}
 			else
 				myGameObject.SetActive(false);
@@ -454,9 +454,9 @@ namespace Island.UI.Quest
 			myGameObject.SetActive(true);
 			category.text = null;
 			coolTimeSprite.fillAmount = 0f;
-			cuy.localPosition = Vector3.zero;
-			cuy.localScale = Vector3.one;
-			cuy.localRotation = Quaternion.identity;
+			cachedTransform.localPosition = Vector3.zero;
+			cachedTransform.localScale = Vector3.one;
+			cachedTransform.localRotation = Quaternion.identity;
 			container.localPosition = Vector3.zero;
 			container.localScale = Vector3.one;
 			backgroundSprite.enabled = true;

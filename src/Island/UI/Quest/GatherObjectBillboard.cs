@@ -36,15 +36,15 @@ namespace Island.UI.Quest
 			instance = this;
 			base.Awake();
 
-			combo = cuy.Find("Container/Combo").gameObject;
+			combo = cachedTransform.Find("Container/Combo").gameObject;
 			comboTransform = combo.transform;
-			comboText = cuy.Find("Container/Combo/ComboText").GetComponent<UILabel>();
-			comboCount = cuy.Find("Container/Combo/ComboCount").GetComponent<UILabel>();
-			hp = cuy.Find("Container/Hp/Sprite").GetComponent<UISprite>();
-			rankLabel = cuy.Find("Container/Rank/Label").GetComponent<UILabel>();
+			comboText = cachedTransform.Find("Container/Combo/ComboText").GetComponent<UILabel>();
+			comboCount = cachedTransform.Find("Container/Combo/ComboCount").GetComponent<UILabel>();
+			hp = cachedTransform.Find("Container/Hp/Sprite").GetComponent<UISprite>();
+			rankLabel = cachedTransform.Find("Container/Rank/Label").GetComponent<UILabel>();
 			// Star objects must be children named "0" to "4" under Container/Rank; star i is shown
 			// while i is below the rank.
-			rankStars = Enumerable.Range(0, 5).Select(i => cuy.Find("Container/Rank/" + i)).Select(t => t.gameObject).ToArray();
+			rankStars = Enumerable.Range(0, 5).Select(i => cachedTransform.Find("Container/Rank/" + i)).Select(t => t.gameObject).ToArray();
 
 			// Results raised by other clients arrive here, so every client's model gets the same
 			// updates as the sender's.

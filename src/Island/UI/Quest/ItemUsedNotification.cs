@@ -31,7 +31,7 @@ namespace Island.UI.Quest
 		{
 			base.Awake ();
 
-			buttonGo = cuy.Find ("Button").gameObject;
+			buttonGo = cachedTransform.Find ("Button").gameObject;
 			button = buttonGo.GetComponent<UIButton> ();
 			button.onClick.Add (new EventDelegate (OnClickButton));
 

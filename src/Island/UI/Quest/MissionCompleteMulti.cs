@@ -17,7 +17,7 @@ namespace Island.UI.Quest
 		{
 			base.Awake ();
 
-			label = cuy.Find ("RemainingTime").GetComponent<UILabel> ();
+			label = cachedTransform.Find ("RemainingTime").GetComponent<UILabel> ();
 		}
 
 		protected void Update ()

@@ -36,11 +36,11 @@ namespace Island.UI.Quest
 
 			manager = FindObjectOfType<PresentManager> ();
 
-			grid = cuy.Find ("ScrollView/Grid").GetComponent<UIGrid> ();
+			grid = cachedTransform.Find ("ScrollView/Grid").GetComponent<UIGrid> ();
 			gridTransform = grid.transform;
-			scrollView = cuy.Find ("ScrollView").GetComponent<UIScrollView> ();
+			scrollView = cachedTransform.Find ("ScrollView").GetComponent<UIScrollView> ();
 
-			noPresent = cuy.Find ("Label").gameObject;
+			noPresent = cachedTransform.Find ("Label").gameObject;
 
 			manager.OnChange
 				.Subscribe (e => Render ())

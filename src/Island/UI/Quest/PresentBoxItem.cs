@@ -22,9 +22,9 @@ namespace Island.UI.Quest
 		{
 			base.Awake ();
 
-			item = ResourceIcon.Create (cuy.Find ("Icon"), false, false, false, false);
-			playerName = cuy.Find ("PlayerName").GetComponent<UILabel> ();
-			button = cuy.Find ("Button").GetComponent<UIButton> ();
+			item = ResourceIcon.Create (cachedTransform.Find ("Icon"), false, false, false, false);
+			playerName = cachedTransform.Find ("PlayerName").GetComponent<UILabel> ();
+			button = cachedTransform.Find ("Button").GetComponent<UIButton> ();
 
 			button.onClick.Add (new EventDelegate (OnClickButton));
 		}

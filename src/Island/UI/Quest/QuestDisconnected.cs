@@ -13,9 +13,9 @@ namespace Island.UI.Quest {
 		protected CompositeDisposable disposables = new CompositeDisposable();
 		protected override void Awake () {
 			base.Awake();
-			reconnect = cuy.Find("Reconnect").GetComponent<UIButton> ();
-			goCamp = cuy.Find("GoCamp").GetComponent<UIButton>();
-			scale = cuy.Find ("Bg").GetComponent<TweenScale>();
+			reconnect = cachedTransform.Find("Reconnect").GetComponent<UIButton> ();
+			goCamp = cachedTransform.Find("GoCamp").GetComponent<UIButton>();
+			scale = cachedTransform.Find ("Bg").GetComponent<TweenScale>();
 			reconnect.AsClickObservable().Subscribe(_ => OnClickReConnect()).AddTo(disposables);
 			goCamp.AsClickObservable().Subscribe(_ => OnClickGoCamp()).AddTo(disposables);
 		}

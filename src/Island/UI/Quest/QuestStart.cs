@@ -14,9 +14,9 @@ namespace Island.UI.Quest
 		protected override void Awake ()
 		{
 			base.Awake ();
-			label = cuy.Find ("Label").GetComponent<UILabel> ();
-			exit = cuy.Find ("Exit").gameObject;	// 「ゴールを目指せ！」の表示を管理
-			icon = cuy.Find ("Icon");	// ゴールのアイコン
+			label = cachedTransform.Find ("Label").GetComponent<UILabel> ();
+			exit = cachedTransform.Find ("Exit").gameObject;	// 「ゴールを目指せ！」の表示を管理
+			icon = cachedTransform.Find ("Icon");	// ゴールのアイコン
 			// The goal text stays hidden until GoalGate is called.
 			exit.SetActive (false);
 		}

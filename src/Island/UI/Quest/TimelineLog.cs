@@ -16,10 +16,10 @@ namespace Island.UI.Quest
 
         protected override void Awake()
         {
-            // The base Awake runs first, before the label lookup uses cuy.
+            // The base Awake runs first, before the label lookup uses cachedTransform.
             base.Awake();
             // イベント名
-            message = cuy.Find("Container/Message/Label").GetComponent<UILabel>();
+            message = cachedTransform.Find("Container/Message/Label").GetComponent<UILabel>();
         }
 
         /// <summary>

@@ -29,7 +29,7 @@ namespace Island.UI.Quest
         {
             base.Awake();
 
-            container = cuy.Find("Container");
+            container = cachedTransform.Find("Container");
             amount = container.Find("Amount").GetComponent<UILabel>();
             categoryType = container.Find("CategoryType").GetComponent<UILabel>();
             amountTrans = amount.transform;
@@ -124,9 +124,9 @@ namespace Island.UI.Quest
                      // grid.
                      if (container.localPosition.x > 150)
                      {
-                         if (container.parent != this.cuy)
+                         if (container.parent != this.cachedTransform)
                          {
-                             container.parent = this.cuy;
+                             container.parent = this.cachedTransform;
                              // Sends OnEnable again after reparenting so NGUI widgets under it
                              // re-register with their new parent.
                              container.BroadcastMessage("OnEnable", SendMessageOptions.DontRequireReceiver);
@@ -146,9 +146,9 @@ namespace Island.UI.Quest
 
             OnLongTapDragEnd.Subscribe(_ =>
             {
-                if (container.parent != this.cuy)
+                if (container.parent != this.cachedTransform)
                 {
-                    container.parent = this.cuy;
+                    container.parent = this.cachedTransform;
                     container.BroadcastMessage("OnEnable", SendMessageOptions.DontRequireReceiver);
                 }
                 ToSmall();

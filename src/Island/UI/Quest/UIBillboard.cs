@@ -19,11 +19,11 @@ namespace Island.UI.Quest {
 
 		protected override void Awake () {
 			base.Awake();
-			cuy.parent = GameObject.Find ("UI Root/Camera").transform;
-			cuy.localPosition = Vector3.zero;
-			cuy.localScale = Vector3.one;
-			cuy.localRotation = Quaternion.identity;
-			container = cuy.Find ("Container");
+			cachedTransform.parent = GameObject.Find ("UI Root/Camera").transform;
+			cachedTransform.localPosition = Vector3.zero;
+			cachedTransform.localScale = Vector3.one;
+			cachedTransform.localRotation = Quaternion.identity;
+			container = cachedTransform.Find ("Container");
 			trackingCamera = FindObjectOfType<TrackingCamera>();
 		}
 
@@ -54,7 +54,7 @@ namespace Island.UI.Quest {
 				// world through the UI camera.
 				Vector3 screenToWorld = UICamera.mainCamera.ScreenToWorldPoint(viewpoint);
 				screenToWorld.z = 0;
-				cuy.position = screenToWorld;
+				cachedTransform.position = screenToWorld;
 			}
 		}
 

@@ -49,7 +49,7 @@ namespace Island.UI.QuestResult
 		{
 			gameObject.SetActive(false);
 			base.Start();
-			button = cuy.Find("Overlay").gameObject;
+			button = cachedTransform.Find("Overlay").gameObject;
 
 			m_clsBird.Play(Island.Tutorial.Bird.Anime.Normal);
 			m_clsTweenScale = m_clsBird.objs[0].GetComponent<TweenScale>();
