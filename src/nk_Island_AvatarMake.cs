@@ -34,7 +34,7 @@ public class nk_Island_AvatarMake : nk_Island_Avatar
 
 	private int				ID_type;						//素材の選択フラグ
 	private int				childFlg;						//素材が多層構造か
-	private int				b;								//選択フラグ（比較用）
+	private int				boneCount;								//選択フラグ（比較用）
 	private string			hairFlg;						//髪の毛かフラグ
 	private int				shoesFlg;						//靴フラグ
 
@@ -354,8 +354,8 @@ public class nk_Island_AvatarMake : nk_Island_Avatar
 	void SartchJoint (GameObject gameObject)
 	{
 		if (gameObject.name.IndexOf ("jt_") == 0 && gameObject.name.IndexOf ("_end") == -1) {
-			bones [b] = gameObject.transform;
-			b++;
+			bones [boneCount] = gameObject.transform;
+			boneCount++;
 		}
 
 		for (int i=0; i<gameObject.transform.childCount; i++) {

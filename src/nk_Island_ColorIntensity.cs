@@ -10,7 +10,7 @@ public class nk_Island_ColorIntensity : MonoBehaviour {
 	private Mesh mesh;
 	private Color materialRGB;
 	private Color intensity = new Color(0.5f,0.5f,0.5f,1);
-	private List<GameObject> go = new List<GameObject>();
+	private List<GameObject> objects = new List<GameObject>();
 	
 	void Awake() {
 		
@@ -18,7 +18,7 @@ public class nk_Island_ColorIntensity : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		GetChild(this.gameObject);
-		GameObject[] temp = go.ToArray();
+		GameObject[] temp = objects.ToArray();
 		for (int i = 0; i < temp.Length; i++) {
 			// Only one component per object is dimmed: a light wins over a mesh, a mesh over
 			// particles.
@@ -47,7 +47,7 @@ public class nk_Island_ColorIntensity : MonoBehaviour {
 	/// too.
 	/// </summary>
 	void GetChild(GameObject gameObject) {
-		this.go.Add(gameObject);
+		this.objects.Add(gameObject);
 		for (int j = 0; j < gameObject.transform.childCount; ++j) {
 			var child = gameObject.transform.GetChild(j).gameObject;
 			GetChild(child);

@@ -16,7 +16,7 @@ public class nk_LowerResolution4 : MonoBehaviour {
     /// </summary>
     private const float INTERVAL = 0.5f;
     private float start_sec = 0;
-    private int fps;
+    private int frameCount;
     private int last_fps;
 	
 	void Start () {
@@ -48,14 +48,14 @@ public class nk_LowerResolution4 : MonoBehaviour {
 	}
 	
 	void Update () {
-		fps++;
+		frameCount++;
 		float now = Time.timeSinceLevelLoad;
 		float elapsed = now - start_sec;
 		if (elapsed >= INTERVAL) {
 			// For example 30 frames in 0.5 s gives 60 fps.
-			last_fps = (int)(fps / elapsed);
+			last_fps = (int)(frameCount / elapsed);
 			start_sec = Time.timeSinceLevelLoad;
-			fps = 0;
+			frameCount = 0;
 			// Below 50 fps the factor rises by 0.1 and the resolution drops; above 60 it falls.
 			// Neither direction has a limit.
 			if(last_fps < 50){

@@ -84,9 +84,9 @@ public class API : MonoBehaviour {
 	/// <summary>
 	/// ユーザーコメント変更
 	/// </summary>
-	public static RequestObject ChangeComment( string name ){
+	public static RequestObject ChangeComment( string comment ){
 		Hashtable parameters = new Hashtable();
-		parameters["comment"] = name;
+		parameters["comment"] = comment;
 		return AddRequest("http://game-server.example/Top/changeComment", parameters);
 	}
 

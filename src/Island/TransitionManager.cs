@@ -88,25 +88,25 @@ namespace Island {
 
         public IEnumerator FadeInAsCoroutine(float duration = DefaultDuration) {
 			Debug.Log ("#Hoge1");
-			bool complete = true;
+			bool waiting = true;
             FadeIn(duration).Subscribe(_ => {
-				complete = false;
+				waiting = false;
             }, () => {
-				complete = false;
+				waiting = false;
             });
 			Debug.Log ("#Hoge2");
 			// The flag is true while waiting and turns false when the fade emits or completes.
-			while (complete) { yield return null; }
+			while (waiting) { yield return null; }
         }
 
         public IEnumerator FadeOutAsCoroutine(float duration = DefaultDuration){
-			bool complete = true;
+			bool waiting = true;
 			FadeOut(duration).Subscribe(_ => {
-				complete = false;
+				waiting = false;
 			}, () => {
-				complete = false;
+				waiting = false;
 			});
-			while (complete) { yield return null; }
+			while (waiting) { yield return null; }
         }
 
 		public void SetRGB(Color color){
