@@ -40,7 +40,7 @@ public class ReactiveProperty<T> : IDisposable, IObservable<T> {
     }
     /// <summary>Get or set currentvalue, set value is notify OnNext.</summary>
     public virtual T Value {
-        get { return (T)latestValue; }
+        get { return latestValue; }
         set {
             // Set before the trigger fires, so the getter returns the new value even when the
             // stream filters it out.

@@ -123,9 +123,8 @@ public class API : MonoBehaviour {
 	/// 運営からのお知らせを既読にする
 	/// </summary>
 	public static RequestObject InformationRead(int id){
-		int infoID = id;
 		Hashtable parameters = new Hashtable();
-		parameters.Add("info_id", infoID);
+		parameters.Add("info_id", id);
 		return AddRequest("http://game-server.example/Information/readinfo", parameters);
 	}
 	#endregion

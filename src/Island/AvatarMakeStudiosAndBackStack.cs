@@ -406,7 +406,6 @@ namespace Island
 			// Layer 11 limits the studio camera to the character. The recursion covers every
 			// descendant.
 			parent.gameObject.layer = 11;
-			var childCount = parent.childCount;
 			for (var i = 0; i < parent.childCount; i++)
 			{
 				ChangeLayer(parent.GetChild(i));
@@ -626,7 +625,6 @@ namespace Island
 		void ChangeLayer(Transform parent)
 		{
 			parent.gameObject.layer = 16;
-			var childCount = parent.childCount;
 			for (var i = 0; i < parent.childCount; i++)
 			{
 				ChangeLayer(parent.GetChild(i));

@@ -81,9 +81,7 @@ namespace Island
 		{
 			var obj = Pool.Load<GameObject>("Prefabs/Base/Character");
 			var instance = UnityEngine.Object.Instantiate(obj) as GameObject;
-			var character = instance.AddComponent<Character>();
-
-			return character;
+			return instance.AddComponent<Character>();
 		}
 
 		protected override void Awake()

@@ -202,8 +202,7 @@ namespace Island
 
 		public bool ConsumeItem(ItemPair pair)
 		{
-			ItemPair[] array = new ItemPair[] { pair };
-			return ConsumeItem(array);
+			return ConsumeItem(new ItemPair[] { pair });
 		}
 
 		public bool ConsumeItem(IEnumerable<ItemPair> consumeItems)
@@ -348,8 +347,7 @@ namespace Island
 		public bool IsNewItems(int item_id)
 		{
 			// check_flag 0 marks an entry not yet seen.
-			int count = items.Where(r=>r.item_id == item_id && r.check_flag == 0).Count();
-			return  count != 0;
+			return items.Where(r=>r.item_id == item_id && r.check_flag == 0).Count() != 0;
 		}
 
 		//新しいアイテムをチェックした

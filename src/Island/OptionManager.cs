@@ -12,12 +12,9 @@ public class OptionManager {
     
 		
 private OptionManager() {
-            int i = 0;
-			i = 0;
-
             // HighQualityGraphic defaults to 0 and the other options default to 1. Every option is
             // a 0/1 toggle.
-            HighQualityGraphic = new OptionProperty ("HighQualityGraphic", i, 0, 1);
+            HighQualityGraphic = new OptionProperty ("HighQualityGraphic", 0, 0, 1);
 			BGM = new OptionProperty ("BGM", 1, 0, 1);
 			SE = new OptionProperty ("SE", 1, 0, 1);
 			PushNotification = new OptionProperty ("PushNotification", 1, 0, 1);
@@ -52,8 +49,7 @@ private OptionManager() {
 
 				//前回セーブされた値が取得できた場合はその値に、取得できなかったらデフォルト値をセットする
 				if (PlayerPrefs.HasKey (propertyName)) {
-					int value = PlayerPrefs.GetInt (propertyName);
-					Value = value;
+					Value = PlayerPrefs.GetInt (propertyName);
 				} else
 					Value = defaultValue;
 			}

@@ -158,9 +158,7 @@ namespace Island {
 						}
 					}
 
-					var screenPosition = touch.position;
-
-					TouchMove(screenPosition);
+					TouchMove(touch.position);
 
 					previousFingerIds = GetTouchingFingerIds();
 					previousTouchCount = Input.touchCount;
@@ -170,8 +168,7 @@ namespace Island {
 
 		IEnumerable<int> previousFingerIds, currentFingerIds;
 		IEnumerable<int> GetTouchingFingerIds() {
-			Touch[] getTouch = Input.touches;;
-			return getTouch.Select(o=> o.fingerId);
+			return Input.touches.Select(o=> o.fingerId);
 		}
 
 		UICamera.MouseOrTouch[] GetUITouches() {

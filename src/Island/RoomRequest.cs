@@ -141,9 +141,7 @@ namespace Island
 				/// <returns>The instance.</returns>
 				static RoomRequest CreateInstance(){
 			GameObject holder = new GameObject();
-			RoomRequest comp = holder.AddComponent<RoomRequest>();
-
-						return comp;
+			return holder.AddComponent<RoomRequest>();
 				}
 		
 

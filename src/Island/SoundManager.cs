@@ -122,8 +122,7 @@ namespace Island {
 			var removed = stack.Last ();
 			stack.Remove (removed);
 			if (0 < stack.Count) {
-				string m = stack.Last ();
-				CrossFadeBGM (m, 2.0f);
+				CrossFadeBGM (stack.Last (), 2.0f);
 			} else {
 				CrossFadeBGM (null, 2.0f);
 			}
@@ -142,8 +141,7 @@ namespace Island {
 			stack.Remove (path);
 
 			if (0 < stack.Count && path == removed) {
-				string m = stack.Last ();
-				CrossFadeBGM (m, 2.0f);
+				CrossFadeBGM (stack.Last (), 2.0f);
 			} else if (path == removed) {
 				CrossFadeBGM (null, 2.0f);
 			}

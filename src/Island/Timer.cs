@@ -45,8 +45,7 @@ namespace Island {
 		}
 
 		public static int NowUnixTime() {
-			var s = NowUnixTimeDouble ();
-			return (int)s;
+			return (int)NowUnixTimeDouble ();
 		}
 
 		/// <summary>
@@ -56,9 +55,7 @@ namespace Island {
 			if (Instance != null) {
 				float realtimeNow = Instance.paused ? Instance.realtimeSinceStartupToPause : Time.realtimeSinceStartup;
 				double diff = realtimeNow - Instance.realtimeSinceStartupToLogin;
-				double result = Instance.serverUnixTime + diff;
-
-				return result;
+				return Instance.serverUnixTime + diff;
 			} else {
 				return 0;
 			}
