@@ -347,8 +347,7 @@ namespace Island.Quest
 
 		public virtual void LookAt(Vector3 worldPoint)
 		{
-			var temp = new Vector3(worldPoint.x, myTransform.position.y, worldPoint.z);
-			meshParent.LookAt(temp);
+			meshParent.LookAt(new Vector3(worldPoint.x, myTransform.position.y, worldPoint.z));
 		}
 
 		public virtual void CancelLookAtContinuously()

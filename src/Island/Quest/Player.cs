@@ -392,7 +392,7 @@ namespace Island.Quest
 
       // A remote player targeted by the local player is untargeted once they stand on different
       // tiles.
-      if (ObjectBase.TargetObject != null && LocalPlayer != null && ObjectBase.TargetObject == (ObjectBase)this && CurrentTile != null && LocalPlayer.CurrentTile != CurrentTile)
+      if (ObjectBase.TargetObject != null && LocalPlayer != null && ObjectBase.TargetObject == this && CurrentTile != null && LocalPlayer.CurrentTile != CurrentTile)
       {
         Untarget();
       }

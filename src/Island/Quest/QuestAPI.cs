@@ -414,8 +414,7 @@ namespace Island.Quest
                 TargetActors = new int[] { Player.LocalPlayer.PhotonPlayer.ID }
             };
 
-            var quest = new QuestRequestObject(sendEventCode, receiveEventCode, content, null, options);
-            return quest;
+            return new QuestRequestObject(sendEventCode, receiveEventCode, content, null, options);
         }
 
         public static QuestRequestObject NoStamina()

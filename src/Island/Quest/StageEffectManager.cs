@@ -105,7 +105,7 @@ namespace Island.Quest
             CameraCut prev = CameraCut.Create(Player.LocalPlayer.MeshTransform, new Vector3(0.2553377f, 0.5557352f, 1.523884f), Quaternion.Euler(-8.325439f, -170.0938f, 0f));
             CameraCut next = CameraCut.Create(Player.LocalPlayer.MeshTransform, new Vector3(0.6287191f, 0.9852631f, 3.661891f), Quaternion.Euler(3.660889f, -170.0938f, 0f));
             this.cutManager.Lerp(prev, next, 3.7f, CameraCut.AnimationType.Lerp);
-            QuestStart start = (QuestStart) GameObject.Find("UI Root/Camera").transform.Find("QuestStart").GetComponent<QuestStart>();
+            QuestStart start = GameObject.Find("UI Root/Camera").transform.Find("QuestStart").GetComponent<QuestStart>();
             switch (GlobalObject.Instance.NextQuestData.clear_type)
             {
                 case QuestMissionType.GatherItem:

@@ -326,27 +326,23 @@ namespace Island.Quest
 		{
 			var ray = cameraComponent.ScreenPointToRay(screenPosition);
 			// Nearest first; hits without an ObjectBase are dropped.
-			var atk =
+			return
 				Physics.RaycastAll(ray)
 					.OrderBy(hit => hit.distance)
 					.Select(hit => hit.collider.GetComponent<ObjectBase>())
 					.Where(obj => obj != null)
 					.ToArray();
-
-			return atk;
 		}
 
 		public ObjectBase[] RaycastAllFaraway(Vector2 screenPosition)
 		{
 			var ray = cameraComponent.ScreenPointToRay(screenPosition);
-			var atk =
+			return
 				Physics.RaycastAll(ray)
 					.OrderByDescending(hit => hit.distance)
 					.Select(hit => hit.collider.GetComponent<ObjectBase>())
 					.Where(obj => obj != null)
 					.ToArray();
-
-			return atk;
 		}
 
 		public bool Raycast(string tag, Vector2 screenPosition, out RaycastHit hit)

@@ -163,9 +163,7 @@ public abstract class TutorialCampStateBase : TutorialStateBase
     /// </summary>
     /// <param name="enable"></param>
     protected void CrystalButtonEnable(bool enable) {
-        var remainingtime = RemainingTime.Instance;
-        var go = remainingtime.crystal.transform;
-        go.Enable(enable);
+        RemainingTime.Instance.crystal.transform.Enable(enable);
     }
     /// <summary>
     /// The flag stops both the global remaining-time timer and the home model's timer.

@@ -239,8 +239,7 @@ namespace Island.Tutorial
         /// <returns></returns>
         public override GridContentMovingMenu PrepareForMoving()
         {
-            var ret = base.PrepareForMoving();
-            return ret;
+            return base.PrepareForMoving();
         }
 
         public override bool UpgradeStart()

@@ -366,8 +366,7 @@ namespace Island.Tutorial {
             // ゴール地点転送を作る
             transGoalgate = GameObject.Find("Fx_Gateway_arrow_White").transform;
             var go = GameObject.Find("Fx_Gateway_arrow_White");
-            var o = Util.Instantiate("FX/Fx_Gateway_goal");
-            transGoalgate = o.transform;
+            transGoalgate = Util.Instantiate("FX/Fx_Gateway_goal").transform;
             transGoalgate.parent = go.transform.parent;
             transGoalgate.ResetLocally();
             GameObject.DestroyImmediate(go);

@@ -74,7 +74,7 @@ namespace Island.Tutorial
             inputManager = FindObjectOfType<InputManager>();
             questCameraWork = gameObject.AddComponent<TutorialQuestCameraWork>();
 
-            yajirushi3d = QuestBillboardYajirushi.Create() as QuestBillboardYajirushi;
+            yajirushi3d = QuestBillboardYajirushi.Create();
             fadetexture = Util.NGUIFindDeep("FadeTexture", true).GetComponent<UITexture>();
 
             // Runs in Awake so a subclass can assign stageStart before Start passes it to
@@ -148,7 +148,7 @@ namespace Island.Tutorial
                     onLoadProgress.OnNext(new Tuple<float>(0.8f));
                     // Spawned 10 units above the origin, presumably so it lands on the tile rather
                     // than inside it.
-                    player = (GameObject)PhotonNetwork.Instantiate("Prefabs/Tutorial/TutorialPlayer", Vector3.up * 10f, Quaternion.identity, 0);
+                    player = PhotonNetwork.Instantiate("Prefabs/Tutorial/TutorialPlayer", Vector3.up * 10f, Quaternion.identity, 0);
                     tutorialPlayer = player.GetComponent<TutorialPlayer>();
                   
 

@@ -126,10 +126,9 @@ namespace Island.Tutorial
 
 			// All three palette values are sent as zero.
 			List<int> palettes = new List<int> { 0, 0, 0 };
-			var paletts = palettes;
 
 			base.EndOfSequence(
-				API.TutorialCleared1(paletts[0], paletts[1], paletts[2])
+				API.TutorialCleared1(palettes[0], palettes[1], palettes[2])
 				.Select(res => Unit.Default)
 			);
 		}
@@ -154,7 +153,7 @@ namespace Island.Tutorial
 			fadetexture = Util.NGUIFindDeep("FadeTexture", true).GetComponent<UITexture>();
 
 			//   ナビチャラウィンドウはここだけ背景もクリア
-			((NaviCharaL)varNaviCharaL).SetBgClear();
+			varNaviCharaL.SetBgClear();
 
 			DisableButtons();
 

@@ -347,7 +347,7 @@ namespace Island.Tutorial
             varNaviCharaL = NaviCharaL.Instance;
 
             yajirushi2d = Yajirushi2d.Create();
-            missionheadline = Headline.Create().ChangeWords(string.Empty) as Headline;
+            missionheadline = Headline.Create().ChangeWords(string.Empty);
 
             var pTmp = Island.Util.Instantiate("Prefabs/Tutorial/TutorialFxCamera");
             var pUIRoot = GameObject.Find("UI Root");

@@ -79,8 +79,7 @@ namespace Island.Quest.State
 
         protected virtual Vector3 GetContinuousVelocity()
         {
-            var zero = Vector3.zero;
-            return zero;
+            return Vector3.zero;
         }
 
         protected virtual Vector3 GetInputVelocity()
