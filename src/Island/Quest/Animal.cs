@@ -27,7 +27,7 @@ namespace Island.Quest
         private GameObject popPoint;
         private float waitTime;
         private float nextRot;
-        private float rot_toRad;
+        private float targetYaw;
         private Vector3 rot_nextTarget;
         private Vector3 rot_toDirection;
         private int loitCnt;
@@ -329,13 +329,13 @@ namespace Island.Quest
             // Example: a target due +x gives atan2 0, then -90, then a yaw of 90.
             float angle = Mathf.Atan2(dz, dx) * Mathf.Rad2Deg - 90f;
             // C# % keeps the sign, so a negative result is shifted into the range 0 to 360.
-            rot_toRad = angle * -1f % 360f;
-            if (rot_toRad < 0f) {
-                rot_toRad += 360f;
+            targetYaw = angle * -1f % 360f;
+            if (targetYaw < 0f) {
+                targetYaw += 360f;
             }
             // The turn direction is chosen from the target yaw alone: above 180 the animal turns
             // at -1.2 degrees per frame.
-            if (rot_toRad > 180f) {
+            if (targetYaw > 180f) {
                 rotSpeed *= -1f;
             }
             currentMoveSequence = MoveSequenceRotate;
@@ -346,7 +346,7 @@ namespace Island.Quest
             enemy.PreRotated = enemy.meshParent.rotation.eulerAngles.y;
             // The yaws are compared without wrap-around. Example: a yaw of 358 against a target of
             // 2 gives 356, so turning continues.
-            nextRot = enemy.meshParent.rotation.eulerAngles.y - rot_toRad;
+            nextRot = enemy.meshParent.rotation.eulerAngles.y - targetYaw;
             // The turn is applied per frame, not scaled by deltaTime.
             SetRotate(Quaternion.Euler(new Vector3(0f, enemy.PreRotated + rotSpeed, 0f)));
             // The truncated difference must lie strictly between -5 and 5 degrees.

@@ -42,7 +42,7 @@ namespace Island.Quest
                 .Do(_ => { if (IsTarget) Untarget(); })
                 .SelectMany(_ => DeadAnimation())
                 .Subscribe(_ => { })
-                .AddTo(eti);
+                .AddTo(baseDisposables);
         }
 
         protected abstract IObservable<Unit> DeadAnimation();

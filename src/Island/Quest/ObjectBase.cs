@@ -45,7 +45,7 @@ namespace Island.Quest
 
         protected Transform myTransform;
 
-        protected CompositeDisposable eti = new CompositeDisposable();
+        protected CompositeDisposable baseDisposables = new CompositeDisposable();
 
         public static ObjectBase TargetObject { get; protected set; }
 
@@ -119,7 +119,7 @@ namespace Island.Quest
                 return Observable.Return(true);
             });
 
-            onUntargetDisposable.AddTo(eti);
+            onUntargetDisposable.AddTo(baseDisposables);
 
             return true;
         }
@@ -137,7 +137,7 @@ namespace Island.Quest
                 FanMenu.Instance.Hide();
                 if (onUntargetDisposable != null)
                 {
-                    eti.Remove(onUntargetDisposable);
+                    baseDisposables.Remove(onUntargetDisposable);
                     onUntargetDisposable.Dispose();
                 }
             }
@@ -167,7 +167,7 @@ namespace Island.Quest
                 }
             }
 
-            eti.Dispose();
+            baseDisposables.Dispose();
 
             Objects.Remove(this);
         }

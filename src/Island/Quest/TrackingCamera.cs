@@ -10,7 +10,7 @@ namespace Island.Quest
 	/// </summary>
 	public class TrackingCamera : MonoBehaviour
 	{
-		private const float DefaultAnimationDuration = 0.8f;
+		private const float DefaultZoomRate = 0.8f;
 
 		private const float MaxZoomInRate = 2;
 		private const float MaxZoomOutRate = 0.5f;
@@ -20,7 +20,7 @@ namespace Island.Quest
 		/// <summary>
 		/// Starts at 0.8, inside the 0.5 to 2 zoom range.
 		/// </summary>
-		private float currentZoomRate = DefaultAnimationDuration;
+		private float currentZoomRate = DefaultZoomRate;
 		private Vector3 defaultCameraPosition;
 
 		public delegate void OnMoveHandler();
@@ -108,21 +108,21 @@ namespace Island.Quest
 				var myPosition = character.Position;
 				// Horizontal distance to the target, ignoring height.
 				var d = Mathf.Sqrt(Mathf.Pow(lockOnTarget.TargetPoint.Position.x - myPosition.x, 2) + Mathf.Pow(lockOnTarget.TargetPoint.Position.z - myPosition.z, 2));
-				var xx = (12 * Mathf.Deg2Rad);
+				var offsetAngle = (12 * Mathf.Deg2Rad);
 				var visualDistance = DefaultCameraDistance / realZoomRate;
 				// Turns the rig by 12 degrees plus an offset from the camera distance so the
 				// target sits off centre rather than behind the player. The ratio is clamped to 1
 				// so Asin stays defined when the target is very close; at d = 0 the division gives
 				// infinity and the clamp yields 90 degrees.
-				var angle = Mathf.Asin(Mathf.Min(visualDistance * Mathf.Sin(xx) / d, 1)) + xx;
+				var angle = Mathf.Asin(Mathf.Min(visualDistance * Mathf.Sin(offsetAngle) / d, 1)) + offsetAngle;
 				var targetQuaternion = Quaternion.LookRotation(lockOnTarget.TargetPoint.Position - character.Position) * Quaternion.Euler(0, angle * Mathf.Rad2Deg, 0);
 				// Keeps only yaw so the rig never pitches or rolls toward a higher or lower
 				// target.
 				targetQuaternion.eulerAngles = new Vector3(0, targetQuaternion.eulerAngles.y, 0);
 				myTransform.rotation = Quaternion.Slerp(myTransform.rotation, targetQuaternion, 0.15f);
-				var zq = DefaultCameraRotation * Quaternion.Euler(0, -xx * Mathf.Rad2Deg, 0);
-				zq.eulerAngles = new Vector3(DefaultCameraRotation.eulerAngles.x, zq.eulerAngles.y, 0);
-				cameraTransform.localRotation = Quaternion.Slerp(cameraTransform.localRotation, zq, 0.35f);
+				var targetCameraRotation = DefaultCameraRotation * Quaternion.Euler(0, -offsetAngle * Mathf.Rad2Deg, 0);
+				targetCameraRotation.eulerAngles = new Vector3(DefaultCameraRotation.eulerAngles.x, targetCameraRotation.eulerAngles.y, 0);
+				cameraTransform.localRotation = Quaternion.Slerp(cameraTransform.localRotation, targetCameraRotation, 0.35f);
 				myTransform.position = destination;
 				if (OnRotation != null)
 				{

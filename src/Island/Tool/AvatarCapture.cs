@@ -67,13 +67,13 @@ namespace Island.Tool{
 		/// Bridges the coroutine into the Rx chain: one OnNext followed by OnCompleted, so
 		/// SelectMany continues only once the download finishes.
 		/// </summary>
-		protected IEnumerator DownloadMaster(IObserver<Unit> unit, string url)
+		protected IEnumerator DownloadMaster(IObserver<Unit> observer, string url)
 		{
 			//原始アセットを取得
 			yield return StartCoroutine(Island.Master.DB.Download(url));
 
-			unit.OnNext(Unit.Default);
-			unit.OnCompleted();
+			observer.OnNext(Unit.Default);
+			observer.OnCompleted();
 		}
 
 		protected void AvatarAll()
@@ -148,8 +148,8 @@ namespace Island.Tool{
 				avatar = new EquippedAvatar(looks);
 
 				if(master.avatar_type == AvatarType.Hair) {
-					var lpath = "select * from m_looks where avatar_id = " + master.avatar_id;
-					var lr = DB.Query(lpath).First();
+					var looksQuery = "select * from m_looks where avatar_id = " + master.avatar_id;
+					var lr = DB.Query(looksQuery).First();
 					looks.Equip((int)lr["looks_id"]);
 				}
 				else{

@@ -165,10 +165,10 @@ namespace Island.Tutorial
 		/// </summary>
 		void OnLevelWasLoaded(int level) {
 			Debug.Log ("OnLevelWasLoaded:" + GameManager.TutorialStateNo.ToString());
-			var index = GameManager.TutorialStateNo;
+			var state = GameManager.TutorialStateNo;
 			var level_name = Application.loadedLevelName;
 			TutorialStateBase component = null;
-			switch (index) {
+			switch (state) {
 			case TutorialState.Question:
 				if (level_name.Equals ("TutorialQuestion"))
 					component = gameObject.AddComponent<TutorialQuestionState>();

@@ -68,8 +68,8 @@ namespace Island.Tutorial
         {
             menu.EnableAll(false);
             menu.EnableUpgradeButton(true);
-            var direction = Extention.FindDeep(menu.gameObject, "Upgrade", true);
-            yajirushi2d.ShowAt(direction, 0);
+            var upgradeButton = Extention.FindDeep(menu.gameObject, "Upgrade", true);
+            yajirushi2d.ShowAt(upgradeButton, 0);
             yajirushi3d.Hide();
         }
 
@@ -186,11 +186,11 @@ namespace Island.Tutorial
                 inputManager.SelectableContent(false);
                 missionheadline.ChangeWords("プロローグ ギフトボックスからプレゼントを受け取ろう！")
                     .Show();
-                var cache = baseuiManager.infoButton;
+                var infoButton = baseuiManager.infoButton;
                 baseuiManager.EnableInfoButton(true);
-                yajirushi2d.ShowAt(cache.gameObject, 90);
+                yajirushi2d.ShowAt(infoButton.gameObject, 90);
                 // Take(1) lets the first click hide the arrow and end the subscription.
-                cache.gameObject.GetComponent<UIButton>().AsClickObservable().Take(1)
+                infoButton.gameObject.GetComponent<UIButton>().AsClickObservable().Take(1)
                     .Subscribe(_ => {
                         yajirushi2d.Hide();
                     })
@@ -363,8 +363,8 @@ namespace Island.Tutorial
                 // that are multiples of ten, and keep rarity 3 or lower.
                 var items = avaters.Where(avatar => (avatar.sex == user.user_info.looks.sex || avatar.sex == 3) && avatar.avatar_id % 10 != 0)
                         .Select(avatar => Item.GetByAvatarId(avatar.avatar_id))
-                        .Where(avatar => avatar.rarity <= 3)
-                        .Where(avatar => avatar.item_id != 302010003)
+                        .Where(item => item.rarity <= 3)
+                        .Where(item => item.item_id != 302010003)
                         .Where(item => {
                             // Extra item ids are excluded per sex before the random pick, so they
                             // can never be handed out.

@@ -153,8 +153,8 @@ public class TutorialLongTapNotify : MyMonoBehaviour {
 		if (trackingTarget != null) {
 			var posWithoffset = trackingTarget.transform.position;
 			posWithoffset.y += this.withoffset;
-			var lWorldPos = trackingCamera.Camera.WorldToScreenPoint (posWithoffset);
-			var lUiPos = UICamera.mainCamera.ScreenToWorldPoint (lWorldPos);
+			var screenPos = trackingCamera.Camera.WorldToScreenPoint (posWithoffset);
+			var lUiPos = UICamera.mainCamera.ScreenToWorldPoint (screenPos);
 			lUiPos.z = 0;
 			
 			// The world point is projected through the tracking camera to screen space, then back

@@ -129,15 +129,15 @@ public class TutorialQuestCameraWork : MonoBehaviour
 	/// 0 turns jitter off; 1 and 2 turn it on with the matching setting; other values enable it
 	/// without changing the setting.
 	/// </summary>
-	public void ChangeJitterSetting(int noJittering = 0)
+	public void ChangeJitterSetting(int mode = 0)
 	{
 		
-		this.tebure.enabled = noJittering == 0 ? false:true;
+		this.tebure.enabled = mode == 0 ? false:true;
 		
-		if(noJittering == 2)
+		if(mode == 2)
 		{
 			this.tebure.Setting2();
-		}else if(noJittering == 1)
+		}else if(mode == 1)
 		{
 			this.tebure.Setting1();
 			
