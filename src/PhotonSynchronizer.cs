@@ -28,7 +28,7 @@ public class PhotonSynchronizer : IDisposable
 	/// <summary>
 	/// このスクリプトが使用するraiseEventのイベントコードです
 	/// </summary>
-	readonly byte evCode = 4;
+	readonly byte evCode = Island.CustomEventCode.PhotonSynchronizer;
 
 	/// <summary>
 	/// 送信する関数の名前を宣言した列挙型

@@ -37,7 +37,7 @@ namespace Island
             OnEventCall = onEventCall.AsObservable();
 
             OnEventCall
-                .Where(e => e.eventCode != 4)
+                .Where(e => e.eventCode != CustomEventCode.PhotonSynchronizer)
                 .Subscribe(e => Debug.Log("OnEventCall => " + e));
 
             // join/leave を統合する
@@ -453,7 +453,7 @@ namespace Island
 
             if (PhotonNetwork.isMasterClient)
             {
-                byte sendEventCode = 100;
+                byte sendEventCode = CustomEventCode.PreloadStage;
                 byte responseEventCode = 0;
                 RaiseEventOptions option = new RaiseEventOptions()
                 {
@@ -481,8 +481,8 @@ namespace Island
                 PhotonNetwork.room.visible = false;
                 PhotonNetwork.room.open = false;
 
-                byte sendEventCode = 101;
-                byte responseEventCode = 101;
+                byte sendEventCode = CustomEventCode.StageStart;
+                byte responseEventCode = CustomEventCode.StageStart;
 
                 var param = new ExitGames.Client.Photon.Hashtable()
                 {

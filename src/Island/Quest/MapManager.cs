@@ -62,7 +62,7 @@ namespace Island.Quest
       
       // ピックアップ受信
       NetworkManager.StatusErrorIgnored
-        .Where(r => r.eventCode == 14)
+        .Where(r => r.eventCode == CustomEventCode.PickUpAndRepopItem)
         .DelayUntil(Ready.Where(a => { return a; }))
         .Subscribe(OnPickUpAndRepopItem)
         .AddTo(disposables);
@@ -574,7 +574,7 @@ namespace Island.Quest
       // Sent to everyone, the sender too, and kept in the room cache so players who join later
       // replay the pickups.
       NetworkManager.RaiseEvent(
-        14,
+        CustomEventCode.PickUpAndRepopItem,
         eventContent,
         sendReliable: true,
         options: new RaiseEventOptions {

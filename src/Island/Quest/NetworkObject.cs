@@ -66,7 +66,7 @@ namespace Island.Quest
 
             //同じユニークIDのPhotonViewならばイベハンを登録しておく
             NetworkManager.OnEventCall
-                .Where(e => e.eventCode == 20)
+                .Where(e => e.eventCode == CustomEventCode.NetworkObjectRequest)
                 .Where(e => (int)e.GetHash()["owner_id"] == photonView.ownerId)
                 .Where(e => (int)e.GetHash()["view_id"] == photonView.viewID)
                 .Subscribe(ReceiveRequest)
@@ -194,12 +194,12 @@ namespace Island.Quest
             };
 
             //raiseEvent(需要)を実行
-            NetworkManager.RaiseEvent(20, hash, true, new RaiseEventOptions() { TargetActors = new[] { target.ID } });
+            NetworkManager.RaiseEvent(CustomEventCode.NetworkObjectRequest, hash, true, new RaiseEventOptions() { TargetActors = new[] { target.ID } });
 
             if (needResponse)
             {
                 return NetworkManager.OnEventCall
-                    .Where(e => e.eventCode == 21)
+                    .Where(e => e.eventCode == CustomEventCode.NetworkObjectResponse)
                     //受け取るプレイヤーは指定してあるIDのプレイヤー
                     .Where(e => e.senderId == target.ID)
                     .Select(e => e.GetHash())
@@ -291,7 +291,7 @@ namespace Island.Quest
             };
 
             //raiseEvent(返却)を実行
-            NetworkManager.RaiseEvent(21, hash, true, new RaiseEventOptions() { TargetActors = new[] { toActorID } });
+            NetworkManager.RaiseEvent(CustomEventCode.NetworkObjectResponse, hash, true, new RaiseEventOptions() { TargetActors = new[] { toActorID } });
         }
 
         /// <summary>
@@ -315,7 +315,7 @@ namespace Island.Quest
             };
 
             //raiseEvent(返却)を実行
-            NetworkManager.RaiseEvent(21, hash, true, new RaiseEventOptions() { TargetActors = new[] { toActorID } });
+            NetworkManager.RaiseEvent(CustomEventCode.NetworkObjectResponse, hash, true, new RaiseEventOptions() { TargetActors = new[] { toActorID } });
         }
 
         protected override void OnDestroy()

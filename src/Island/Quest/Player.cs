@@ -198,7 +198,7 @@ namespace Island.Quest
         // tension data for this client; they are applied to the local user instead of being
         // treated as failures.
         NetworkManager.StatusErrorIgnored
-        .Where(e => e.eventCode == 144)
+        .Where(e => e.eventCode == CustomEventCode.UseItemForFriend)
         .Where(e => (int)e.GetHash()["to_user_id"] == user_id)
         .Subscribe(e =>
         {
@@ -335,12 +335,12 @@ namespace Island.Quest
         option.TargetActors = new int[] { target_id };
       }
       option.Receivers = ReceiverGroup.Others;
-      PhotonNetwork.RaiseEvent(12, data, true, option);
+      PhotonNetwork.RaiseEvent(CustomEventCode.SyncCharacterPosition, data, true, option);
     }
 
     protected void ReceiveSyncCharacterPosition(byte eventCode, object content, int senderId)
     {
-      if (eventCode != 12)
+      if (eventCode != CustomEventCode.SyncCharacterPosition)
       {
         return;
       }

@@ -35,7 +35,7 @@ namespace Island.Quest
             // Gift events arrive with code 140; a gift whose from_user_id equals this player's own
             // user_id is the echo of its own send and is skipped here.
             NetworkManager.StatusErrorIgnored
-                .Where(e => e.eventCode == 140)
+                .Where(e => e.eventCode == CustomEventCode.SendPresent)
                 .Where(e => (int)e.GetHash()["from_user_id"] != (int)Player.LocalPlayer.PhotonPlayer.customProperties["user_id"])
                 .Subscribe(OnReceivePresent)
                 .AddTo(this.disposables);

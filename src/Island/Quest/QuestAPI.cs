@@ -25,7 +25,7 @@ namespace Island.Quest
         {
             // Sends code 150. A receive code of 0 makes the request fire and forget, with no
             // stream to subscribe to.
-            return new QuestRequestObject(150, 0, null);
+            return new QuestRequestObject(CustomEventCode.GoalGate, 0, null);
         }
 
         /// <summary>
@@ -35,8 +35,8 @@ namespace Island.Quest
         public static QuestRequestObject Continue()
         {
             // RequestObjectを準備する
-            byte sendEventCode = 104;
-            byte receiveEventCode = 104;
+            byte sendEventCode = CustomEventCode.Continue;
+            byte receiveEventCode = CustomEventCode.Continue;
             Hashtable content = new Hashtable();
 
             // 送信オプションを準備する
@@ -53,8 +53,8 @@ namespace Island.Quest
         public static QuestRequestObject GetFullReConnectionInfo()
         {
             // RequestObjectを準備する
-            byte sendEventCode = 106;
-            byte receiveEventCode = 106;
+            byte sendEventCode = CustomEventCode.GetFullReConnectionInfo;
+            byte receiveEventCode = CustomEventCode.GetFullReConnectionInfo;
             Hashtable content = new Hashtable();
 
             // 送信オプションを準備する
@@ -98,28 +98,28 @@ namespace Island.Quest
 
         public static QuestRequestObject AttackTree(long obj_id, int item_id, int attack_request_id, int timing_cd, bool isTensionMax)
         {
-            return AttackGatherObject(110, obj_id, item_id, attack_request_id, timing_cd, isTensionMax);
+            return AttackGatherObject(CustomEventCode.AttackTree, obj_id, item_id, attack_request_id, timing_cd, isTensionMax);
         }
 
         public static QuestRequestObject AttackMine(long obj_id, int item_id, int attack_request_id, int timing_cd, bool isTensionMax)
         {
-            return AttackGatherObject(111, obj_id, item_id, attack_request_id, timing_cd, isTensionMax);
+            return AttackGatherObject(CustomEventCode.AttackMine, obj_id, item_id, attack_request_id, timing_cd, isTensionMax);
         }
 
         public static QuestRequestObject AttackFishing(long obj_id, int item_id, int attack_request_id, int timing_cd, bool isTensionMax)
         {
-            return AttackGatherObject(112, obj_id, item_id, attack_request_id, timing_cd, isTensionMax);
+            return AttackGatherObject(CustomEventCode.AttackFishing, obj_id, item_id, attack_request_id, timing_cd, isTensionMax);
         }
 
         public static QuestRequestObject AttackEnemy(long obj_id, int item_id, int attack_request_id, int timing_cd, bool isTensionMax)
         {
-            return AttackGatherObject(113, obj_id, item_id, attack_request_id, timing_cd, isTensionMax);
+            return AttackGatherObject(CustomEventCode.AttackEnemy, obj_id, item_id, attack_request_id, timing_cd, isTensionMax);
         }
 
         public static QuestRequestObject GetDamage(int timing_code, int animal_id, int animal_rank)
         {
-            byte sendEventCode = 114;
-            byte receiveEventCode = 114;
+            byte sendEventCode = CustomEventCode.GetDamage;
+            byte receiveEventCode = CustomEventCode.GetDamage;
             var content = new Hashtable()
                 {
                     { "timing_cd", timing_code }, // タイミング判定の種類
@@ -152,8 +152,8 @@ namespace Island.Quest
                        select content)
                        .ToHash();
 
-            byte sendEventCode = 121;
-            byte receiveEventCode = 121;
+            byte sendEventCode = CustomEventCode.PickGatherDropItem;
+            byte receiveEventCode = CustomEventCode.PickGatherDropItem;
             var content_root = new Hashtable()
             {
                 { "obj_id", obj_id },
@@ -174,8 +174,8 @@ namespace Island.Quest
         public static QuestRequestObject GetDropItem(int tile_x, int tile_y, int area_index)
         {
             // RequestObjectを準備する
-            byte sendEventCode = 130;
-            byte receiveEventCode = 130;
+            byte sendEventCode = CustomEventCode.GetDropItem;
+            byte receiveEventCode = CustomEventCode.GetDropItem;
             var content = new Hashtable();
             content["tile_x"] = tile_x;
             content["tile_y"] = tile_y;
@@ -201,8 +201,8 @@ namespace Island.Quest
                 { "item_id", item_id }
             };
 
-            byte sendEventCode = 143;
-            byte receiveEventCode = 143;
+            byte sendEventCode = CustomEventCode.DisposeItem;
+            byte receiveEventCode = CustomEventCode.DisposeItem;
 
             // 送信オプションを準備する
             var options = new RaiseEventOptions();
@@ -228,7 +228,7 @@ namespace Island.Quest
                 { "count", count }
             };
 
-            byte sendEventCode = 22;
+            byte sendEventCode = CustomEventCode.SetContributionCount;
             // Contribution is broadcast and cached with no reply expected, since the receive code
             // is 0.
             byte receiveEventCode = 0;
@@ -257,7 +257,7 @@ namespace Island.Quest
                 { "y", y }
             };
 
-            byte sendEventCode = 105;
+            byte sendEventCode = CustomEventCode.MoveTile;
             // Tile moves are fire and forget and go to all players.
             byte receiveEventCode = 0;
 
@@ -274,8 +274,8 @@ namespace Island.Quest
         {
             var content = new Hashtable();
 
-            byte sendEventCode = 103;
-            byte receiveEventCode = 103;
+            byte sendEventCode = CustomEventCode.ReturnStart;
+            byte receiveEventCode = CustomEventCode.ReturnStart;
 
             // 送信オプションを準備する
             var options = new RaiseEventOptions();
@@ -308,8 +308,8 @@ namespace Island.Quest
                 {"amount",amount}
             };
 
-            byte sendEventCode = 140;
-            byte receiveEventCode = 140;
+            byte sendEventCode = CustomEventCode.SendPresent;
+            byte receiveEventCode = CustomEventCode.SendPresent;
 
             // Both the sender and the recipient get the reply. The sender's stream keeps only
             // replies carrying its own from_user_id.
@@ -327,8 +327,8 @@ namespace Island.Quest
                 {"present_id", present_id},
             };
 
-            byte sendEventCode = 141;
-            byte receiveEventCode = 141;
+            byte sendEventCode = CustomEventCode.GetPresent;
+            byte receiveEventCode = CustomEventCode.GetPresent;
 
             RaiseEventOptions options = new RaiseEventOptions()
             {
@@ -356,8 +356,8 @@ namespace Island.Quest
                 { "storage_type", storage_type }
             };
 
-            byte sendEventCode = 145;
-            byte receiveEventCode = 145;
+            byte sendEventCode = CustomEventCode.UseItemForMyself;
+            byte receiveEventCode = CustomEventCode.UseItemForMyself;
 
             RaiseEventOptions options = new RaiseEventOptions()
             {
@@ -387,7 +387,7 @@ namespace Island.Quest
                 { "storage_type", storage_type }
             };
 
-            byte sendEventCode = 144;
+            byte sendEventCode = CustomEventCode.UseItemForFriend;
             byte receiveEventCode = 0;
 
             RaiseEventOptions options = new RaiseEventOptions()
@@ -406,8 +406,8 @@ namespace Island.Quest
                 { "to_user_id", to_user_id }
             };
 
-            byte sendEventCode = 160;
-            byte receiveEventCode = 160;
+            byte sendEventCode = CustomEventCode.JointEmotionSuccess;
+            byte receiveEventCode = CustomEventCode.JointEmotionSuccess;
 
             RaiseEventOptions options = new RaiseEventOptions()
             {
@@ -425,7 +425,7 @@ namespace Island.Quest
                 return null;
             }
 
-            byte sendEventCode = 180;
+            byte sendEventCode = CustomEventCode.NoStamina;
             byte receiveEventCode = 0;
 
             RaiseEventOptions options = new RaiseEventOptions()

@@ -85,7 +85,7 @@ namespace Island.Quest
 			// Each event 22 carries one user's running count, so the value is replaced rather than
 			// added. Example: counts 3 then 5 from user 7, plus 2 from user 9, give a total of 7,
 			// not 10.
-			TotalContributionCount = NetworkManager.OnEventCall.Where((ReceiveRaiseEventParam e) => e.eventCode == 22)
+			TotalContributionCount = NetworkManager.OnEventCall.Where((ReceiveRaiseEventParam e) => e.eventCode == CustomEventCode.SetContributionCount)
 				.Scan(new Dictionary<int, int>(), (Dictionary<int, int> dic, ReceiveRaiseEventParam r) =>
 				{
 					int key = (int)r.GetHash()["user_id"];
@@ -142,7 +142,7 @@ namespace Island.Quest
 								Debug.Log("RoomNameNull");
 						})
 						.Do(_ => ReConnectionInfo.Clear())
-						.SelectMany(_ => NetworkManager.OnEventCall.Where(r => r.eventCode == 100).Timeout(TimeSpan.FromSeconds(10.0)))
+						.SelectMany(_ => NetworkManager.OnEventCall.Where(r => r.eventCode == CustomEventCode.PreloadStage).Timeout(TimeSpan.FromSeconds(10.0)))
 						.Do(_ => Debug.Log("PreloadStage受信2"))
 						.Do(r => GlobalObject.Instance.NextQuestData = new StageStart(r.GetHash()))
 						.SelectMany(_ => QuestAPI.GetFullReConnectionInfo())
@@ -176,7 +176,7 @@ namespace Island.Quest
 							// the 10 second timeout fires.
 							NetworkManager.PreloadStage();
 							return NetworkManager.StatusErrorHandled
-								.Where(r => r.eventCode == 100)
+								.Where(r => r.eventCode == CustomEventCode.PreloadStage)
 								.Select(e => e.GetHash())
 								.Timeout(TimeSpan.FromSeconds(10.0));
 						})
@@ -454,7 +454,7 @@ namespace Island.Quest
 
 		protected void SendInitializeCompleteEvent()
 		{
-			byte eventCode = 5;
+			byte eventCode = CustomEventCode.Ready;
 			var param = new ExitGames.Client.Photon.Hashtable();
 			param.Add("user_id", User.Instance.user_info.user_id);
 			RaiseEventOptions option = new RaiseEventOptions();
@@ -478,7 +478,7 @@ namespace Island.Quest
 				.ToReactiveProperty(new int[0]);
 
 			var ready =
-				NetworkManager.OnEventCall.Where(e => e.eventCode == 5)
+				NetworkManager.OnEventCall.Where(e => e.eventCode == CustomEventCode.Ready)
 				.Select(e =>
 				{
 					var hash = e.GetHash();
@@ -534,7 +534,7 @@ namespace Island.Quest
 
 		protected void SubscribeQuestClear()
 		{
-			NetworkManager.OnEventCall.Where(e => e.eventCode == 102)
+			NetworkManager.OnEventCall.Where(e => e.eventCode == CustomEventCode.StageClear)
 				.Do(e =>
 				{
 					// Closing the room first stops anyone from joining a run that has already been
