@@ -5,12 +5,12 @@ namespace Island.Base
 	/// <summary>
 	/// A pair of grid coordinates.
 	/// </summary>
-	public struct ux<TX, TZ>
+	public struct XZPair<TX, TZ>
 	{
 		public TX x;
 		public TZ z;
 
-		public ux(TX x, TZ z)
+		public XZPair(TX x, TZ z)
 		{
 			this.x = x;
 			this.z = z;

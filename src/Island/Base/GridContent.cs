@@ -696,12 +696,12 @@ namespace Island.Base {
             // The Select is deferred and runs at the Min calls after Model.Rotate. It reads only
             // locals captured before the rotation. Example: a 4x2 at (0,0) gives x from 1 to 3 and
             // z from -1 to 1, so X = 1, and Z = -1 is clamped to 0.
-            var centers = new ux<float, float>[] {
-                new ux<float, float>(-w, -h),
-                new ux<float, float>(-w, h),
-                new ux<float, float>(w, h),
-                new ux<float, float>(w, -h),
-            }.Select(p => new ux<int, int>(Mathf.RoundToInt(p.x * cos - p.z * sin + centerX), Mathf.RoundToInt(p.x * sin + p.z * cos + centerZ)));
+            var centers = new XZPair<float, float>[] {
+                new XZPair<float, float>(-w, -h),
+                new XZPair<float, float>(-w, h),
+                new XZPair<float, float>(w, h),
+                new XZPair<float, float>(w, -h),
+            }.Select(p => new XZPair<int, int>(Mathf.RoundToInt(p.x * cos - p.z * sin + centerX), Mathf.RoundToInt(p.x * sin + p.z * cos + centerZ)));
             Model.Rotate();
             // Set after Model.Rotate, so clamping uses the footprint size as it stands after the
             // rotation.

@@ -21,7 +21,6 @@ namespace Island.UI
 
 		protected Tween playingTween;
 		protected CompositeDisposable disposables = new CompositeDisposable();
-		protected CompositeDisposable eep { get { return disposables; } }
 		protected CompositeDisposable blockDisposables { get { return disposables; } }
 		protected Transform frame { get { return myTransform; } }
 

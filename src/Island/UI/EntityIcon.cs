@@ -27,7 +27,6 @@ namespace Island.UI
         protected FanMenuEntity model;
 		protected UIButton button;
 		protected Transform container;
-		protected Transform activeCache { get { return myTransform; } }
 		protected UIEventListener eventListener;
 		protected ResourceIcon resourceIcon;
         protected UIWidget widget;
@@ -224,9 +223,9 @@ namespace Island.UI
             resourceIcon.Reuse();
             // Transforms are reset because a previous drag or pop-in animation may have moved or
             // scaled the icon.
-            activeCache.localPosition = Vector3.zero;
-            activeCache.localScale = Vector3.one;
-            activeCache.localRotation = Quaternion.identity;
+            myTransform.localPosition = Vector3.zero;
+            myTransform.localScale = Vector3.one;
+            myTransform.localRotation = Quaternion.identity;
 			
 			container.localPosition = Vector3.zero;
 			container.localScale = Vector3.one;

@@ -43,7 +43,7 @@ namespace Island.UI
 				onHideDisposables.Dispose ();
 			}
 			onHideDisposables = new CompositeDisposable ();
-			onHideDisposables.AddTo (eep);
+			onHideDisposables.AddTo (disposables);
 
 			WebView.Instance.Show ();
 			WebView.Instance.LoadURL (url);

@@ -68,10 +68,10 @@ namespace Island.UI.Base
             noMissionCategorySelectedStrategy =
                 new NoMissionCategorySelectedStrategy(transform.Find("Frame/Container/NoMissionCategorySelected"));
             nextMissionStrategy = new NextMissionStrategy(transform.Find("Frame/Container/NextMission"));
-            // Registered with eep so that each strategy's Dispose unhooks its onPress handler.
-            currentMissionStrategy.AddTo(eep);
-            noMissionCategorySelectedStrategy.AddTo(eep);
-            nextMissionStrategy.AddTo(eep);
+            // Registered with disposables so that each strategy's Dispose unhooks its onPress handler.
+            currentMissionStrategy.AddTo(disposables);
+            noMissionCategorySelectedStrategy.AddTo(disposables);
+            nextMissionStrategy.AddTo(disposables);
 
             // All three panels share one handler, so the strategy picked by Render decides what a
             // click does.
@@ -81,7 +81,7 @@ namespace Island.UI.Base
                 transform.Find("Frame/Container/NextMission").GetComponent<UIButton>().AsClickObservable()
                 )
                 .Subscribe(_ => strategy.Select())
-                .AddTo(eep);
+                .AddTo(disposables);
 
             // ダミー本のOpenボタンか二冊本のBeltにあるCloseボタンが押されたら、冒険の書の表を表示
             Observable.Merge(
@@ -92,7 +92,7 @@ namespace Island.UI.Base
             {
                 Fragments.Push(missionCategoryBlock, true);
             })
-                .AddTo(eep);
+                .AddTo(disposables);
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace Island.UI.Base
                 {
                     flip.ShowBg(true);
                 })
-                .AddTo(eep);
+                .AddTo(disposables);
 
             return result;
         }
@@ -160,7 +160,7 @@ namespace Island.UI.Base
                     dummyCover.SetActive(true);
                     cover.SetActive(false);
                 })
-                .AddTo(eep);
+                .AddTo(disposables);
 
 
             return result;

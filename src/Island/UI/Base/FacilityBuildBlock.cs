@@ -84,7 +84,7 @@ namespace Island.UI.Base
                         {
                             SelectCategory(anon.index);
                         })
-                        .AddTo(eep);
+                        .AddTo(disposables);
                     return category;
                 })
                 .ToArray();
@@ -104,7 +104,7 @@ namespace Island.UI.Base
             grid = transform.Find("Frame/List/ScrollView/Grid").GetComponent<UIGrid>();
             gridTransform = grid.transform;
 
-            onRenderListDisposables.AddTo(eep);
+            onRenderListDisposables.AddTo(disposables);
         }
 
         /// <summary>
@@ -190,7 +190,7 @@ namespace Island.UI.Base
             // to a disposed one are disposed at once.
             onRenderListDisposables.Dispose();
             onRenderListDisposables = new CompositeDisposable();
-            onRenderListDisposables.AddTo(eep);
+            onRenderListDisposables.AddTo(disposables);
 
             int count = facilities.Count();
             // The icon pool only grows. With 8 icons and 5 facilities, 3 are hidden. With 10
