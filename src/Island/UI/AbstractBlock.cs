@@ -174,10 +174,10 @@ namespace Island.UI
 				// After removal, the last entry is the screen that will be visible. The background
 				// fades out only when nothing is left or that screen does not use the fade
 				// transition.
-				var lastIsNotUseFadeTransition = stack.LastOrDefault();
+				var lastBlock = stack.LastOrDefault();
 				if (TextureBg.Instance.IsShow
-				&& (lastIsNotUseFadeTransition == null
-				|| !lastIsNotUseFadeTransition.UseFadeTransition))
+				&& (lastBlock == null
+				|| !lastBlock.UseFadeTransition))
 				{
 					// フェードしながらの非表示
 					return Observable.Zip(new IObservable<Unit>[]

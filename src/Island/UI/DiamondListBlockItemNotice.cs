@@ -19,10 +19,10 @@ namespace Island.UI
         /// </summary>
         public void SetMessage()
         {
-            string player = "GooglePlay";
-            label.text = "○○における".Replace("○○", player) + "アイテムの販売価格は、" +
-                "○○".Replace("○○", player) + "側が設定した独自の為替レートにより決定されます。" +
-                "\n" + "○○".Replace("○○", player) + "側の価格設定の変更によりダイヤの販売価格に変更が" +
+            string store = "GooglePlay";
+            label.text = "○○における".Replace("○○", store) + "アイテムの販売価格は、" +
+                "○○".Replace("○○", store) + "側が設定した独自の為替レートにより決定されます。" +
+                "\n" + "○○".Replace("○○", store) + "側の価格設定の変更によりダイヤの販売価格に変更が" +
                 "生じた場合、当社では告知やお問い合わせへの対応を致しかねる場合がございます。" +
                 "\n" + "あらかじめご了承下さい。";
         }

@@ -29,12 +29,12 @@ namespace Island.UI
 		public static GetDiaOrCoin Create()
 		{
 			var go = Util.Instantiate("Prefabs/UI/GetDiaOrCoin");
-			var soccer = go.GetComponent<GetDiaOrCoin>();
+			var getDiaOrCoin = go.GetComponent<GetDiaOrCoin>();
             // Parented under the UI camera so that its local positions match the header positions
             // read in Awake.
-            soccer.transform.parent = GameObject.Find("UI Root/Camera").transform;
-            soccer.transform.localScale = Vector3.one;
-			return soccer.GetComponent<GetDiaOrCoin>();
+            getDiaOrCoin.transform.parent = GameObject.Find("UI Root/Camera").transform;
+            getDiaOrCoin.transform.localScale = Vector3.one;
+			return getDiaOrCoin.GetComponent<GetDiaOrCoin>();
 		}
 		
 		void Awake()

@@ -65,17 +65,17 @@ namespace Island.UI
 					.ToList();
 			}
 
-			var its = items.ToList();
-			var lackItems = inventory.GetLackItems(its);
+			var itemList = items.ToList();
+			var lackItems = inventory.GetLackItems(itemList);
 
 			for (var i = 0; i < icons.Count; i++)
 			{
 				var icon = icons[i];
 
-				if (i < its.Count)
+				if (i < itemList.Count)
 				{
 					icon.Show();
-					var item = its[i];
+					var item = itemList[i];
 
 					// Shows the owned amount against the needed amount, e.g. owning 2 of a needed
 					// 5.
@@ -100,7 +100,7 @@ namespace Island.UI
 			else
 			{
 				// Diamonds to cover the shortfall, scaled by diamondFactor, which defaults to 1.
-				var diamond = inventory.NeedDiamondToConsume(its, diamondFactor);
+				var diamond = inventory.NeedDiamondToConsume(itemList, diamondFactor);
 				messageLabel.text = this.getter(diamond);
 
 				if (canUseDiamond)

@@ -71,13 +71,13 @@ namespace Island.UI
 					Fragments.Push(webView, true);
 				}).AddTo(this);
 
-			var gallery = trans.Find("GameCenter").gameObject;
-			gallery.GetComponent<UIButton>().AsClickObservable()
+			var gameCenter = trans.Find("GameCenter").gameObject;
+			gameCenter.GetComponent<UIButton>().AsClickObservable()
 				.Subscribe(_ =>
 				{
 					GamecenterManager.Instance.ShowAchivements(null, null);
 				}).AddTo(this);
-			var label = gallery.transform.Find("Label").GetComponent<UILabel>();
+			var label = gameCenter.transform.Find("Label").GetComponent<UILabel>();
 			label.text = "Google Play Game Services";
 
 			var diamondNum = trans.Find("DiamondNum").gameObject;

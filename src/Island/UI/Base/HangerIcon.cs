@@ -53,30 +53,30 @@ namespace Island.UI.Base
 	        eventListener = myTransform.GetComponent<UIEventListener>();
 
 	        // Press stream: true on press down, false on release.
-	        var zeroOne = Observable.FromEvent<UIEventListener.BoolDelegate, bool>(
+	        var onPress = Observable.FromEvent<UIEventListener.BoolDelegate, bool>(
                 h => new UIEventListener.BoolDelegate((GameObject go, bool isDown) => h(isDown)),
                 h => eventListener.onPress += h, h => eventListener.onPress -= h);
-	        var vec = Observable.FromEvent<UIEventListener.VectorDelegate, Vector2>(
+	        var onDrag = Observable.FromEvent<UIEventListener.VectorDelegate, Vector2>(
                 h => new UIEventListener.VectorDelegate((GameObject go, Vector2 delta) => h(delta)),
                 h => eventListener.onDrag += h, h => eventListener.onDrag -= h);
 	        
-	        var zero = zeroOne.Where(a => a);
+	        var pressed = onPress.Where(a => a);
 	        // Skip(1) drops the first event so a stray initial release cannot pair with a later
 	        // press.
-	        var one = zeroOne.Skip(1).Where(a => !a);
+	        var released = onPress.Skip(1).Where(a => !a);
 	        
 	        // A long press: a press held 400 ms, tagged with the mouse position and item_id,
 	        // cancelled by release or drag; Repeat re-arms it after each press.
-	        var move = Observable.Repeat(zero.Delay(TimeSpan.FromMilliseconds(400))
+	        var longPress = Observable.Repeat(pressed.Delay(TimeSpan.FromMilliseconds(400))
                                          .Select(_ => new Tuple<Vector3, int>(Input.mousePosition, item_id))
-                                         .TakeUntil(Observable.Merge(one.Select(_ => Unit.Default), vec.Select(_ => Unit.Default))));
+                                         .TakeUntil(Observable.Merge(released.Select(_ => Unit.Default), onDrag.Select(_ => Unit.Default))));
 
 	        // A click pairs one press with the next release and is cancelled if a long press or a
 	        // drag happens first; Repeat re-arms it.
 	        Click = Observable.Repeat(
-                zero.Zip(one, (a, b) => Unit.Default)
+                pressed.Zip(released, (a, b) => Unit.Default)
 	                .Select(_ => this)
-	                .TakeUntil(Observable.Merge(move.Select(_ => Unit.Default), vec.Select(_ => Unit.Default))));
+	                .TakeUntil(Observable.Merge(longPress.Select(_ => Unit.Default), onDrag.Select(_ => Unit.Default))));
 
 	        // Click is cold, so each Subscribe builds its own press/release pipeline; equip and
 	        // animation run on separate chains.

@@ -63,12 +63,12 @@ namespace Island.UI.Base
 
 			// Shared half-second tick that starts after 0.1 s and runs only while the screen is
 			// active and the player is in a room.
-			var key = Observable.Timer(TimeSpan.FromSeconds(0.1), TimeSpan.FromSeconds(0.5))
+			var tick = Observable.Timer(TimeSpan.FromSeconds(0.1), TimeSpan.FromSeconds(0.5))
 				.Where(_ => myGameObject.activeSelf)
 				.Where(_ => NetworkManager.Room.Value != RoomData.None);
 			
 			// 残り時間レンダリング
-			key
+			tick
 				.Subscribe(_ =>
 				{
 					RenderRemaining(NetworkManager.Room.Value);
@@ -78,7 +78,7 @@ namespace Island.UI.Base
 			// 制限時間が経ってたらルームから退室
 			// マスターのみ
 			// マスターが返事をしなくても全員強制退室が走る問題があるが、その様子を見ているメンバーが数名は存在するので、そこから騒がれて発覚するので許容する
-			key
+			tick
 				.Where(_ => PhotonNetwork.isMasterClient)
 				.Where(_ => NetworkManager.Room.Value.create_date + TimeSpan.FromSeconds(300) < Timer.NowDateTime())
 				.Subscribe(_ =>

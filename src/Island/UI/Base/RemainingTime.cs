@@ -87,13 +87,13 @@ namespace Island.UI.Base
 			var nowdif = Timer.NowDateTime () - begin;
 			// Fraction of the duration that has passed, 0 at begin and 1 at end. For example, 30 s
 			// into a 120 s span gives 0.25 and a fill of 0.75.
-			var lim = nowdif.TotalMilliseconds / duration.TotalMilliseconds;
+			var elapsedRatio = nowdif.TotalMilliseconds / duration.TotalMilliseconds;
 			// Past the end, or with no target, the gauge hides itself on this frame.
-			if ( lim <= 1 && target != null ) {
+			if ( elapsedRatio <= 1 && target != null ) {
 				// While stopped, the bar and labels keep their last values, but the gauge still
 				// tracks the target's position.
 				if ( !IsStop ) {
-					progressBar.fillAmount = ( float )( 1 - lim );
+					progressBar.fillAmount = ( float )( 1 - elapsedRatio );
 					remaining = Mathf.RoundToInt ( ( float )( duration.TotalSeconds - nowdif.TotalSeconds ) );
 					var arr = Util.SecondsToFormattedArray ( remaining );
 					value1.text = arr [0]; key1.text = arr [1];

@@ -37,8 +37,8 @@ namespace Island.UI.Quest
 				trackingCamera.Rotate (myTransform.localPosition.x / maxX);
 			} else {
 				if (0.01f < Mathf.Abs (myTransform.localPosition.x)) {
-					var totray = Vector3.Lerp (myTransform.localPosition, Vector3.zero, 0.7f);
-					myTransform.localPosition = 0.01f < Mathf.Abs (totray.x) ? totray : Vector3.zero;
+					var eased = Vector3.Lerp (myTransform.localPosition, Vector3.zero, 0.7f);
+					myTransform.localPosition = 0.01f < Mathf.Abs (eased.x) ? eased : Vector3.zero;
 				}
 			}
 		}
