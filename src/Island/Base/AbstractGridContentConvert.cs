@@ -101,10 +101,10 @@ namespace Island.Base
 			var diamondCount =
 				Constants.CombineLineExtendNeedDiamond[Model.combine_stock_max +
 				                                       1]; // combine_stock_max + 1番目の要素が新しい要素+追加コスト, combine_stock_maxに4つめの要素を入れたい時、combine_stock_max=3、indexは4
-			var timing = Reason.CanNotExtendCombineStockMax.None;
+			var reason = Reason.CanNotExtendCombineStockMax.None;
 			// The popup still opens when diamonds are short, because ExtendCombineStockMax checks
 			// again on confirm and shows the reason if it fails.
-			if (model.CanExtendCombineStockMax(out timing) || timing == Reason.CanNotExtendCombineStockMax.ShortDiamond)
+			if (model.CanExtendCombineStockMax(out reason) || reason == Reason.CanNotExtendCombineStockMax.ShortDiamond)
 			{
 				DiamondPopup.Create()
 					.SetTitle("ライン拡張")
@@ -112,19 +112,19 @@ namespace Island.Base
 					.SetText(string.Format("ダイヤを{0}個使ってラインを拡張しますか？", diamondCount))
 					.SetPositive("拡張する", () =>
 					{
-						if (model.ExtendCombineStockMax(out timing))
+						if (model.ExtendCombineStockMax(out reason))
 						{
 							// A free extension plays no sound.
 							if (diamondCount != 0) SoundManager.Instance.PlaySE("Sounds/Common/SE/25");
 							onExtendCombineStockMax.OnNext(model.combine_stock_max);
 							Fragments.Pop();
 						}
-						else MessageNotice.Instance.Show(string.Format(Reason.ToDisplayString(timing), diamondCount));
+						else MessageNotice.Instance.Show(string.Format(Reason.ToDisplayString(reason), diamondCount));
 					})
 					.PushTo();
 			}
 			else
-				MessageNotice.Instance.Show(string.Format(Reason.ToDisplayString(timing), diamondCount));
+				MessageNotice.Instance.Show(string.Format(Reason.ToDisplayString(reason), diamondCount));
 		}
 
 		public IObservable<bool> CanStartCombine(Master.Recipe master, int useRecipeCount)

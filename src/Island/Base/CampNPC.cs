@@ -141,14 +141,14 @@ namespace Island.Base
             var task = new ActionTask(() => {
                 if (player != null)
                 {
-                    // Cells within range 4 of the player. IsReached is true when the NPC is still
-                    // outside them, meaning it must keep running closer.
-                    var CellPlc = grid.GetCellsByPosition(player.Position, 4);
-                    var IsReached = ! CellPlc.Contains( grid.GetCellByPosition(Position) ) ;
+                    // Cells within range 4 of the player. isAwayFromPlayer is true when the NPC is
+                    // still outside them, meaning it must keep running closer.
+                    var cellsNearPlayer = grid.GetCellsByPosition(player.Position, 4);
+                    var isAwayFromPlayer = ! cellsNearPlayer.Contains( grid.GetCellByPosition(Position) ) ;
                     
-                    if( IsReached )
+                    if( isAwayFromPlayer )
                     {
-                        var dest = CellPlc.Shuffle().FirstOrDefault();
+                        var dest = cellsNearPlayer.Shuffle().FirstOrDefault();
                         if (dest != null)
                             return RunAlongPath(dest.GetPosition());
                         else

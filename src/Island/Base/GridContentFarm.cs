@@ -229,10 +229,9 @@ namespace Island.Base
             // レベル分け
             DateTime now = Timer.NowDateTime();
             float sec = (float)recipe.Master.need_time;
-            // Despite its name, this is the elapsed time. With 150 s of 300 gone, nextLv = 1 +
-            // floor(150 / 100) = 2.
-            float remaining = sec - (float)(recipe.CompleteDate - now).Value.TotalSeconds;
-            int nextLv = 1 + Mathf.FloorToInt(remaining / durationPerLv);
+            // With 150 s of 300 gone, nextLv = 1 + floor(150 / 100) = 2.
+            float elapsed = sec - (float)(recipe.CompleteDate - now).Value.TotalSeconds;
+            int nextLv = 1 + Mathf.FloorToInt(elapsed / durationPerLv);
             
             // The level only rises. Repeated ticks at the same level do not reload the prefab.
             if (nextLv > farmLv)

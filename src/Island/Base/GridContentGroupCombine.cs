@@ -46,7 +46,7 @@ namespace Island.Base
 		protected static Island.UI.Base.CombineInputPopup popupItemPut;
 		protected static Island.UI.Base.Popup_g_combine_itemget popupItemGet;
 
-		protected static Island.UI.InventoryNotification itemNum;
+		protected static Island.UI.InventoryNotification inventoryNotification;
 
 		protected bool semaphore;
 		protected List<ItemPair> lastGetItems;
@@ -101,8 +101,8 @@ namespace Island.Base
 				popupItemPut = popupItemPutObj.GetComponent<CombineInputPopup>();
 				popupItemGet = popupItemGetObj.GetComponent<Popup_g_combine_itemget>();
 			}
-			if (itemNum == null) {
-				itemNum = GameObject.FindObjectOfType<InventoryNotification> ();
+			if (inventoryNotification == null) {
+				inventoryNotification = GameObject.FindObjectOfType<InventoryNotification> ();
 			}
 
 			// Seeded with the current time so the first automatic list refresh waits a full minute
@@ -213,9 +213,9 @@ namespace Island.Base
 			if (popup.IsShow) {
 				// Saves the open craft's id so the popup can be rebuilt on the refreshed entry
 				// with the same co_combine_id.
-				int lastlist = list.co_combine_id;
+				int lastCoCombineId = list.co_combine_id;
 				BackStack.Pop(1);
-				list = lists.Where (r => r.Value.co_combine_id == lastlist).SingleOrDefault().Value;
+				list = lists.Where (r => r.Value.co_combine_id == lastCoCombineId).SingleOrDefault().Value;
 				popup.Init (this, list);
 				BackStack.Push (popup);
 			}
