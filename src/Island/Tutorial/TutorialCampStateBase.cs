@@ -64,10 +64,10 @@ public abstract class TutorialCampStateBase : TutorialStateBase
 		var oldbaseui = GameObject.FindObjectOfType<BaseUIManager> ();
 		// Cleanup runs before the component is removed, while its state is still in place.
 		oldbaseui.DisposeNowInaCase ();
-		GameObject tobe = oldbaseui.gameObject;
+		GameObject baseUiObject = oldbaseui.gameObject;
 		GameObject.DestroyImmediate(oldbaseui);
 		// Reuses the same GameObject, so references to that object stay valid.
-		baseuiManager = tobe.AddComponent<TutorialBaseUIManager> ();
+		baseuiManager = baseUiObject.AddComponent<TutorialBaseUIManager> ();
 
         // Runs last in Awake, once everything above is set up.
         PrepareForSomethingBeforeStart();
@@ -168,10 +168,10 @@ public abstract class TutorialCampStateBase : TutorialStateBase
     /// <summary>
     /// The flag stops both the global remaining-time timer and the home model's timer.
     /// </summary>
-    protected void StopRemainingTime(bool enable) {
+    protected void StopRemainingTime(bool stop) {
         var customized = GameObject.FindObjectOfType<GridContentHome>();
-        RemainingTime.Instance.IsStop = enable;
-        customized.Model.IsStop = enable;
+        RemainingTime.Instance.IsStop = stop;
+        customized.Model.IsStop = stop;
     }
 	protected override void DelegateAllInput()
 	{

@@ -64,7 +64,7 @@ namespace Island.Tutorial
 		{
 			Stop ();
 
-			var c2 = Observable.EveryUpdate()
+			var elapsedTime = Observable.EveryUpdate()
 				.Select(_=>Time.deltaTime)
 				.Scan(0f,(a,b) => a+b);
 			
@@ -78,7 +78,7 @@ namespace Island.Tutorial
 
 			// The 1.5 s cut-off uses summed deltaTime. The last frame lands just before 1.5, so kt
 			// stays slightly under 1 and completion does not snap to the end pose.
-			c2.TakeWhile(t=>t<1.5f)
+			elapsedTime.TakeWhile(t=>t<1.5f)
 				.Subscribe (t=>{
 					Debug.Log(t);
 					var kt =  Easing.EaseInOutQuad(t, 0f, 1f, 1.5f);
@@ -96,7 +96,7 @@ namespace Island.Tutorial
 		{
 			Stop ();
 			
-			var c2 = Observable.EveryUpdate()
+			var elapsedTime = Observable.EveryUpdate()
 				.Select(_=>Time.deltaTime)
 					.Scan(0f,(a,b) => a+b);
 			
@@ -107,7 +107,7 @@ namespace Island.Tutorial
 			
 			Subject<Unit> result = new Subject<Unit> ();
 			
-			c2.TakeWhile(t=>t<1.5f)
+			elapsedTime.TakeWhile(t=>t<1.5f)
 					.Subscribe (t=>{
 					var kt =  Easing.EaseInOutQuad(t, 0f, 1f, 1.5f);
 					kcamera.position = Vector3.Lerp(start, end, kt);
@@ -126,7 +126,7 @@ namespace Island.Tutorial
 			// current pose.
 			DisposeCurrentEffect ();
 
-			var c2 = Observable.EveryUpdate()
+			var elapsedTime = Observable.EveryUpdate()
 				.Select(_=>Time.deltaTime)
 					.Scan(0f,(a,b) => a+b);
 			
@@ -137,7 +137,7 @@ namespace Island.Tutorial
 			
 			Subject<Unit> result = new Subject<Unit> ();
 			
-			c2.TakeWhile(t=>t<1.5f)
+			elapsedTime.TakeWhile(t=>t<1.5f)
 					.Subscribe (t=>{
 					var kt =  Easing.EaseInOutQuad(t, 0f, 1f, 1.5f);
 					kcamera.localPosition = Vector3.Lerp(start, end, kt);

@@ -48,10 +48,10 @@ namespace Island.Tutorial
 			label.text = string.Format ("+{0}", amount);
 
 			GameObject g = GameObject.Find ("UI Root/Camera/Header/Diamond");
-			Transform aaa = g.transform.Find ("Icon");
+			Transform icon = g.transform.Find ("Icon");
 			// The target is the world position of the header icon at call time, so the header must
 			// already exist in the scene.
-			end = aaa.transform.position;
+			end = icon.transform.position;
 			return this;
 		}
 
@@ -61,8 +61,8 @@ namespace Island.Tutorial
 			label.text = string.Format ("+{0}", amount);
 
 			GameObject g = GameObject.Find ("UI Root/Camera/Header/Coin");
-			Transform aaa = g.transform.Find ("Icon");
-			end = aaa.transform.position;
+			Transform icon = g.transform.Find ("Icon");
+			end = icon.transform.position;
 			return this;
 		}
 		

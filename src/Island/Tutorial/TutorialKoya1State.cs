@@ -52,7 +52,7 @@ namespace Island.Tutorial
 
 			tutorialcamerawork.LookCloseAt2(playerGO.transform);
 
-			WrapMode wp = WrapMode.Default;
+			WrapMode cachedWrapMode = WrapMode.Default;
 			float cachedSpeed = 0f;
 
 			// The wrap mode and speed of "Alarmed" are cached before being overridden, so the
@@ -61,7 +61,7 @@ namespace Island.Tutorial
 				.SelectMany(_ => { 
 					            tutorialcamerawork.RotateAround2(playerGO.transform, false);
 
-					            wp = myAnimation.myAnimation["Alarmed"].wrapMode;
+					            cachedWrapMode = myAnimation.myAnimation["Alarmed"].wrapMode;
 					            cachedSpeed = myAnimation.myAnimation["Alarmed"].speed;
 
 								myAnimation.myAnimation["Alarmed"].wrapMode = WrapMode.Loop;
@@ -72,7 +72,7 @@ namespace Island.Tutorial
 				.SelectMany(_ => { 
 					            // Restores the cached animation settings before zooming out, so
 					            // the slowed looping pose does not carry over into normal play.
-					            myAnimation.myAnimation["Alarmed"].wrapMode = wp;
+					            myAnimation.myAnimation["Alarmed"].wrapMode = cachedWrapMode;
 								myAnimation.myAnimation["Alarmed"].speed = cachedSpeed;
 								return tutorialcamerawork.ZoomOutFrom(playerGO.transform, 4f); 
 				            })

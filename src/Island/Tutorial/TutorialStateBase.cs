@@ -349,14 +349,14 @@ namespace Island.Tutorial
             yajirushi2d = Yajirushi2d.Create();
             missionheadline = Headline.Create().ChangeWords(string.Empty);
 
-            var pTmp = Island.Util.Instantiate("Prefabs/Tutorial/TutorialFxCamera");
+            var fxCameraObject = Island.Util.Instantiate("Prefabs/Tutorial/TutorialFxCamera");
             var pUIRoot = GameObject.Find("UI Root");
             if (pUIRoot)
             {
                 // Without a UI Root, tutorialFx stays null, and later fades throw.
-                pTmp.transform.parent = GameObject.Find("UI Root").transform;
-                pTmp.transform.ResetLocally();
-                tutorialFx = pTmp.GetComponent<TutorialFx>();
+                fxCameraObject.transform.parent = GameObject.Find("UI Root").transform;
+                fxCameraObject.transform.ResetLocally();
+                tutorialFx = fxCameraObject.GetComponent<TutorialFx>();
                 Debug.Log("2");
             }
             else

@@ -344,12 +344,12 @@ namespace Island.Tutorial
                 var camrot = Quaternion.Euler(0f, 0f, 0f);
                 Debug.Log(tutorialPlayer.meshParent.transform.localEulerAngles);
                 Debug.Log(tutorialPlayer.meshParent.transform.forward);
-                var diffrot = tutorialPlayer.meshParent.transform.forward;
-                Debug.Log(diffrot);
+                var forward = tutorialPlayer.meshParent.transform.forward;
+                Debug.Log(forward);
                 // This is a point 1.8 units ahead of the mesh's facing. If the ray toward it hits
                 // something within that length, the mesh is turned 180 degrees so the camera goes
                 // on the open side.
-                var wall = camrot * diffrot * 1.8f;
+                var wall = camrot * forward * 1.8f;
                 RaycastHit hit;
 
                 //みたい方向のほうを向く（壁にビームがめりこむ演出を防ぐ）
@@ -359,10 +359,10 @@ namespace Island.Tutorial
                     tutorialPlayer.meshParent.localEulerAngles += new Vector3(0, 180, 0);
                 }
 
-                diffrot = tutorialPlayer.meshParent.transform.forward;
+                forward = tutorialPlayer.meshParent.transform.forward;
                 // The camera sits 1.8 units in front of the (possibly turned) mesh, then looks
                 // back at the player.
-                var campos = camrot * diffrot * 1.8f + tutorialPlayer.Position;
+                var campos = camrot * forward * 1.8f + tutorialPlayer.Position;
                 questCameraWork.mainquestcameraparent.position = campos;
                 questCameraWork.mainquestcameraparent.LookAt(tutorialPlayer.transform);
 
