@@ -900,7 +900,7 @@ public class API : MonoBehaviour {
 	public static RequestObject TutorialCleared4(float x, float y){
 		var parameters = new Hashtable (){
 			{ "scene", 4 },
-			{ "obj_id", 1010001 },
+			{ "obj_id", Constants.HomeObjId },
 			{ "x", x },
 			{ "y", y }
 		};
@@ -943,7 +943,7 @@ public class API : MonoBehaviour {
 		for(int i = 0, max = a.Length; i < max; i++){
 			parameters [string.Format ("avatar_id_{0}", i + 1)] = a [i];
 		}
-		parameters ["obj_id"] = 1010001;
+		parameters ["obj_id"] = Constants.HomeObjId;
 		parameters["ava_hat"] = avatarchangehash["ava_hat"];
 		parameters["ava_face"] = avatarchangehash["ava_face"];
 		parameters["ava_full_face"] = avatarchangehash["ava_full_face"];

@@ -188,7 +188,7 @@ namespace Island.Base {
                         }
 
                         // 机
-                        if (GlobalObject.Instance.UserMapModel.Any(c => c.obj_id == 8010001) && !Setsumei.gomisouji.IsDone()) {
+                        if (GlobalObject.Instance.UserMapModel.Any(c => c.obj_id == Constants.TrashObjId) && !Setsumei.gomisouji.IsDone()) {
                             // OnCompletedToOnNext turns completion into an element, so the next
                             // popup can be chained with SelectMany.
                             observable = observable == null
@@ -234,7 +234,7 @@ namespace Island.Base {
         void SetBGM() {
             string currentBGM = string.Empty;
             disposables.Add(Observable.EveryUpdate().Subscribe(_ => {
-                if (7 < weatherManager.CurrentTime.Hour && weatherManager.CurrentTime.Hour < 18) {
+                if (Constants.DaytimeFrom < weatherManager.CurrentTime.Hour && weatherManager.CurrentTime.Hour < Constants.DaytimeTo) {
                     if (currentBGM != "Sounds/Base/BGM/bgm_camp_daytime") {
                         SoundManager.Instance.ReplaceBGM(currentBGM, "Sounds/Base/BGM/bgm_camp_daytime");
                         currentBGM = "Sounds/Base/BGM/bgm_camp_daytime";

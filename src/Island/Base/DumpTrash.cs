@@ -40,7 +40,7 @@ namespace Island.Base
 		{
 			Debug.Log ("DumpTrash#DumpTrashStart");
 
-			Models.Content model = new Models.Content (8010001);
+			Models.Content model = new Models.Content (Constants.TrashObjId);
 			// Creates a new grid content each time a drag starts, and hands it to the input
 			// manager to move and place.
 			GridContentTrash trash = grid.CreateGridContent(model) as GridContentTrash;

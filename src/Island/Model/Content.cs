@@ -380,7 +380,7 @@ namespace Island.Model
 		public bool MoveStart ()
 		{
 			// Id 8010001 can always be moved, whatever its movable flag.
-			if (Master.movable == 1 || Master.obj_id == 8010001) {
+			if (Master.movable == 1 || Master.obj_id == Constants.TrashObjId) {
 				// Saved so RevertMove can restore the facing if the move is cancelled.
 				lastDirection = Face;
 				if (State == FacilityState.Default) {
@@ -394,7 +394,7 @@ namespace Island.Model
 
 		public IObservable<bool> MoveEnd ()
 		{
-			if (Master.movable == 1 || Master.obj_id == 8010001) {
+			if (Master.movable == 1 || Master.obj_id == Constants.TrashObjId) {
 
 				var result = new Subject<bool> ();
 				var req = API.MoveObject (id, x_1, y_1, Face);

@@ -69,7 +69,7 @@ namespace Island.Base.Friend
             Observable.EveryUpdate().Subscribe(_ =>
             {
                 // Daytime is hours 8 through 17; hour 7 and hour 18 onward count as night.
-                if (7 < weatherManager.CurrentTime.Hour && weatherManager.CurrentTime.Hour < 18)
+                if (Constants.DaytimeFrom < weatherManager.CurrentTime.Hour && weatherManager.CurrentTime.Hour < Constants.DaytimeTo)
                 {
                     if (currentBGM != "Sounds/Base/BGM/bgm_camp_daytime")
                     {

@@ -108,7 +108,7 @@ namespace Island.UI.Base
 		{
 			// SingleOrDefault throws if more than one map object has this id. With none, the
 			// labels keep their previous text.
-			var storage = GlobalObject.Instance.UserMapModel.SingleOrDefault(c => c.obj_id == 1010001);
+			var storage = GlobalObject.Instance.UserMapModel.SingleOrDefault(c => c.obj_id == Constants.HomeObjId);
 			if (storage != null) {
 				var current = GlobalObject.Instance.UserRucksack.MaxAmount;
 				var max = storage.Master.quest_storage_max;

@@ -80,10 +80,10 @@ namespace Island.UI.Base
 			// マスターが返事をしなくても全員強制退室が走る問題があるが、その様子を見ているメンバーが数名は存在するので、そこから騒がれて発覚するので許容する
 			tick
 				.Where(_ => PhotonNetwork.isMasterClient)
-				.Where(_ => NetworkManager.Room.Value.create_date + TimeSpan.FromSeconds(300) < Timer.NowDateTime())
+				.Where(_ => NetworkManager.Room.Value.create_date + TimeSpan.FromSeconds(Constants.ForceExitLimitSeconds) < Timer.NowDateTime())
 				.Subscribe(_ =>
 				{
-					byte code = 3;
+					byte code = CustomEventCode.ForceExit;
 					var reliable = true;
 					// ReceiverGroup.All includes the sender, so the master also gets the event and
 					// leaves through the same path.
@@ -96,7 +96,7 @@ namespace Island.UI.Base
 			// Event code 3 must match the one raised above; the room check stops a second leave
 			// once this client has already left.
 			NetworkManager.OnEventCall
-				.Where(e => e.eventCode == 3)
+				.Where(e => e.eventCode == CustomEventCode.ForceExit)
 				.Where(_ => NetworkManager.Room.Value != RoomData.None)
 				.Select(_ => NetworkManager.Room.Value)
 				.Subscribe(OnReceiveForceExit)
@@ -253,7 +253,7 @@ namespace Island.UI.Base
 		{
 			// Same 300 s limit as the forced exit. Example: created at 10:00:00 and now 10:03:15
 			// gives 1分45秒. Only the Minutes and Seconds parts are shown.
-			var rest = room.create_date + TimeSpan.FromSeconds(300) - Timer.NowDateTime();
+			var rest = room.create_date + TimeSpan.FromSeconds(Constants.ForceExitLimitSeconds) - Timer.NowDateTime();
 
 			remaining.text = string.Format("{0}分{1}秒", rest.Minutes, rest.Seconds);
 		}

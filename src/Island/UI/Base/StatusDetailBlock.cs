@@ -123,9 +123,7 @@ namespace Island.UI.Base
 				});
 			}).SetPositive("はい", delegate(string input)
 			{
-				// This literal must stay equal to NeedDiamond, as must the one in the shortfall
-				// message.
-				if (Singleton<User>.Instance.CanConsumeDiamond(20))
+				if (Singleton<User>.Instance.CanConsumeDiamond(NeedDiamond))
 				{
 					Fragments.Pop(1, false);
 					API.ChangeName(input).Subscribe(delegate(RequestObject r)
@@ -147,7 +145,7 @@ namespace Island.UI.Base
 				else
 				{
 					// Shortfall is 20 minus diamonds held. Holding 12 shows 8.
-					IFragmentExtensions.PushTo(TextPopup.Create().SetTitle("ダイヤが足りません").SetText(string.Format("ダイヤが{0}個たりません", 20 - Singleton<User>.Instance.Diamond.Value)).SetPositive("ショップに行く", delegate
+					IFragmentExtensions.PushTo(TextPopup.Create().SetTitle("ダイヤが足りません").SetText(string.Format("ダイヤが{0}個たりません", NeedDiamond - Singleton<User>.Instance.Diamond.Value)).SetPositive("ショップに行く", delegate
 					{
 						Fragments.Pop(1, false);
 						SelectAgeBlock component = GameObject.Find("UI Root/Camera").transform.Find("SelectAgeBlock").GetComponent<SelectAgeBlock>();

@@ -83,7 +83,7 @@ namespace Island.UI.Quest
 			scrollView = myTransform.Find ("ScrollView").GetComponent<UIScrollView> ();
 
             // Event code 25 must match the code used in SendPrivate.
-            NetworkManager.OnEventCall.Where( r => r.eventCode == 25)
+            NetworkManager.OnEventCall.Where( r => r.eventCode == CustomEventCode.Chat)
                .Select(r => r.GetHash())
                 .Subscribe(hash =>
 				    {
@@ -115,7 +115,7 @@ namespace Island.UI.Quest
 				{"type", (int)type},
 				{"hash", hash}
 			};
-            NetworkManager.RaiseEvent (25, option, true, this.option);
+            NetworkManager.RaiseEvent (CustomEventCode.Chat, option, true, this.option);
 		}
 
 		protected void AddToLog (Hashtable data)
