@@ -43,7 +43,7 @@ namespace Island {
 			// Unsubscribed in OnDestroy; the static EasyTouch event would otherwise keep this
 			// instance alive.
 			EasyTouch.On_SimpleTap += OnSimpleTap;
-			m_nowSection = 0;
+			m_nowSection = NUM_SEC_LOGO;
 			StartCoroutine(mainProc ());
 		}
 	

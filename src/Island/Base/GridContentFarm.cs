@@ -231,7 +231,7 @@ namespace Island.Base
             float sec = (float)recipe.Master.need_time;
             // With 150 s of 300 gone, nextLv = 1 + floor(150 / 100) = 2.
             float elapsed = sec - (float)(recipe.CompleteDate - now).Value.TotalSeconds;
-            int nextLv = 1 + Mathf.FloorToInt(elapsed / durationPerLv);
+            int nextLv = FarmFirstLv + Mathf.FloorToInt(elapsed / durationPerLv);
             
             // The level only rises. Repeated ticks at the same level do not reload the prefab.
             if (nextLv > farmLv)
@@ -259,8 +259,8 @@ namespace Island.Base
                 readyToHarvestParticle.SetActive(true);
             }
 
-            // Level 4 is the finished model, matching FarmCompleteLv.
-            farmLv = 4;
+            // The finished model.
+            farmLv = FarmCompleteLv;
             Instantiate3DModel(recipe.Master.in_item_pairs[0].item_id, farmLv);
         }
 

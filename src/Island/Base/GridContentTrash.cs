@@ -24,7 +24,7 @@ namespace Island.Base
 		/// <summary>
 		/// One slot per rubbing stroke, matching NeedEventCountToRemove.
 		/// </summary>
-		protected GameObject[] bubbleEffects = new GameObject[8];
+		protected GameObject[] bubbleEffects = new GameObject[NeedEventCountToRemove];
 		protected ItemPair tempTrashItem; // 捨てるまでの一時保管
 		protected Island.Model.Trash trash;
 		protected bool canGetItem;

@@ -70,7 +70,7 @@ namespace Island.UI
 			int width = UnityEngine.Mathf.CeilToInt(height * OrientationObserver.Instance.Ratio);
 			if (width < TargetScreenWidth)
 			{
-				height = UnityEngine.Mathf.RoundToInt(1136f / OrientationObserver.Instance.Ratio);
+				height = UnityEngine.Mathf.RoundToInt(TargetScreenWidth / OrientationObserver.Instance.Ratio);
 			}
 			// Manual, minimum and maximum are pinned together so UIRoot cannot rescale away from
 			// this height.

@@ -412,7 +412,7 @@ namespace Island.UI.Quest
 
 			// Ring radius is 1.5 × the root's manual height; icons sit on this circle around its
 			// centre. E.g. manualHeight 1136 gives radius 1704.
-			var radius = uiRoot.manualHeight * 3f / 2f;
+			var radius = uiRoot.manualHeight * FanMenu.DiameterRatioOfScreenHeight / 2f;
 			// Half-width of the visible window: asin(0.4) ≈ 23.6°, so icons show only between
 			// about 156.4° and 203.6°.
 			var limitDegree = Mathf.Asin(0.4f) * Mathf.Rad2Deg;

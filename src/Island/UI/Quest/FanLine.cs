@@ -68,7 +68,7 @@ namespace Island.UI.Quest
 		}
 		float Radius
 		{
-			get { return uiRoot.manualHeight * 3f / 2f; }
+			get { return uiRoot.manualHeight * FanMenu.DiameterRatioOfScreenHeight / 2f; }
 		}
 		/// <summary>
 		/// Arc angle that spans IconMargin on the circle; with manualHeight 720 the radius is 1080
@@ -137,7 +137,7 @@ namespace Island.UI.Quest
 			}).AddTo(onReleaseDisposable);
 			adapter.OnRemove.Subscribe(RemoveIcon).AddTo(onReleaseDisposable);
 
-			var radius = uiRoot.manualHeight * 3f / 2f;
+			var radius = uiRoot.manualHeight * FanMenu.DiameterRatioOfScreenHeight / 2f;
 			boxCollider.center = Vector3.left * (radius - FanMenu.IconWidth / 2);
 			// The collider is sized to the arc section the icons cover at most, plus one icon
 			// width, as deep as the screen height.

@@ -211,7 +211,7 @@ namespace Island.UI.Quest
 			lines.Add(line);
 			alpha.PlayReverse();
 
-			var height = uiRoot.manualHeight * 3f / 2f;
+			var height = uiRoot.manualHeight * DiameterRatioOfScreenHeight / 2f;
 			// Moves the menu right by the arc radius minus 155, so only the arc edge is on screen.
 			myTransform.localPosition = Vector3.right * (height - 155f);
 

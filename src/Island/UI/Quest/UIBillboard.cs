@@ -73,7 +73,7 @@ namespace Island.UI.Quest {
 			var factor = Mathf.Clamp(distance, MaxScaleDistance, MinScaleDistance);
 			// Distance 5 gives scale 1.3 and 20 gives 0.7; e.g. 12.5 gives ratio 0.5 and scale
 			// 1.0.
-			var ratio = (factor - 5) / (20 - 5);
+			var ratio = (factor - MaxScaleDistance) / (MinScaleDistance - MaxScaleDistance);
 			container.localScale = Vector3.Lerp(MaxScale, MinScale, ratio);
 		}
 
