@@ -50,7 +50,7 @@ namespace Island.Base
 				if (trash.from_user_id == Singleton<Island.Model.User>.Instance.user_info.user_id)
 				{
 					return string.Format("{0}のゴミ",
-										 Singleton<Island.Model.User>.Instance.user_info.looks.sex == 1 ? "僕" : "私");
+										 Singleton<Island.Model.User>.Instance.user_info.looks.sex == Island.Model.Gender.Male ? "僕" : "私");
 				}
 				return string.Format("{0}のゴミ", trash.from_user_name);
 			}

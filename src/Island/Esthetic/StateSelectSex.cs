@@ -18,14 +18,14 @@ namespace Island.Esthetic {
 			// With no model loaded, the characters are built from scratch: the player's own sex
 			// gets a copy of their current looks, and the other sex gets defaults.
 			if (characters[1].Loader.AvatarModel == null) {
-				if (User.Instance.user_info.looks.sex == 1) {
+				if (User.Instance.user_info.looks.sex == Gender.Male) {
 					looks = new Dictionary<int, EquippedLooks> {
 						{1, EquippedLooks.HashToObject (User.Instance.user_info.looks.ToHash ())},
-						{2, EquippedLooks.Default (2)}
+						{Gender.Female, EquippedLooks.Default (Gender.Female)}
 					};
 				} else {
 					looks = new Dictionary<int, EquippedLooks> {
-						{1, EquippedLooks.Default (1)},
+						{Gender.Male, EquippedLooks.Default (Gender.Male)},
 						{2, EquippedLooks.HashToObject (User.Instance.user_info.looks.ToHash ())}
 					};
                 }

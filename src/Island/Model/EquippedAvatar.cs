@@ -529,12 +529,12 @@ namespace Island.Model
             EquippedAvatar result = new EquippedAvatar(looks);
             switch(looks.sex)
             {
-                case 1:
+                case Gender.Male:
                     result.tops = 1071765;
                     result.bottoms = 1071779;
                     result.shoes = 1071838;
                     break;
-                case 2:
+                case Gender.Female:
                     result.one_piece = 1071844;
                     result.shoes = 1071838;
                     break;

@@ -175,9 +175,9 @@ namespace Island.Model
 			looks.EyeColor = LooksColor.Get (DefaultEyeColor);
 			looks.eyebrow = DefaultEyeBrow;
 			// Reads looks.sex, so sex must be set before this line.
-			looks.eye = looks.sex == 1 ? DefaultEyeBoy : DefaultEyeGirl;
+			looks.eye = looks.sex == Gender.Male ? DefaultEyeBoy : DefaultEyeGirl;
 			looks.mouth = DefaultMouth;
-			looks.hair = looks.sex == 1 ? DefaultHairBoy : DefaultHairGirl;
+			looks.hair = looks.sex == Gender.Male ? DefaultHairBoy : DefaultHairGirl;
 			return looks;
 		}
 

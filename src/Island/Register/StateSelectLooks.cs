@@ -43,7 +43,7 @@ namespace Island.Register
 			base.Init();
 			// Only sex 1 selects "Man"; any other value selects "Woman".
 			var characterObj =
-				userInfo.looks.sex == 1 ?
+				userInfo.looks.sex == Gender.Male ?
 				GameObject.Find("Man") :
 				GameObject.Find("Woman");
 

@@ -104,8 +104,8 @@ namespace Island.Register
 			{
 				this.looks = new Dictionary<int, EquippedLooks>
 					{
-						{1, EquippedLooks.Default(1)},
-						{2, EquippedLooks.Default(2)},
+						{Gender.Male, EquippedLooks.Default(Gender.Male)},
+						{Gender.Female, EquippedLooks.Default(Gender.Female)},
 					};
 				this.avatars = new Dictionary<int, EquippedAvatar>
 					{

@@ -368,12 +368,12 @@ namespace Island.Tutorial
                         .Where(item => {
                             // Extra item ids are excluded per sex before the random pick, so they
                             // can never be handed out.
-                            if (user.user_info.looks.sex == 1) {
+                            if (user.user_info.looks.sex == Island.Model.Gender.Male) {
                                 if (item.item_id == 1071765 || item.item_id == 1071779 || item.item_id == 1071838) {
                                     return false;
                                 }
                             }
-                            else if (user.user_info.looks.sex == 2) {
+                            else if (user.user_info.looks.sex == Island.Model.Gender.Female) {
                                 if (item.item_id == 1071844 || item.item_id == 1071838) {
                                     return false;
                                 }

@@ -86,7 +86,7 @@ namespace Island.Tutorial {
                 questCameraWork.NoiseFx = false;
                 // This jitter setting applies only to the final approach. Explain sets it back to
                 // 0 after the fade.
-                questCameraWork.ChangeJitterSetting(2);
+                questCameraWork.ChangeJitterSetting((int)JiiterMode.Setting2);
                 return questCameraWork.CatmullRomCameraTransform(posrots[3], posrots[4], posrots[5], posrots[5], 1f, true);
             })
             .Subscribe(_ =>
@@ -282,7 +282,7 @@ namespace Island.Tutorial {
                     new QuestMapTile() {
                         dropped_item_list = new List<DropItemModel>(),
                         drop_item_list = new List<QuestItemModel>(),
-                        start_flag = 1,
+                        start_flag = (int)Island.Quest.StartFlag.START,
                         tile_code = "tutorial_1010_0",
                         x = 1,
                         y = 1
@@ -304,19 +304,19 @@ namespace Island.Tutorial {
                     // All three items sit on the start tile, tile_list[0]. Their positions are
                     // relative to that tile.
                     tile = stageStart.tile_list[0],    // 左鳥居側
-                    item = new ItemPair(1030299, 1),
+                    item = new ItemPair(Const.Kinoeda, 1),
                     position = new Vector3(-8, 0, -2.5f),
                     selifWhenPickup = Selifs.Quest1.itemone
                 },
                 new QuestFixedItemModel() {
                     tile = stageStart.tile_list[0],
-                    item = new ItemPair(1030327, 1),    // 水筒
+                    item = new ItemPair(Const.Wara, 1),
                     position = new Vector3(-7, 0, -11f),
                     selifWhenPickup = Selifs.Quest1.itemtwo
                 },
                 new QuestFixedItemModel() {
                     tile = stageStart.tile_list[0],
-                    item = new ItemPair(2010306, 1),   // アライグマリュック
+                    item = new ItemPair(Const.Asa, 1),
                     position = new Vector3(6, 0, -15),
                     selifWhenPickup = Selifs.Quest1.itemthree
                 },
@@ -335,7 +335,7 @@ namespace Island.Tutorial {
             });
 
             //モデルの生成
-            var observable = TutorialAnimal.Create(100301);
+            var observable = TutorialAnimal.Create(Const.InoshishiId);
             observable.Subscribe(animal => {
                 boar = animal;
                 // The boar is placed and hidden here. Scene2 makes it visible.
@@ -411,7 +411,7 @@ namespace Island.Tutorial {
             Action onfinished = () => {
                 BackgroundRenderExtention.FadeInFx(fadetexture,questCameraWork.currentmaincamposrot)
                 .Subscribe(_=>{
-                    questCameraWork.ChangeJitterSetting(0);
+                    questCameraWork.ChangeJitterSetting((int)JiiterMode.Off);
                     questCameraWork.ResetImmediately(false);
                     // ResetPos runs inside the fade, so the jump back to the saved transforms is
                     // hidden behind it.
@@ -453,7 +453,7 @@ namespace Island.Tutorial {
 
         void ItemPickupScene() {
             // 近くに阻むアイテムカメラワーク遷移 ナビチャ
-            var kinoeda = Items.Where(i => i.itempair.item_id == 1030299).Single();
+            var kinoeda = Items.Where(i => i.itempair.item_id == Const.Kinoeda).Single();
 
             kinoeda.SensorAround(5f, Player.LocalPlayer)
             .Do(_ => UnDelegateAllInput())

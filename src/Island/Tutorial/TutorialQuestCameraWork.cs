@@ -132,12 +132,12 @@ public class TutorialQuestCameraWork : MonoBehaviour
 	public void ChangeJitterSetting(int mode = 0)
 	{
 		
-		this.tebure.enabled = mode == 0 ? false:true;
+		this.tebure.enabled = mode == (int)JiiterMode.Off ? false:true;
 		
-		if(mode == 2)
+		if(mode == (int)JiiterMode.Setting2)
 		{
 			this.tebure.Setting2();
-		}else if(mode == 1)
+		}else if(mode == (int)JiiterMode.Setting1)
 		{
 			this.tebure.Setting1();
 			
@@ -243,7 +243,7 @@ public class TutorialQuestCameraWork : MonoBehaviour
 		
 		Debug.Log(Model.User.Instance.user_info.looks.sex);
 		// When the sex field is 2 the roll is 93.5 degrees instead of 90.
-		if(Model.User.Instance.user_info.looks.sex == 2)
+		if(Model.User.Instance.user_info.looks.sex == Model.Gender.Female)
 		{
 			mainquestcameraparent.transform.localRotation = Quaternion.Euler(0f,0f,93.5f);
 		}else{
@@ -256,7 +256,7 @@ public class TutorialQuestCameraWork : MonoBehaviour
 	/// </summary>
 	public void ResetImmediately(bool isplayertoo = true)
 	{
-		this.ChangeJitterSetting(0);
+		this.ChangeJitterSetting((int)JiiterMode.Off);
 		
 		this.RestorePosRot(isplayertoo);
 		this.tebure.enabled = false;

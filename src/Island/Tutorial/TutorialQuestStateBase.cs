@@ -157,7 +157,7 @@ namespace Island.Tutorial
                 .SelectMany(unit => {
                     // SingleOrDefault throws if more than one tile has start_flag 1, and it passes
                     // null to ShowTile if none does.
-                    var tile = MapManager.Tiles.SingleOrDefault(t => t.start_flag == 1);
+                    var tile = MapManager.Tiles.SingleOrDefault(t => t.start_flag == (int)StartFlag.START);
                     return MapManager.ShowTile(0, tile, true);
                 })
                 .SelectMany(_ => {

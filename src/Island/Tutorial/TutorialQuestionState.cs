@@ -144,7 +144,7 @@ namespace Island.Tutorial
 			questcamera.MakeCameraWorkReady();
 
 			// 同じ設定に変更(jit=1)
-			questcamera.ChangeJitterSetting(1);
+			questcamera.ChangeJitterSetting((int)JiiterMode.Setting1);
 
 			// Starts at posrots[1], not posrots[0], so the first spline segment begins away from
 			// the resting view.

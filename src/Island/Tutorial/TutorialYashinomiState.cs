@@ -71,42 +71,42 @@ namespace Island.Tutorial
                 new QuestFixedItemModel()
                 {
                     tile = stageStart.tile_list[0],
-                    item = new ItemPair(1010068, 5),
+                    item = new ItemPair(Const.Kinomarubou, 5),
                     onPickUp = PickUpItem,
                     position = new Vector3(-10, 0, 17),
                 },
                 new QuestFixedItemModel()
                 {
                     tile = stageStart.tile_list[0],
-                    item = new ItemPair(1060588, 1),
+                    item = new ItemPair(Const.Tsukaisuteligher, 1),
                     onPickUp = PickUpItem,
                     position = new Vector3(4, 0, -1),
                 },
                 new QuestFixedItemModel()
                 {
                     tile = stageStart.tile_list[0],
-                    item = new ItemPair(1030577, 5),
+                    item = new ItemPair(Const.Oretaita, 5),
                     onPickUp = PickUpItem,
                     position = new Vector3(0, 0, -16),
                 },
                 new QuestFixedItemModel()
                 {
                     tile = stageStart.tile_list[0],
-                    item = new ItemPair(1030299, 1),
+                    item = new ItemPair(Const.Kinoeda, 1),
                     onPickUp = PickUpItem,
                     position = new Vector3(12, 0, -12),
                 },
                 new QuestFixedItemModel()
                 {
                     tile = stageStart.tile_list[0],
-                    item = new ItemPair(1030327, 1),
+                    item = new ItemPair(Const.Wara, 1),
                     onPickUp = PickUpItem,
                     position = new Vector3(-9, 0, -12),
                 },
             };
 
-            this.itempairSatsumaimo = new ItemPair(1050195, 5);
-            this.itempairYashinomi = new ItemPair(1032151, 1);
+            this.itempairSatsumaimo = new ItemPair(Const.Satsumaimo, 5);
+            this.itempairYashinomi = new ItemPair(Const.Tokudaiyashinomi, 1);
 
         }
 
@@ -150,7 +150,7 @@ namespace Island.Tutorial
             // The item with id 1010068 stays blocked until its sensor fires (see
             // OtherItemsPickUpScene). Its flag is cached before the loop overwrites it and
             // restored afterwards, so an enable after a disable does not unlock it early.
-            var satsumaimo = items.Where(i => i.itempair.item_id == 1010068).FirstOrDefault();
+            var satsumaimo = items.Where(i => i.itempair.item_id == Const.Kinomarubou).FirstOrDefault();
             if (isenable == false && satsumaimo != null)
             {
                 // The flag is cached only when disabling. A second disable in a row would cache
@@ -656,7 +656,7 @@ namespace Island.Tutorial
             #region のこりアイテムを徐々に有効 & やじるしを消す（一カ所でも拾うとほかのアイテムはやじるし出ない）
             // The item with id 1010068 is not pickable until the player comes within 5 units and
             // the dialogue ends. Stamina drain also starts only then, at 50 per two seconds.
-            var choice = items.Where(i => i.itempair.item_id == 1010068).FirstOrDefault();
+            var choice = items.Where(i => i.itempair.item_id == Const.Kinomarubou).FirstOrDefault();
             choice.isPickupReady = false;
 
             choice.SensorAround(5, tutorialPlayer).SelectMany(_ =>
@@ -746,7 +746,7 @@ namespace Island.Tutorial
             {
                 new QuestFixedItemModel()
                 {
-                    item = new ItemPair(1050195, 5),
+                    item = new ItemPair(Const.Satsumaimo, 5),
                 }
             };
             // The report lists every placed item plus five of id 1050195, whether or not the
