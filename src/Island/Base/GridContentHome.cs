@@ -101,7 +101,7 @@ namespace Island.Base
 						else if (item.stamina > 0 && item.tension > 0)
 						{
 							// 両方くんのアイテム
-							if (stamina == 500 && tension == 1000)
+							if (stamina == Constants.StaminaMax && tension == Constants.TensionMax)
 							{
 								// 両方100なのでリターン
 								UI.MessageNotice.Instance.Show("もうスタミナとテンションは満タンだ！");
@@ -110,10 +110,10 @@ namespace Island.Base
 
 							// Only one gauge is full, so the player is asked before using an item
 							// that would partly go to waste.
-							if (stamina == 500 || tension == 1000)
+							if (stamina == Constants.StaminaMax || tension == Constants.TensionMax)
 							{
 								// 片方100なので確認する
-								if (tension == 1000)
+								if (tension == Constants.TensionMax)
 								{
 									// These two items cannot be used while tension is full.
 									if (entity.Item.item_id == 5012145 || entity.Item.item_id == 5012150)
@@ -123,7 +123,7 @@ namespace Island.Base
 									}
 								}
 
-								var text = stamina == 500 ? "スタミナはもう満タンだけど\nテンションだけ回復する？" : "テンションはもう満タンだけど\nスタミナだけ回復する？";
+								var text = stamina == Constants.StaminaMax ? "スタミナはもう満タンだけど\nテンションだけ回復する？" : "テンションはもう満タンだけど\nスタミナだけ回復する？";
 
 								// The returned stream reports 0.5 when use starts and completes
 								// once the server answers or the popup closes; errors from the use
@@ -191,14 +191,14 @@ namespace Island.Base
 						else if (item.stamina > 0 || item.tension > 0)
 						{
 							// 片方くんのアイテム
-							if (item.stamina > 0 && stamina == 500)
+							if (item.stamina > 0 && stamina == Constants.StaminaMax)
 							{
 								SoundManager.Instance.PlaySE("Sounds/Common/SE/3");
 								// stamiの残量もう無い
 								Island.UI.MessageNotice.Instance.Show("スタミナが満タンだ！");
 								return Observable.Return(0.0f);
 							}
-							else if (item.tension > 0 && tension == 1000)
+							else if (item.tension > 0 && tension == Constants.TensionMax)
 							{
 								SoundManager.Instance.PlaySE("Sounds/Common/SE/3");
 								// tensionの残量もう無い

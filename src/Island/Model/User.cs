@@ -154,7 +154,7 @@ namespace Island.Model
 		public bool CanAddStamina()
 		{
 			// 500 is the stamina cap that AddStamina also clamps to.
-			return Stamina.Value != 500;
+			return Stamina.Value != Constants.StaminaMax;
 		}
 
 		public void ImportStaminaData(StaminaData staminaData)
@@ -173,7 +173,7 @@ namespace Island.Model
 			var prevStamina = Stamina.Value;
 			// Clamped to 0..500, so a delta that hits the limit can change nothing and returns
 			// false.
-			Stamina.Value = Mathf.Clamp(Stamina.Value + delta, 0, 500);
+			Stamina.Value = Mathf.Clamp(Stamina.Value + delta, Constants.StaminaMin, Constants.StaminaMax);
 			if (prevStamina != Stamina.Value) {
 				return true;
 			}

@@ -272,7 +272,7 @@ namespace Island.Quest
 
       Tension.Subscribe(value =>
       {
-        tensionMax.SetActive(value == 1000);
+        tensionMax.SetActive(value == Constants.TensionMax);
         tensionLow.SetActive(100 > value);
       })
       .AddTo(disposables);
@@ -535,15 +535,15 @@ namespace Island.Quest
       // tension.
       if (0 < item.stamina && 0 < item.tension)
       {
-        if (Stamina.Value == 500 && Tension.Value == 1000)
+        if (Stamina.Value == Constants.StaminaMax && Tension.Value == Constants.TensionMax)
         {
           SoundManager.Instance.PlaySE("Sounds/Common/SE/3");
           MessageNotice.Instance.Show("もうスタミナとテンションは満タンだ！");
           return Observable.Return(0f);
         }
-        else if (Stamina.Value == 500 || Tension.Value == 1000)
+        else if (Stamina.Value == Constants.StaminaMax || Tension.Value == Constants.TensionMax)
         {
-          if (Tension.Value == 1000)
+          if (Tension.Value == Constants.TensionMax)
           {
             if (model.Item.item_id == 5012145 || model.Item.item_id == 5012150)
             {
@@ -554,7 +554,7 @@ namespace Island.Quest
           }
 
           SoundManager.Instance.PlaySE("Sounds/Common/SE/3");
-          string message = Stamina.Value == 500 ? "スタミナはもう満タンだけど\nテンションだけ回復する？" : "テンションはもう満タンだけど\nスタミナだけ回復する？";
+          string message = Stamina.Value == Constants.StaminaMax ? "スタミナはもう満タンだけど\nテンションだけ回復する？" : "テンションはもう満タンだけど\nスタミナだけ回復する？";
           var result = new Subject<float>();
           TextPopup.Create()
           .SetTitle("アイテム使用")
@@ -589,7 +589,7 @@ namespace Island.Quest
       }
       else if (0 < item.stamina)
       {
-        if (Stamina.Value == 500)
+        if (Stamina.Value == Constants.StaminaMax)
         {
           SoundManager.Instance.PlaySE("Sounds/Common/SE/3");
           MessageNotice.Instance.Show("スタミナが満タンだ！");
@@ -604,7 +604,7 @@ namespace Island.Quest
       }
       else if (0 < item.tension)
       {
-        if (Tension.Value == 1000)
+        if (Tension.Value == Constants.TensionMax)
         {
           SoundManager.Instance.PlaySE("Sounds/Common/SE/3");
           MessageNotice.Instance.Show("テンションが満タンだ！");

@@ -78,7 +78,7 @@ namespace Island.Quest
 				.Select((IEnumerable<Player> sameTilePlayers) => sameTilePlayers.Select((Player p) => p.Tension))
 				.Select((System.Collections.Generic.IEnumerable<IObservable<int>> tensions) => Observable.CombineLatest(tensions))
 				.Switch()
-				.Select((IList<int> tensionValues) => tensionValues.Contains(1000))
+				.Select((IList<int> tensionValues) => tensionValues.Contains(Constants.TensionMax))
 				.ToReactiveProperty(false)
 				.AddTo(disposables);
 
@@ -693,10 +693,10 @@ namespace Island.Quest
 			bool isSolo = GlobalObject.Instance.CurrentRoomData.user_list.Count == 1;
 			var continuePopup = UI.TextPopup.Create()
 				.SetTitle("コンティニュー")
-				.SetText(string.Format("ダイヤ{0}個でスタミナが全回復します\n[0000ff]ダイヤを{1}個所持しています[-]\nコンティニューしますか？", 50, User.Instance.Diamond.Value))
+				.SetText(string.Format("ダイヤ{0}個でスタミナが全回復します\n[0000ff]ダイヤを{1}個所持しています[-]\nコンティニューしますか？", Constants.QuestContinueDiamond, User.Instance.Diamond.Value))
 				.SetPositive("はい", () =>
 				{
-					if (Island.Model.User.Instance.CanConsumeDiamond(50))
+					if (Island.Model.User.Instance.CanConsumeDiamond(Constants.QuestContinueDiamond))
 					{
 						Continue();
 						Island.UI.Fragments.PopAll();
@@ -750,7 +750,7 @@ namespace Island.Quest
 		{
 			// The diamond check is repeated at the moment of the request. The 500 stamina is added
 			// only once the server answers.
-			if (Island.Model.User.Instance.CanConsumeDiamond(50))
+			if (Island.Model.User.Instance.CanConsumeDiamond(Constants.QuestContinueDiamond))
 			{
 				UI.Quest.FanMenu.Instance.Hide();
 				if (Player.LocalPlayer != null && Player.LocalPlayer.IsDead.Value)
@@ -760,7 +760,7 @@ namespace Island.Quest
 						.Subscribe((r) =>
 						{
 							var diamondSub = new DiamondSub(r.GetHash());
-							User.Instance.AddStamina(500);
+							User.Instance.AddStamina(Constants.QuestContinueStamina);
 							var result = User.Instance.ConsumeDiamond(diamondSub);
 							if (result)
 								SoundManager.Instance.PlaySE("Sounds/Common/SE/25");

@@ -89,15 +89,15 @@ namespace Island.Tutorial
                     {
                         // 500 and 1000 are treated as the stamina and tension caps; at both caps
                         // nothing is used and the menu gets 0 at once.
-                        if (stamina == 500 && tension == 1000) // 両方とも満タン
+                        if (stamina == Constants.StaminaMax && tension == Constants.TensionMax) // 両方とも満タン
                         {
                             MessageNotice.Instance.Show("もうスタミナとテンションは満タンだ！");
                             return Observable.Return(0f);
                         }
-                        else if (stamina == 500 || tension == 1000) // どちらか満タン
+                        else if (stamina == Constants.StaminaMax || tension == Constants.TensionMax) // どちらか満タン
                         {
                             // Partly full: the player must confirm before the item is used.
-                            var message = (stamina == 500) ? "スタミナはもう満タンだけど\nテンションだけ回復する？" : "テンションはもう満タンだけど\nスタミナだけ回復する？";
+                            var message = (stamina == Constants.StaminaMax) ? "スタミナはもう満タンだけど\nテンションだけ回復する？" : "テンションはもう満タンだけど\nスタミナだけ回復する？";
                             var subject = new Subject<float>();
                             TextPopup.Create().SetTitle("アイテム使用").SetText(message).SetPositive("使う", () =>
                             {
@@ -143,12 +143,12 @@ namespace Island.Tutorial
                     }
                     else if (0 < item.stamina || 0 < item.tension) // どちらか一方を回復するアイテム
                     {
-                        if (0 < item.stamina && stamina == 500) // 対象がスタミナかつスタミナ満タン
+                        if (0 < item.stamina && stamina == Constants.StaminaMax) // 対象がスタミナかつスタミナ満タン
                         {
                             MessageNotice.Instance.Show("スタミナが満タンだ！");
                             return Observable.Return(0f);
                         }
-                        else if (0 < item.tension && tension == 1000) // 対象がテンションかつテンション満タン
+                        else if (0 < item.tension && tension == Constants.TensionMax) // 対象がテンションかつテンション満タン
                         {
                             MessageNotice.Instance.Show("テンションが満タンだ！");
                             return Observable.Return(0f);

@@ -61,7 +61,7 @@ namespace Island.Quest.State
                                         (Hashtable)target.PhotonPlayer.customProperties["user_info"]);
 
                 // 500 is taken as full stamina; nothing is used in that case.
-                if (target.Stamina.Value == 500)
+                if (target.Stamina.Value == Constants.StaminaMax)
                 {
                     Island.UI.MessageNotice.Instance.Show("相手のスタミナが満タンです！");
                     isEnd = true;
@@ -79,7 +79,7 @@ namespace Island.Quest.State
                 }
                 
                 // A tension of 1000 on either player blocks these two item ids.
-                if (player.Tension.Value == 1000 || target.Tension.Value == 1000)
+                if (player.Tension.Value == Constants.TensionMax || target.Tension.Value == Constants.TensionMax)
                 {
                     if (useItem.item_id == 5012145 ||
                         useItem.item_id == 5012150)
