@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Island;
-using LinqTools;
+using System.Linq;
 
 /// <summary>
 /// Builds the avatar as one mesh: the part prefabs named by the ids are loaded from the "Avatars"

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using Island;
 using Island.Model;
-using LinqTools;
+using System.Linq;
 
 /// <summary>
 /// Dresses the avatar: avatarObj slots 1 to 9 hold the current part of each type (face parts 1–4,

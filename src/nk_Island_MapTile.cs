@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using Island;
 using UniRx;
-using LinqTools;
+using System.Linq;
 
 /// <summary>
 /// Per map tile settings pushed to the shared camera post effect and sky, plus cloud, landmark and

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using LinqTools;
+using System.Linq;
 
 /// <summary>
 /// Test driver: set a four-character number and tick go to play the matching motion and effect.

@@ -1,7 +1,7 @@
 using System;
 using UniRx;
 using SydaBex;
-using LinqTools;
+using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -5,7 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using UniRx;
-using LinqTools;
+using System.Linq;
 using Island.UI;
 
 namespace Island

@@ -9,7 +9,7 @@ using UnityEngine;
 
 using UniRx;
 using SydaBex;
-using LinqTools;
+using System.Linq;
 
 #endregion // using
 

@@ -1,4 +1,4 @@
-using LinqTools;
+using System.Linq;
 using UnityEngine;
 using UniRx;
 using Island.UI;

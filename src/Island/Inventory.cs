@@ -9,7 +9,7 @@ using Island.Master;
 using Island.Model;
 using Island.Quest;
 using Island.UI;
-using LinqTools;
+using System.Linq;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 namespace Island

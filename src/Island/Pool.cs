@@ -1,4 +1,4 @@
-using LinqTools;
+using System.Linq;
 using UniRx;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
-using LinqTools;
+using System.Linq;
 using UniRx;
 
 namespace Island

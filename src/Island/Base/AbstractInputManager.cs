@@ -3,7 +3,7 @@ using Island.UI;
 using Island.UI.Base;
 using UniRx;
 using System;
-using LinqTools;
+using System.Linq;
 
 namespace Island.Base {
 	/// <summary>

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UniRx;
 using DG.Tweening;
 using LitJson;
-using LinqTools;
+using System.Linq;
 
 using Island.UI;
 using Island.Model;

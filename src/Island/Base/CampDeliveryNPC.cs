@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using UniRx;
-using LinqTools;
+using System.Linq;
 
 using Island.Model;
 using Island.Task;

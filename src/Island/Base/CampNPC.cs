@@ -3,7 +3,7 @@ using System;
 using UnityEngine;
 
 using UniRx;
-using LinqTools;
+using System.Linq;
 
 using Island.Model;
 using Island.Master;

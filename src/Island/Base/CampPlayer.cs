@@ -1,7 +1,7 @@
 using UnityEngine;
 
 using UniRx;
-using LinqTools;
+using System.Linq;
 
 using System;
 using Island.Task;

@@ -1,5 +1,5 @@
 using System;
-using LinqTools;
+using System.Linq;
 using Island.Model;
 using UniRx;
 

@@ -1,6 +1,6 @@
 using Debug = UnityEngine.Debug;
 using System;
-using LinqTools;
+using System.Linq;
 using Island.Model;
 using UniRx;
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using LinqTools;
+using System.Linq;
 using Island;
 using Island.Base;
 using Models = Island.Model;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using LinqTools;
 using System.Collections;
 using Component = UnityEngine.Component;
 using Object = UnityEngine.Object;

@@ -1,4 +1,4 @@
-using LinqTools;
+using System.Linq;
 using Island.Master;
 using Island.Model;
 

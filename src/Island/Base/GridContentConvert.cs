@@ -1,4 +1,4 @@
-using LinqTools;
+using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using System;

@@ -2,7 +2,7 @@ using UnityEngine;
 using UniRx;
 using System;
 using System.Collections.Generic;
-using LinqTools;
+using System.Linq;
 using Island.UI;
 using Island.UI.Base;
 using Island.UI.Quest;

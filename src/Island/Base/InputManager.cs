@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using UniRx;
-using LinqTools;
+using System.Linq;
 using Island.Model;
 using Island.UI.Base;
 using Island.UI;

@@ -4,7 +4,7 @@ namespace Island.Model
 	using LitJson;
 	using System.Collections.Generic;
 	using System;
-	using LinqTools;
+	using System.Linq;
 	using UnityEngine;
 
 	/// <summary>

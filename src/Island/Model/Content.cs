@@ -3,7 +3,7 @@ using Island;
 using ExitGames.Client.Photon;
 using System;
 using LitJson;
-using LinqTools;
+using System.Linq;
 using UniRx;
 using Island.Master;
 using Island.UI;

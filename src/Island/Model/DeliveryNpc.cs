@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UniRx;
 using System;
-using LinqTools;
+using System.Linq;
 using Debug = UnityEngine.Debug;
 
 namespace Island.Model {

@@ -1,7 +1,7 @@
 namespace Island.Model
 {
     using ExitGames.Client.Photon;
-    using LinqTools;
+    using System.Linq;
     using LitJson;
     using System.Collections.Generic;
     using System;

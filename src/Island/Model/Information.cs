@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using LinqTools;
+using System.Linq;
 using UniRx;
 
 using LitJson;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ExitGames.Client.Photon;
-using LinqTools;
+using System.Linq;
 using UnityEngine;
 
 namespace Island.Model {

@@ -5,7 +5,7 @@ namespace Island.Model
 	using System.Diagnostics;
 	using System.Xml.Serialization;
 	using LitJson;
-	using LinqTools;
+	using System.Linq;
 	using UnityEngine;
 	using Island.Master;
 

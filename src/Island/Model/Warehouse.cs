@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using LinqTools;
+using System.Linq;
 using Island.Master;
 using LitJson;
 using UniRx;

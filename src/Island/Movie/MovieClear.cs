@@ -5,7 +5,7 @@ using Island.UI;
 using Island.Tutorial;
 using static Island.Model.Quest.StageClear;
 using System.Collections.Generic;
-using LinqTools;
+using System.Linq;
 using Island.Master;
 using System;
 

@@ -4,7 +4,7 @@ using UnityEngine;
 using Island.UI;
 using Island.Tutorial;
 using static Island.Model.Quest.StageClear;
-using LinqTools;
+using System.Linq;
 using Island.Master;
 using System;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UniRx;
 using System;
-using LinqTools;											
+using System.Linq;
 
 namespace Island.Quest
 {

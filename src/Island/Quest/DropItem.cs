@@ -1,5 +1,5 @@
 using UnityEngine;
-using LinqTools;
+using System.Linq;
 using Island.UI.Quest;
 using UniRx;
 using System;

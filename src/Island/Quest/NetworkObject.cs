@@ -49,7 +49,7 @@ namespace Island.Quest
         {
             get
             {
-                return LinqTools.Enumerable.SingleOrDefault(PhotonNetwork.playerList, p => p.ID == this.photonView.ownerId);
+                return System.Linq.Enumerable.SingleOrDefault(PhotonNetwork.playerList, p => p.ID == this.photonView.ownerId);
             }
         }
 

@@ -2,7 +2,7 @@ namespace Island.Quest
 {
 	using System;
 	using System.Collections.Generic;
-	using LinqTools;
+	using System.Linq;
 	using ExitGames.Client.Photon;
 	using Island;
 	using Island.Base;

@@ -3,7 +3,7 @@ namespace Island.Quest
 	using ExitGames.Client.Photon;
 	using UnityEngine;
 	using LitJson;
-	using LinqTools;
+	using System.Linq;
 
 	/// <summary>
 	/// アイテム所持情報

@@ -3,7 +3,7 @@ using UnityEngine;
 using UniRx;
 using LitJson;
 using Island.Model;
-using LinqTools;
+using System.Linq;
 
 namespace Island.Quest
 {

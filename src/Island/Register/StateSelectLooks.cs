@@ -4,7 +4,7 @@ using Island.UI;
 using UnityEngine;
 using UniRx;
 using System;
-using LinqTools;
+using System.Linq;
 using DG.Tweening;
 
 using Island.Tutorial;

@@ -3,7 +3,7 @@ using Island.Master;
 using Island.UI;
 using UnityEngine;
 using UniRx;
-using LinqTools;
+using System.Linq;
 using DG.Tweening;
 using System.Collections.Generic;
 

@@ -4,7 +4,7 @@ using System.IO;
 using System.Collections.Generic;
 using UnityEngine;
 using UniRx;
-using LinqTools;
+using System.Linq;
 using Island;
 using Island.Tool;
 using Island.Master;

@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using UnityEngine;
 using LitJson;
-using LinqTools;
+using System.Linq;
 using Island.Base;
 using Island.Model;
 using Island.UI.Base;

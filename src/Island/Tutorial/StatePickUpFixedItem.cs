@@ -3,7 +3,7 @@ using UnityEngine;
 using Island.Quest;
 using Island.Quest.State.Player;
 using Island.Quest.State.Enemy;
-using LinqTools;
+using System.Linq;
 using UniRx;
 
 namespace Island.Tutorial

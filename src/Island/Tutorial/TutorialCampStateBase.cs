@@ -6,7 +6,7 @@ using Island.Model;
 using Island.UI.Quest;
 using Island.UI;
 using Island.UI.Base;
-using LinqTools;
+using System.Linq;
 using UnityEngine;
 using UniRx;
 

@@ -2,7 +2,7 @@ using System;
 using DG.Tweening;
 using Island.Model;
 using Island.UI;
-using LinqTools;
+using System.Linq;
 using UnityEngine;
 using UniRx;
 

@@ -5,7 +5,7 @@ using Island.Master;
 using static Island.Model.Content;
 using UniRx;
 using Island.UI.Base;
-using LinqTools;
+using System.Linq;
 
 namespace Island.Tutorial
 {

@@ -8,7 +8,7 @@ using Island.Master;
 using Island.Model;
 using static Island.Model.Content;
 using Island.Model.Quest;
-using LinqTools;
+using System.Linq;
 using UniRx;
 using DG.Tweening;
 

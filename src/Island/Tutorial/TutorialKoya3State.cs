@@ -4,7 +4,7 @@ namespace Island.Tutorial
     using Island.Master;
     using Island.UI;
     using Island.UI.Base;
-    using LinqTools;
+    using System.Linq;
     using System;
     using System.Collections;
     using System.Collections.Generic;

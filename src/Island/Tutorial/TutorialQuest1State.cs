@@ -4,7 +4,7 @@ using DG.Tweening;
 using Island.Quest;
 using Island.Quest.State.Player;
 using Island.UI;
-using LinqTools;
+using System.Linq;
 using UniRx;
 using UnityEngine;
 

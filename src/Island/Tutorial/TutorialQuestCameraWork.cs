@@ -4,7 +4,7 @@ using System;
 using Quest = Island.Quest;
 using DG;
 using DG.Tweening;
-using LinqTools;
+using System.Linq;
 using Island;
 
 namespace Island.Tutorial{

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using UniRx;
-using LinqTools;
+using System.Linq;
 using DG.Tweening;
 using System;
 using Island;

@@ -1,7 +1,7 @@
 using DG.Tweening;
 using UniRx;
 using System;
-using LinqTools;
+using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using LinqTools;
+using System.Linq;
 using System;
 using UniRx;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using LinqTools;
+using System.Linq;
 
 namespace Island.UI
 {

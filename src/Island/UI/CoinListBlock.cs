@@ -1,7 +1,7 @@
 using Island;
 using Island.Model;
 using LitJson;
-using LinqTools;
+using System.Linq;
 using System;
 using System.Collections.Generic;
 using UniRx;

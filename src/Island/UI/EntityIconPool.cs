@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using System;
-using LinqTools;
+using System.Linq;
 using UniRx;
 using Island.Model.Quest;
 

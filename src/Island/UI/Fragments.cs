@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using LinqTools;
+using System.Linq;
 using UniRx;
 using Island.Model.Quest;
 using DG.Tweening;

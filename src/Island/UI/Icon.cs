@@ -1,6 +1,6 @@
 using System;
 using UniRx;
-using LinqTools;
+using System.Linq;
 using UnityEngine;
 
 namespace Island.UI

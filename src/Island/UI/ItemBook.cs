@@ -1,5 +1,5 @@
 using Island.Master;
-using LinqTools;
+using System.Linq;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using Island.Master;
-using LinqTools;
+using System.Linq;
 using UnityEngine;
 
 namespace Island.UI

@@ -5,7 +5,7 @@ using Island;
 using Island.UI;
 using Island.Master;
 using DG.Tweening;
-using LinqTools;
+using System.Linq;
 using UniRx;
 
 namespace Island.UI

@@ -1,5 +1,5 @@
 using UnityEngine;
-using LinqTools;
+using System.Linq;
 
 namespace Island.UI
 {

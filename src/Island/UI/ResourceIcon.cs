@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using LinqTools;
+using System.Linq;
 using UniRx;
 using DG.Tweening;
 using Island.Master;

@@ -18,7 +18,7 @@ namespace Island.UI
 			get
 			{
 				int count = hideInactive
-					? LinqTools.Enumerable.Count(LinqTools.Enumerable.Where(LinqTools.Enumerable.Select(LinqTools.Enumerable.Range(0, transform.childCount), i => transform.GetChild(i)), t => t.gameObject.activeSelf))
+					? System.Linq.Enumerable.Count(System.Linq.Enumerable.Where(System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, transform.childCount), i => transform.GetChild(i)), t => t.gameObject.activeSelf))
 					: transform.childCount;
 				// Both limits must be positive, because a zero product throws on the modulo. With
 				// 13 children and 4x3 per page: 12 per page, 1 left over, 2 pages.
@@ -39,14 +39,14 @@ namespace Island.UI
 		{
 			get
 			{
-				System.Collections.Generic.List<UnityEngine.Transform> anchors = LinqTools.Enumerable.ToList(LinqTools.Enumerable.Select(LinqTools.Enumerable.Range(0, pageAnchor.childCount), i => pageAnchor.GetChild(i)));
+				System.Collections.Generic.List<UnityEngine.Transform> anchors = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, pageAnchor.childCount), i => pageAnchor.GetChild(i)));
 				if (sorted)
 				{
 					Sort(anchors);
 				}
 				// Pages are numbered from 1. If nothing is centred, IndexOf gives -1 and this
 				// returns 0.
-				return LinqTools.Enumerable.ToList(LinqTools.Enumerable.Select(anchors, t => t.gameObject)).IndexOf(centerOnChild.centeredObject) + 1;
+				return System.Linq.Enumerable.ToList(System.Linq.Enumerable.Select(anchors, t => t.gameObject)).IndexOf(centerOnChild.centeredObject) + 1;
 			}
 		}
 

@@ -1,7 +1,7 @@
 using System.Collections;
 using Island.Model;
 using Island.Tutorial;
-using LinqTools;
+using System.Linq;
 using LitJson;
 using System;
 using UniRx;

@@ -1,4 +1,4 @@
-using LinqTools;
+using System.Linq;
 
 namespace Island.Model.Quest
 {

@@ -1,4 +1,4 @@
-using LinqTools;
+using System.Linq;
 
 using ExitGames.Client.Photon;
 

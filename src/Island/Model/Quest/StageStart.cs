@@ -1,5 +1,5 @@
 using System;
-using LinqTools;
+using System.Linq;
 using System.Collections.Generic;
 
 using ExitGames.Client.Photon;

@@ -5,7 +5,7 @@ using Island.Model.Quest;
 using Island.UI.Quest;
 using System;
 using System.Collections.Generic;
-using LinqTools;
+using System.Linq;
 using UniRx;
 using UnityEngine;
 using Recipe = Island.Master.Recipe;

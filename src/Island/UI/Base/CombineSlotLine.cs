@@ -1,7 +1,7 @@
 using Island.Master;
 using Island.Model;
 using DG.Tweening;
-using LinqTools;
+using System.Linq;
 using UniRx;
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using DG.Tweening;
-using LinqTools;
+using System.Linq;
 using Island.Model;
 using Island.Master;
 using Island.Base;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System;
 using DG.Tweening;
 using UniRx;
-using LinqTools;
+using System.Linq;
 using Island.Master;
 using Island.Model;
 using Island.Tutorial;

@@ -4,7 +4,7 @@ using System;
 using Island.Master;
 using Island.Model;
 using FacilityType = Island.Model.Content.FacilityType;
-using LinqTools;
+using System.Linq;
 using UniRx;
 
 namespace Island.UI.Base

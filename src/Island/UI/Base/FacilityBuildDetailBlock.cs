@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Island.Base;
 using Island.Master;
 using Island.Model;
-using LinqTools;
+using System.Linq;
 using UniRx;
 using UnityEngine;
 

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UniRx;
 using DG.Tweening;
-using LinqTools;
+using System.Linq;
 
 namespace Island.UI.Base
 {

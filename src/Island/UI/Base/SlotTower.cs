@@ -1,5 +1,5 @@
 using DG.Tweening;
-using LinqTools;
+using System.Linq;
 using System;
 using System.Collections.Generic;
 using UniRx;

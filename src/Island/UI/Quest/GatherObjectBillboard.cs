@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using LinqTools;
+using System.Linq;
 using Island.Quest;
 using Island.Model.Quest;
 using UniRx;

@@ -3,7 +3,7 @@ using System.Collections;
 using Island.Quest;
 using Island.Model;
 using Island.Model.Quest;
-using LinqTools;
+using System.Linq;
 
 namespace Island.UI.Quest
 {

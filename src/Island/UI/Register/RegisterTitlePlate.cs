@@ -1,5 +1,5 @@
 using UnityEngine;
-using LinqTools;
+using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using System;
