@@ -34,7 +34,7 @@ public class nk_Island_AvatarMake : nk_Island_Avatar
 
 	private int				ID_type;						//素材の選択フラグ
 	private int				childFlg;						//素材が多層構造か
-	private int				boneCount;								//選択フラグ（比較用）
+	private int				boneCount;								//bones に格納した関節の数
 	private string			hairFlg;						//髪の毛かフラグ
 	private int				shoesFlg;						//靴フラグ
 

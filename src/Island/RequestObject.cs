@@ -68,10 +68,12 @@ namespace Island
 			
 			var mUserId = Singleton<User>.Instance.user_info.user_id;
 			// The URL needs at least two path segments after the host, or path[1] throws.
+			var mPath_0 = path[0];
+			var mPath_1 = path[1];
 			
 			// Hashes "user_path0_path1_now_r". For example, user 5, path a/b, now 100 and r 3 hash
 			// "5_a_b_100_3". A user_id of 0 sends an empty t.
-			var _t = mUserId == 0 ? string.Empty : Util.sha256( string.Format ( "{0}_{1}_{2}_{3}_{4}", mUserId, path[0], path[1], UnixTime, r2));
+			var _t = mUserId == 0 ? string.Empty : Util.sha256( string.Format ( "{0}_{1}_{2}_{3}_{4}", mUserId, mPath_0, mPath_1, UnixTime, r2));
 			
 			form.AddField("t", _t);
 			sb.Append("t");
