@@ -135,6 +135,7 @@ namespace Island {
         observer.OnCompleted();
         yield break;
       } else {
+        // Added before waiting for Caching, so waiters above also block while the cache gets ready.
         loadingAssetBundles.Add(asset);
         // キャッシュがまだ準備できていない
         while(!Caching.ready || !Caching.enabled) {
@@ -149,7 +150,6 @@ namespace Island {
         // download of the same url.
         var www = WWW.LoadFromCacheOrDownload(asset.url, asset.version);
         www.threadPriority = priority;
-        // Added before waiting for Caching, so waiters above also block while the cache gets ready.
 
         // 回線の接続が切れた場合
         var disconnect = false;
