@@ -83,6 +83,10 @@ public class PhotonPlayer
     public override string ToString() { return "#" + ID + " '" + name + "'"; }
 }
 
+// Marks the methods that another client may call by name.
+[AttributeUsage(AttributeTargets.Method)]
+public class PunRPC : Attribute { }
+
 public class NetworkingPeer
 {
     public static bool GetMethod(MonoBehaviour monob, string methodType, out MethodInfo mi)

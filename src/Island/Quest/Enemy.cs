@@ -413,6 +413,7 @@ namespace Island.Quest
       this.state.EndAttack();
     }
 
+    [PunRPC]
     protected void ReceiveApplyDamage(int attacker_actor_id, int item_id, int hitType, int hp)
     {
       // Only the owner schedules the damage state; on other clients the call has no effect.

@@ -240,7 +240,8 @@ namespace Island.Quest
             //invokeして戻ってきた値を取得
             MethodInfo methodInfo;
 
-            if (NetworkingPeer.GetMethod(this, method, out methodInfo))
+            // Only a method marked PunRPC may be called by another client.
+            if (NetworkingPeer.GetMethod(this, method, out methodInfo) && methodInfo.IsDefined(typeof(PunRPC), true))
             {
                 if (needResponse)
                 {

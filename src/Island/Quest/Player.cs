@@ -706,6 +706,7 @@ namespace Island.Quest
       return Request("ReceiveJointEmotionRequest", owner, new object[] { sender_actor_id, (int)emotion, distance }).Select(a => (bool)a);
     }
 
+    [PunRPC]
     protected IObservable<object> ReceiveJointEmotionRequest(int sender_actor_id, int emotion, float distance)
     {
       // If the sender has no registered Player, the request is declined with false.
@@ -766,6 +767,7 @@ namespace Island.Quest
       }
     }
 
+    [PunRPC]
     protected void OnApplyDamage(long enemy_obj_id, int attack_skill_id)
     {
       // SingleOrDefault throws if two enemies share an obj_id; an unknown id is ignored.
@@ -816,6 +818,7 @@ namespace Island.Quest
       }
     }
 
+    [PunRPC]
     public void SetLeaderFlag(bool flag)
     {
       // The master client forwards the flag to the owner, which is the only one that sets it; the
