@@ -95,10 +95,11 @@ namespace Island.Quest
                 // it succeeds or fails.
                 var subject = new BehaviorSubject<float>(0.5f);
                 var request = QuestAPI.SendPresent(to_user_id, item.item_id, item.amount);
-                // A null request means the recipient is no longer in the room. The item has
-                // already been consumed at this point and is not returned here.
+                // A null request means the recipient is no longer in the room, so the item that
+                // was consumed above is given back.
                 if (request == null)
                 {
+                    QuestManager.Instance.Inventory.Add(item.ToArray(), null);
                     return Observable.Return(0.0f);
                 }
 
