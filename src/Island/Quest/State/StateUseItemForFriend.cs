@@ -69,16 +69,8 @@ namespace Island.Quest.State
                 }
 
                
-                // The item is taken before the fever check below, so a refusal there still leaves
-                // it used.
-                if (!useFrom.UseItemForFriend(useItem, target.PhotonPlayer.ID,QuestManager.Instance.SameTileWithTensionMax.Value))
-                {
-                    Island.UI.MessageNotice.Instance.Show("アイテムが足りません！");
-                    isEnd = true;
-                    return;
-                }
-                
-                // A tension of 1000 on either player blocks these two item ids.
+                // A tension of 1000 on either player blocks these two item ids. It is checked
+                // before the item is taken, so a refusal leaves it unused.
                 if (player.Tension.Value == Constants.TensionMax || target.Tension.Value == Constants.TensionMax)
                 {
                     if (useItem.item_id == 5012145 ||
@@ -88,6 +80,13 @@ namespace Island.Quest.State
                         isEnd = true;
                         return;
                     }
+                }
+
+                if (!useFrom.UseItemForFriend(useItem, target.PhotonPlayer.ID,QuestManager.Instance.SameTileWithTensionMax.Value))
+                {
+                    Island.UI.MessageNotice.Instance.Show("アイテムが足りません！");
+                    isEnd = true;
+                    return;
                 }
                 
                 Island.UI.Quest.Chat.SendUseItemForFriend(useItem.item_id, target.UserInfo.name);
