@@ -27,6 +27,7 @@ namespace Island.Tutorial
 		void Awake()
 		{
 			// Each effect is built once, hidden, and parked under this object until it is used.
+			oFlash02 = Instantiate("Prefabs/Tutorial/Dreamnote/flash02");
 			oPageChange = Instantiate("Prefabs/Tutorial/Animation/pageChange");
 
 			oItemDragFx = Instantiate("Prefabs/Tutorial/Dreamnote/ItemDrag");
@@ -59,7 +60,7 @@ namespace Island.Tutorial
 		}
 		
 		/// <summary>
-		/// oFlash02 is never assigned in Awake.
+		/// Shows the flash built in Awake for duration seconds.
 		/// </summary>
 		public IObservable<Unit> FlashFx(float duration=0.8f)
 		{
