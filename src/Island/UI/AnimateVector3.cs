@@ -65,6 +65,10 @@ namespace Island.UI
 
 				if ( eltimeover )
 				{
+					// Removed before the callback, so a callback that animates the same transform
+					// again starts a queue of its own.
+					queues.RemoveAt(count);
+
 					if ( queue.onAnimationEnd != null )
 					{
 						queue.onAnimationEnd(queue);
@@ -72,8 +76,6 @@ namespace Island.UI
 						// Reset only when a callback exists; the queue is removed either way.
 						queue.Reset();
 					}
-
-					queues.RemoveAt(count);
 				}
 			}
 		}
@@ -116,9 +118,11 @@ namespace Island.UI
 				queue         = new AnimationQueue();
 				queues.Add(queue);
 			}else{
-				if ( queue.onAnimationEnd != null )
+				var previousEnd = queue.onAnimationEnd;
+				queue.onAnimationEnd = null;
+				if ( previousEnd != null )
 				{
-					queue.onAnimationEnd(queue);
+					previousEnd(queue);
 				}
 
 				queue.Reset();
@@ -137,14 +141,14 @@ namespace Island.UI
 			// it.
 			if ( queue.from == queue.to )
 			{
+				queues.Remove(queue);
+
 				if ( queue.onAnimationEnd != null )
 				{
 					queue.onAnimationEnd(queue);
 				}
 
 				queue.Reset();
-
-				queues.Remove(queue);
 			}
 
 			return queue;
