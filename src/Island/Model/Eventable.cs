@@ -194,7 +194,14 @@ namespace Island.Model
 		/// <summary>
 		/// RemoveAll
 		/// </summary>
-		public int RemoveAll(System.Predicate<T> predicate) { return list.RemoveAll (predicate); }
+		public int RemoveAll(System.Predicate<T> predicate)
+		{
+			var removed = list.FindAll (predicate);
+			foreach (var item in removed) {
+				Remove (item);
+			}
+			return removed.Count;
+		}
 		/// <summary>
 		/// Add
 		/// </summary>
@@ -309,7 +316,7 @@ namespace Island.Model
 
 		public override void Import(JsonData json)
 		{
-			Value = (T) (object) json;
+			Value = (T) Convert.ChangeType (json.ToString (), typeof(T));
 		}
 
 		public override string ToString()
