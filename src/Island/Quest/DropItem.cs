@@ -95,6 +95,12 @@ namespace Island.Quest {
 						Player.LocalPlayer.Contribution.ContributeItem(pairs);
 					}
 				
+			}, e => {
+					// A refused pick puts the items back on the drop, shown again if it was emptied.
+					model.items = model.items.Concat (pickIds).ToArray ();
+					if (model.items.Length == pickIds.Length) {
+						mapManager.PutDroppedItem (CurrentTile, model);
+					}
 			});
 
 
