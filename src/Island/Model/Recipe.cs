@@ -46,16 +46,16 @@ namespace Island.Model
                 if(completeDate == null) {
                     return null;
                 }
-                // The start is derived backwards from completion using only Master.need_time. For
-                // example, a completion at 12:00:30 with need_time 30 gives 12:00:00. This ignores
-                // the tension and count used in CalculateNeedTime.
-                return ((DateTime)completeDate).AddSeconds(-Master.need_time);
+                // The start is derived backwards from completion by the need time of the recipe's
+                // count. For example, a completion at 12:01:00 with need_time 30 and a count of 2
+                // gives 12:00:00.
+                return ((DateTime)completeDate).AddSeconds(-Master.need_time * UseRecipeCount);
             }
             set
             {
                 // Assigning null throws.
                 var startDate = (DateTime)value;
-                this.CompleteDate = startDate.AddSeconds(Master.need_time);
+                this.CompleteDate = startDate.AddSeconds(Master.need_time * UseRecipeCount);
             }
         }
 
