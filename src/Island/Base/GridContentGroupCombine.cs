@@ -573,8 +573,8 @@ namespace Island.Base
 			
 		}
 		private void OnReceiveCancel(RequestObject request){
-			// Returns to the warehouse only the materials this player put in.
-			List<GroupCombineItemList> modelMem = list.item_list.Where(r => r.user_id == Singleton<Island.Model.User>.Instance.user_info.user_id).ToList();
+			// Returns to the warehouse only the cancelled material, which this player put in.
+			List<GroupCombineItemList> modelMem = list.item_list.Where(r => r.user_id == Singleton<Island.Model.User>.Instance.user_info.user_id && r.index == cancelIndex).ToList();
 			for (int i = 0; i < modelMem.Count; i++) {
 				ItemPair pair = new ItemPair ();
 				pair.item_id = modelMem [i].item_id;
