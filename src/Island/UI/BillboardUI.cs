@@ -3,7 +3,7 @@ using Island.Base;
 
 namespace Island.UI
 {
-	public class BIllboardUI : MonoBehaviour
+	public class BillboardUI : MonoBehaviour
 	{
 		protected Transform myTransform;
 

@@ -9,7 +9,7 @@ namespace Island.UI.Base
 	/// <summary>
 	/// UI marker that follows its target each frame and destroys itself once the target is gone.
 	/// </summary>
-	public class ActiveEffect : BIllboardUI 
+	public class ActiveEffect : BillboardUI 
 	{			
 		protected GameObject target = null;		
 		protected GameObject container = null;

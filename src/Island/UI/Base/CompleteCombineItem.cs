@@ -9,7 +9,7 @@ using Recipe = Island.Model.Recipe;
 
 namespace Island.UI.Base
 {
-	public class CompleteCombineItem : BIllboardUI
+	public class CompleteCombineItem : BillboardUI
 	{
 		protected Transform itemContainer;
 		protected Transform itemTapFlash;

@@ -10,7 +10,7 @@ namespace Island.UI.Base
 	/// Marker that follows a delivery NPC and shows its requested item or a coin, then destroys
 	/// itself when the NPC moves to Return.
 	/// </summary>
-	public class NPCBillboard : BIllboardUI
+	public class NPCBillboard : BillboardUI
 	{
 		protected CompositeDisposable disposables = new CompositeDisposable();
 

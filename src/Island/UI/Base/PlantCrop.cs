@@ -9,7 +9,7 @@ namespace Island.UI.Base
 	/// 収穫のやつ
 	/// シェーダーを使わないUI扱いなので一定時間で消す
 	/// </summary>
-	public class PlantCrop : BIllboardUI
+	public class PlantCrop : BillboardUI
 	{
 		protected float elapsed = 0;
 
