@@ -280,6 +280,11 @@ namespace Island.Player {
 			Prefab("Prefabs/UI/ItemIconDraggable", t => {
 				Add<UISprite>(t, "Sprite"); Add<UILabel>(t, "Label"); t.gameObject.AddComponent<BoxCollider>(); t.gameObject.AddComponent<ItemIconDraggable>();
 			});
+			Prefab("Prefabs/UI/YesNoPopup", t => {                              // the workbench's cancel and kick ask with it
+				t.gameObject.AddComponent<UIPanel>(); t.gameObject.AddComponent<TweenAlpha>(); t.gameObject.AddComponent<TweenScale>();
+				Buttons(t, "Frame/Close", "Frame/Yes", "Frame/No"); Labels(t, "Frame/Message", "Frame/Yes/Label", "Frame/No/Label");
+				t.gameObject.AddComponent<Island.UI.YesNoPopup>();
+			});
 			Prefab("Prefabs/UI/GroupCombineListIcon", t => {
 				Add<UISprite>(t, "Sprite"); Add<UILabel>(t, "Label"); Buttons(t, "btn_reject"); t.gameObject.AddComponent<GroupCombineListIcon>();
 			});

@@ -924,9 +924,20 @@ public class CampTests
         UICamera.SimulateClick(put.transform.Find("Frame/BtnOk").gameObject);
         Assert.True(Until(() => server.Received.Any(r => r.Path == "CampObj/inputCoCombine"), 60));
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1010068) == 1, 60));
+        Assert.True(Until(() => panel.IsShow, 60)); EngineLoop.Run(20);              // the last log in as well
+        log = panel.GetComponentsInChildren<ItemIconDraggable>().Single(i => i.Item.item_id == 1010068).gameObject;
+        UICamera.SimulatePress(log, true); Input.SetMouse(pot, true);
+        UICamera.SimulateDrag(log, new Vector2(0, 300)); EngineLoop.Step();
+        UICamera.SimulatePress(log, false); Input.SetMouse(pot, false);
+        Assert.True(Until(() => put.IsShow && put.gameObject.activeInHierarchy, 60)); EngineLoop.Run(20);
+        digit = put.transform.Find("Frame/Reel1/Scroll/Grid").GetChild(0).gameObject;
+        UICamera.SimulatePress(digit, true); UICamera.SimulateDrag(digit, new Vector2(0, 200)); UICamera.SimulatePress(digit, false);
+        Assert.True(Until(() => put.Value == 1, 120)); EngineLoop.Run(2);
+        UICamera.SimulateClick(put.transform.Find("Frame/BtnOk").gameObject);
+        Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1010068) == 0, 60));
         var co = server.State.CoCombines.Single();                                  // a friend puts the third in
         var friend = server.State.Friends[0];
-        co.item_list.Add(new GameServer.CoCombineEntry { co_combine_id = co.co_combine_id, user_id = friend.user_id, user_name = friend.name, item_id = 1010068, amount = 1, index = 1, status = 1,
+        co.item_list.Add(new GameServer.CoCombineEntry { co_combine_id = co.co_combine_id, user_id = friend.user_id, user_name = friend.name, item_id = 1010068, amount = 1, index = 2, status = 1,
             user_looks = friend.looks, user_avatar = friend.avatar });
 
         Assert.True(Until(() => panel.IsShow, 60)); EngineLoop.Run(20);              // closed and opened again to see them
@@ -934,6 +945,15 @@ public class CampTests
         UICamera.SimulateClick(lists.transform.Find("Frame/Close").gameObject); EngineLoop.Run(40);
         Tap(BaseCamera.Instance.Camera.WorldToScreenPoint(bench.Transform.position));
         Assert.True(Until(() => lists.IsShow && lists.gameObject.activeInHierarchy, 60)); EngineLoop.Run(40);
+        row = lists.GetComponentsInChildren<Island.UI.Base.GroupCombineList>().Single(r => r.co_combine_id == co.co_combine_id);
+        UICamera.SimulatePress(row.gameObject, true); UICamera.SimulatePress(row.gameObject, false);
+        Assert.True(Until(() => panel.IsShow && panel.transform.Find("Frame/btn_start").gameObject.activeInHierarchy, 60));
+        var last = panel.GetComponentsInChildren<Island.UI.Base.GroupCombineListIcon>()[1];            // the last log taken out again
+        UICamera.SimulateClick(last.transform.Find("btn_reject").gameObject); EngineLoop.Run(20);
+        UICamera.SimulateClick(GameObject.Find("UI Root/Camera").GetComponentInChildren<Island.UI.YesNoPopup>().transform.Find("Frame/Yes").gameObject);
+        Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1010068) == 1, 60));   // that one back, not both
+        Assert.True(Until(() => lists.IsShow && lists.gameObject.activeInHierarchy, 60)); EngineLoop.Run(40);
+        Assert.Equal(1, GlobalObject.Instance.UserWarehouse.GetItemAmount(1010068));
         row = lists.GetComponentsInChildren<Island.UI.Base.GroupCombineList>().Single(r => r.co_combine_id == co.co_combine_id);
         UICamera.SimulatePress(row.gameObject, true); UICamera.SimulatePress(row.gameObject, false);
         Assert.True(Until(() => panel.IsShow && panel.transform.Find("Frame/btn_start").gameObject.activeInHierarchy, 60));
