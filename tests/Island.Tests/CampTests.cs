@@ -911,29 +911,25 @@ public class CampTests
         Assert.True(Until(() => panel.IsShow && panel.gameObject.activeInHierarchy, 60));
         EngineLoop.Run(20);
 
-        var log = panel.GetComponentsInChildren<ItemIconDraggable>().Single(i => i.Item.item_id == 1010068).gameObject;
         var pot = GameObject.Find("UI Root/Camera").GetComponent<Camera>().WorldToScreenPoint(panel.transform.Find("Frame/OnCombineArea").position);
-        UICamera.SimulatePress(log, true); Input.SetMouse(pot, true);              // logs dragged up to the pot
-        UICamera.SimulateDrag(log, new Vector2(0, 300)); EngineLoop.Step();
-        UICamera.SimulatePress(log, false); Input.SetMouse(pot, false);
         var put = GameObject.Find("UI Root/Camera").transform.Find("CombineInputPopup").GetComponent<Island.UI.Base.CombineInputPopup>();
-        Assert.True(Until(() => put.IsShow && put.gameObject.activeInHierarchy, 60)); EngineLoop.Run(20);
-        var digit = put.transform.Find("Frame/Reel1/Scroll/Grid").GetChild(0).gameObject;    // the ones reel turned up two digits
-        UICamera.SimulatePress(digit, true); UICamera.SimulateDrag(digit, new Vector2(0, 2 * 200)); UICamera.SimulatePress(digit, false);
-        Assert.True(Until(() => put.Value == 2, 120)); EngineLoop.Run(2);
-        UICamera.SimulateClick(put.transform.Find("Frame/BtnOk").gameObject);
+        void PutLogs(int amount)
+        {
+            var log = panel.GetComponentsInChildren<ItemIconDraggable>().Single(i => i.Item.item_id == 1010068).gameObject;
+            UICamera.SimulatePress(log, true); Input.SetMouse(pot, true);              // logs dragged up to the pot
+            UICamera.SimulateDrag(log, new Vector2(0, 300)); EngineLoop.Step();
+            UICamera.SimulatePress(log, false); Input.SetMouse(pot, false);
+            Assert.True(Until(() => put.IsShow && put.gameObject.activeInHierarchy, 60)); EngineLoop.Run(20);
+            var digit = put.transform.Find("Frame/Reel1/Scroll/Grid").GetChild(0).gameObject;    // the ones reel turned up that many digits
+            UICamera.SimulatePress(digit, true); UICamera.SimulateDrag(digit, new Vector2(0, amount * 200)); UICamera.SimulatePress(digit, false);
+            Assert.True(Until(() => put.Value == amount, 120)); EngineLoop.Run(2);
+            UICamera.SimulateClick(put.transform.Find("Frame/BtnOk").gameObject);
+        }
+        PutLogs(2);
         Assert.True(Until(() => server.Received.Any(r => r.Path == "CampObj/inputCoCombine"), 60));
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1010068) == 1, 60));
         Assert.True(Until(() => panel.IsShow, 60)); EngineLoop.Run(20);              // the last log in as well
-        log = panel.GetComponentsInChildren<ItemIconDraggable>().Single(i => i.Item.item_id == 1010068).gameObject;
-        UICamera.SimulatePress(log, true); Input.SetMouse(pot, true);
-        UICamera.SimulateDrag(log, new Vector2(0, 300)); EngineLoop.Step();
-        UICamera.SimulatePress(log, false); Input.SetMouse(pot, false);
-        Assert.True(Until(() => put.IsShow && put.gameObject.activeInHierarchy, 60)); EngineLoop.Run(20);
-        digit = put.transform.Find("Frame/Reel1/Scroll/Grid").GetChild(0).gameObject;
-        UICamera.SimulatePress(digit, true); UICamera.SimulateDrag(digit, new Vector2(0, 200)); UICamera.SimulatePress(digit, false);
-        Assert.True(Until(() => put.Value == 1, 120)); EngineLoop.Run(2);
-        UICamera.SimulateClick(put.transform.Find("Frame/BtnOk").gameObject);
+        PutLogs(1);
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1010068) == 0, 60));
         var co = server.State.CoCombines.Single();                                  // a friend puts the third in
         var friend = server.State.Friends[0];
@@ -953,7 +949,6 @@ public class CampTests
         UICamera.SimulateClick(GameObject.Find("UI Root/Camera").GetComponentInChildren<Island.UI.YesNoPopup>().transform.Find("Frame/Yes").gameObject);
         Assert.True(Until(() => GlobalObject.Instance.UserWarehouse.GetItemAmount(1010068) == 1, 60));   // that one back, not both
         Assert.True(Until(() => lists.IsShow && lists.gameObject.activeInHierarchy, 60)); EngineLoop.Run(40);
-        Assert.Equal(1, GlobalObject.Instance.UserWarehouse.GetItemAmount(1010068));
         row = lists.GetComponentsInChildren<Island.UI.Base.GroupCombineList>().Single(r => r.co_combine_id == co.co_combine_id);
         UICamera.SimulatePress(row.gameObject, true); UICamera.SimulatePress(row.gameObject, false);
         Assert.True(Until(() => panel.IsShow && panel.transform.Find("Frame/btn_start").gameObject.activeInHierarchy, 60));

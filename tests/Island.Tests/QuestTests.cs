@@ -592,30 +592,25 @@ public class QuestTests : IDisposable
         var friend = Friend(spawn: true);
         var me = QuestPlayer.LocalPlayer;
         var other = QuestPlayer.Players.Values.Single(p => p != me);
-        var tile = me.CurrentTile;                                                // the friend's client tells it is tired, and in its fever
-        friend.SendSerializeView(other.GetComponent<PhotonView>(), other.Position, Quaternion.identity, 0, Quaternion.identity, tile.X, tile.Y, "Stand", false, 1000, 300);
-        EngineLoop.Run(2);
-        Assert.Equal(300, other.Stamina.Value);
-        Tap(other);
-        EngineLoop.Run(30);
-        Click(Entry("つかう"));
-        EngineLoop.Run(30);
-        Click(Entry("倉庫", "つかう"));
-        EngineLoop.Run(30);
-        Click(Icon(5012145));
-        Assert.True(Until(() => Notice == "フィーバー中だから使えないよ！", 300));      // refused, and nothing given or taken
-        Assert.DoesNotContain(friend.Received, e => e.code == CustomEventCode.UseItemForFriend);
-        Assert.Equal(2, GlobalObject.Instance.UserWarehouse.GetItemAmount(5012145));
-        Tap(other);                                                               // let go, the fever over
-        friend.SendSerializeView(other.GetComponent<PhotonView>(), other.Position, Quaternion.identity, 0, Quaternion.identity, tile.X, tile.Y, "Stand", false, 500, 300);
-        EngineLoop.Run(2);
-        Tap(other);
-        EngineLoop.Run(30);
-        Click(Entry("つかう"));
-        EngineLoop.Run(30);
-        Click(Entry("倉庫", "つかう"));
-        EngineLoop.Run(30);
-        Click(Icon(5012145));
+        var tile = me.CurrentTile;
+        foreach (var tension in new[] { Constants.TensionMax, 500 })              // the friend's client tells it is tired, first in its fever
+        {
+            friend.SendSerializeView(other.GetComponent<PhotonView>(), other.Position, Quaternion.identity, 0, Quaternion.identity, tile.X, tile.Y, "Stand", false, tension, 300);
+            EngineLoop.Run(2);
+            Assert.Equal(300, other.Stamina.Value);
+            Tap(other);
+            EngineLoop.Run(30);
+            Click(Entry("つかう"));
+            EngineLoop.Run(30);
+            Click(Entry("倉庫", "つかう"));
+            EngineLoop.Run(30);
+            Click(Icon(5012145));
+            if (tension != Constants.TensionMax) break;
+            Assert.True(Until(() => Notice == "フィーバー中だから使えないよ！", 300));  // refused, and nothing given or taken
+            Assert.DoesNotContain(friend.Received, e => e.code == CustomEventCode.UseItemForFriend);
+            Assert.Equal(2, GlobalObject.Instance.UserWarehouse.GetItemAmount(5012145));
+            Tap(other);                                                           // let go
+        }
         Assert.True(Until(() => friend.Received.Any(e => e.code == CustomEventCode.UseItemForFriend), 300));
         var used = friend.Received.First(e => e.code == CustomEventCode.UseItemForFriend).Hash;
         Assert.Equal(8, Convert.ToInt32(used["to_user_id"]));
